@@ -1,0 +1,19 @@
+namespace CoreFoundation.Assets.Bundle
+{
+	/// <summary>
+	/// Bundle down load error.
+	/// </summary>
+	public enum BundleDownLoadError
+	{
+		/// <summary>
+		/// The implicit values run from 0 in declaration order; def is 0 and is the default.
+		/// </summary>
+		def,
+		isNotLoading,
+		download,
+		saveBundle,
+		loadError,
+		headError,
+		succeed
+	}
+}

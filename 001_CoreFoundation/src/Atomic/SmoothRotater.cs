@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace CoreFoundation.Atomic
+{
+	public class SmoothRotater : Rotater
+	{
+		public SmoothRotater()
+		{
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace CoreFoundation.Commands
+{
+    /// <summary>
+    /// Can execute event handler.
+    /// </summary>
+	public delegate void CanExecuteEventHandler(CanExecuteEventArgs e);
+}

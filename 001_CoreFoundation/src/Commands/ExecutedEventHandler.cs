@@ -1,0 +1,7 @@
+namespace CoreFoundation.Commands
+{
+    /// <summary>
+    /// Execute event handler.
+    /// </summary>
+	public delegate void ExecutedEventHandler(ExecutedEventArgs e);
+}

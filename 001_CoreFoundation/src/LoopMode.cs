@@ -1,0 +1,28 @@
+namespace CoreFoundation
+{
+    /// <summary>
+    /// 循环模式
+    /// </summary>
+    public enum LoopMode
+    {
+        /// <summary>
+        /// 一次
+        /// </summary>
+        Once,
+
+        /// <summary>
+        /// 循环
+        /// </summary>
+        Loop,
+
+        /// <summary>
+        /// 二向循环
+        /// </summary>
+        PingPong,
+
+        /// <summary>
+        /// 限制
+        /// </summary>
+        Clamp
+    }
+}

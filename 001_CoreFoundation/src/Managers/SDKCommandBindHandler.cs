@@ -1,0 +1,7 @@
+namespace CoreFoundation.Managers
+{
+    /// <summary>
+    /// SDK command bind handler.
+    /// </summary>
+    public delegate bool SDKCommandBindHandler(string name, object[] parameters);
+}

@@ -1,0 +1,195 @@
+using Director;
+using CoreFoundation;
+using CoreFoundation.Variables;
+using UnityEngine;
+using CoreFoundation.Extensions;
+
+
+namespace DirectorLibrary
+{
+	/// <summary>
+	/// Aligns the Target's position, rotation, scale and parent on every frame the clip is active,
+	/// and puts its local pose and parent back when the clip ends.
+	/// </summary>
+	[AddComponentMenu("")]
+	[DirectorGraph("Transform/Sync Transform", typeof(DirectorActorTrack))]
+	public class SyncTransform : DirectorClip
+	{
+		[SerializeField]
+		private bool syncPosition = false;
+		[SerializeField][ConditionalHide("syncPosition", false)]
+		private Space positionSpace = Space.World;
+		[ConditionalHide("syncPosition", false)][SerializeField]
+		private NVector3 positionValue = new NVector3();
+		[SerializeField][ConditionalHide("syncPosition", false)][CustomNamedVariable(typeof(Transform))]
+		private NObject positionTarget = new NObject();
+		[SerializeField]
+		private bool syncRotation = false;
+		[SerializeField][ConditionalHide("syncRotation", false)]
+		private Space rotationSpace = Space.World;
+		[SerializeField][ConditionalHide("syncRotation", false)]
+		private NVector3 rotationValue = new NVector3();
+		[SerializeField][ConditionalHide("syncRotation", false)][CustomNamedVariable(typeof(Transform))]
+		private NObject rotationTarget = new NObject();
+		[SerializeField]
+		private bool syncScale = false;
+		[SerializeField][ConditionalHide("syncScale", false)]
+		private Space scaleSpace = Space.World;
+		[ConditionalHide("syncScale", false)][SerializeField]
+		private NVector3 scaleValue = new NVector3(Vector3.one);
+		[SerializeField][ConditionalHide("syncScale", false)][CustomNamedVariable(typeof(Transform))]
+		private NObject scaleTarget = new NObject();
+		[SerializeField]
+		private bool syncParent = false;
+		[SerializeField][ConditionalHide("syncParent", false)][CustomNamedVariable(typeof(Transform))]
+		private NObject parentTarget = new NObject();
+		/// <summary>
+		/// These caches hold local values and the original parent, so a restore puts the Target
+		/// back relative to that parent.
+		/// </summary>
+		private Vector3 positionCache = Vector3.zero;
+		private Quaternion rotationCache = Quaternion.identity;
+		private Vector3 scaleCache = Vector3.one;
+		private Transform parentCache = null;
+
+		protected override void OnCaching ()
+		{
+			base.OnCaching();
+
+			var agent = this.Target;
+			// With no Target, nothing is cached, and the restore and update steps also do nothing.
+			if(agent == null)
+			{
+				return;
+			}
+
+			positionCache = agent.localPosition;
+			rotationCache = agent.localRotation;
+			scaleCache = agent.localScale;
+			parentCache = agent.parent;
+		}
+		protected override void OnRestoring ()
+		{
+			var agent = this.Target;
+			// With no Target at restore time, the cached pose is dropped without being applied.
+			if(agent != null)
+			{
+				agent.localPosition = positionCache;
+				agent.localRotation = rotationCache;
+				agent.localScale = scaleCache;
+				agent.parent = parentCache;
+			}
+			base.OnRestoring();
+		}
+
+		protected override void OnStay(float selfTime)
+		{
+			base.OnStay(selfTime);
+
+			var agent = this.Target;
+			if(agent == null)
+			{
+				return;
+			}
+			
+			if(syncPosition)
+			{
+				if(positionSpace == Space.World){
+					// The fixed value is written first. A set target then overwrites it, so the
+					// value only counts when no target is given.
+					var tmp = (Vector3)positionValue;
+					agent.position = tmp;
+					if(positionTarget.Value != null)
+					{
+						Transform t = CoreFoundation.Helpers.UObjectHelper.GetTransform(positionTarget.Value);
+						var tmp2 = t.position;
+						agent.position = tmp2;
+					}
+				}
+				else{
+					var tmp = (Vector3)positionValue;
+					agent.localPosition = tmp;
+					if(positionTarget.Value != null)
+					{
+						Transform t = CoreFoundation.Helpers.UObjectHelper.GetTransform(positionTarget.Value);
+						// In Local space the target's local position is copied as is. It is
+						// relative to the target's own parent, not to the Target's parent.
+						var tmp2 = t.localPosition;
+						agent.localPosition = tmp2;
+					}
+				}
+			}
+			
+			if(syncRotation)
+			{
+				if(rotationSpace == Space.World)
+				{
+					// rotationValue holds Euler angles in degrees, converted to a quaternion here.
+					var tmp = Quaternion.Euler((Vector3)rotationValue);
+					agent.rotation = tmp;
+					if(rotationTarget.Value != null)
+					{
+						Transform t = CoreFoundation.Helpers.UObjectHelper.GetTransform(rotationTarget.Value);
+						var tmp2 = t.rotation;
+						agent.rotation = tmp2;
+					}
+				}
+				else
+				{
+					var tmp = Quaternion.Euler((Vector3)rotationValue);
+					agent.localRotation = tmp;
+					if(rotationTarget.Value != null)
+					{
+						Transform t = CoreFoundation.Helpers.UObjectHelper.GetTransform(rotationTarget.Value);
+						var tmp2 = t.localRotation;
+						agent.localRotation = tmp2;
+					}
+				}
+			}
+			
+			if(syncScale)
+			{
+				if(scaleSpace == Space.World){
+					var tmp = agent.worldToLocalMatrix.MultiplyPoint( (Vector3)scaleValue );
+					agent.localScale = tmp;
+					if(scaleTarget.Value != null)
+					{
+						Transform t = CoreFoundation.Helpers.UObjectHelper.GetTransform(scaleTarget.Value);
+						// With no parent, local scale equals world scale, so the target's
+						// lossyScale can be copied directly.
+						if(agent.parent == null)
+						{
+							var tmp2 = t.lossyScale;
+							agent.localScale = tmp2;
+						}
+						else
+						{
+							var tmp2 = agent.parent.worldToLocalMatrix.MultiplyPoint(t.lossyScale);
+							agent.localScale = tmp2;
+						}
+					}
+				}
+				else{
+					agent.localScale = (Vector3)scaleValue;
+					if(scaleTarget.Value != null)
+					{
+						Transform t = CoreFoundation.Helpers.UObjectHelper.GetTransform(scaleTarget.Value);
+						var tmp2 = t.localScale;
+						agent.localScale = tmp2;
+					}
+				}
+			}
+			
+			// The parent is applied last. Position, rotation and scale written above in Local
+			// space are then read against the new parent from the next frame on.
+			if(syncParent)
+			{
+				if(parentTarget != null)
+				{
+					Transform t = CoreFoundation.Helpers.UObjectHelper.GetTransform(parentTarget.Value);
+					agent.parent = t;
+				}
+			}
+		}
+	}
+}
