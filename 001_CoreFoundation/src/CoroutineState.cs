@@ -13,6 +13,16 @@ namespace CoreFoundation
         /// <summary>
         /// 跳过
         /// </summary>
-        Skipped
+        Skipped,
+
+        /// <summary>
+        /// 中断当前步骤（与跳过相同）
+        /// </summary>
+        Break = Skipped,
+
+        /// <summary>
+        /// 当前步骤完成（与跳过相同）
+        /// </summary>
+        Finish = Skipped
     }
 }

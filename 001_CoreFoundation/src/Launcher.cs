@@ -8,7 +8,6 @@ using UnityEngine.Rendering;
 using UnityEngine.UI;
 
 using CoreFoundation.Assets;
-using CoreFoundation.Main;
 using CoreFoundation.Managers;
 using CoreFoundation.Helpers;
 
@@ -24,6 +23,12 @@ namespace CoreFoundation
         public static event Action<Launcher> Prepared;
         public static event Action<Launcher> Initialized;
         public static event Action<Launcher> Failed;
+        public static event Action<string> LauncherStepEvent;
+
+        /// <summary>
+        /// 调试状态（由调试界面显示）
+        /// </summary>
+        public static string debugState = string.Empty;
 
         /// <summary>
         /// 平台设置

@@ -1,4 +1,3 @@
-using CoreFoundation.Pools;
 using System;
 
 namespace CoreFoundation

@@ -6,6 +6,11 @@ namespace CoreFoundation
     public enum LoopMode
     {
         /// <summary>
+        /// 无（播放一次后停止）
+        /// </summary>
+        None = -1,
+
+        /// <summary>
         /// 一次
         /// </summary>
         Once,

@@ -8,6 +8,11 @@ namespace CoreFoundation
     public enum MutableType
     {
         /// <summary>
+        /// 不支持的类型
+        /// </summary>
+        None = -1,
+
+        /// <summary>
         /// 整型
         /// </summary>
         Int = 0,

@@ -186,6 +186,14 @@ private IUObjectAgentFinder GetFinder()
                 return !string.IsNullOrEmpty(this.finderName);
             }
         }
+
+        /// <summary>
+        /// The object as T, or the T component of a GameObject or of a component's GameObject.
+        /// </summary>
+        public T To<T>() where T : class
+        {
+            return UObjectHelper.To<T>(this.Object);
+        }
         #endregion
     }
 }

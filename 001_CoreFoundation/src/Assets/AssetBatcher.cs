@@ -161,7 +161,7 @@ namespace CoreFoundation.Assets
             standbyList.Remove(id);
             handleMap.Remove(id);
             // 存在这个资产，考虑到语义这里需要中断它。
-            handle.Interrupt();
+            handle.Interrupt(false);
 
             return true;
         }
@@ -173,13 +173,13 @@ namespace CoreFoundation.Assets
             var enumerator = handleMap.GetEnumerator();
             while (enumerator.MoveNext())
             {
-                enumerator.Current.Value.Interrupt();
+                enumerator.Current.Value.Interrupt(false);
             }
             handleMap.Clear();
             if (batchHandle != null)
             {
                 // Setting batchHandle to null lets a later Begin start a new coroutine.
-                batchHandle.Interrupt();
+                batchHandle.Interrupt(false);
                 batchHandle = null;
             }
         }

@@ -1,4 +1,3 @@
-using CoreFoundation.Assets.Animations;
 using CoreFoundation.Helpers;
 using System;
 using System.Collections;

@@ -35,13 +35,13 @@ namespace CoreFoundation.Managers
                 // object does no setup.
                 if (Application.isEditor && this.launchApp)
                 {
-                    bool isValidScene = SceneManager.GetSceneByBuildIndex(0).IsValid();
+                    bool isValidScene = UnityEngine.SceneManagement.SceneManager.GetSceneByBuildIndex(0).IsValid();
 
                     if (!isValidScene)
                     {
                         // LoadScene applies on a later frame, so returning here stops setup in the
                         // scene being replaced.
-                        SceneManager.LoadScene(0);
+                        UnityEngine.SceneManagement.SceneManager.LoadScene(0);
                         return;
                     }
                 }

@@ -8,18 +8,6 @@ using UnityEngine.Networking;
 using CoreFoundation.Helpers;
 namespace CoreFoundation.Assets.Bundle
 {
-    public enum BundleDownLoadError
-    {
-        def,
-        none,
-        downmain,
-        download,
-        decryption,
-        save,
-        saveBundle,
-        succeed,
-        abort,
-    }
     public class BundleDownloadInfo
     {
         public IEnumerator iter;

@@ -2,11 +2,9 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 
-using UniRx;
 using UnityEngine;
 
 using CoreFoundation;
-using CoreFoundation.Diagnostics;
 using CoreFoundation.Helpers;
 
 namespace CoreFoundation.Assets.Bundle

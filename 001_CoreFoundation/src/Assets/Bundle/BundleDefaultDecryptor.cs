@@ -2,7 +2,6 @@ using System.IO;
 using System.Text;
 using System.Security.Cryptography;
 
-using UniRx;
 using UnityEngine;
 
 namespace CoreFoundation.Assets.Bundle

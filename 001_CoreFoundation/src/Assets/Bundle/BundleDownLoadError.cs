@@ -14,6 +14,17 @@ namespace CoreFoundation.Assets.Bundle
 		saveBundle,
 		loadError,
 		headError,
-		succeed
+		succeed,
+		none,
+		downmain,
+		decryption,
+		save,
+		abort,
+		OutOfTime,
+		// The names the download manager screen tests for a failed write, a failed download and
+		// success.
+		WriteFailed = saveBundle,
+		DownLoadFailed = download,
+		OK = succeed
 	}
 }

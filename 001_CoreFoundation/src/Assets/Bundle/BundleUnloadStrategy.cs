@@ -9,7 +9,7 @@ namespace CoreFoundation.Assets.Bundle
         public BundleLoader Loader = null;
 
         public abstract void OnBundleLoaded(int bundleId, AssetBundle bundle);
-        public abstract void OnAssetLoaded(int bundleId, int assetId, Object[] assets);
+        public abstract void OnAssetLoaded(int bundleId, int assetId, params Object[] assets);
 
         public abstract void UnloadAsset(int bundleId, int assetId);
 
@@ -129,7 +129,7 @@ namespace CoreFoundation.Assets.Bundle
             bundleDataDict.Add(bundleId, new BundleCacheData(bundle));
         }
 
-        public override void OnAssetLoaded(int bundleId, int assetId, Object[] assets)
+        public override void OnAssetLoaded(int bundleId, int assetId, params Object[] assets)
         {
             BundleCacheData bundleData = null;
             if (!bundleDataDict.TryGetValue(bundleId, out bundleData))

@@ -39,6 +39,21 @@ namespace CoreFoundation.Assets.Bundle
 		/// <summary>
 		/// 保存包文件错误
 		/// </summary>
-		SaveBundle
+		SaveBundle,
+
+		/// <summary>
+		/// 需要下载新版应用（与应用已过期相同，消息为下载地址）
+		/// </summary>
+		PoorNetwork = AppExpired,
+
+		/// <summary>
+		/// 保存包文件错误（SaveBundle的另一拼写）
+		/// </summary>
+		SaveBunlde = SaveBundle,
+
+		/// <summary>
+		/// 审核状态
+		/// </summary>
+		AuditState
 	}
 }

@@ -1,0 +1,31 @@
+using System;
+using UnityEngine;
+
+namespace CoreFoundation.Variables
+{
+    /// <summary>
+    /// 命名颜色变量
+    /// </summary>
+    [Serializable]
+    public class NColor : NamedVariable<Color>
+    {
+        public override NamedVariableType Type => NamedVariableType.Color;
+
+        public NColor()
+        {
+        }
+
+        public NColor(Color value) : base(value)
+        {
+        }
+
+        public NColor(NColor source) : base(source)
+        {
+        }
+
+        public override NamedVariable Clone()
+        {
+            return new NColor(this);
+        }
+    }
+}

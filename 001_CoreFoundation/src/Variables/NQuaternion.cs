@@ -1,0 +1,31 @@
+using System;
+using UnityEngine;
+
+namespace CoreFoundation.Variables
+{
+    /// <summary>
+    /// 命名四元数变量
+    /// </summary>
+    [Serializable]
+    public class NQuaternion : NamedVariable<Quaternion>
+    {
+        public override NamedVariableType Type => NamedVariableType.Quaternion;
+
+        public NQuaternion()
+        {
+        }
+
+        public NQuaternion(Quaternion value) : base(value)
+        {
+        }
+
+        public NQuaternion(NQuaternion source) : base(source)
+        {
+        }
+
+        public override NamedVariable Clone()
+        {
+            return new NQuaternion(this);
+        }
+    }
+}

@@ -1,0 +1,31 @@
+using System;
+using UnityEngine;
+
+namespace CoreFoundation.Variables
+{
+    /// <summary>
+    /// 命名矩形变量
+    /// </summary>
+    [Serializable]
+    public class NRect : NamedVariable<Rect>
+    {
+        public override NamedVariableType Type => NamedVariableType.Rect;
+
+        public NRect()
+        {
+        }
+
+        public NRect(Rect value) : base(value)
+        {
+        }
+
+        public NRect(NRect source) : base(source)
+        {
+        }
+
+        public override NamedVariable Clone()
+        {
+            return new NRect(this);
+        }
+    }
+}
