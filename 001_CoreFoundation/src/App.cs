@@ -139,6 +139,7 @@ namespace CoreFoundation
             AppPaused = null;
             QuitGuard = null;
 
+            isInitialized = false;
             SingletonComponent<Launcher>.Instance.OnShutdown();
         }
 

@@ -457,28 +457,8 @@ namespace UnityEngine
                     HierarchyActivityChanged(go, false);
                 }
 
-                foreach (Transform child in go.transform.children.ToArray())
-                {
-                    DestroyNow(child.gameObject);
-                }
-
-                foreach (Component c in go.components.ToArray())
-                {
-                    DestroyComponent(c);
-                }
-
-                Transform parent = go.transform.parentTransform;
-                if (parent != null)
-                {
-                    parent.children.Remove(go.transform);
-                }
-                else if (go.sceneData != null)
-                {
-                    go.sceneData.roots.Remove(go);
-                }
-
-                go.destroyed = true;
-                go.OnDestroyObject();
+                SendOnDestroy(go);
+                DestroyHierarchy(go);
                 return;
             }
 
@@ -496,6 +476,11 @@ namespace UnityEngine
                     Disable((Behaviour)component);
                 }
 
+                if (component is MonoBehaviour)
+                {
+                    SendOnDestroy((MonoBehaviour)component);
+                }
+
                 DestroyComponent(component);
                 component.gameObject.components.Remove(component);
                 return;
@@ -505,21 +490,70 @@ namespace UnityEngine
             obj.OnDestroyObject();
         }
 
+        /// <summary>OnDestroy for the whole hierarchy first, so that each still finds its siblings.</summary>
+        private static void SendOnDestroy(GameObject go)
+        {
+            foreach (Component c in go.components.ToArray())
+            {
+                if (c is MonoBehaviour)
+                {
+                    SendOnDestroy((MonoBehaviour)c);
+                }
+            }
+
+            foreach (Transform child in go.transform.children.ToArray())
+            {
+                SendOnDestroy(child.gameObject);
+            }
+        }
+
+        private static void SendOnDestroy(MonoBehaviour mb)
+        {
+            StopCoroutines(mb, null, null);
+            CancelInvoke(mb, null);
+            if (mb.awoken && !mb.destroyed)
+            {
+                mb.awoken = false;
+                CallMessage(mb, "OnDestroy", null);
+            }
+        }
+
+        private static void DestroyHierarchy(GameObject go)
+        {
+            if (go.destroyed)
+            {
+                return;
+            }
+
+            foreach (Transform child in go.transform.children.ToArray())
+            {
+                DestroyHierarchy(child.gameObject);
+            }
+
+            foreach (Component c in go.components.ToArray())
+            {
+                DestroyComponent(c);
+            }
+
+            Transform parent = go.transform.parentTransform;
+            if (parent != null)
+            {
+                parent.children.Remove(go.transform);
+            }
+            else if (go.sceneData != null)
+            {
+                go.sceneData.roots.Remove(go);
+            }
+
+            go.destroyed = true;
+            go.OnDestroyObject();
+        }
+
         private static void DestroyComponent(Component c)
         {
             if (c.destroyed)
             {
                 return;
-            }
-
-            if (c is MonoBehaviour)
-            {
-                StopCoroutines((MonoBehaviour)c, null, null);
-                CancelInvoke((MonoBehaviour)c, null);
-                if (c.awoken)
-                {
-                    CallMessage(c, "OnDestroy", null);
-                }
             }
 
             c.destroyed = true;

@@ -1,0 +1,129 @@
+using System.Collections.Generic;
+using CoreFoundation;
+using CoreFoundation.Assets;
+using CoreFoundation.Managers;
+using Example;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.CoreFoundation
+{
+    /// <summary>The start-up that the Launcher runs from a game's first scene, and the app's lifecycle after it.</summary>
+    public class StartupTests : EngineTest
+    {
+        [Fact]
+        public void StartupReachesAppInitialized()
+        {
+            using (LauncherEvents events = new LauncherEvents())
+            {
+                FirstScene.Build();
+                Assert.True(EngineLoop.RunUntil(() => App.IsInitialized, 100));
+
+                Assert.Equal(new[] { "Preparing", "Prepared", "Initialized" }, events.Steps);
+                Assert.IsType<ExampleApp>(Singleton<App>.Instance);
+                Assert.IsType<AssetDefaultLoader>(AssetManager.Loader);
+                Assert.True(SDKManager.IsInitialized);
+                Assert.NotNull(CameraManager.Main);
+                Assert.Equal("Persist", SceneManager.PersistScene.Name);
+                int updates = ExampleApp.Updates;
+                EngineLoop.Frames(2);
+                Assert.Equal(updates + 2, ExampleApp.Updates);
+            }
+        }
+
+        [Theory]
+        [InlineData("{\"entryClass\":\"Example.NoSuchApp\",\"defaultSetting\":{\"loaderClass\":\"CoreFoundation.Assets.AssetDefaultLoader\"}}", true)]
+        [InlineData(FirstScene.LauncherData, false)]
+        public void StartupFailsWithoutEntryClassOrMainCamera(string launcherData, bool mainCamera)
+        {
+            using (LauncherEvents events = new LauncherEvents())
+            {
+                FirstScene.Build(launcherData, mainCamera);
+                EngineLoop.Frames(30);
+
+                Assert.Contains("Failed", events.Steps);
+                Assert.DoesNotContain("Initialized", events.Steps);
+                Assert.False(App.IsInitialized);
+            }
+        }
+
+        [Fact]
+        public void LoaderThatDoesNotExistStopsBeforePreparing()
+        {
+            using (LauncherEvents events = new LauncherEvents())
+            {
+                FirstScene.Build("{\"entryClass\":\"Example.ExampleApp\",\"defaultSetting\":{\"loaderClass\":\"NoSuchLoader\"}}");
+                EngineLoop.Frames(10);
+
+                Assert.Null(AssetManager.Loader);
+                Assert.Empty(events.Steps);
+            }
+        }
+
+        [Fact]
+        public void QuitGuardThatRefusesStopsTheQuit()
+        {
+            FirstScene.Build();
+            EngineLoop.RunUntil(() => App.IsInitialized, 100);
+            System.Action<Whether> refuse = guard => guard.Failed();
+            App.QuitGuard += refuse;
+
+            Assert.False(App.Quit());
+            EngineLoop.Frame();
+            Assert.True(App.IsInitialized);
+            Assert.False(Application.QuitRequested);
+
+            App.QuitGuard -= refuse;
+            Assert.True(App.Quit());
+            EngineLoop.Frame();
+            Assert.False(App.IsInitialized);
+            Assert.True(EngineLoop.HasQuit);
+        }
+
+        [Fact]
+        public void ResetStopsUpdatesUntilRestartFinishes()
+        {
+            FirstScene.Build();
+            EngineLoop.RunUntil(() => App.IsInitialized, 100);
+            App app = Singleton<App>.Instance;
+
+            app.Reset();
+            int updates = ExampleApp.Updates;
+            EngineLoop.Frames(3);
+            Assert.False(App.IsInitialized);
+            Assert.Equal(updates, ExampleApp.Updates);
+
+            app.ReStartFinish();
+            EngineLoop.Frames(3);
+            Assert.True(App.IsInitialized);
+            Assert.Equal(updates + 3, ExampleApp.Updates);
+        }
+
+        [Fact]
+        public void PauseReachesTheApp()
+        {
+            List<bool> paused = new List<bool>();
+            FirstScene.Build();
+            EngineLoop.RunUntil(() => App.IsInitialized, 100);
+            App.AppPaused += paused.Add;
+
+            EngineLoop.Pause(true);
+            EngineLoop.Pause(false);
+
+            Assert.Equal(new[] { true, false }, paused);
+        }
+
+        [Fact]
+        public void AppArgumentsCanBeSetOnlyWhileSetupsRun()
+        {
+            FirstScene.Build("{\"entryClass\":\"Example.ExampleApp\",\"defaultSetting\":{\"loaderClass\":"
+                + "\"CoreFoundation.Assets.AssetDefaultLoader\",\"argsKey\":[\"ChannelName\"],\"argsVal\":[\"37\"]}}");
+            EngineLoop.RunUntil(() => App.IsInitialized, 100);
+
+            Launcher.SetAppArg("ChannelName", "other");
+
+            Assert.False(Launcher.CanSetAppArg);
+            Assert.Equal("37", App.GetAppArg("ChannelName"));
+        }
+    }
+}
