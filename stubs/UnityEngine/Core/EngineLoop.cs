@@ -27,6 +27,46 @@ namespace UnityEngine
         /// <summary>True once Application.Quit was handled: OnApplicationQuit sent and every object destroyed.</summary>
         public static bool HasQuit { get; private set; }
 
+        static EngineLoop()
+        {
+            LoadScriptAssemblies();
+        }
+
+        /// <summary>
+        /// The engine loads every script assembly of the game at start, so code found by reflection is there
+        /// from the first frame: here, each assembly beside the host that references the engine.
+        /// </summary>
+        private static void LoadScriptAssemblies()
+        {
+            foreach (string file in System.IO.Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
+            {
+                try
+                {
+                    using (System.IO.FileStream stream = System.IO.File.OpenRead(file))
+                    using (System.Reflection.PortableExecutable.PEReader pe = new System.Reflection.PortableExecutable.PEReader(stream))
+                    {
+                        if (!pe.HasMetadata)
+                        {
+                            continue;
+                        }
+
+                        System.Reflection.Metadata.MetadataReader reader = System.Reflection.Metadata.PEReaderExtensions.GetMetadataReader(pe);
+                        foreach (System.Reflection.Metadata.AssemblyReferenceHandle handle in reader.AssemblyReferences)
+                        {
+                            if (reader.GetString(reader.GetAssemblyReference(handle).Name) == "UnityEngine")
+                            {
+                                Assembly.Load(AssemblyName.GetAssemblyName(file));
+                                break;
+                            }
+                        }
+                    }
+                }
+                catch (BadImageFormatException)
+                {
+                }
+            }
+        }
+
         /// <summary>Destroys every object and clears scenes, Time, Input, PlayerPrefs and Resources.</summary>
         public static void Reset()
         {
