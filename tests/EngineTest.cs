@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using CoreFoundation;
 using CoreFoundation.Managers;
 using UnityEngine;
@@ -19,6 +20,18 @@ namespace Tests
         protected EngineTest()
         {
             EngineLoop.Reset();
+
+            // A new run of the program starts without the adapters that the SDK manager made in the last one, and
+            // with the voice SDK's singleton able to make itself again (it stops once the program has quit).
+            SetStatic(typeof(SDKManager), "sdkList", new List<SDKAdapter>());
+            SetStatic(typeof(SDKManager), "isInitialized", false);
+            SDKManager.ResetEnv();
+            SetStatic(typeof(YunvaIM.MonoSingleton<YunvaIM.YunVaImSDK>), "isPlaying", true);
+        }
+
+        private static void SetStatic(Type type, string field, object value)
+        {
+            type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
         }
 
         public virtual void Dispose()

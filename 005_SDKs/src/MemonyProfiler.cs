@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.Profiling;
+using Profiler = UnityEngine.Profiling.Profiler;
 
 using CoreFoundation;
 using CoreFoundation.Helpers;

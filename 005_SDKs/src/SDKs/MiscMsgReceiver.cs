@@ -1,7 +1,6 @@
 using UnityEngine;
 using CoreFoundation;
 using CoreFoundation.Managers;
-using CoreFoundation.TComs;
 using DG.Tweening;
 
 namespace SDKs
