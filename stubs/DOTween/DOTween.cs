@@ -83,7 +83,7 @@ namespace DG.Tweening
         internal override void Apply(float ratio)
         {
             Color color = this.getter();
-            color.a = Mathf.LerpUnclamped(this.startAlpha, this.endAlpha, ratio);
+            color.a = Mathf.Lerp(this.startAlpha, this.endAlpha, ratio);
             this.setter(color);
         }
     }
