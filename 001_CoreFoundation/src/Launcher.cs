@@ -119,6 +119,7 @@ namespace CoreFoundation
             // present.
             var loader = this.platformSetting.Initialize();
             AssetManager.SetLoader(loader);
+            LauncherStepEvent?.Invoke("Launcher:Awake");
         }
 
         protected override void OnDestroy()
@@ -234,6 +235,7 @@ namespace CoreFoundation
             //Application argument
             canSetAppArg = true;
 
+            LauncherStepEvent?.Invoke("IAppSetup:Prepare");
             List<IAppSetup> setupList = this.platformSetting.AppSetupList;
             for (int i = 0; i < setupList.Count; i++)
             {
@@ -250,6 +252,7 @@ namespace CoreFoundation
             }
             canSetAppArg = false;
 
+            LauncherStepEvent?.Invoke("AssetManager.Initialize");
             iter = AssetManager.Initialize();
             while (iter.MoveNext())
             {
@@ -294,6 +297,7 @@ namespace CoreFoundation
             {
                 Prepared(this);
             }
+            LauncherStepEvent?.Invoke("Launcher.Prepared");
 
             // Initialize
             iter = this.InitializeAsyncImpl();
@@ -309,6 +313,7 @@ namespace CoreFoundation
             canSetAppArg = true;
 
             // SDKs are initialized before setups and the app, so both can rely on them.
+            LauncherStepEvent?.Invoke("SDKManager.Initialize");
             var iter = SDKManager.Initialize();
             while (iter.MoveNext())
             {
@@ -336,6 +341,7 @@ namespace CoreFoundation
             }
             canSetAppArg = false;
 
+            LauncherStepEvent?.Invoke("app.Initialize");
             iter = app.Initialize();
             while (iter.MoveNext())
             {
@@ -357,6 +363,7 @@ namespace CoreFoundation
             {
                 Initialized(this);
             }
+            LauncherStepEvent?.Invoke("Launcher.Initialized");
         }
         #endregion
 

@@ -1,7 +1,7 @@
 // Stand-in for the account and payment SDK's Java activity (…GameAccountActivity), a sign-in and billing service
 // that is not rebuilt: it accepts each call and answers through UnitySendMessage to the receiver that init names,
-// "name=<method>#@#result=<bool>#@#<payload>". Sign-in succeeds; payment answers unpaid unless a test's own call
-// sets PaymentPaid (init clears it).
+// "name=<method>#@#result=<bool>#@#<payload>". It initializes only with a channel name; sign-in succeeds; payment
+// answers unpaid unless a test's own call sets PaymentPaid (init clears it).
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Android;
@@ -38,7 +38,9 @@ namespace NativeSdks
                 return false;
             }
 
-            UnityPlayer.UnitySendMessage(receiver, "OnInitialized", "result=true" + delimiter + "BundleIdentifier=" + PackageName);
+            string channel;
+            bool result = dict.TryGetValue("channelName", out channel) && channel.Length > 0;
+            UnityPlayer.UnitySendMessage(receiver, "OnInitialized", "result=" + (result ? "true" : "false") + delimiter + "BundleIdentifier=" + PackageName);
             return true;
         }
 

@@ -157,7 +157,9 @@ namespace YunvaIM
 
             if (this.finishPlay != null && Time.unscaledTime >= this.playEnd)
             {
-                this.RecordStopPlayRequest();
+                Action finish = this.finishPlay;
+                this.finishPlay = null;
+                finish();
             }
         }
     }
