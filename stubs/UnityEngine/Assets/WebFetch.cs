@@ -1,5 +1,5 @@
 // Stand-in only (no such type in the Unity engine): the transfer behind the stand-in's WWW and UnityWebRequest.
-// A file:// URL is read at once; an http:// URL is fetched in the background with the runtime's HttpClient (no
+// A file:// URL is read at once and counts as done from the next frame on; an http:// URL is fetched in the background with the runtime's HttpClient (no
 // proxy), its body kept as it arrives so that a cancelled transfer still holds what came before.
 using System;
 using System.Collections.Generic;
@@ -38,7 +38,9 @@ namespace UnityEngine
                     this.failure = "Couldn't open file " + path;
                 }
 
-                this.task = Task.CompletedTask;
+                TaskCompletionSource read = new TaskCompletionSource();
+                EngineLoop.NextFrame(() => read.TrySetResult());
+                this.task = read.Task;
             }
             else
             {

@@ -1643,6 +1643,7 @@ namespace CoreFoundation.Assets.Bundle
                 if (assetBundle == null)
                 {
                     Log.ErrorFormat("Failed to load dependency bundle: {0}", bundleInfo.Name);
+                    this.bundleProxyDict.Remove(bundleInfo.Id);
                     return false;
                 }
             }
