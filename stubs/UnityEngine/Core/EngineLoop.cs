@@ -1,7 +1,7 @@
 // Stand-in only (no such type in the Unity engine): plays the engine's player loop for a host program or a test.
 // Per frame it starts new behaviours (Start before their first Update), runs FixedUpdate, Update, Invoke timers,
-// coroutines and LateUpdate, destroys what was destroyed, and advances Time. It also keeps the engine's
-// registry of live objects and sends the engine's messages by reflection.
+// coroutines, LateUpdate and the canvas update (Canvas.willRenderCanvases), destroys what was destroyed, and advances
+// Time. It also keeps the engine's registry of live objects and sends the engine's messages by reflection.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -100,6 +100,7 @@ namespace UnityEngine
 
             coroutines.RemoveAll(c => c.finished);
             CallUpdate("LateUpdate");
+            Run(Canvas.SendWillRenderCanvases);
             foreach (Camera camera in Camera.allCameras)
             {
                 camera.Render();

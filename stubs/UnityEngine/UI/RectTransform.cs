@@ -1,0 +1,106 @@
+// Stand-in for the Unity engine's RectTransform (UnityEngine): a Transform with a rectangle. Its size comes from
+// sizeDelta and the anchors' share of the parent's rectangle, its rect from the size and the pivot, and the anchored
+// position is the pivot's offset from the anchor point, kept in the Transform's local position.
+
+namespace UnityEngine
+{
+    public partial class RectTransform : Transform
+    {
+        private Vector2 anchorMinValue = new Vector2(0.5f, 0.5f);
+        private Vector2 anchorMaxValue = new Vector2(0.5f, 0.5f);
+        private Vector2 pivotValue = new Vector2(0.5f, 0.5f);
+        private Vector2 sizeDeltaValue = new Vector2(100f, 100f);
+
+        public Vector2 anchorMin
+        {
+            get { return anchorMinValue; }
+            set { Vector2 p = anchoredPosition; anchorMinValue = value; Changed(p); }
+        }
+
+        public Vector2 anchorMax
+        {
+            get { return anchorMaxValue; }
+            set { Vector2 p = anchoredPosition; anchorMaxValue = value; Changed(p); }
+        }
+
+        public Vector2 pivot
+        {
+            get { return pivotValue; }
+            set { Vector2 p = anchoredPosition; pivotValue = value; Changed(p); }
+        }
+
+        public Vector2 sizeDelta
+        {
+            get { return sizeDeltaValue; }
+            set { Vector2 p = anchoredPosition; sizeDeltaValue = value; Changed(p); }
+        }
+
+        public Vector2 anchoredPosition
+        {
+            get { return (Vector2)localPosition - AnchorPoint(); }
+            set
+            {
+                Vector2 point = AnchorPoint() + value;
+                localPosition = new Vector3(point.x, point.y, localPosition.z);
+            }
+        }
+
+        /// <summary>The rectangle in local space: its origin is the pivot.</summary>
+        public Rect rect
+        {
+            get
+            {
+                Vector2 size = sizeDeltaValue + Scale(anchorMaxValue - anchorMinValue, ParentRect().size);
+                return new Rect(-pivotValue.x * size.x, -pivotValue.y * size.y, size.x, size.y);
+            }
+        }
+
+        /// <summary>The corners in world space: bottom left, top left, top right, bottom right.</summary>
+        public void GetWorldCorners(Vector3[] fourCornersArray)
+        {
+            GetLocalCorners(fourCornersArray);
+            for (int i = 0; i < 4; i++)
+            {
+                fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
+            }
+        }
+
+        public void GetLocalCorners(Vector3[] fourCornersArray)
+        {
+            Rect r = rect;
+            fourCornersArray[0] = new Vector3(r.x, r.y, 0f);
+            fourCornersArray[1] = new Vector3(r.x, r.y + r.height, 0f);
+            fourCornersArray[2] = new Vector3(r.x + r.width, r.y + r.height, 0f);
+            fourCornersArray[3] = new Vector3(r.x + r.width, r.y, 0f);
+        }
+
+        private Rect ParentRect()
+        {
+            RectTransform parentRect = parent as RectTransform;
+            return parentRect != null ? parentRect.rect : new Rect();
+        }
+
+        /// <summary>Where the anchors put the pivot in the parent's space when the anchored position is zero.</summary>
+        private Vector2 AnchorPoint()
+        {
+            Rect p = ParentRect();
+            Vector2 anchor = anchorMinValue + Scale(anchorMaxValue - anchorMinValue, pivotValue);
+            return p.position + Scale(p.size, anchor);
+        }
+
+        private static Vector2 Scale(Vector2 a, Vector2 b)
+        {
+            return new Vector2(a.x * b.x, a.y * b.y);
+        }
+
+        /// <summary>Keeps the anchored position and tells the object's scripts that the rectangle changed.</summary>
+        private void Changed(Vector2 anchored)
+        {
+            anchoredPosition = anchored;
+            if (gameObject != null && gameObject.activeInHierarchy)
+            {
+                EngineLoop.SendMessage(gameObject, "OnRectTransformDimensionsChange", null);
+            }
+        }
+    }
+}
