@@ -1,4 +1,3 @@
-using CoreFoundation.Foundation;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;

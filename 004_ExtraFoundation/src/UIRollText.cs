@@ -1,5 +1,4 @@
 using CoreFoundation.Helpers;
-using CoreFoundation.Unity;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;

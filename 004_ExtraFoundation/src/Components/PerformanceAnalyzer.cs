@@ -320,10 +320,10 @@ namespace ExtraFoundation.Components
             {
                 beginTransName = pathItems[0];
             }
-            int sceneCount = SceneManager.sceneCount;
+            int sceneCount = UnityEngine.SceneManagement.SceneManager.sceneCount;
             for(int i = 0 ; i < sceneCount; i++)
             {
-                Scene scene = SceneManager.GetSceneAt(i);
+                UnityEngine.SceneManagement.Scene scene = UnityEngine.SceneManagement.SceneManager.GetSceneAt(i);
                 List<GameObject> rootGos = new List<GameObject>();
                 scene.GetRootGameObjects(rootGos);
                 for(int j = 0 ; j < rootGos.Count; j++)
