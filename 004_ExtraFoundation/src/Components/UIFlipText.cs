@@ -109,8 +109,9 @@ namespace ExtraFoundation.Components
 
                 idx = nextWordsCtlData[i] >> 8;
                 lastType = (nextWordsCtlData[i] & 255) >> 4;
-                // A change of kind restarts that position at the first letter of the new set.
-                if (lastType != type)
+                // A change of kind, or an index past the end of the set, restarts that position at the
+                // first letter of the set.
+                if (lastType != type || idx >= lettersByType[type].Length)
                 {
                     idx = 0;
                 }
