@@ -9,6 +9,10 @@ namespace Director
 		/// Once is 0, so an unset field defaults to it.
 		/// </summary>
 		Once,
+		/// <summary>
+		/// The name CurvePath plays Once under.
+		/// </summary>
+		Normal = Once,
 		PingPong,
 		Loop
 	}

@@ -1,3 +1,4 @@
+using CoreFoundation;
 using Director;
 using UnityEngine;
 

@@ -2,7 +2,6 @@ using Director;
 using CoreFoundation;
 using CoreFoundation.Variables;
 using UnityEngine;
-using CoreFoundation.Extensions;
 
 
 namespace DirectorLibrary
