@@ -95,6 +95,7 @@ namespace Director
 			this.player = player;
 			this.parent = parent;
 			this.go = gameObject;
+			player.LinkVariables(this);
 
 			OnInitialize();
 			isInitialized = true;

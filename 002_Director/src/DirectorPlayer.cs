@@ -1,7 +1,9 @@
 namespace Director
 {
     using System;
+    using System.Collections;
     using System.Collections.Generic;
+    using System.Reflection;
     using CoreFoundation;
     using CoreFoundation.Variables;
     using CoreFoundation.Helpers;
@@ -267,8 +269,47 @@ namespace Director
             dataSource.GetVariableList(type, variableList);
         }
 
+        /// <summary>
+        /// Makes this player the database of every named variable that the owner holds in its
+        /// serialized fields (also in arrays, lists and serializable classes), so that a variable
+        /// linked by id reads and writes this player's variables.
+        /// </summary>
+        internal void LinkVariables(object owner)
+        {
+            for (Type type = owner.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (field.IsPublic || field.IsDefined(typeof(SerializeField), false))
+                    {
+                        LinkValue(field.GetValue(owner));
+                    }
+                }
+            }
+        }
+
+        private void LinkValue(object value)
+        {
+            if (value is NamedVariable)
+            {
+                ((NamedVariable)value).Database = this;
+            }
+            else if (value is IList)
+            {
+                foreach (object item in (IList)value)
+                {
+                    LinkValue(item);
+                }
+            }
+            else if (value != null && !(value is string) && !(value is UnityEngine.Object) && value.GetType().IsClass && value.GetType().IsSerializable)
+            {
+                LinkVariables(value);
+            }
+        }
+
         public virtual bool Initialize()
         {
+            LinkVariables(this);
             var groups = Groups;
             for (int i = 0; i < groups.Length; ++i)
             {
