@@ -591,7 +591,7 @@ namespace Director
             }
 
             Goto(Duration);
-            state = DirectorState.Inactive;
+            Tick(0);
             Stop();
         }
 
