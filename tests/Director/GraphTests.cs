@@ -1,0 +1,178 @@
+using System.Collections.Generic;
+using CoreFoundation;
+using CoreFoundation.Variables;
+using Director;
+using DirectorLibrary;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Director
+{
+    /// <summary>Actor groups, the built-in graphs, the clip bases and the player's named variables.</summary>
+    public class GraphTests : EngineTest
+    {
+        [Fact]
+        public void ActorGroupTargetReachesItsGraphsAndRefreshTakesANewOne()
+        {
+            EffectPlayer player = Timeline.Player(0.5f);
+            Transform hero = new GameObject("Hero").transform;
+            Timeline.Graph<TargetAction>(Timeline.ActorTrack(player, hero), 0.1f).name = "Actor";
+            Timeline.Graph<TargetAction>(Timeline.GlobalTrack(player), 0.1f).name = "Global";
+            Timeline.Run(player);
+            Assert.Equal(new[] { "Actor:Hero", "Global:none" }, Timeline.Trace);
+
+            Timeline.Trace.Clear();
+            player.GetComponentInChildren<DirectorActorGroup>().TargetAgent.Object = new GameObject("Villain").transform;
+            player.Refresh();
+            player.Play();
+            EngineLoop.RunUntil(() => !player.IsPlaying, 100, 0.1f);
+            Assert.Equal(new[] { "Actor:Villain", "Global:none" }, Timeline.Trace);
+        }
+
+        [Fact]
+        public void EventGraphsDispatchTheirAgentsToTheirHandlers()
+        {
+            EffectPlayer player = Timeline.Player(1f);
+            DirectorGlobalTrack track = Timeline.GlobalTrack(player);
+            Timeline.Graph<DirectorEventAction>(track, 0.1f, 0f, "{\"trigger\":" + Agent("trigger") + ",\"reverse\":" + Agent("reverse") + "}");
+            Timeline.Graph<DirectorEventClip>(track, 0.3f, 0.2f, "{\"enter\":" + Agent("enter") + ",\"stay\":" + Agent("stay") + ",\"exit\":"
+                + Agent("exit") + ",\"reverseEnter\":" + Agent("reverseEnter") + ",\"reverseExit\":" + Agent("reverseExit") + "}");
+            player.gameObject.SetActive(true);
+            EngineLoop.Frames(7, 0.1f);
+            player.Goto(0f);
+            EngineLoop.Frame(0.1f);
+
+            Assert.Equal(new[] { "trigger", "enter", "stay", "stay", "stay", "exit", "reverseEnter", "stay", "reverseExit", "reverse" }, Timeline.Trace);
+        }
+
+        private static string Agent(string text)
+        {
+            return "{\"handlerName\":\"Tests.Director.RecordHandler\",\"parameters\":[{\"type\":3,\"stringValue\":\"" + text + "\"}]}";
+        }
+
+        [Fact]
+        public void BatchActionFiresItsChildrenAtOnceAndReversesThemLastFirst()
+        {
+            EffectPlayer player = Timeline.Player(1f);
+            DirectorBatchAction batch = Timeline.Graph<DirectorBatchAction>(Timeline.GlobalTrack(player), 0.3f);
+            Timeline.Graph<TraceAction>(batch, 0f).name = "BA";
+            Timeline.Graph<TraceClip>(batch, 0f, 0.5f).name = "BC";
+            player.gameObject.SetActive(true);
+            EngineLoop.Frames(5, 0.1f);
+            Assert.Equal(new[] { "BA:Trigger@0.3", "BC:Enter", "BC:Stay0.3", "BC:Exit" }, Timeline.Trace);
+
+            Timeline.Trace.Clear();
+            player.Goto(0f);
+            EngineLoop.Frame(0.1f);
+            Assert.Equal(new[] { "BC:ReverseEnter", "BC:Stay0.3", "BC:Restore", "BC:ReverseExit", "BA:Restore", "BA:Reverse@0.0" }, Timeline.Trace);
+        }
+
+        [Fact]
+        public void BlendClipWeighsItsBlendInAndOut()
+        {
+            EffectPlayer player = Timeline.Player(1f);
+            Timeline.Graph<BlendProbe>(Timeline.GlobalTrack(player), 0.2f, 0.4f, "{\"blendInTime\":0.25,\"blendOutTime\":0.75}");
+            Timeline.Run(player);
+
+            Assert.Equal(new[] { "0.17", "1.00", "1.00", "0.83", "0.00" }, Timeline.Trace);
+        }
+
+        [Fact]
+        public void ScaleableClipLoopsOverAFractionOfItsDuration()
+        {
+            EffectPlayer player = Timeline.Player(6f);
+            DirectorGlobalTrack track = Timeline.GlobalTrack(player);
+            Timeline.Graph<ScaleProbe>(track, 0f, 5f).name = "Once";
+            Timeline.Graph<ScaleProbe>(track, 0f, 5f, "{\"loopDuration\":{\"value\":0.4}}").name = "Loop";
+            Timeline.Graph<ScaleProbe>(track, 0f, 5f).name = "PingPong";
+            track.transform.GetChild(1).GetComponent<ScaleProbe>().LoopType = DirectorLoopType.Loop;
+            track.transform.GetChild(2).GetComponent<ScaleProbe>().LoopType = DirectorLoopType.PingPong;
+            player.gameObject.SetActive(true);
+            EngineLoop.Frame(0.1f);
+
+            Assert.Equal(new[] { "Once:Once 5 1", "Loop:Loop 2 3", "PingPong:PingPong 2.5 2" }, Timeline.Trace);
+        }
+
+        [Fact]
+        public void KeyframeClipEntersAndLeavesItsKeyframesInOrder()
+        {
+            EffectPlayer player = Timeline.Player(1f);
+            Timeline.Graph<KeyProbe>(Timeline.GlobalTrack(player), 0.2f, 0.5f, "{\"keys\":[{\"fireTime\":0.3},{\"fireTime\":0.1}]}");
+            player.gameObject.SetActive(true);
+            EngineLoop.Frames(9, 0.1f);
+            Assert.Equal(new[] { "Enter0.1", "Exit0.1", "Enter0.3", "Exit0.3" }, Timeline.Trace);
+
+            Timeline.Trace.Clear();
+            player.Goto(0.3f);
+            EngineLoop.Frame(0.1f);
+            player.Goto(0f);
+            EngineLoop.Frame(0.1f);
+            Assert.Equal(new[] { "Enter0.3", "Exit0.3", "Enter0.1", "Exit0.1" }, Timeline.Trace);
+        }
+
+        [Fact]
+        public void PlayerKeepsNamedVariablesByIdAndName()
+        {
+            EffectPlayer player = Timeline.Player(1f);
+            INamedDatabase database = player;
+            NamedVariable hp = database.AddVariable(NamedVariableType.Int, "hp");
+            NamedVariable speed = database.AddVariable(NamedVariableType.Float, "speed");
+            Assert.Equal("Director", database.DatabaseName);
+            Assert.IsType<NInt>(hp);
+            Assert.Same(hp, database.GetVariable(1));
+            Assert.Same(speed, database.GetVariable("speed"));
+
+            database.SetVariableName(1, "health");
+            Assert.Equal("health", database.GetVariableName(1));
+            Assert.Null(database.GetVariable("hp"));
+            List<NamedVariable> all = new List<NamedVariable>();
+            database.GetVariableList(all);
+            List<NamedVariable> floats = new List<NamedVariable>();
+            database.GetVariableList(NamedVariableType.Float, floats);
+            Assert.Equal(new[] { hp, speed }, all);
+            Assert.Equal(new[] { speed }, floats);
+
+            Assert.True(database.RemoveVariable(1));
+            Assert.False(database.RemoveVariable(1));
+            Assert.Null(database.GetVariable(1));
+            database.AddVariable(NamedVariableType.Bool, "again");
+            Assert.Null(database.GetVariableName(1));
+            Assert.Equal("again", database.GetVariableName(3));
+        }
+    }
+
+    public class RecordHandler : IUEventAgentHandler
+    {
+        public void Execute(NValue[] parameters)
+        {
+            Timeline.Trace.Add(parameters[0].StringValue);
+        }
+    }
+
+    public class TargetAction : DirectorAction
+    {
+        protected override void OnTrigger() { Timeline.Trace.Add(name + ":" + (Target != null ? Target.name : "none")); }
+    }
+
+    public class BlendProbe : DirectorBlendClip
+    {
+        protected override void OnStay(float selfTime) { Timeline.Trace.Add(GetWeight(selfTime).ToString("0.00")); }
+    }
+
+    public class ScaleProbe : DirectorScaleableClip
+    {
+        protected override void OnEnter() { Timeline.Trace.Add(name + ":" + LoopType + " " + LoopDuration + " " + LoopCount); }
+    }
+
+    public class KeyProbe : DirectorKeyframeClip<DirectorKeyframe>
+    {
+        [SerializeField]
+        private List<DirectorKeyframe> keys = new List<DirectorKeyframe>();
+
+        public override List<DirectorKeyframe> Keyframes { get { return keys; } }
+
+        protected override void EnterKeyframe(DirectorKeyframe keyframe) { Timeline.Trace.Add("Enter" + keyframe.FireTime); }
+
+        protected override void ExitKeyframe(DirectorKeyframe keyframe) { Timeline.Trace.Add("Exit" + keyframe.FireTime); }
+    }
+}
