@@ -82,13 +82,13 @@ namespace CoreFoundation.Managers
             }
 
             var uScene = USceneManager.GetSceneByName(name);
-            UnityEngine.Events.UnityAction<UScene, UScene> handler = null;
-            // The load is treated as finished only when Unity makes this scene active; the handler
+            UnityEngine.Events.UnityAction<UScene, UnityEngine.SceneManagement.LoadSceneMode> handler = null;
+            // The load is treated as finished when Unity reports this scene loaded; the handler
             // then unregisters itself so it runs only once.
-            handler = (s1, s2) =>
+            handler = (s2, mode) =>
             {
                 if (s2 != uScene) return;
-                USceneManager.activeSceneChanged -= handler;
+                USceneManager.sceneLoaded -= handler;
 
                 if (scene.OnLoaded(uScene, true))
                     scene.SetActive();
@@ -97,7 +97,7 @@ namespace CoreFoundation.Managers
                     Loaded(scene);
             };
 
-            USceneManager.activeSceneChanged += handler;
+            USceneManager.sceneLoaded += handler;
             return true;
         }
 

@@ -250,10 +250,13 @@ namespace UnityEngine.SceneManagement
                 return null;
             }
 
+            // Listed at once, valid but not loaded, as the engine does; its objects come on the next frame.
+            SceneData data = new SceneData { name = Path.GetFileNameWithoutExtension(registered[index].Key), path = registered[index].Key, buildIndex = index };
+            scenes.Add(data);
             AsyncOperation operation = new AsyncOperation();
             EngineLoop.NextFrame(() =>
             {
-                Load(index, mode);
+                Load(data, mode);
                 operation.Complete();
             });
             return operation;
@@ -283,24 +286,20 @@ namespace UnityEngine.SceneManagement
             return operation;
         }
 
-        private static void Load(int index, LoadSceneMode mode)
+        private static void Load(SceneData data, LoadSceneMode mode)
         {
-            KeyValuePair<string, Action> entry = registered[index];
-            SceneData data = new SceneData
-            {
-                name = Path.GetFileNameWithoutExtension(entry.Key),
-                path = entry.Key,
-                buildIndex = index
-            };
+            KeyValuePair<string, Action> entry = registered[data.buildIndex];
             if (mode == LoadSceneMode.Single)
             {
                 foreach (SceneData other in scenes.ToArray())
                 {
-                    Unload(other);
+                    if (other != data)
+                    {
+                        Unload(other);
+                    }
                 }
             }
 
-            scenes.Add(data);
             loadingScene = data;
             try
             {
