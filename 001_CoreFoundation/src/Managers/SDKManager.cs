@@ -78,11 +78,12 @@ namespace CoreFoundation.Managers
 
         /// <summary>
         /// Completes a pending command: the name is prefixed so it matches the key the caller
-        /// queued under, e.g. Prefix "Store" and name "Buy" give "Store.Buy".
+        /// queued under, e.g. Prefix "Store" and name "Buy" give "Store.Buy"; without a prefix the
+        /// name stays as it is.
         /// </summary>
         protected void OnCommanded(string name, params object[] parameters)
         {
-            SDKManager.OnCommanded(string.Format("{0}.{1}", Prefix, name), parameters);
+            SDKManager.OnCommanded(string.IsNullOrEmpty(Prefix) ? name : string.Format("{0}.{1}", Prefix, name), parameters);
         }
 
         #endregion Protected Member
