@@ -499,6 +499,9 @@ namespace CoreFoundation.Variables
                     value = vector4Values[index];
                     return new Vector3(value.x, value.y, value.z);
 
+                case NamedVariableType.Vector4:
+                    return vector4Values[index];
+
                 case NamedVariableType.Color:
                     value = vector4Values[index];
                     return new Color(value.x, value.y, value.z, value.w);
@@ -559,6 +562,10 @@ namespace CoreFoundation.Variables
                 case NamedVariableType.Vector3:
                     Vector3 thisValue2 = value != null ? (Vector3) value : Vector3.zero;
                     vector4Values[index] = thisValue2;
+                    break;
+
+                case NamedVariableType.Vector4:
+                    vector4Values[index] = value != null ? (Vector4) value : Vector4.zero;
                     break;
 
                 case NamedVariableType.Color:

@@ -47,8 +47,8 @@ namespace CoreFoundation.Variables
         /// </summary>
         private Type methodParamType;
         /// <summary>
-        /// Fallback for parameter types outside the fixed list. It is called through DynamicInvoke
-        /// with value.Value.
+        /// Fallback for parameter types outside the fixed list, and the delegate given to the
+        /// Delegate constructor. It is called through DynamicInvoke with value.Value.
         /// </summary>
         private Delegate invokeAction;
         private Action voidAction;
@@ -95,12 +95,12 @@ namespace CoreFoundation.Variables
                         throw new Exception(string.Format("Not support type:{0}", type));
                     }
 
-                    // Outside the editor, paramType and methodParamType stay unset. InvokeDelegate
-                    // then treats the delegate as having no parameters.
+                    // paramType is filled only in the editor; methodParamType tells InvokeDelegate
+                    // to pass the value.
+                    methodParamType = type;
                     if (Application.isEditor)
                     {
                         paramType = type.FullName;
-                        methodParamType = type;
                     }
                 }
 
@@ -430,7 +430,13 @@ namespace CoreFoundation.Variables
 
         private void InvokeDelegate()
         {
-            if (methodParamType == null || methodParamType == typeof(void))
+            if (Dynamic && invokeAction != null)
+            {
+                // A delegate given as such is called with the value, or with nothing when it has
+                // no parameter.
+                invokeAction.DynamicInvoke(methodParamType == null ? null : new object[] { value.Value });
+            }
+            else if (methodParamType == null || methodParamType == typeof(void))
             {
                 voidAction();
             }
