@@ -41,7 +41,7 @@ namespace CoreFoundation.Atomic
 			this.Threshold = 0.001f;
 		}
 
-		public Mover(Vector3 init, Vector3 target, float speed)
+		public Mover(Vector3 init, Vector3 target, float speed) : this()
 		{
 			this.initPos = init;
 			this.currentPos = init;

@@ -9,7 +9,7 @@ namespace CoreFoundation.Atomic
 	public class SmoothMover : Mover
 	{
 		private float acceleration = 1f;
-		private float deceleration = 1f;
+		private float deceleration = -1f;
 		private float beginSpeed = 0f;
 		private float endSpeed = 0f;
 
@@ -187,8 +187,6 @@ namespace CoreFoundation.Atomic
 		{
 			this.elapseTime = 0f;
 			this.Recaculate();
-			// Unsubscribes itself; a later Play without ClearEvent does not recompute timings.
-			this.BeginEvent -= this.OnBegin;
 		}
 
 		protected override void DoUpdate()
