@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
 using CoreFoundation;
-using CoreFoundation.Diagnostics;
-using CoreFoundation.UI;
 using CoreFoundation.Helpers;
 using LuaInterface;
 

@@ -179,6 +179,13 @@ namespace CoreFoundation.Assets.Bundle
 
         
 
+        /// <summary>
+        /// The main package's updater (package index 0) with the default concurrency.
+        /// </summary>
+        public BundleUpdater() : this(0)
+        {
+        }
+
         public BundleUpdater(int packageIndex)
         {
             this.packageIndex = packageIndex;
@@ -208,6 +215,15 @@ namespace CoreFoundation.Assets.Bundle
 
             baseRemoteUrl = IOHelper.Combine(url, Launcher.Platform.PlatformName);
             baseRemoteUrl = IOHelper.AdjustUrl(baseRemoteUrl);
+        }
+
+        /// <summary>
+        /// As Initialize(loader, url, concurrency). No file here reads a store-review state, so auditUrl is taken
+        /// and not used.
+        /// </summary>
+        public static void Initialize(BundleLoader loader, string url, int concurrency, string auditUrl)
+        {
+            Initialize(loader, url, concurrency);
         }
 
         public static bool QueueUpdate(BundleUpdater updater)
