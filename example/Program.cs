@@ -55,7 +55,8 @@ namespace Example
         public const string LauncherData = "{\"entryClass\":\"Example.ExampleApp\",\"defaultSetting\":"
             + "{\"loaderClass\":\"CoreFoundation.Assets.AssetDefaultLoader\",\"debugLevel\":3}}";
 
-        public static Launcher Build(string launcherData = LauncherData, bool mainCamera = true)
+        /// <summary>content adds what else the scene holds under the Launcher (update screens...) before it wakes.</summary>
+        public static Launcher Build(string launcherData = LauncherData, bool mainCamera = true, Action<GameObject> content = null)
         {
             GameObject launcherObject = new GameObject("Launcher");
             GameObject cameraObject = new GameObject("Main Camera");
@@ -65,6 +66,7 @@ namespace Example
             JsonUtility.FromJsonOverwrite(launcherData, launcher);
             cameraObject.AddComponent<Camera>();
             JsonUtility.FromJsonOverwrite("{\"mainCamera\":" + (mainCamera ? "true" : "false") + "}", cameraObject.AddComponent<CameraManager>());
+            content?.Invoke(launcherObject);
             launcherObject.SetActive(true);
             cameraObject.SetActive(true);
             return launcher;

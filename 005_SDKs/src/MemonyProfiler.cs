@@ -22,7 +22,7 @@ public class MemonyProfiler : MonoBehaviour
     #region Memory querying
 
     /// <summary>
-    /// Native entry points exported by the Mono runtime; only the heap size is read here.
+    /// Native entry points exported by the Mono runtime; the heap size is read through the engine's Profiler.
     /// </summary>
     [DllImportAttribute("mono.dll", EntryPoint = "mono_gc_get_used_size")]
     public static extern long mono_gc_get_used_size();
@@ -178,7 +178,7 @@ public class MemonyProfiler : MonoBehaviour
     void RefreshInfo()
     {
         // This is the heap size, which includes unused reserved space.
-        curMonoSize = mono_gc_get_heap_size();
+        curMonoSize = Profiler.GetMonoHeapSize();
         if (Lua.lua != null)
         {
             // LUA_GCCOUNT is in KB while Mono and Unity report bytes. This is why ShowOutput

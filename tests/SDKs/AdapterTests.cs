@@ -5,6 +5,7 @@ using CoreFoundation;
 using CoreFoundation.Managers;
 using Example;
 using NativeSdks;
+using Tests.CoreFoundation.Assets;
 using UnityEngine;
 using UnityEngine.Android;
 using Xunit;
@@ -108,6 +109,26 @@ namespace Tests.SDKs
             Assert.Equal(yvimspeech_outlanguage.im_speechout_traditional, YunVaImSDK.instance.OutLanguage);
             Assert.Equal(new object[0], Command("Voice.Logout"));
             Assert.False(YunVaImSDK.instance.LoggedIn);
+        }
+
+        [Fact]
+        public void CrashReporterIsConfiguredWithTheChannelAndTheBundleVersion()
+        {
+            using (BundleFolders folders = new BundleFolders())
+            {
+                BundleSet set = new BundleSet();
+                set.Add("ui", BundleSet.Default, "1", "ui/title.txt");
+                set.Write(folders.Builtin, "1.2.3");
+                Start(LauncherData("CoreFoundation.Assets.Bundle.BundleLoader", "\"argsKey\":[\"ChannelName\"],\"argsVal\":[\"37\"]"));
+
+                Assert.Equal("37", BuglyAgent.Channel);
+                Assert.Equal("1.2.3", BuglyAgent.Version);
+                Assert.Equal("YOUR_BUGLY_APP_ID", BuglyAgent.AppId);
+                Assert.Equal(LogSeverity.LogException, BuglyAgent.AutoReportLogLevel);
+                Assert.False(BuglyAgent.AutoQuitApplication);
+                Assert.False(BuglyAgent.DebugMode);
+                Assert.True(BuglyAgent.ExceptionHandlerEnabled);
+            }
         }
 
         [Fact]

@@ -1,18 +1,27 @@
+using System;
 using CoreFoundation;
 using CoreFoundation.Managers;
 using Example;
+using Tests.ExtraFoundation;
 using UnityEngine;
 using Xunit;
 
 namespace Tests.SDKs
 {
     /// <summary>Starts the app as a game does (SDKManager creates and initializes every adapter) and sends commands.</summary>
-    public abstract class SdkTest : EngineTest
+    public abstract class SdkTest : UITest
     {
-        protected static void Start(string launcherData = FirstScene.LauncherData)
+        /// <summary>A first scene's Launcher data with the loader class and more of the platform setting's fields.</summary>
+        protected static string LauncherData(string loaderClass, string setting = "")
         {
-            FirstScene.Build(launcherData);
-            Assert.True(EngineLoop.RunUntil(() => App.IsInitialized, 100));
+            return "{\"entryClass\":\"Example.ExampleApp\",\"defaultSetting\":{\"loaderClass\":\"" + loaderClass + "\",\"debugLevel\":3"
+                + (setting.Length > 0 ? "," + setting : string.Empty) + "}}";
+        }
+
+        protected static void Start(string launcherData = FirstScene.LauncherData, Action<GameObject> content = null)
+        {
+            FirstScene.Build(launcherData, true, content);
+            Assert.True(EngineLoop.RunUntil(() => App.IsInitialized, 300));
         }
 
         /// <summary>Sends a command and plays frames until its reply: the reply's parameters, or null if none came.</summary>
@@ -22,6 +31,24 @@ namespace Tests.SDKs
             Assert.True(SDKManager.Command(name, (n, p) => reply = p, args));
             EngineLoop.RunUntil(() => reply != null, 10);
             return reply;
+        }
+
+        /// <summary>Plays frames until the condition holds, giving the loopback server time to answer (10 s at most).</summary>
+        protected static bool PlayUntil(Func<bool> condition)
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(10);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > end)
+                {
+                    return false;
+                }
+
+                EngineLoop.Frame();
+                System.Threading.Thread.Sleep(1);
+            }
+
+            return true;
         }
     }
 }
