@@ -1,0 +1,154 @@
+using System.Collections.Generic;
+using System.IO;
+using CoreFoundation;
+using CoreFoundation.Assets;
+using Example;
+using Tests.CoreFoundation.Assets;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests.SDKs
+{
+    /// <summary>
+    /// The hot update as a game's first scene runs it: BundleUpdaterSetup (an app setup of the platform setting) and
+    /// the update screen under Launcher/UIRoot, against the test's own server.
+    /// </summary>
+    public class UpdateScreenTests : SdkTest
+    {
+        private readonly BundleFolders folders = new BundleFolders();
+        private readonly LoopbackServer server;
+        private readonly BundleSet set = new BundleSet();
+        private GameObject messageBox;
+        private Text messageText;
+        private GameObject ok;
+        private GameObject retry;
+        private GameObject quit;
+        private Slider progress;
+        private Text tips;
+
+        public UpdateScreenTests()
+        {
+            this.server = new LoopbackServer(this.folders.Server);
+            this.set.Add("ui", BundleSet.Default, "1", "assets/ui/title.txt");
+            this.set.Add("level", BundleSet.FromFile, "1", "assets/level/map.txt");
+            this.set.Write(this.folders.Builtin, "1.0.0");
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            this.server.Dispose();
+            this.folders.Dispose();
+        }
+
+        [Fact]
+        public void UpdateScreenConfirmsDownloadsAndCompletesTheUpdate()
+        {
+            this.Publish("1.0.0");
+            FirstScene.Build(this.UpdaterLauncher(), true, this.UpdateScreen);
+
+            Assert.True(PlayUntil(() => this.messageBox.activeSelf));
+            Assert.Matches("^Download [0-9.]+ KB\\?$", this.messageText.text);
+            Assert.True(this.ok.activeSelf);
+            Assert.False(this.retry.activeSelf);
+
+            Click(this.ok);
+            Assert.False(this.messageBox.activeSelf);
+            Assert.True(PlayUntil(() => App.IsInitialized));
+            Assert.Equal("1.0.1", File.ReadAllText(Path.Combine(this.folders.External, "version.txt")));
+            Assert.Equal("assets/level/map.txt@2", BundleFolders.Text(AssetManager.Load("assets/level/map.txt")));
+            Assert.Equal("1.0.1", BuglyAgent.Version);
+        }
+
+        [Fact]
+        public void UpdateScreenFillsItsBarUpToTheLaunchersStepAndShowsTips()
+        {
+            Start(FirstScene.LauncherData, this.UpdateScreen);
+            Assert.InRange(this.progress.value, 0.01f, 0.5f);
+
+            EngineLoop.Frames(40);
+            Assert.Equal(1f, this.progress.value);
+            Assert.Equal("Loading the world …", this.tips.text);
+            EngineLoop.Frames(30);
+            Assert.Equal("Almost there …", this.tips.text);
+        }
+
+        [Fact]
+        public void UpdateScreenRetriesAFailedCheckThenSendsAnExpiredAppToItsDownloadOrQuits()
+        {
+            FirstScene.Build(this.UpdaterLauncher(), true, this.UpdateScreen);
+
+            Assert.True(PlayUntil(() => this.messageBox.activeSelf));
+            Assert.Equal("Config failed", this.messageText.text);
+            Assert.True(this.retry.activeSelf);
+            Assert.False(this.ok.activeSelf);
+
+            this.Publish("2.0.0");
+            Click(this.retry);
+            Assert.False(this.messageBox.activeSelf);
+            Assert.True(PlayUntil(() => this.messageBox.activeSelf));
+            Assert.Equal("New app", this.messageText.text);
+            Assert.True(this.ok.activeSelf);
+            Assert.False(this.retry.activeSelf);
+
+            Click(this.ok);
+            Assert.Equal(new[] { this.server.Url + "app" }, Application.OpenedUrls);
+            Assert.False(App.IsInitialized);
+            Click(this.quit);
+            EngineLoop.Frame();
+            Assert.True(EngineLoop.HasQuit);
+        }
+
+        /// <summary>The server's update for this platform: config.json, then version 1.0.1 whose level bundle changed.</summary>
+        private void Publish(string appVersion)
+        {
+            string folder = Path.Combine(this.folders.Server, Application.platform.ToString().ToLower());
+            BundleSet update = new BundleSet();
+            update.Bundles.Add(this.set["ui"]);
+            update.Add("level", BundleSet.FromFile, "2", "assets/level/map.txt");
+            update.Write(folder, "1.0.1");
+            File.WriteAllText(Path.Combine(folder, "config.json"), "{\"default\":{\"name\":\"default\",\"enabled\":\"true\",\"appVersion\":\""
+                + appVersion + "\",\"assetLocation\":\"\",\"appDownloadUrl\":\"" + this.server.Url + "app\",\"serverAddress\":\"\"}}");
+        }
+
+        private string UpdaterLauncher()
+        {
+            return LauncherData("CoreFoundation.Assets.Bundle.BundleLoader", "\"appSetupList\":[{\"className\":\"BundleUpdaterSetup\","
+                + "\"dataSet\":{\"keys\":[\"remoteUrl\",\"concurrency\"],\"values\":[{\"type\":3,\"stringValue\":\"" + this.server.Url
+                + "\"},{\"type\":0,\"intValue\":2}]}}]");
+        }
+
+        /// <summary>Launcher/UIRoot/BundleUpdater as the scene holds it: the viewer's fields set, its buttons wired to it.</summary>
+        private void UpdateScreen(GameObject launcher)
+        {
+            GameObject screen = Ui("BundleUpdater", Ui("UIRoot", launcher.transform).transform);
+            BundleUpdateViewer viewer = screen.AddComponent<BundleUpdateViewer>();
+            this.progress = Ui("Progress", screen.transform, typeof(Slider)).GetComponent<Slider>();
+            this.messageBox = Ui("MessageBox", screen.transform);
+            this.messageText = Ui("Message", this.messageBox.transform, typeof(Text)).GetComponent<Text>();
+            this.ok = Ui("OK", this.messageBox.transform, typeof(Button));
+            this.retry = Ui("Retry", this.messageBox.transform, typeof(Button));
+            this.quit = Ui("Quit", this.messageBox.transform, typeof(Button));
+            GameObject loading = Ui("Loading", screen.transform, typeof(Text));
+            this.messageBox.SetActive(false);
+            Set(viewer, "progressSilder", this.progress);
+            this.tips = Ui("Tips", screen.transform, typeof(Text)).GetComponent<Text>();
+            Set(viewer, "progressTips", this.tips);
+            Set(viewer, "loadObject", loading);
+            Set(viewer, "txtLoading", loading.GetComponent<Text>());
+            Set(viewer, "messageBox", this.messageBox);
+            Set(viewer, "messageText", this.messageText);
+            Set(viewer, "messageOk", this.ok);
+            Set(viewer, "messageRetry", this.retry);
+            Set(viewer, "completedTipsList", new List<string> { "Loading the world", "Almost there" });
+            Set(viewer, "messageNoticeFormat", "Download {0}?");
+            Set(viewer, "downloadInfoTips", "{0} of {1} at {2}/s");
+            Set(viewer, "downloadConfig", "Config failed");
+            Set(viewer, "needDownloadApp", "New app");
+            this.ok.GetComponent<Button>().onClick.AddListener(viewer.OnOKClick);
+            this.retry.GetComponent<Button>().onClick.AddListener(viewer.OnRetryClick);
+            this.quit.GetComponent<Button>().onClick.AddListener(viewer.OnQuitClick);
+        }
+    }
+}
