@@ -18,7 +18,8 @@ namespace CoreFoundation.Inputs
 			public float downTime = Time.realtimeSinceStartup;
 			public Vector3 downPos = Vector3.zero;
 			public Vector3 lastDownPos = Vector3.zero;
-			public float clickTime = Time.realtimeSinceStartup;
+			// No click yet, so the first click of a button or finger is never a double click.
+			public float clickTime = float.MinValue;
 			public float slidingTime = Time.realtimeSinceStartup;
 			public bool holdingState = false;
 			public bool slidingState = false;
