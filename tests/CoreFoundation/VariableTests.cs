@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using CoreFoundation.Variables;
 using UnityEngine;
 using Xunit;
@@ -17,7 +16,7 @@ namespace Tests.CoreFoundation
         public void Move(Vector3 to) { Calls.Add("move " + to); }
     }
 
-    public class VariableTests : EngineTest
+    public class VariableTests : AppTest
     {
         /// <summary>What a timeline player is to its variables: a database they link to by id.</summary>
         private sealed class Database : INamedDatabase
@@ -53,7 +52,7 @@ namespace Tests.CoreFoundation
         private static NSetterData Setter(UnityEngine.Object target, string json)
         {
             NSetterData setter = JsonUtility.FromJson<NSetterData>(json);
-            typeof(NSetterData).GetField("targetUObject", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(setter, target);
+            SetField(setter, "targetUObject", target);
             return setter;
         }
 
