@@ -79,11 +79,13 @@ namespace CoreFoundation
             var p0 = parameters[0];
             var p1 = parameters[1];
 
-            // Without a parent transform the search falls back to the whole scene by name.
+            // Without a parent transform the search falls back to the whole scene by name; either
+            // way the result is a Transform.
             Transform t = p0.ObjectValue as Transform;
             if (t == null)
             {
-                return GameObject.Find(p1.StringValue);
+                GameObject go = GameObject.Find(p1.StringValue);
+                return go != null ? go.transform : null;
             }
 
             return t.Find(p1.StringValue);
