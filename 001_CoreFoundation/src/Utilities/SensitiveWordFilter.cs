@@ -26,6 +26,9 @@ namespace CoreFoundation.Utilities
 				return;
 			if (null == words)
 				return;
+			// Words are lower-cased like the text (ASCII letters only), into a new array so the
+			// caller's stays as it is.
+			words = words.Select(w => new string(w.Select(c => c >= 'A' && c <= 'Z' ? char.ToLower(c) : c).ToArray())).ToArray();
 			if (process)
 			{
 				// Sorting then reversing puts longer words before their prefixes within a group,
