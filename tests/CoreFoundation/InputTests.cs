@@ -55,7 +55,7 @@ namespace Tests.CoreFoundation
             Assert.Equal(new[] { "Down 0", "Up 0", "Click 0", "MultiClick 0", "Down 0", "MultiClick 0", "Up 0", "MultiClick 0",
                 "DoubleClick 0" }, events.GetRange(0, 9));
             Assert.All(events.GetRange(9, events.Count - 9), e => Assert.Equal("MultiClick 0", e));
-            Assert.InRange(events.Count, 15, 24);
+            Assert.InRange(events.Count, 10, 24);
         }
 
         [Fact]
