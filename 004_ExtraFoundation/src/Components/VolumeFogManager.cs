@@ -32,11 +32,10 @@ namespace ExtraFoundation.Components
 
         public void Open(VolumeFog fog)
         {
-            // Only the first fog changes the camera. oldMode here is the value saved before or the
-            // default, not the current camera mode.
+            // Only the first fog changes the camera.
             if(set.Count == 0 && enable)
             {
-                SetCameraMode(oldMode | mode);
+                SetCameraMode(mode);
             }
 
             if(!set.Contains(fog))
@@ -81,7 +80,7 @@ namespace ExtraFoundation.Components
 
             // Saved after picking the camera so reset gives back that camera's own mode.
             oldMode = curCamera.depthTextureMode;
-            curCamera.depthTextureMode = mode;
+            curCamera.depthTextureMode = oldMode | mode;
         }
 
         private void ResetCameraMode()
