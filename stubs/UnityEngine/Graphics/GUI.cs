@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's immediate-mode GUI (UnityEngine: GUI, GUILayout, GUIStyle, GUIStyleState, GUISkin,
-// GUIContent, Event): plain holders; nothing is drawn, no button is ever pressed and every field keeps its input.
+// GUIContent, Event): plain holders; nothing is drawn, no button is ever pressed and every field keeps its input. A
+// host may give a named control the keyboard focus (GUI.focusedControl) and set the event that OnGUI reads.
 namespace UnityEngine
 {
     public enum EventType
@@ -88,8 +89,10 @@ namespace UnityEngine
 
         public static void SetNextControlName(string name) { }
 
-        /// <summary>No control takes the focus.</summary>
-        public static string GetNameOfFocusedControl() { return string.Empty; }
+        /// <summary>Stand-in only: the name of the control that has the keyboard focus; none unless the host sets one.</summary>
+        public static string focusedControl { get; set; } = string.Empty;
+
+        public static string GetNameOfFocusedControl() { return focusedControl; }
     }
 
     public static partial class GUILayout

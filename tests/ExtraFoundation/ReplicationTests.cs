@@ -1,0 +1,74 @@
+using System.Linq;
+using ExtraFoundation.Components;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.ExtraFoundation
+{
+    /// <summary>Job 10: DuplicatorElement, PrefabReplicator, GridTool and DestroyAtRuntime.</summary>
+    public class ReplicationTests : UITest
+    {
+        /// <summary>A duplicator of a template child, as a scene holds it.</summary>
+        private static DuplicatorElement Duplicator(int count, string templateName)
+        {
+            GameObject list = Ui("List", null);
+            GameObject template = Ui("Item", list.transform);
+            list.SetActive(false);
+            DuplicatorElement duplicator = list.AddComponent<DuplicatorElement>();
+            Set(duplicator, "templateObject", template);
+            Set(duplicator, "cloneCount", count);
+            Set(duplicator, "templateName", templateName);
+            list.SetActive(true);
+            return duplicator;
+        }
+
+        [Fact]
+        public void ObjectsAreClonedReplicatedLaidOutAndDestroyed()
+        {
+            DuplicatorElement duplicator = Duplicator(3, string.Empty);
+            GameObject[] clones = duplicator.GetCloneObjects();
+            Assert.Equal(new[] { "Item", "Element_0", "Element_1" }, clones.Select(c => c.name));
+            Assert.All(clones, c => Assert.Same(duplicator.transform, c.transform.parent));
+            EngineLoop.Frame();
+            Assert.False(duplicator.enabled);
+
+            GameObject prefab = new GameObject("Prefab");
+            GameObject holder = new GameObject("Holder");
+            holder.SetActive(false);
+            PrefabReplicator replicator = holder.AddComponent<PrefabReplicator>();
+            Set(replicator, "prefab", prefab);
+            Set(replicator, "count", 2);
+            holder.SetActive(true);
+            Assert.Equal(2, replicator.Instances.Length);
+            Assert.All(replicator.Instances, i => Assert.Equal("EditorOnly", i.tag));
+            Object.DestroyImmediate(replicator.Instances[0]);
+            Set(replicator, "count", 3);
+            EngineLoop.Frame();
+            Assert.Equal(3, holder.transform.childCount);
+            Assert.All(replicator.Instances, i => Assert.Equal("Prefab", i.name));
+
+            GridTool grid = new GameObject("Grid", typeof(GridTool)).GetComponent<GridTool>();
+            Call(grid, "OnProduce");
+            Assert.Equal(9, grid.transform.childCount);
+            Transform cell = grid.transform.Find("8");
+            Assert.Equal(1, cell.childCount);
+            Camera camera = grid.GetComponent<Camera>();
+            Assert.True(camera.orthographic);
+            Assert.True(camera.ViewportToWorldPoint(new Vector3(5f / 6f, 5f / 6f, 0f)) == cell.position);
+
+            GameObject runtimeOnly = new GameObject("EditorOnly", typeof(DestroyAtRuntime));
+            Assert.True(runtimeOnly == null);
+        }
+
+        [Fact]
+        public void NamingFormatNamesTheClonesAndFewerClonesDropTheRest()
+        {
+            DuplicatorElement duplicator = Duplicator(4, "Slot{0}");
+            Assert.Equal("Slot2", duplicator.GetCloneObjects().Last().name);
+
+            Set(duplicator, "cloneCount", 2);
+            Assert.Equal(new[] { "Item", "Slot0" }, duplicator.GetCloneObjects().Select(c => c.name));
+            Assert.Equal(2, duplicator.transform.childCount);
+        }
+    }
+}
