@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Reflection.Emit;
 using CoreFoundation;
+using CoreFoundation.Assets.Bundle;
 using CoreFoundation.Managers;
 using UnityEngine;
 using Xunit;
@@ -21,17 +23,39 @@ namespace Tests
         {
             EngineLoop.Reset();
 
-            // A new run of the program starts without the adapters that the SDK manager made in the last one, and
-            // with the voice SDK's singleton able to make itself again (it stops once the program has quit).
-            SetStatic(typeof(SDKManager), "sdkList", new List<SDKAdapter>());
-            SetStatic(typeof(SDKManager), "isInitialized", false);
-            SDKManager.ResetEnv();
-            SetStatic(typeof(YunvaIM.MonoSingleton<YunvaIM.YunVaImSDK>), "isPlaying", true);
+            // A new run of the program starts these classes afresh: the SDK manager without the adapters it made in
+            // the last run, the voice SDK's singleton able to make itself again (it stops once the program has quit),
+            // and the bundle updater, loader and background download without the last run's switches and events.
+            foreach (Type type in ProgramStatics)
+            {
+                ResetStatics(type);
+            }
         }
 
-        private static void SetStatic(Type type, string field, object value)
+        private static readonly Type[] ProgramStatics =
         {
-            type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
+            typeof(SDKManager), typeof(YunvaIM.MonoSingleton<YunvaIM.YunVaImSDK>), typeof(BundleUpdater), typeof(BundleLoader), typeof(BundleBGDownLoad)
+        };
+
+        /// <summary>Every static field back at its default, then the class's static initializers run again.</summary>
+        private static void ResetStatics(Type type)
+        {
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                if (!field.IsInitOnly && !field.IsLiteral)
+                {
+                    field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+                }
+            }
+
+            if (type.TypeInitializer != null)
+            {
+                DynamicMethod rerun = new DynamicMethod("Rerun", null, Type.EmptyTypes, type.Module, true);
+                ILGenerator il = rerun.GetILGenerator();
+                il.Emit(OpCodes.Call, type.TypeInitializer);
+                il.Emit(OpCodes.Ret);
+                rerun.Invoke(null, null);
+            }
         }
 
         public virtual void Dispose()
