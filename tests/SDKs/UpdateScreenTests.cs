@@ -26,6 +26,8 @@ namespace Tests.SDKs
         private GameObject quit;
         private Slider progress;
         private Text tips;
+        private RawImage foreground;
+        private RawImage foreground2;
 
         public UpdateScreenTests()
         {
@@ -100,14 +102,30 @@ namespace Tests.SDKs
             Assert.True(EngineLoop.HasQuit);
         }
 
-        /// <summary>The server's update for this platform: config.json, then version 1.0.1 whose level bundle changed.</summary>
-        private void Publish(string appVersion)
+        [Fact]
+        public void StoreReviewModeLoopsTheForegroundFadesWhenNothingIsToUpdate()
+        {
+            PlayerPrefs.SetString("AppAudit", "Auditing");
+            this.Publish("1.0.0", "1.0.0");
+            FirstScene.Build(this.UpdaterLauncher(), true, this.UpdateScreen);
+            Assert.True(PlayUntil(() => App.IsInitialized));
+            Assert.False(File.Exists(Path.Combine(this.folders.External, "version.txt")));
+            Assert.False(this.progress.gameObject.activeSelf);
+
+            EngineLoop.Frames(160);
+            Assert.Equal(new[] { 0f, 1f }, new[] { this.foreground.color.a, this.foreground2.color.a });
+            EngineLoop.Frames(160);
+            Assert.Equal(new[] { 1f, 0f }, new[] { this.foreground.color.a, this.foreground2.color.a });
+        }
+
+        /// <summary>The server's update for this platform: config.json, then the asset version whose level bundle changed.</summary>
+        private void Publish(string appVersion, string assetVersion = "1.0.1")
         {
             string folder = Path.Combine(this.folders.Server, Application.platform.ToString().ToLower());
             BundleSet update = new BundleSet();
             update.Bundles.Add(this.set["ui"]);
             update.Add("level", BundleSet.FromFile, "2", "assets/level/map.txt");
-            update.Write(folder, "1.0.1");
+            update.Write(folder, assetVersion);
             File.WriteAllText(Path.Combine(folder, "config.json"), "{\"default\":{\"name\":\"default\",\"enabled\":\"true\",\"appVersion\":\""
                 + appVersion + "\",\"assetLocation\":\"\",\"appDownloadUrl\":\"" + this.server.Url + "app\",\"serverAddress\":\"\"}}");
         }
@@ -136,6 +154,11 @@ namespace Tests.SDKs
             this.tips = Ui("Tips", screen.transform, typeof(Text)).GetComponent<Text>();
             Set(viewer, "progressTips", this.tips);
             Set(viewer, "loadObject", loading);
+            this.foreground = Ui("Foreground", screen.transform, typeof(RawImage)).GetComponent<RawImage>();
+            this.foreground2 = Ui("Foreground2", screen.transform, typeof(RawImage)).GetComponent<RawImage>();
+            this.foreground2.color = new Color(1f, 1f, 1f, 0f);
+            Set(viewer, "foreground", this.foreground);
+            Set(viewer, "foreground2", this.foreground2);
             Set(viewer, "txtLoading", loading.GetComponent<Text>());
             Set(viewer, "messageBox", this.messageBox);
             Set(viewer, "messageText", this.messageText);

@@ -68,8 +68,8 @@ namespace UnityEngine
                 scannedAssemblies = assemblies.Length;
                 foreach (Assembly assembly in assemblies)
                 {
-                    if (assembly != typeof(JavaClassAttribute).Assembly
-                        && Array.FindIndex(assembly.GetReferencedAssemblies(), n => n.Name == "UnityEngine") < 0)
+                    if (assembly.IsDynamic || (assembly != typeof(JavaClassAttribute).Assembly
+                        && Array.FindIndex(assembly.GetReferencedAssemblies(), n => n.Name == "UnityEngine") < 0))
                     {
                         continue;
                     }

@@ -4,7 +4,7 @@
 namespace UnityEngine.Android
 {
     [JavaClass]
-    public static class UnityPlayer
+    public static partial class UnityPlayer
     {
         public static readonly Activity currentActivity = new Activity();
 
@@ -26,7 +26,7 @@ namespace UnityEngine.Android
     }
 
     [JavaClass]
-    public class Activity
+    public partial class Activity
     {
         private readonly Context context = new Context();
 
@@ -37,7 +37,7 @@ namespace UnityEngine.Android
     }
 
     [JavaClass]
-    public class Context
+    public partial class Context
     {
     }
 }
