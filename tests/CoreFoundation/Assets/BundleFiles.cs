@@ -49,6 +49,15 @@ namespace Tests.CoreFoundation.Assets
             return EngineLoop.RunUntil(() => App.IsInitialized, 300);
         }
 
+        /// <summary>Quits the app as the engine does at exit, then starts it again on a fresh engine, on the same folders.</summary>
+        public static bool RestartApp()
+        {
+            Application.Quit();
+            EngineLoop.Frame();
+            EngineLoop.Reset();
+            return StartApp();
+        }
+
         /// <summary>Runs the project's load on the player loop until its handle completes.</summary>
         public static T Await<T>(T handle) where T : YieldHandle
         {
@@ -174,7 +183,9 @@ namespace Tests.CoreFoundation.Assets
                 }
             }
 
-            string database = "{\"packagePaths\":[\"\"],\"processors\":" + List(this.Processors) + ",\"decryptors\":" + List(this.Decryptors)
+            // One package path a package index: "" puts the assets at the bundle's root.
+            string packages = string.Join(",", Enumerable.Repeat("\"\"", this.Bundles.Max(b => b.Package) + 1));
+            string database = "{\"packagePaths\":[" + packages + "],\"processors\":" + List(this.Processors) + ",\"decryptors\":" + List(this.Decryptors)
                 + ",\"basics\":[" + string.Join(",", this.Basics.Select(IOHelper.PathHashCode)) + "],\"preloads\":["
                 + string.Join(",", this.Preloads.Select(IOHelper.PathHashCode)) + "],\"bundleInfos\":[" + string.Join(",", infos)
                 + "],\"assetInfos\":[" + string.Join(",", assets) + "]}";

@@ -854,7 +854,7 @@ namespace CoreFoundation.Assets.Bundle
 
                 version.Change(remoteVersion, packageMask, true);
                 Debug.LogError("PWTest:BundleUpdater:CopyBundlesToProject  : " + remoteVersion + " packageMask :" + packageMask);
-                File.WriteAllText(versionPath, remoteVersion);
+                File.WriteAllText(versionPath, remoteVersion + "\n" + packageMask);
 
                 string dbPath = IOHelper.ExternalPath("database.bundle");
                 File.WriteAllBytes(dbPath, remoteDBBytes);

@@ -1,0 +1,149 @@
+using System.Collections.Generic;
+using System.IO;
+using CoreFoundation;
+using CoreFoundation.Assets;
+using CoreFoundation.Assets.Bundle;
+using Tests.CoreFoundation.Assets;
+using UnityEngine;
+using Xunit;
+using static Tests.CoreFoundation.Assets.BundleFolders;
+
+namespace Tests.CoreFoundation.Bundle
+{
+    /// <summary>The hot update against the test's own loopback server, pointed at through BundleUpdater.Initialize.</summary>
+    public class BundleUpdaterTests : EngineTest
+    {
+        private readonly BundleFolders folders = new BundleFolders();
+        private readonly LoopbackServer server;
+        private readonly BundleSet local = new BundleSet();
+        private readonly BundleSet remote = new BundleSet();
+        private readonly List<string> events = new List<string>();
+
+        public BundleUpdaterTests()
+        {
+            this.server = new LoopbackServer(this.folders.Server);
+            foreach (BundleSet set in new[] { this.local, this.remote })
+            {
+                set.Add("basic", BundleSet.FromFile, "1", "assets/basic/shared.txt");
+                set.Add("hud", BundleSet.FromFile, "1", "assets/hud/bar.txt");
+                set.Basics.Add("basic");
+            }
+
+            this.local.Add("ui", BundleSet.FromFile, "1", "assets/ui/title.txt");
+            this.local.Write(this.folders.Builtin, "1.0.0");
+            this.remote.Add("ui", BundleSet.FromFile, "2", "assets/ui/title.txt");
+            this.remote.Add("map", BundleSet.FromFile, "1", "assets/map/world.txt");
+            this.Serve("1.0.1", "1.0.0");
+        }
+
+        private string Remote
+        {
+            get { return Path.Combine(this.folders.Server, "linuxplayer"); }
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            this.server.Dispose();
+            this.folders.Dispose();
+        }
+
+        [Fact]
+        public void HotUpdateFetchesTheChangedBundlesAndTheNewVersion()
+        {
+            Assert.True(StartApp());
+            BundleUpdater updater = this.Queue(new BundleUpdater(0));
+            Assert.True(this.server.Pump(() => this.events.Count > 0));
+            int bytes = this.remote["ui"].Bytes().Length + this.remote["map"].Bytes().Length;
+            Assert.Equal(new[] { "Detected " + bytes }, this.events);
+            Assert.False(File.Exists(Path.Combine(this.folders.External, "ui.bundle")));
+
+            Assert.True(updater.Download());
+            Assert.True(this.server.Pump(() => this.events.Count > 1));
+            Assert.Equal("Completed", this.events[1]);
+            Assert.Equal("1.0.1\n0", File.ReadAllText(Path.Combine(this.folders.External, "version.txt")));
+            Assert.Equal(this.remote.DatabaseBundle(), File.ReadAllBytes(Path.Combine(this.folders.External, "database.bundle")));
+            Assert.Equal(this.remote["map"].Bytes(), File.ReadAllBytes(Path.Combine(this.folders.External, "map.bundle")));
+            Assert.False(File.Exists(Path.Combine(this.folders.External, "hud.bundle")));
+            Assert.DoesNotContain("linuxplayer/hud.bundle", this.server.Log());
+
+            Assert.True(RestartApp());
+            Assert.Equal("assets/ui/title.txt@2", Text(Await(AssetManager.LoadAsync("assets/ui/title.txt")).Asset));
+            Assert.Equal("assets/map/world.txt@1", Text(AssetManager.Load("assets/map/world.txt")));
+        }
+
+        [Fact]
+        public void UpToDateOrExpiredAppFetchesNothing()
+        {
+            this.Serve("1.0.0", "1.0.0");
+            Assert.True(StartApp());
+            this.Queue(new BundleUpdater(0));
+            Assert.True(this.server.Pump(() => this.events.Count > 0));
+            Assert.Equal(new[] { "Completed" }, this.events);
+
+            this.events.Clear();
+            this.Serve("1.0.1", "2.0.0");
+            this.Queue(new BundleUpdater(0));
+            Assert.True(this.server.Pump(() => this.events.Count > 0));
+            Assert.Equal(new[] { "Failed AppExpired http://127.0.0.1/download" }, this.events);
+            Assert.Single(this.server.Log(), "linuxplayer/version.txt");
+        }
+
+        [Fact]
+        public void FailingServerEndsInTheErrorStateUntilRetry()
+        {
+            this.server.Failing.Add("linuxplayer/config.json");
+            Assert.True(StartApp());
+            BundleUpdater updater = this.Queue(new BundleUpdater(0));
+            Assert.True(this.server.Pump(() => this.events.Count > 0));
+            Assert.Equal(new[] { "Failed DownloadConfig " + this.server.Url + "linuxplayer/config.json" }, this.events);
+            Assert.False(updater.Download());
+
+            this.server.Failing.Clear();
+            Assert.True(updater.Retry());
+            Assert.True(this.server.Pump(() => this.events.Count > 1));
+            Assert.StartsWith("Detected", this.events[1]);
+        }
+
+        [Fact]
+        public void PackageUpdateKeepsThePackageInTheVersionFile()
+        {
+            this.local.Add("dlc", BundleSet.FromFile, "1", "assets/dlc/level.txt").Package = 1;
+            this.local.Write(this.folders.Builtin, "1.0.0", "basic");
+            this.remote.Bundles.Clear();
+            this.remote.Bundles.AddRange(this.local.Bundles);
+            this.Serve("1.0.0", "1.0.0");
+            Assert.True(StartApp());
+            Assert.Null(AssetManager.Load("assets/dlc/level.txt"));
+
+            BundleUpdater updater = this.Queue(new BundleUpdater(1));
+            Assert.True(this.server.Pump(() => this.events.Count > 0));
+            Assert.Equal(new[] { "Detected " + this.local["dlc"].Bytes().Length }, this.events);
+            Assert.True(updater.Download());
+            Assert.True(this.server.Pump(() => this.events.Count > 1));
+            Assert.Equal("Completed", this.events[1]);
+
+            Assert.True(RestartApp());
+            Assert.Equal(1, ((BundleLoader)AssetManager.Loader).Version.PackageMask);
+            Assert.Equal("assets/dlc/level.txt@1", Text(Await(AssetManager.LoadAsync("assets/dlc/level.txt")).Asset));
+        }
+
+        private BundleUpdater Queue(BundleUpdater updater)
+        {
+            BundleUpdater.Initialize((BundleLoader)AssetManager.Loader, this.server.Url, 2);
+            updater.Detected += bytes => this.events.Add("Detected " + bytes);
+            updater.Completed += () => this.events.Add("Completed");
+            updater.Failed += (error, message) => this.events.Add("Failed " + error + " " + message);
+            Assert.NotNull(App.StartCoroutine(updater.Update()));
+            return updater;
+        }
+
+        /// <summary>What the server holds under the platform's folder: config.json, version.txt, the database and bundles.</summary>
+        private void Serve(string version, string appVersion)
+        {
+            this.remote.Write(this.Remote, version);
+            File.WriteAllText(Path.Combine(this.Remote, "config.json"), "{\"default\":{\"name\":\"default\",\"enabled\":\"true\",\"appVersion\":\""
+                + appVersion + "\",\"assetLocation\":\"\",\"appDownloadUrl\":\"http://127.0.0.1/download\",\"serverAddress\":\"\"},\"channels\":[]}");
+        }
+    }
+}
