@@ -52,9 +52,8 @@ namespace Tests.CoreFoundation.Assets
         /// <summary>Quits the app as the engine does at exit, then starts it again on a fresh engine, on the same folders.</summary>
         public static bool RestartApp()
         {
-            Application.Quit();
-            EngineLoop.Frame();
-            EngineLoop.Reset();
+            new ProgramRun().Dispose();
+            new ProgramRun();
             return StartApp();
         }
 
@@ -80,6 +79,11 @@ namespace Tests.CoreFoundation.Assets
             {
             }
         }
+    }
+
+    /// <summary>A run of the program as a test has it: a fresh engine at the start, the program's own exit at the end.</summary>
+    internal sealed class ProgramRun : EngineTest
+    {
     }
 
     /// <summary>One bundle of a BundleSet: its text assets read "path@version".</summary>
