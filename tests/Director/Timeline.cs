@@ -73,30 +73,35 @@ namespace Tests.Director
             }
         }
 
-        /// <summary>Sets a serialized field that holds an engine object (the serializer's reference).</summary>
-        public static object Set(object target, string name, object value)
+        /// <summary>
+        /// Sets a serialized field (a dotted path through nested fields) that JSON can't fill: engine-object
+        /// references, curves and gradients, as the serializer holds them.
+        /// </summary>
+        public static void Set(object target, string path, object value)
         {
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (field != null)
-                {
-                    field.SetValue(target, value);
-                    return target;
-                }
-            }
-
-            throw new MissingFieldException(target.GetType().Name, name);
+            int dot = path.LastIndexOf('.');
+            object owner = dot < 0 ? target : Get<object>(target, path.Substring(0, dot));
+            Field(owner, path.Substring(dot + 1)).SetValue(owner, value);
         }
 
-        public static T Get<T>(object target, string name)
+        public static T Get<T>(object target, string path)
+        {
+            foreach (string name in path.Split('.'))
+            {
+                target = Field(target, name).GetValue(target);
+            }
+
+            return (T)target;
+        }
+
+        private static FieldInfo Field(object target, string name)
         {
             for (Type type = target.GetType(); type != null; type = type.BaseType)
             {
                 FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
                 if (field != null)
                 {
-                    return (T)field.GetValue(target);
+                    return field;
                 }
             }
 

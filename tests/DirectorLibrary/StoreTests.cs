@@ -3,6 +3,7 @@ using CoreFoundation;
 using CoreFoundation.Variables;
 using Director;
 using DirectorLibrary;
+using DirectorLibrary.Variable;
 using Tests.Director;
 using UnityEngine;
 using Xunit;
@@ -12,13 +13,17 @@ namespace Tests.DirectorLibrary
     /// <summary>Store graphs writing named variables, linked to their player's database by id.</summary>
     public class StoreTests : EngineTest
     {
+        private static T Store<T>(Component track, int id, string value, float firetime = 0.2f, float duration = 0.3f) where T : DirectorGraph
+        {
+            return Timeline.Graph<T>(track, firetime, duration, "{\"variable\":{\"id\":" + id + "}" + (value != null ? ",\"value\":{\"value\":" + value + "}" : "") + "}");
+        }
+
         [Fact]
         public void StoreIntoLinkedVariableWritesThePlayersVariable()
         {
             EffectPlayer player = Timeline.Player(1f);
             NBool flag = (NBool)player.AddVariable(NamedVariableType.Bool, "flag");
-            DirectorGlobalTrack track = Timeline.GlobalTrack(player);
-            Timeline.Graph<StoreBool>(track, 0.2f, 0.3f, "{\"variable\":{\"id\":1},\"value\":{\"value\":true}}");
+            Store<StoreBool>(Timeline.GlobalTrack(player), 1, "true");
             List<bool> seen = new List<bool>();
             player.gameObject.SetActive(true);
             for (int i = 0; i < 8; i++)
@@ -31,6 +36,149 @@ namespace Tests.DirectorLibrary
             EngineLoop.Frames(5, 0.1f);
             Assert.False(player.IsPlaying);
             Assert.False(flag.Value);
+        }
+
+        [Fact]
+        public void FixedStoresHoldTheirValuesWhileTheClipRunsAndGiveThemBackOnStop()
+        {
+            EffectPlayer player = Timeline.Player(1f);
+            NamedVariableType[] types =
+            {
+                NamedVariableType.Int, NamedVariableType.String, NamedVariableType.Vector2, NamedVariableType.Vector3, NamedVariableType.Vector4,
+                NamedVariableType.Quaternion, NamedVariableType.Rect, NamedVariableType.Object, NamedVariableType.Enum,
+            };
+            foreach (NamedVariableType type in types)
+            {
+                player.AddVariable(type, type.ToString());
+            }
+
+            ((NInt)player.GetVariable(1)).Value = 5;
+            DirectorGlobalTrack track = Timeline.GlobalTrack(player);
+            Store<StoreInt>(track, 1, "7");
+            Store<StoreString>(track, 2, "\"hi\"");
+            Store<StoreVector2>(track, 3, "{\"x\":1,\"y\":2}");
+            Store<StoreVector3>(track, 4, "{\"x\":1,\"y\":2,\"z\":3}");
+            Store<StoreVector4>(track, 5, "{\"x\":1,\"y\":2,\"z\":3,\"w\":4}");
+            Store<StoreQuaternion>(track, 6, "{\"x\":0,\"y\":1,\"z\":0,\"w\":0}");
+            Store<StoreRect>(track, 7, "{\"x\":1,\"y\":2,\"width\":3,\"height\":4}");
+            GameObject hero = new GameObject("Hero");
+            Timeline.Set(Store<StoreObject>(track, 8, null), "value.value", hero);
+            Timeline.Get<NEnum>(Store<StoreEnum>(track, 9, null), "value").Value = Space.World;
+            player.gameObject.SetActive(true);
+            EngineLoop.Frames(5, 0.1f);
+
+            object[] values = new object[9];
+            for (int i = 0; i < 9; i++)
+            {
+                values[i] = ((IValue)player.GetVariable(i + 1)).Value;
+            }
+
+            Assert.Equal(new object[]
+            {
+                7, "hi", new Vector2(1, 2), new Vector3(1, 2, 3), new Vector4(1, 2, 3, 4), new Quaternion(0, 1, 0, 0), new Rect(1, 2, 3, 4), hero,
+                Space.World,
+            }, values);
+            player.Stop();
+            Assert.Equal(5, ((NInt)player.GetVariable(1)).Value);
+            Assert.Null(((NObject)player.GetVariable(8)).Value);
+            Assert.Null(((NEnum)player.GetVariable(9)).Value);
+        }
+
+        [Fact]
+        public void StoresGiveTheEarlierValueBackOnReverseAndOnStopWhateverTheTimelineRestores()
+        {
+            EffectPlayer player = Timeline.Player(1f);
+            player.IsRestore = false;
+            NInt count = (NInt)player.AddVariable(NamedVariableType.Int, "count");
+            count.Value = 5;
+            Store<StoreInt>(Timeline.GlobalTrack(player), 1, "7");
+            player.gameObject.SetActive(true);
+            EngineLoop.Frames(5, 0.1f);
+            Assert.Equal(7, count.Value);
+
+            player.Goto(0.1f);
+            EngineLoop.Frame(0.1f);
+            Assert.Equal(5, count.Value);
+            EngineLoop.Frames(3, 0.1f);
+            Assert.Equal(7, count.Value);
+            count.Value = 9;
+            player.Stop();
+            Assert.Equal(5, count.Value);
+        }
+
+        [Fact]
+        public void ScalableStoresFollowTheClipsProgress()
+        {
+            EffectPlayer player = Timeline.Player(1f);
+            NFloat speed = (NFloat)player.AddVariable(NamedVariableType.Float, "speed");
+            NColor tint = (NColor)player.AddVariable(NamedVariableType.Color, "tint");
+            DirectorGlobalTrack track = Timeline.GlobalTrack(player);
+            StoreFloat storeFloat = Store<StoreFloat>(track, 1, "{\"type\":1,\"min\":0,\"max\":10}", 0.2f, 0.4f);
+            Timeline.Set(storeFloat, "value.value.curve1", AnimationCurve.Linear(0, 0, 1, 1));
+            StoreColor storeColor = Store<StoreColor>(track, 2, "{\"type\":1}", 0.2f, 0.4f);
+            Gradient gradient = new Gradient();
+            gradient.colorKeys = new[] { new GradientColorKey(new Color(0, 0, 0, 1), 0f), new GradientColorKey(Color.white, 1f) };
+            Timeline.Set(storeColor, "value.value.gradient1", gradient);
+            player.gameObject.SetActive(true);
+            EngineLoop.Frames(6, 0.1f);
+
+            float progress = (player.PlaybackTime - 0.2f) / 0.4f;
+            Assert.Equal(progress * 10f, speed.Value, 3);
+            Assert.Equal(progress, tint.Value.r, 3);
+            player.Stop();
+            Assert.Equal(0f, speed.Value);
+        }
+
+        [Fact]
+        public void ComputedStoresWriteTimeDistanceConditionAgentObjectAndGetterResults()
+        {
+            EffectPlayer player = Timeline.Player(1f);
+            NFloat time = (NFloat)player.AddVariable(NamedVariableType.Float, "time");
+            NFloat distance = (NFloat)player.AddVariable(NamedVariableType.Float, "distance");
+            NBool armed = (NBool)player.AddVariable(NamedVariableType.Bool, "armed");
+            NBool ready = (NBool)player.AddVariable(NamedVariableType.Bool, "ready");
+            NObject picked = (NObject)player.AddVariable(NamedVariableType.Object, "picked");
+            Transform a = new GameObject("A").transform;
+            Transform b = new GameObject("B").transform;
+            b.position = new Vector3(3, 4, 0);
+            DirectorGlobalTrack track = Timeline.GlobalTrack(player);
+            Store<StoreTime>(track, 1, null);
+            StoreDistance storeDistance = Store<StoreDistance>(track, 2, null);
+            storeDistance.Firetime = 0.2f;
+            storeDistance.TargetAgentObject("srcTransform", a);
+            storeDistance.TargetAgentObject("targetTransform", b);
+            Timeline.Graph<StoreCondition>(track, 0.2f, 0.3f, "{\"variable\":{\"id\":4},\"source\":{\"mode\":2,\"operands\":[{\"id\":3}]}}");
+            Timeline.Graph<StoreAgentObject>(track, 0.2f, 0f, "{\"variable\":{\"id\":5}}").TargetAgentObject("agentObject", b);
+            StoreValue storeValue = Timeline.Graph<StoreValue>(track, 0.2f, 0.3f, "{\"enter\":{\"enable\":true,\"propertyName\":\"name\"},\"exit\":{\"enable\":true,\"propertyName\":\"name\"}}");
+            Timeline.Set(storeValue, "enter.targetUObject", a);
+            Timeline.Set(storeValue, "exit.targetUObject", a);
+            armed.Value = true;
+            player.gameObject.SetActive(true);
+            EngineLoop.Frames(5, 0.1f);
+
+            Assert.Equal(player.PlaybackTime, time.Value);
+            Assert.Equal(5f, distance.Value, 3);
+            Assert.True(ready.Value);
+            Assert.Same(b, picked.Value);
+            a.name = "Renamed";
+            EngineLoop.Frames(3, 0.1f);
+            Assert.Equal("A", Timeline.Get<NValue>(storeValue, "enter.value").StringValue);
+            Assert.Equal("Renamed", Timeline.Get<NValue>(storeValue, "exit.value").StringValue);
+            Assert.Equal(MutableType.Int, Timeline.Get<NValue>(storeValue, "stay.value").Type);
+
+            player.Stop();
+            Assert.Equal(0f, time.Value);
+            Assert.False(ready.Value);
+            Assert.Null(picked.Value);
+        }
+    }
+
+    internal static class AgentExtensions
+    {
+        /// <summary>Points a graph's object agent at an engine object, as the scene file would.</summary>
+        public static void TargetAgentObject(this Component graph, string field, Object target)
+        {
+            Timeline.Get<UObjectAgent>(graph, field).Object = target;
         }
     }
 }
