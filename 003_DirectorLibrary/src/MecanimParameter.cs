@@ -27,7 +27,7 @@ namespace DirectorLibrary
             var animator = AnimatorCache;
             if (animator == null)
                 return;
-            if (Optimized && !playbackMap.ContainsKey(animator))
+            if (!playbackMap.ContainsKey(animator))
             {
                 playbackMap.Add(animator, new Stack<MecanimParameter>());
             }
@@ -73,8 +73,7 @@ namespace DirectorLibrary
             // OnRestoring to return to.
             this.stateNameHash = animator.GetCurrentAnimatorStateInfo(0).fullPathHash;
 
-            // Throws if OnInitialize did not add this Animator, for example because it was not
-            // optimized then.
+            // OnInitialize added this Animator's stack.
             var list = playbackMap[animator];
             if (list != null)
             {
