@@ -73,10 +73,10 @@ namespace DirectorLibrary
 			// With no Target at restore time, the cached pose is dropped without being applied.
 			if(agent != null)
 			{
+				agent.parent = parentCache;
 				agent.localPosition = positionCache;
 				agent.localRotation = rotationCache;
 				agent.localScale = scaleCache;
-				agent.parent = parentCache;
 			}
 			base.OnRestoring();
 		}
