@@ -45,6 +45,7 @@ namespace DirectorLibrary
             {
                 ImageEffect effect = GetImageEffect();
                 effect.Refresh(2, -1.0f);
+                isPlaying = false;
             }
         }
 
@@ -54,6 +55,7 @@ namespace DirectorLibrary
             {
                 ImageEffect effect = GetImageEffect();
                 effect.Refresh(2, -1.0f);
+                isPlaying = false;
             }
 
             base.OnStop();
@@ -77,6 +79,7 @@ namespace DirectorLibrary
             {
                 ImageEffect effect = GetImageEffect();
                 effect.Refresh(2, -1.0f);
+                isPlaying = false;
             }
         }
 

@@ -28,7 +28,6 @@ namespace DirectorLibrary
                 // Refresh(2, 1) switches the effect on and Refresh(2, -1) switches it off.
                 // isPlaying makes sure off is sent only after on.
                 im.Refresh(2, 1);
-                // isPlaying is never reset, so later exit and stop calls send off again.
                 this.isPlaying = true;
             }
         }
@@ -40,6 +39,7 @@ namespace DirectorLibrary
             {
                 var im = GetImageEffect();
                 im.Refresh(2, -1);
+                this.isPlaying = false;
             }
         }
 
@@ -49,6 +49,7 @@ namespace DirectorLibrary
             {
                 var im = GetImageEffect();
                 im.Refresh(2, -1);
+                this.isPlaying = false;
             }
             base.OnStop();
         }
@@ -71,6 +72,7 @@ namespace DirectorLibrary
             {
                 var im = GetImageEffect();
                 im.Refresh(2, -1);
+                this.isPlaying = false;
             }
         }
 

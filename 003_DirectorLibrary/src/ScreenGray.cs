@@ -27,7 +27,6 @@ namespace DirectorLibrary
                 // Refresh(2, 1) switches the effect on and Refresh(2, -1) switches it off.
                 // isPlaying makes sure off is sent only after on.
                 im.Refresh(2, 1);
-                // isPlaying is never reset, so later exit and stop calls send off again.
                 this.isPlaying = true;
             }
         }
@@ -39,6 +38,7 @@ namespace DirectorLibrary
             {
                 var im = GetImageEffect();
                 im.Refresh(2, -1);
+                this.isPlaying = false;
             }
         }
 
@@ -48,6 +48,7 @@ namespace DirectorLibrary
             {
                 var im = GetImageEffect();
                 im.Refresh(2, -1);
+                this.isPlaying = false;
             }
             base.OnStop();
         }
@@ -70,6 +71,7 @@ namespace DirectorLibrary
             {
                 var im = GetImageEffect();
                 im.Refresh(2, -1);
+                this.isPlaying = false;
             }
         }
 
