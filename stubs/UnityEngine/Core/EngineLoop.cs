@@ -1,7 +1,7 @@
 // Stand-in only (no such type in the Unity engine): plays the engine's player loop for a host program or a test.
 // Per frame it starts new behaviours (Start before their first Update), runs FixedUpdate, Update, Invoke timers,
-// coroutines and LateUpdate, destroys what was destroyed, and advances Time. It also keeps the engine's
-// registry of live objects and sends the engine's messages by reflection.
+// coroutines, LateUpdate and the canvas update (Canvas.willRenderCanvases), destroys what was destroyed, and advances
+// Time. It also keeps the engine's registry of live objects and sends the engine's messages by reflection.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -26,6 +26,46 @@ namespace UnityEngine
 
         /// <summary>True once Application.Quit was handled: OnApplicationQuit sent and every object destroyed.</summary>
         public static bool HasQuit { get; private set; }
+
+        static EngineLoop()
+        {
+            LoadScriptAssemblies();
+        }
+
+        /// <summary>
+        /// The engine loads every script assembly of the game at start, so code found by reflection is there
+        /// from the first frame: here, each assembly beside the host that references the engine.
+        /// </summary>
+        private static void LoadScriptAssemblies()
+        {
+            foreach (string file in System.IO.Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
+            {
+                try
+                {
+                    using (System.IO.FileStream stream = System.IO.File.OpenRead(file))
+                    using (System.Reflection.PortableExecutable.PEReader pe = new System.Reflection.PortableExecutable.PEReader(stream))
+                    {
+                        if (!pe.HasMetadata)
+                        {
+                            continue;
+                        }
+
+                        System.Reflection.Metadata.MetadataReader reader = System.Reflection.Metadata.PEReaderExtensions.GetMetadataReader(pe);
+                        foreach (System.Reflection.Metadata.AssemblyReferenceHandle handle in reader.AssemblyReferences)
+                        {
+                            if (reader.GetString(reader.GetAssemblyReference(handle).Name) == "UnityEngine")
+                            {
+                                Assembly.Load(AssemblyName.GetAssemblyName(file));
+                                break;
+                            }
+                        }
+                    }
+                }
+                catch (BadImageFormatException)
+                {
+                }
+            }
+        }
 
         /// <summary>Destroys every object and clears scenes, Time, Input, PlayerPrefs and Resources.</summary>
         public static void Reset()
@@ -100,6 +140,7 @@ namespace UnityEngine
 
             coroutines.RemoveAll(c => c.finished);
             CallUpdate("LateUpdate");
+            Run(Canvas.SendWillRenderCanvases);
             foreach (Camera camera in Camera.allCameras)
             {
                 camera.Render();
