@@ -99,11 +99,6 @@ namespace UnityEngine
             return request;
         }
 
-        public Object LoadAsset(string name)
-        {
-            return LoadAsset(name, typeof(Object));
-        }
-
         /// <summary>The asset with the path or the file name (without extension), null if there is none of the type.</summary>
         public Object LoadAsset(string name, Type type)
         {

@@ -20,12 +20,9 @@ namespace UnityEngine
 
         private WWW(string url, uint crc)
         {
-            this.url = url;
             this.crc = crc;
             this.fetch = new WebFetch(url, null);
         }
-
-        public string url { get; private set; }
 
         public override bool keepWaiting
         {

@@ -41,6 +41,7 @@ namespace Tests.CoreFoundation.Bundle
             BundleBGDownLoad.IsOpen = BundleBGDownLoad.BeginBGDownLoad = BundleBGDownLoad.Abort = false;
             BundleUpdater.SkipDownLoadBundle = false;
             BundleBGDownLoad.RetryBGDownLoadBundle();
+            BundleLoader.RetryDownLoadAssets();
             this.server.Dispose();
             this.folders.Dispose();
         }
@@ -86,6 +87,7 @@ namespace Tests.CoreFoundation.Bundle
             Assert.DoesNotContain("bundles/fine.bundle", this.server.Log());
 
             BundleBGDownLoad.RetryBGDownLoadBundle();
+            BundleLoader.RetryDownLoadAssets();
             Assert.True(this.server.Pump(() => BundleBGDownLoad.BGDownLoadState() == 2 && this.completed.Count == 1));
             Assert.Equal(new[] { "0/3" }, this.completed);
             Assert.True(File.Exists(Path.Combine(this.folders.External, "fine.bundle")));
