@@ -3,6 +3,7 @@ using CoreFoundation;
 using CoreFoundation.Assets;
 using CoreFoundation.Assets.Bundle;
 using Tests.CoreFoundation.Assets;
+using Tests.CoreFoundation.Bundle;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -51,7 +52,7 @@ namespace Tests.SDKs
             Assert.True(this.manager.enabled);
 
             BundleBGDownLoad.BeginBGDownLoad = true;
-            Assert.True(PlayUntil(() => Get<string>(this.manager, "strDownLoadCompletedPor").Length > 0));
+            Assert.True(this.server.Pump(() => Get<string>(this.manager, "strDownLoadCompletedPor").Length > 0));
             Assert.Equal("下载中:0/1", Get<string>(this.manager, "strDownLoadCompletedPor"));
             Assert.Equal(this.set["extra"].Bytes(), File.ReadAllBytes(Path.Combine(this.folders.External, "extra.bundle")));
             Assert.Equal(2, BundleBGDownLoad.BGDownLoadState());
@@ -74,7 +75,7 @@ namespace Tests.SDKs
             Start(this.Launcher(true), this.Screen);
             AssetHandle hall = AssetManager.LoadAsync("assets/extra/hall.txt");
 
-            Assert.True(PlayUntil(() => this.messageBox.activeSelf));
+            Assert.True(this.server.Pump(() => this.messageBox.activeSelf));
             Assert.Equal("资源下载失败,请检查网络", this.messageText.text);
             Assert.True(this.retry.activeSelf);
             Assert.True(this.quit.activeSelf);
@@ -84,7 +85,7 @@ namespace Tests.SDKs
             this.Publish();
             Click(this.retry);
             Assert.False(this.messageBox.activeSelf);
-            Assert.True(PlayUntil(() => hall.IsCompleted));
+            Assert.True(this.server.Pump(() => hall.IsCompleted));
             Assert.Equal("assets/extra/hall.txt@1", BundleFolders.Text(hall.Asset));
         }
 

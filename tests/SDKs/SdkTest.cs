@@ -32,23 +32,5 @@ namespace Tests.SDKs
             EngineLoop.RunUntil(() => reply != null, 10);
             return reply;
         }
-
-        /// <summary>Plays frames until the condition holds, giving the loopback server time to answer (10 s at most).</summary>
-        protected static bool PlayUntil(Func<bool> condition)
-        {
-            DateTime end = DateTime.UtcNow.AddSeconds(10);
-            while (!condition())
-            {
-                if (DateTime.UtcNow > end)
-                {
-                    return false;
-                }
-
-                EngineLoop.Frame();
-                System.Threading.Thread.Sleep(1);
-            }
-
-            return true;
-        }
     }
 }

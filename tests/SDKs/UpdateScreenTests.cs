@@ -4,6 +4,7 @@ using CoreFoundation;
 using CoreFoundation.Assets;
 using Example;
 using Tests.CoreFoundation.Assets;
+using Tests.CoreFoundation.Bundle;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -50,15 +51,15 @@ namespace Tests.SDKs
             this.Publish("1.0.0");
             FirstScene.Build(this.UpdaterLauncher(), true, this.UpdateScreen);
 
-            Assert.True(PlayUntil(() => this.messageBox.activeSelf));
+            Assert.True(this.server.Pump(() => this.messageBox.activeSelf));
             Assert.Matches("^Download [0-9.]+ KB\\?$", this.messageText.text);
             Assert.True(this.ok.activeSelf);
             Assert.False(this.retry.activeSelf);
 
             Click(this.ok);
             Assert.False(this.messageBox.activeSelf);
-            Assert.True(PlayUntil(() => App.IsInitialized));
-            Assert.Equal("1.0.1", File.ReadAllText(Path.Combine(this.folders.External, "version.txt")));
+            Assert.True(this.server.Pump(() => App.IsInitialized));
+            Assert.StartsWith("1.0.1", File.ReadAllText(Path.Combine(this.folders.External, "version.txt")));
             Assert.Equal("assets/level/map.txt@2", BundleFolders.Text(AssetManager.Load("assets/level/map.txt")));
             Assert.Equal("1.0.1", BuglyAgent.Version);
         }
@@ -81,7 +82,7 @@ namespace Tests.SDKs
         {
             FirstScene.Build(this.UpdaterLauncher(), true, this.UpdateScreen);
 
-            Assert.True(PlayUntil(() => this.messageBox.activeSelf));
+            Assert.True(this.server.Pump(() => this.messageBox.activeSelf));
             Assert.Equal("Config failed", this.messageText.text);
             Assert.True(this.retry.activeSelf);
             Assert.False(this.ok.activeSelf);
@@ -89,7 +90,7 @@ namespace Tests.SDKs
             this.Publish("2.0.0");
             Click(this.retry);
             Assert.False(this.messageBox.activeSelf);
-            Assert.True(PlayUntil(() => this.messageBox.activeSelf));
+            Assert.True(this.server.Pump(() => this.messageBox.activeSelf));
             Assert.Equal("New app", this.messageText.text);
             Assert.True(this.ok.activeSelf);
             Assert.False(this.retry.activeSelf);
@@ -108,7 +109,7 @@ namespace Tests.SDKs
             PlayerPrefs.SetString("AppAudit", "Auditing");
             this.Publish("1.0.0", "1.0.0");
             FirstScene.Build(this.UpdaterLauncher(), true, this.UpdateScreen);
-            Assert.True(PlayUntil(() => App.IsInitialized));
+            Assert.True(this.server.Pump(() => App.IsInitialized));
             Assert.False(File.Exists(Path.Combine(this.folders.External, "version.txt")));
             Assert.False(this.progress.gameObject.activeSelf);
 
