@@ -199,13 +199,25 @@ namespace UnityEngine
                 if (root == null)
                 {
                     root = Path.Combine(Path.GetTempPath(), "engine-standin-" + Process.GetCurrentProcess().Id);
+                    AppDomain.CurrentDomain.ProcessExit += (sender, e) => DeleteRoot();
                 }
 
                 value = Path.Combine(root, name);
+                Directory.CreateDirectory(value);
             }
 
-            Directory.CreateDirectory(value);
             return value;
+        }
+
+        private static void DeleteRoot()
+        {
+            try
+            {
+                Directory.Delete(root, true);
+            }
+            catch (IOException)
+            {
+            }
         }
 
         internal static void Reset()

@@ -71,6 +71,7 @@ namespace Tests.CoreFoundation.Assets
 
         public void Dispose()
         {
+            Application.streamingAssetsPath = Application.persistentDataPath = Application.temporaryCachePath = null;
             try
             {
                 Directory.Delete(this.Root, true);
