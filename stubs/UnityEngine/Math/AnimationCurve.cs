@@ -7,20 +7,11 @@ namespace UnityEngine
     {
         private Keyframe[] m_Keys;
 
+        // Keeps a copy of the keys, in time order.
         public AnimationCurve(params Keyframe[] keys)
         {
-            this.keys = keys;
-        }
-
-        // A copy of the keys, in time order.
-        public Keyframe[] keys
-        {
-            get { return (Keyframe[])m_Keys.Clone(); }
-            set
-            {
-                m_Keys = value == null ? new Keyframe[0] : (Keyframe[])value.Clone();
-                Array.Sort(m_Keys, (a, b) => a.time.CompareTo(b.time));
-            }
+            m_Keys = keys == null ? new Keyframe[0] : (Keyframe[])keys.Clone();
+            Array.Sort(m_Keys, (a, b) => a.time.CompareTo(b.time));
         }
 
         // A straight line from (timeStart, valueStart) to (timeEnd, valueEnd).

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine's Bounds (UnityEngine): an axis-aligned box, computing for real.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -62,10 +61,5 @@ namespace UnityEngine
         public bool Equals(Bounds other) { return m_Center.Equals(other.m_Center) && m_Extents.Equals(other.m_Extents); }
         public override bool Equals(object other) { return other is Bounds && Equals((Bounds)other); }
         public override int GetHashCode() { return m_Center.GetHashCode() ^ (m_Extents.GetHashCode() << 2); }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "Center: {0}, Extents: {1}", m_Center, m_Extents);
-        }
     }
 }

@@ -1,6 +1,4 @@
 // Stand-in for the Unity engine's Color32 (UnityEngine): an RGBA value of bytes, converted to and from Color.
-using System.Globalization;
-
 namespace UnityEngine
 {
     public partial struct Color32
@@ -31,11 +29,6 @@ namespace UnityEngine
         private static byte ToByte(float channel)
         {
             return (byte)Mathf.RoundToInt(Mathf.Clamp01(channel) * 255f);
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "RGBA({0}, {1}, {2}, {3})", r, g, b, a);
         }
     }
 }

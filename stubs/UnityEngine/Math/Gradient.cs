@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine's Gradient, GradientColorKey and GradientAlphaKey (UnityEngine):
-// colour keys and alpha keys blended linearly, evaluated for real.
+// Stand-in for the Unity engine's Gradient and GradientColorKey (UnityEngine): colour keys blended linearly,
+// evaluated for real; alpha is 1 throughout, as the default alpha keys give (nothing sets others).
 using System;
 
 namespace UnityEngine
@@ -16,22 +16,9 @@ namespace UnityEngine
         }
     }
 
-    public partial struct GradientAlphaKey
-    {
-        public float alpha;
-        public float time;
-
-        public GradientAlphaKey(float alpha, float time)
-        {
-            this.alpha = alpha;
-            this.time = time;
-        }
-    }
-
     public partial class Gradient
     {
         private GradientColorKey[] m_ColorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
-        private GradientAlphaKey[] m_AlphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
 
         // Copies of the keys, in time order.
         public GradientColorKey[] colorKeys
@@ -41,16 +28,6 @@ namespace UnityEngine
             {
                 m_ColorKeys = (GradientColorKey[])value.Clone();
                 Array.Sort(m_ColorKeys, (a, b) => a.time.CompareTo(b.time));
-            }
-        }
-
-        public GradientAlphaKey[] alphaKeys
-        {
-            get { return (GradientAlphaKey[])m_AlphaKeys.Clone(); }
-            set
-            {
-                m_AlphaKeys = (GradientAlphaKey[])value.Clone();
-                Array.Sort(m_AlphaKeys, (a, b) => a.time.CompareTo(b.time));
             }
         }
 
@@ -81,33 +58,7 @@ namespace UnityEngine
                     color = Color.Lerp(k0.color, k1.color, (time - k0.time) / (k1.time - k0.time));
                 }
             }
-            int m = m_AlphaKeys.Length;
-            if (m > 0)
-            {
-                int j = 0;
-                while (j < m && m_AlphaKeys[j].time < time)
-                {
-                    j++;
-                }
-                if (j == 0)
-                {
-                    color.a = m_AlphaKeys[0].alpha;
-                }
-                else if (j == m)
-                {
-                    color.a = m_AlphaKeys[m - 1].alpha;
-                }
-                else
-                {
-                    GradientAlphaKey k0 = m_AlphaKeys[j - 1];
-                    GradientAlphaKey k1 = m_AlphaKeys[j];
-                    color.a = Mathf.Lerp(k0.alpha, k1.alpha, (time - k0.time) / (k1.time - k0.time));
-                }
-            }
-            else
-            {
-                color.a = 1f;
-            }
+            color.a = 1f;
             return color;
         }
     }

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine's Matrix4x4 (UnityEngine): a value type that computes for real.
 // mRC is the element in row R, column C; points are columns, multiplied from the right.
 using System;
-using System.Globalization;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -12,61 +12,20 @@ namespace UnityEngine
         public float m20, m21, m22, m23;
         public float m30, m31, m32, m33;
 
-        public float this[int row, int column]
+        // The elements row by row: index = row * 4 + column.
+        private float[] Rows()
         {
-            get { return this[row + column * 4]; }
-            set { this[row + column * 4] = value; }
+            return new[] { m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33 };
         }
 
-        // Elements in column order: index = row + column * 4.
-        public float this[int index]
+        private static Matrix4x4 FromRows(float[] e)
         {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return m00;
-                    case 1: return m10;
-                    case 2: return m20;
-                    case 3: return m30;
-                    case 4: return m01;
-                    case 5: return m11;
-                    case 6: return m21;
-                    case 7: return m31;
-                    case 8: return m02;
-                    case 9: return m12;
-                    case 10: return m22;
-                    case 11: return m32;
-                    case 12: return m03;
-                    case 13: return m13;
-                    case 14: return m23;
-                    case 15: return m33;
-                    default: throw new IndexOutOfRangeException("Invalid matrix index!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: m00 = value; break;
-                    case 1: m10 = value; break;
-                    case 2: m20 = value; break;
-                    case 3: m30 = value; break;
-                    case 4: m01 = value; break;
-                    case 5: m11 = value; break;
-                    case 6: m21 = value; break;
-                    case 7: m31 = value; break;
-                    case 8: m02 = value; break;
-                    case 9: m12 = value; break;
-                    case 10: m22 = value; break;
-                    case 11: m32 = value; break;
-                    case 12: m03 = value; break;
-                    case 13: m13 = value; break;
-                    case 14: m23 = value; break;
-                    case 15: m33 = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid matrix index!");
-                }
-            }
+            Matrix4x4 m = new Matrix4x4();
+            m.m00 = e[0]; m.m01 = e[1]; m.m02 = e[2]; m.m03 = e[3];
+            m.m10 = e[4]; m.m11 = e[5]; m.m12 = e[6]; m.m13 = e[7];
+            m.m20 = e[8]; m.m21 = e[9]; m.m22 = e[10]; m.m23 = e[11];
+            m.m30 = e[12]; m.m31 = e[13]; m.m32 = e[14]; m.m33 = e[15];
+            return m;
         }
 
         public static Matrix4x4 identity
@@ -82,26 +41,19 @@ namespace UnityEngine
             }
         }
 
-        private void SetColumn(int index, Vector4 column)
-        {
-            this[0, index] = column.x;
-            this[1, index] = column.y;
-            this[2, index] = column.z;
-            this[3, index] = column.w;
-        }
-
         // Scale first, then rotate, then move.
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
         {
-            Matrix4x4 m = new Matrix4x4();
             Vector3 right = q * Vector3.right * s.x;
             Vector3 up = q * Vector3.up * s.y;
             Vector3 forward = q * Vector3.forward * s.z;
-            m.SetColumn(0, new Vector4(right.x, right.y, right.z, 0f));
-            m.SetColumn(1, new Vector4(up.x, up.y, up.z, 0f));
-            m.SetColumn(2, new Vector4(forward.x, forward.y, forward.z, 0f));
-            m.SetColumn(3, new Vector4(pos.x, pos.y, pos.z, 1f));
-            return m;
+            return FromRows(new[]
+            {
+                right.x, up.x, forward.x, pos.x,
+                right.y, up.y, forward.y, pos.y,
+                right.z, up.z, forward.z, pos.z,
+                0f, 0f, 0f, 1f,
+            });
         }
 
         // The inverse by cofactors; a matrix that has none gives all zeros.
@@ -109,11 +61,7 @@ namespace UnityEngine
         {
             get
             {
-                float[] a = new float[16];
-                for (int i = 0; i < 16; i++)
-                {
-                    a[i] = this[i / 4, i % 4];
-                }
+                float[] a = Rows();
                 float[] c = new float[16];
                 for (int row = 0; row < 4; row++)
                 {
@@ -124,16 +72,11 @@ namespace UnityEngine
                     }
                 }
                 float determinant = a[0] * c[0] + a[1] * c[4] + a[2] * c[8] + a[3] * c[12];
-                Matrix4x4 result = new Matrix4x4();
-                if (determinant == 0f)
-                {
-                    return result;
-                }
                 for (int i = 0; i < 16; i++)
                 {
-                    result[i / 4, i % 4] = c[i] / determinant;
+                    c[i] = determinant == 0f ? 0f : c[i] / determinant;
                 }
-                return result;
+                return FromRows(c);
             }
         }
 
@@ -190,28 +133,21 @@ namespace UnityEngine
 
         public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
         {
-            Matrix4x4 result = new Matrix4x4();
+            float[] x = a.Rows(), y = b.Rows(), result = new float[16];
             for (int row = 0; row < 4; row++)
             {
                 for (int column = 0; column < 4; column++)
                 {
-                    result[row, column] = a[row, 0] * b[0, column] + a[row, 1] * b[1, column]
-                        + a[row, 2] * b[2, column] + a[row, 3] * b[3, column];
+                    result[row * 4 + column] = x[row * 4] * y[column] + x[row * 4 + 1] * y[4 + column]
+                        + x[row * 4 + 2] * y[8 + column] + x[row * 4 + 3] * y[12 + column];
                 }
             }
-            return result;
+            return FromRows(result);
         }
 
         public bool Equals(Matrix4x4 other)
         {
-            for (int i = 0; i < 16; i++)
-            {
-                if (!this[i].Equals(other[i]))
-                {
-                    return false;
-                }
-            }
-            return true;
+            return Rows().SequenceEqual(other.Rows());
         }
 
         public override bool Equals(object other) { return other is Matrix4x4 && Equals((Matrix4x4)other); }
@@ -219,18 +155,11 @@ namespace UnityEngine
         public override int GetHashCode()
         {
             int hash = 0;
-            for (int i = 0; i < 16; i++)
+            foreach (float e in Rows())
             {
-                hash = hash * 31 + this[i].GetHashCode();
+                hash = hash * 31 + e.GetHashCode();
             }
             return hash;
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture,
-                "{0:F5}\t{1:F5}\t{2:F5}\t{3:F5}\n{4:F5}\t{5:F5}\t{6:F5}\t{7:F5}\n{8:F5}\t{9:F5}\t{10:F5}\t{11:F5}\n{12:F5}\t{13:F5}\t{14:F5}\t{15:F5}\n",
-                m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33);
         }
     }
 }

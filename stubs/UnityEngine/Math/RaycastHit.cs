@@ -3,7 +3,6 @@ namespace UnityEngine
 {
     public partial struct RaycastHit
     {
-        public Vector3 point { get; set; }
         public float distance { get; set; }
     }
 }
