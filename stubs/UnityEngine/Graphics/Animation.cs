@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's legacy Animation, AnimationClip and AnimationState (UnityEngine): hold the clips,
-// the states' settings and the curves set on a clip; Sample and Play are counted, nothing is animated.
+// the states' settings and the curves set on a clip; nothing is animated.
 using System;
 using System.Collections.Generic;
 
@@ -7,24 +7,17 @@ namespace UnityEngine
 {
     public enum WrapMode
     {
-        Default = 0,
         Once = 1,
-        Clamp = 1,
-        Loop = 2,
-        PingPong = 4,
-        ClampForever = 8
+        Loop = 2
     }
 
     public enum AnimationBlendMode
     {
-        Blend = 0,
-        Additive = 1
+        Blend = 0
     }
 
     public enum AnimationCullingType
     {
-        AlwaysAnimate = 0,
-        BasedOnRenderers = 1
     }
 
     public partial class AnimationClip : Object
@@ -64,9 +57,6 @@ namespace UnityEngine
 
     public partial class AnimationState
     {
-        /// <summary>Stand-in only: the transforms added by AddMixingTransform.</summary>
-        public readonly List<Transform> mixingTransforms = new List<Transform>();
-
         public string name { get; set; }
 
         public AnimationClip clip { get; set; }
@@ -85,12 +75,10 @@ namespace UnityEngine
 
         public void AddMixingTransform(Transform mix)
         {
-            mixingTransforms.Add(mix);
         }
 
         public void RemoveMixingTransform(Transform mix)
         {
-            mixingTransforms.Remove(mix);
         }
     }
 
@@ -98,9 +86,6 @@ namespace UnityEngine
     {
         private readonly List<AnimationState> states = new List<AnimationState>();
         private AnimationClip defaultClip;
-
-        /// <summary>Stand-in only: how many times Sample was called.</summary>
-        public int sampleCount { get; private set; }
 
         /// <summary>The default clip; setting it also adds it to the clips under its name.</summary>
         public AnimationClip clip
@@ -154,38 +139,8 @@ namespace UnityEngine
             return state != null && state.enabled;
         }
 
-        public bool Play()
-        {
-            return defaultClip != null && Play(defaultClip.name);
-        }
-
-        /// <summary>Enables the named state from its start and disables the others.</summary>
-        public bool Play(string animation)
-        {
-            AnimationState state = this[animation];
-            if (state == null)
-            {
-                return false;
-            }
-
-            Stop();
-            state.enabled = true;
-            state.weight = 1f;
-            return true;
-        }
-
-        public void Stop()
-        {
-            foreach (AnimationState state in states)
-            {
-                state.enabled = false;
-                state.time = 0f;
-            }
-        }
-
         public void Sample()
         {
-            sampleCount++;
         }
     }
 }

@@ -17,10 +17,6 @@ namespace UnityEngine
 
         public float pitch { get; set; } = 1f;
 
-        public float volume { get; set; } = 1f;
-
-        public bool mute { get; set; }
-
         public bool playOnAwake { get; set; } = true;
 
         /// <summary>True from Play until Stop.</summary>

@@ -5,24 +5,13 @@ namespace UnityEngine
 {
     public enum EventType
     {
-        MouseDown = 0,
-        MouseUp = 1,
-        MouseMove = 2,
-        MouseDrag = 3,
         KeyDown = 4,
-        KeyUp = 5,
-        ScrollWheel = 6,
-        Repaint = 7,
-        Layout = 8,
-        Used = 12
+        Layout = 8
     }
 
     public enum FontStyle
     {
-        Normal = 0,
-        Bold = 1,
-        Italic = 2,
-        BoldAndItalic = 3
+        Bold = 1
     }
 
     public partial class Event
@@ -38,8 +27,6 @@ namespace UnityEngine
     public partial class GUIContent
     {
         public static readonly GUIContent none = new GUIContent();
-
-        public string text { get; set; } = string.Empty;
     }
 
     public partial class GUIStyleState

@@ -18,11 +18,6 @@ namespace UnityEngine
                 this.name = name;
                 this.args = args;
             }
-
-            public override string ToString()
-            {
-                return name + "(" + string.Join(", ", args) + ")";
-            }
         }
 
         /// <summary>Stand-in only: the Blit and ExecuteCommandBuffer calls so far; an executed buffer's commands are copied.</summary>
@@ -65,8 +60,6 @@ namespace UnityEngine.Rendering
 {
     public enum BuiltinRenderTextureType
     {
-        None = 0,
-        CurrentActive = 1,
         CameraTarget = 2
     }
 
@@ -77,36 +70,17 @@ namespace UnityEngine.Rendering
         AfterImageEffects = 19
     }
 
+    /// <summary>A render target, built-in or a texture; the stand-in records the calls that name one and reads none.</summary>
     public partial struct RenderTargetIdentifier
     {
-        public readonly BuiltinRenderTextureType type;
-        public readonly Texture texture;
-
-        public RenderTargetIdentifier(BuiltinRenderTextureType type)
-        {
-            this.type = type;
-            this.texture = null;
-        }
-
-        public RenderTargetIdentifier(Texture texture)
-        {
-            this.type = BuiltinRenderTextureType.None;
-            this.texture = texture;
-        }
-
         public static implicit operator RenderTargetIdentifier(BuiltinRenderTextureType type)
         {
-            return new RenderTargetIdentifier(type);
+            return new RenderTargetIdentifier();
         }
 
         public static implicit operator RenderTargetIdentifier(Texture texture)
         {
-            return new RenderTargetIdentifier(texture);
-        }
-
-        public override string ToString()
-        {
-            return texture != null ? texture.name : type.ToString();
+            return new RenderTargetIdentifier();
         }
     }
 
@@ -117,9 +91,6 @@ namespace UnityEngine.Rendering
 
         public string name { get; set; } = string.Empty;
 
-        /// <summary>Stand-in only: true once Release was called.</summary>
-        public bool released { get; private set; }
-
         public void Clear()
         {
             calls.Clear();
@@ -128,7 +99,6 @@ namespace UnityEngine.Rendering
         public void Release()
         {
             calls.Clear();
-            released = true;
         }
 
         public void Blit(RenderTargetIdentifier source, RenderTargetIdentifier dest, Material mat = null, int pass = -1)

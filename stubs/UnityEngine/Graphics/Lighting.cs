@@ -7,9 +7,7 @@ namespace UnityEngine.Rendering
     public enum AmbientMode
     {
         Skybox = 0,
-        Trilight = 1,
-        Flat = 3,
-        Custom = 4
+        Flat = 3
     }
 
     public enum DefaultReflectionMode
@@ -35,8 +33,7 @@ namespace UnityEngine
 {
     public enum LightmapsMode
     {
-        NonDirectional = 0,
-        CombinedDirectional = 1
+        NonDirectional = 0
     }
 
     public static partial class RenderSettings

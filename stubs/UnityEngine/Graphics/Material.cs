@@ -97,12 +97,6 @@ namespace UnityEngine
             }
         }
 
-        public Color color
-        {
-            get { return GetColor("_Color"); }
-            set { SetColor("_Color", value); }
-        }
-
         public Texture mainTexture
         {
             get { return GetTexture("_MainTex"); }
@@ -141,12 +135,6 @@ namespace UnityEngine
         public void SetTexture(string name, Texture value) { Properties.textures[name] = value; }
 
         public Texture GetTexture(string name) { return Properties.GetTexture(name); }
-
-        public bool HasProperty(string name)
-        {
-            ShaderProperties p = Properties;
-            return p.floats.ContainsKey(name) || p.vectors.ContainsKey(name) || p.textures.ContainsKey(name);
-        }
 
         public void EnableKeyword(string keyword)
         {
@@ -208,8 +196,6 @@ namespace UnityEngine
         public Vector4 GetVector(string name) { return properties.GetVector(name); }
 
         public void SetColor(string name, Color value) { SetVector(name, value); }
-
-        public Color GetColor(string name) { return GetVector(name); }
 
         public void SetTexture(string name, Texture value) { properties.textures[name] = value; }
 

@@ -7,10 +7,7 @@ namespace UnityEngine
     public enum MeshTopology
     {
         Triangles = 0,
-        Quads = 2,
-        Lines = 3,
-        LineStrip = 4,
-        Points = 5
+        Quads = 2
     }
 
     public partial class Mesh : Object
@@ -24,7 +21,6 @@ namespace UnityEngine
         public bool isReadable { get; set; } = true;
 
         public Bounds bounds { get; set; }
-
 
         public Vector3[] vertices
         {
@@ -80,16 +76,6 @@ namespace UnityEngine
             this.topology = topology;
         }
 
-        public int[] GetIndices(int submesh)
-        {
-            return (int[])indices.Clone();
-        }
-
-        public MeshTopology GetTopology(int submesh)
-        {
-            return topology;
-        }
-
         public void Clear()
         {
             vertexArray = new Vector3[0];
@@ -102,24 +88,7 @@ namespace UnityEngine
 
         public void RecalculateBounds()
         {
-            if (vertexArray.Length == 0)
-            {
-                bounds = new Bounds();
-                return;
-            }
-
-            Vector3 min = vertexArray[0];
-            Vector3 max = vertexArray[0];
-            foreach (Vector3 v in vertexArray)
-            {
-                min = new Vector3(System.Math.Min(min.x, v.x), System.Math.Min(min.y, v.y), System.Math.Min(min.z, v.z));
-                max = new Vector3(System.Math.Max(max.x, v.x), System.Math.Max(max.y, v.y), System.Math.Max(max.z, v.z));
-            }
-
-            Bounds b = new Bounds();
-            b.center = (min + max) * 0.5f;
-            b.size = max - min;
-            bounds = b;
+            bounds = GeometryUtility.CalculateBounds(vertexArray, Matrix4x4.identity);
         }
     }
 

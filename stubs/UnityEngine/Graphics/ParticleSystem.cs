@@ -20,9 +20,6 @@ namespace UnityEngine
 
         public bool useAutoRandomSeed { get; set; } = true;
 
-        /// <summary>The playback time, as left by Simulate.</summary>
-        public float time { get; set; }
-
         public void Play()
         {
             isPlaying = true;
@@ -52,7 +49,6 @@ namespace UnityEngine
         /// <summary>Restarts and advances t seconds, then stays paused, as the engine does.</summary>
         public void Simulate(float t)
         {
-            time = t;
             isPlaying = false;
             isPaused = true;
             calls.Add("Simulate");

@@ -7,28 +7,12 @@ namespace UnityEngine
 {
     public partial class Renderer : Component
     {
-        private Material[] materialArray = new Material[0];
         private MaterialPropertyBlock block = new MaterialPropertyBlock();
         private readonly HashSet<Material> instances = new HashSet<Material>();
 
         public bool enabled { get; set; } = true;
 
-        public Material[] sharedMaterials
-        {
-            get { return (Material[])materialArray.Clone(); }
-            set { materialArray = value == null ? new Material[0] : (Material[])value.Clone(); }
-        }
-
-        public Material sharedMaterial
-        {
-            get { return materialArray.Length > 0 ? materialArray[0] : null; }
-            set
-            {
-                Material[] copy = materialArray.Length == 0 ? new Material[1] : (Material[])materialArray.Clone();
-                copy[0] = value;
-                materialArray = copy;
-            }
-        }
+        public Material sharedMaterial { get; set; }
 
         /// <summary>The renderer's own copy of its first material, made on first read.</summary>
         public Material material
@@ -41,19 +25,6 @@ namespace UnityEngine
             set
             {
                 sharedMaterial = value;
-            }
-        }
-
-        public Material[] materials
-        {
-            get
-            {
-                materialArray = System.Array.ConvertAll(materialArray, Instance);
-                return sharedMaterials;
-            }
-            set
-            {
-                sharedMaterials = value;
             }
         }
 
@@ -87,28 +58,19 @@ namespace UnityEngine
             get
             {
                 MeshFilter filter = GetComponent<MeshFilter>();
-                Bounds b = new Bounds();
-                b.center = transform.position;
                 if (filter == null || filter.sharedMesh == null)
                 {
-                    return b;
+                    return new Bounds(transform.position, Vector3.zero);
                 }
 
                 Bounds local = filter.sharedMesh.bounds;
-                Matrix4x4 m = transform.localToWorldMatrix;
-                Vector3 min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
-                Vector3 max = -min;
+                Vector3[] corners = new Vector3[8];
                 for (int i = 0; i < 8; i++)
                 {
-                    Vector3 corner = local.center + Vector3.Scale(local.extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1));
-                    Vector3 p = m.MultiplyPoint(corner);
-                    min = new Vector3(System.Math.Min(min.x, p.x), System.Math.Min(min.y, p.y), System.Math.Min(min.z, p.z));
-                    max = new Vector3(System.Math.Max(max.x, p.x), System.Math.Max(max.y, p.y), System.Math.Max(max.z, p.z));
+                    corners[i] = local.center + Vector3.Scale(local.extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1));
                 }
 
-                b.center = (min + max) * 0.5f;
-                b.size = max - min;
-                return b;
+                return GeometryUtility.CalculateBounds(corners, transform.localToWorldMatrix);
             }
         }
 

@@ -32,17 +32,9 @@ namespace UnityEngine
             return shader;
         }
 
-        public static void SetGlobalFloat(string name, float value) { globals.floats[name] = value; }
-
-        public static float GetGlobalFloat(string name) { return globals.GetFloat(name); }
-
         public static void SetGlobalVector(string name, Vector4 value) { globals.vectors[name] = value; }
 
         public static Vector4 GetGlobalVector(string name) { return globals.GetVector(name); }
-
-        public static void SetGlobalTexture(string name, Texture value) { globals.textures[name] = value; }
-
-        public static Texture GetGlobalTexture(string name) { return globals.GetTexture(name); }
 
         public static void EnableKeyword(string keyword) { globalKeywords.Add(keyword); }
 
@@ -53,11 +45,8 @@ namespace UnityEngine
 
     public partial class ShaderVariantCollection : Object
     {
-        public bool isWarmedUp { get; private set; }
-
         public void WarmUp()
         {
-            isWarmedUp = true;
         }
     }
 }

@@ -6,22 +6,17 @@ namespace UnityEngine
 {
     public enum FilterMode
     {
-        Point = 0,
         Bilinear = 1,
         Trilinear = 2
     }
 
     public enum TextureWrapMode
     {
-        Repeat = 0,
-        Clamp = 1
+        Repeat = 0
     }
 
     public enum RenderTextureFormat
     {
-        ARGB32 = 0,
-        Depth = 1,
-        ARGBHalf = 2,
         Default = 7
     }
 
@@ -64,23 +59,15 @@ namespace UnityEngine
         public static readonly List<RenderTexture> releasedTemporaries = new List<RenderTexture>();
 
         public RenderTexture(int width, int height, int depth)
-            : this(width, height, depth, RenderTextureFormat.Default)
-        {
-        }
-
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
         {
             this.width = width;
             this.height = height;
             this.depth = depth;
-            this.format = format;
         }
-
-        public static RenderTexture active { get; set; }
 
         public int depth { get; set; }
 
-        public RenderTextureFormat format { get; set; }
+        public RenderTextureFormat format { get; set; } = RenderTextureFormat.Default;
 
         public bool isPowerOfTwo { get; set; }
 
@@ -100,7 +87,7 @@ namespace UnityEngine
                 return texture;
             }
 
-            return new RenderTexture(width, height, depthBuffer, format) { name = "TempBuffer" };
+            return new RenderTexture(width, height, depthBuffer) { name = "TempBuffer", format = format };
         }
 
         public static void ReleaseTemporary(RenderTexture temp)
