@@ -66,13 +66,10 @@ namespace UnityEngine.EventSystems
         public enum InputButton
         {
             Left = 0,
-            Right = 1,
-            Middle = 2
+            Right = 1
         }
 
         public InputButton button { get; set; }
-
-        public Vector2 position { get; set; }
 
         /// <summary>What the pointer is over now.</summary>
         public RaycastResult pointerCurrentRaycast { get; set; }
@@ -80,16 +77,6 @@ namespace UnityEngine.EventSystems
 
     public interface IEventSystemHandler
     {
-    }
-
-    public interface IPointerEnterHandler : IEventSystemHandler
-    {
-        void OnPointerEnter(PointerEventData eventData);
-    }
-
-    public interface IPointerExitHandler : IEventSystemHandler
-    {
-        void OnPointerExit(PointerEventData eventData);
     }
 
     public interface IPointerDownHandler : IEventSystemHandler
@@ -107,29 +94,13 @@ namespace UnityEngine.EventSystems
         void OnPointerClick(PointerEventData eventData);
     }
 
-    public interface IDragHandler : IEventSystemHandler
-    {
-        void OnDrag(PointerEventData eventData);
-    }
-
-    public interface ISelectHandler : IEventSystemHandler
-    {
-        void OnSelect(BaseEventData eventData);
-    }
-
-    public interface IUpdateSelectedHandler : IEventSystemHandler
-    {
-        void OnUpdateSelected(BaseEventData eventData);
-    }
-
     public interface ISubmitHandler : IEventSystemHandler
     {
         void OnSubmit(BaseEventData eventData);
     }
 
     /// <summary>Receives every event; the triggers set up in an inspector are not kept here, so the base does nothing.</summary>
-    public partial class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler,
-        IPointerUpHandler, IPointerClickHandler, IDragHandler, ISelectHandler, IUpdateSelectedHandler
+    public partial class EventTrigger : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerClickHandler
     {
         public virtual void OnPointerEnter(PointerEventData eventData)
         {

@@ -9,8 +9,6 @@ namespace UnityEngine.UI
 {
     public interface IMeshModifier
     {
-        void ModifyMesh(Mesh mesh);
-
         void ModifyMesh(VertexHelper verts);
     }
 
@@ -53,11 +51,6 @@ namespace UnityEngine.UI
         private bool verticesDirty;
         private bool materialDirty;
 
-        protected Graphic()
-        {
-            useLegacyMeshGeneration = true;
-        }
-
         public virtual Color color
         {
             get { return m_Color; }
@@ -98,22 +91,12 @@ namespace UnityEngine.UI
             get { return Canvas.GetDefaultCanvasMaterial(); }
         }
 
-        public virtual Material material
-        {
-            get { return m_Material != null ? m_Material : defaultMaterial; }
-            set
-            {
-                m_Material = value;
-                SetMaterialDirty();
-            }
-        }
-
         /// <summary>The material after every IMaterialModifier on the object.</summary>
         public virtual Material materialForRendering
         {
             get
             {
-                Material result = material;
+                Material result = m_Material != null ? m_Material : defaultMaterial;
                 foreach (IMaterialModifier modifier in GetComponents<IMaterialModifier>())
                 {
                     result = modifier.GetModifiedMaterial(result);
@@ -272,10 +255,6 @@ namespace UnityEngine.UI
             get { return GetComponent<Graphic>(); }
         }
 
-        public virtual void ModifyMesh(Mesh mesh)
-        {
-        }
-
         public abstract void ModifyMesh(VertexHelper vh);
 
         protected override void OnEnable()
@@ -303,11 +282,6 @@ namespace UnityEngine.UI
         private static readonly List<Graphic> dirty = new List<Graphic>();
         internal static readonly List<RectMask2D> clippers = new List<RectMask2D>();
 
-        static CanvasUpdateRegistry()
-        {
-            Canvas.willRenderCanvases += PerformUpdate;
-        }
-
         internal static void Register(Graphic graphic)
         {
             if (!dirty.Contains(graphic))
@@ -316,7 +290,7 @@ namespace UnityEngine.UI
             }
         }
 
-        private static void PerformUpdate()
+        internal static void PerformUpdate()
         {
             clippers.RemoveAll(c => c == null);
             foreach (RectMask2D clipper in clippers.ToArray())
@@ -344,33 +318,17 @@ namespace UnityEngine
 {
     public partial class Canvas
     {
-        public delegate void WillRenderCanvases();
-
-        /// <summary>Raised once a frame before the cameras render; the UI rebuilds its graphics then.</summary>
-        public static event WillRenderCanvases willRenderCanvases;
-
-        /// <summary>Stand-in only: the player loop's call, after LateUpdate.</summary>
+        /// <summary>Stand-in only: the player loop's call, after LateUpdate and before the cameras render.</summary>
         internal static void SendWillRenderCanvases()
         {
-            if (willRenderCanvases != null)
-            {
-                willRenderCanvases();
-            }
+            UI.CanvasUpdateRegistry.PerformUpdate();
         }
     }
 
     public partial class CanvasRenderer
     {
-        private Material materialValue;
-
         public void SetMaterial(Material material, int index)
         {
-            materialValue = material;
-        }
-
-        public Material GetMaterial()
-        {
-            return materialValue;
         }
     }
 }

@@ -8,10 +8,7 @@ namespace UnityEngine.UI
     {
         public enum BlockingObjects
         {
-            None = 0,
-            TwoD = 1,
-            ThreeD = 2,
-            All = 3
+            TwoD = 1
         }
 
         public BlockingObjects blockingObjects { get; set; }

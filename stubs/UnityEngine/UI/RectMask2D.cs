@@ -9,17 +9,6 @@ namespace UnityEngine.UI
     {
         private readonly HashSet<IClippable> m_ClipTargets = new HashSet<IClippable>();
 
-        public RectTransform rectTransform
-        {
-            get { return transform as RectTransform; }
-        }
-
-        /// <summary>The mask's rectangle in the root canvas's space.</summary>
-        public Rect canvasRect
-        {
-            get { return MaskUtilities.CanvasRect(rectTransform); }
-        }
-
         public void AddClippable(IClippable clippable)
         {
             if (clippable != null)
@@ -39,7 +28,7 @@ namespace UnityEngine.UI
 
         public virtual void PerformClipping()
         {
-            Rect clip = canvasRect;
+            Rect clip = MaskUtilities.CanvasRect(transform as RectTransform);
             foreach (IClippable target in new List<IClippable>(m_ClipTargets))
             {
                 target.SetClipRect(clip, true);
@@ -94,17 +83,8 @@ namespace UnityEngine.UI
             Vector3[] corners = new Vector3[4];
             rectTransform.GetWorldCorners(corners);
             Canvas canvas = rectTransform.GetComponentInParent<Canvas>();
-            Transform space = canvas != null ? canvas.rootCanvas.transform : null;
-            Vector2 min = new Vector2(float.MaxValue, float.MaxValue);
-            Vector2 max = new Vector2(float.MinValue, float.MinValue);
-            foreach (Vector3 corner in corners)
-            {
-                Vector3 p = space != null ? space.InverseTransformPoint(corner) : corner;
-                min = new Vector2(Mathf.Min(min.x, p.x), Mathf.Min(min.y, p.y));
-                max = new Vector2(Mathf.Max(max.x, p.x), Mathf.Max(max.y, p.y));
-            }
-
-            return new Rect(min, max - min);
+            Bounds bounds = GeometryUtility.CalculateBounds(corners, canvas != null ? canvas.rootCanvas.transform.worldToLocalMatrix : Matrix4x4.identity);
+            return new Rect(bounds.min, bounds.size);
         }
     }
 }

@@ -58,20 +58,11 @@ namespace UnityEngine
         /// <summary>The corners in world space: bottom left, top left, top right, bottom right.</summary>
         public void GetWorldCorners(Vector3[] fourCornersArray)
         {
-            GetLocalCorners(fourCornersArray);
-            for (int i = 0; i < 4; i++)
-            {
-                fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
-            }
-        }
-
-        public void GetLocalCorners(Vector3[] fourCornersArray)
-        {
             Rect r = rect;
-            fourCornersArray[0] = new Vector3(r.x, r.y, 0f);
-            fourCornersArray[1] = new Vector3(r.x, r.y + r.height, 0f);
-            fourCornersArray[2] = new Vector3(r.x + r.width, r.y + r.height, 0f);
-            fourCornersArray[3] = new Vector3(r.x + r.width, r.y, 0f);
+            fourCornersArray[0] = TransformPoint(new Vector3(r.x, r.y, 0f));
+            fourCornersArray[1] = TransformPoint(new Vector3(r.x, r.y + r.height, 0f));
+            fourCornersArray[2] = TransformPoint(new Vector3(r.x + r.width, r.y + r.height, 0f));
+            fourCornersArray[3] = TransformPoint(new Vector3(r.x + r.width, r.y, 0f));
         }
 
         private Rect ParentRect()

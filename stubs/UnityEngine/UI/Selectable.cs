@@ -34,7 +34,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public partial class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler
+    public partial class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler
     {
         public enum Transition
         {
@@ -66,12 +66,6 @@ namespace UnityEngine.UI
 
         private bool isPointerInside;
         private bool isPointerDown;
-
-        public Transition transition
-        {
-            get { return m_Transition; }
-            set { m_Transition = value; }
-        }
 
         public ColorBlock colors
         {
@@ -181,7 +175,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public partial class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    public partial class Button : Selectable, IPointerClickHandler
     {
         [Serializable]
         public class ButtonClickedEvent : UnityEvent
@@ -200,14 +194,6 @@ namespace UnityEngine.UI
         public virtual void OnPointerClick(PointerEventData eventData)
         {
             if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable())
-            {
-                m_OnClick.Invoke();
-            }
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            if (IsActive() && IsInteractable())
             {
                 m_OnClick.Invoke();
             }

@@ -24,11 +24,6 @@ namespace UnityEngine.UI
             get { return m_Vertices.Count; }
         }
 
-        public int currentIndexCount
-        {
-            get { return m_Indices.Count; }
-        }
-
         public void Clear()
         {
             m_Vertices.Clear();
@@ -38,11 +33,6 @@ namespace UnityEngine.UI
         public void AddVert(Vector3 position, Color32 color, Vector2 uv0)
         {
             m_Vertices.Add(new UIVertex { position = position, color = color, uv0 = uv0 });
-        }
-
-        public void AddVert(UIVertex v)
-        {
-            m_Vertices.Add(v);
         }
 
         public void AddTriangle(int idx0, int idx1, int idx2)
