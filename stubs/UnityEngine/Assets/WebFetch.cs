@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
@@ -103,12 +104,7 @@ namespace UnityEngine
                         {
                             this.status = (long)response.StatusCode;
                             this.reason = response.ReasonPhrase;
-                            foreach (KeyValuePair<string, IEnumerable<string>> header in response.Headers)
-                            {
-                                this.headers[header.Key] = string.Join(", ", header.Value);
-                            }
-
-                            foreach (KeyValuePair<string, IEnumerable<string>> header in response.Content.Headers)
+                            foreach (KeyValuePair<string, IEnumerable<string>> header in response.Headers.Concat(response.Content.Headers))
                             {
                                 this.headers[header.Key] = string.Join(", ", header.Value);
                             }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Hash128 (UnityEngine): 128 bits written as 32 hex digits.
+// Stand-in for the Unity engine's Hash128 (UnityEngine): 128 bits read from 32 hex digits.
 using System;
 
 namespace UnityEngine
@@ -29,11 +29,6 @@ namespace UnityEngine
                 }
             }
             return hash;
-        }
-
-        public override string ToString()
-        {
-            return m_High.ToString("x16") + m_Low.ToString("x16");
         }
 
         public static bool operator ==(Hash128 a, Hash128 b) { return a.m_High == b.m_High && a.m_Low == b.m_Low; }
