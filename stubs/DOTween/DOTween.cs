@@ -1,7 +1,7 @@
-// Stand-in for the tween library (DG.Tweening: DOTween.ToAlpha, Tween, Tweener, SetDelay, OnComplete): a small
-// working tween. A hidden driver object, kept across scene loads, steps every running tween each frame by the
-// engine's deltaTime; after its delay a tween reads its start value, eases to the end value (out-quad, the
-// library's default ease) over its duration, and then calls its completion callback.
+// Stand-in for the tween library (DG.Tweening: DOTween.ToAlpha, Tweener, SetDelay, OnComplete): a small working
+// tween. A hidden driver object, kept across scene loads, steps every running tween each frame by the engine's
+// deltaTime; after its delay a tween reads its start value, eases to the end value (out-quad, the library's default
+// ease) over its duration, and then calls its completion callback.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -13,17 +13,26 @@ namespace DG.Tweening
 
     public delegate void TweenCallback();
 
-    public abstract class Tween
+    /// <summary>A colour's alpha, tweened from its value when the tween starts to the end value.</summary>
+    public sealed class Tweener
     {
+        private readonly DOGetter<Color> getter;
+        private readonly DOSetter<Color> setter;
+        private readonly float endAlpha;
+        private readonly float duration;
+        private float startAlpha;
+        private float elapsed;
+        private bool started;
         internal float delay;
-        internal float duration;
-        internal float elapsed;
         internal TweenCallback onComplete;
-        internal bool started;
 
-        internal abstract void Begin();
-
-        internal abstract void Apply(float ratio);
+        internal Tweener(DOGetter<Color> getter, DOSetter<Color> setter, float endAlpha, float duration)
+        {
+            this.getter = getter;
+            this.setter = setter;
+            this.endAlpha = endAlpha;
+            this.duration = duration;
+        }
 
         /// <summary>Advances by dt seconds; false once complete.</summary>
         internal bool Step(float dt)
@@ -37,11 +46,13 @@ namespace DG.Tweening
             if (!this.started)
             {
                 this.started = true;
-                this.Begin();
+                this.startAlpha = this.getter().a;
             }
 
             float ratio = this.duration <= 0f ? 1f : Mathf.Clamp01((this.elapsed - this.delay) / this.duration);
-            this.Apply(ratio * (2f - ratio));
+            Color color = this.getter();
+            color.a = Mathf.Lerp(this.startAlpha, this.endAlpha, ratio * (2f - ratio));
+            this.setter(color);
             if (ratio < 1f)
             {
                 return true;
@@ -56,46 +67,13 @@ namespace DG.Tweening
         }
     }
 
-    public abstract class Tweener : Tween
-    {
-    }
-
-    internal sealed class ColorAlphaTweener : Tweener
-    {
-        private readonly DOGetter<Color> getter;
-        private readonly DOSetter<Color> setter;
-        private readonly float endAlpha;
-        private float startAlpha;
-
-        internal ColorAlphaTweener(DOGetter<Color> getter, DOSetter<Color> setter, float endAlpha, float duration)
-        {
-            this.getter = getter;
-            this.setter = setter;
-            this.endAlpha = endAlpha;
-            this.duration = duration;
-        }
-
-        internal override void Begin()
-        {
-            this.startAlpha = this.getter().a;
-        }
-
-        internal override void Apply(float ratio)
-        {
-            Color color = this.getter();
-            color.a = Mathf.Lerp(this.startAlpha, this.endAlpha, ratio);
-            this.setter(color);
-        }
-    }
-
     public static class DOTween
     {
         private static DOTweenDriver driver;
 
-        /// <summary>Tweens the alpha of a color from its value when the tween starts to endValue.</summary>
         public static Tweener ToAlpha(DOGetter<Color> getter, DOSetter<Color> setter, float endValue, float duration)
         {
-            Tweener tween = new ColorAlphaTweener(getter, setter, endValue, duration);
+            Tweener tween = new Tweener(getter, setter, endValue, duration);
             if (driver == null)
             {
                 GameObject go = new GameObject("[DOTween]");
@@ -111,13 +89,13 @@ namespace DG.Tweening
 
     public static class TweenSettingsExtensions
     {
-        public static T SetDelay<T>(this T t, float delay) where T : Tween
+        public static Tweener SetDelay(this Tweener t, float delay)
         {
             t.delay = delay;
             return t;
         }
 
-        public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween
+        public static Tweener OnComplete(this Tweener t, TweenCallback action)
         {
             t.onComplete = action;
             return t;
@@ -127,11 +105,11 @@ namespace DG.Tweening
     /// <summary>The hidden component that steps the running tweens each frame.</summary>
     internal sealed class DOTweenDriver : MonoBehaviour
     {
-        internal readonly List<Tween> tweens = new List<Tween>();
+        internal readonly List<Tweener> tweens = new List<Tweener>();
 
         private void Update()
         {
-            foreach (Tween tween in this.tweens.ToArray())
+            foreach (Tweener tween in this.tweens.ToArray())
             {
                 if (!tween.Step(Time.deltaTime))
                 {
