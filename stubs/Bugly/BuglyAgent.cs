@@ -13,10 +13,6 @@ public static class BuglyAgent
 
     public static string Version { get; private set; }
 
-    public static string User { get; private set; }
-
-    public static long Delay { get; private set; }
-
     public static LogSeverity AutoReportLogLevel { get; private set; }
 
     public static bool AutoQuitApplication { get; private set; }
@@ -34,8 +30,6 @@ public static class BuglyAgent
     {
         Channel = channel;
         Version = version;
-        User = user;
-        Delay = delay;
     }
 
     public static void ConfigAutoReportLogLevel(LogSeverity level)

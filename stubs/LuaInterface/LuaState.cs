@@ -20,8 +20,7 @@ namespace LuaInterface
 
         public LuaState()
         {
-            ObjectTranslator.translators[this.lua.Handle] = this.translator;
-            ObjectTranslator.translators[IntPtr.Zero] = this.translator;
+            ObjectTranslator.main = this.translator;
         }
 
         /// <summary>Runs the collector: LUA_GCCOUNT gives the memory in use in KB.</summary>
@@ -32,10 +31,9 @@ namespace LuaInterface
 
         public void Dispose()
         {
-            ObjectTranslator.translators.Remove(this.lua.Handle);
-            if (ObjectTranslator.translators.TryGetValue(IntPtr.Zero, out ObjectTranslator main) && main == this.translator)
+            if (ObjectTranslator.main == this.translator)
             {
-                ObjectTranslator.translators.Remove(IntPtr.Zero);
+                ObjectTranslator.main = null;
             }
 
             this.lua.Dispose();
@@ -44,17 +42,16 @@ namespace LuaInterface
 
     public class ObjectTranslator
     {
-        internal static readonly Dictionary<IntPtr, ObjectTranslator> translators = new Dictionary<IntPtr, ObjectTranslator>();
+        internal static ObjectTranslator main;
 
         /// <summary>The C# objects pushed to Lua, each with its index there.</summary>
         public readonly Dictionary<object, int> objectsBackMap = new Dictionary<object, int>();
 
-        /// <summary>The translator of a state's handle; IntPtr.Zero gives the last state made; null when none.</summary>
+        /// <summary>The translator of the state made last (the game's one state; the project asks with IntPtr.Zero);
+        /// null when none.</summary>
         public static ObjectTranslator Get(IntPtr state)
         {
-            ObjectTranslator translator;
-            translators.TryGetValue(state, out translator);
-            return translator;
+            return main;
         }
     }
 
