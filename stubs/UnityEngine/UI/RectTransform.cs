@@ -14,25 +14,25 @@ namespace UnityEngine
         public Vector2 anchorMin
         {
             get { return anchorMinValue; }
-            set { Vector2 p = anchoredPosition; anchorMinValue = value; Changed(p); }
+            set { Change(ref anchorMinValue, value); }
         }
 
         public Vector2 anchorMax
         {
             get { return anchorMaxValue; }
-            set { Vector2 p = anchoredPosition; anchorMaxValue = value; Changed(p); }
+            set { Change(ref anchorMaxValue, value); }
         }
 
         public Vector2 pivot
         {
             get { return pivotValue; }
-            set { Vector2 p = anchoredPosition; pivotValue = value; Changed(p); }
+            set { Change(ref pivotValue, value); }
         }
 
         public Vector2 sizeDelta
         {
             get { return sizeDeltaValue; }
-            set { Vector2 p = anchoredPosition; sizeDeltaValue = value; Changed(p); }
+            set { Change(ref sizeDeltaValue, value); }
         }
 
         public Vector2 anchoredPosition
@@ -84,9 +84,11 @@ namespace UnityEngine
             return new Vector2(a.x * b.x, a.y * b.y);
         }
 
-        /// <summary>Keeps the anchored position and tells the object's scripts that the rectangle changed.</summary>
-        private void Changed(Vector2 anchored)
+        /// <summary>Sets a value of the rectangle, keeps the anchored position and tells the object's scripts.</summary>
+        private void Change(ref Vector2 field, Vector2 value)
         {
+            Vector2 anchored = anchoredPosition;
+            field = value;
             anchoredPosition = anchored;
             if (gameObject != null && gameObject.activeInHierarchy)
             {
