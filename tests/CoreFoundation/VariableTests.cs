@@ -105,9 +105,10 @@ namespace Tests.CoreFoundation
         {
             NamedVariable[] variables =
             {
-                new NBool(true), new NFloat(0.5f), new NInt(3), new NString("text"), new NVector2(Vector2.one),
-                new NVector3(Vector3.up), new NVector4(Vector4.one), new NQuaternion(Quaternion.identity),
-                new NRect(new Rect(1, 2, 3, 4)), new NColor(Color.red), new NEnum(Space.Self), new NSFloat(2f),
+                new NBool(true), new NFloat(0.5f), new NInt(3), new NString("text"), new NVector2 { Value = Vector2.one },
+                new NVector3(Vector3.up), new NVector4 { Value = Vector4.one },
+                new NQuaternion { Value = Quaternion.identity }, new NRect { Value = new Rect(1, 2, 3, 4) },
+                new NColor { Value = Color.red }, new NEnum(Space.Self), new NSFloat(2f),
             };
 
             foreach (NamedVariable variable in variables)

@@ -10,22 +10,5 @@ namespace CoreFoundation.Variables
     public class NColor : NamedVariable<Color>
     {
         public override NamedVariableType Type => NamedVariableType.Color;
-
-        public NColor()
-        {
-        }
-
-        public NColor(Color value) : base(value)
-        {
-        }
-
-        public NColor(NColor source) : base(source)
-        {
-        }
-
-        public override NamedVariable Clone()
-        {
-            return new NColor(this);
-        }
     }
 }

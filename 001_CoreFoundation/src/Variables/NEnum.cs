@@ -17,14 +17,5 @@ namespace CoreFoundation.Variables
         public NEnum(Enum value) : base(value)
         {
         }
-
-        public NEnum(NEnum source) : base(source)
-        {
-        }
-
-        public override NamedVariable Clone()
-        {
-            return new NEnum(this);
-        }
     }
 }

@@ -17,14 +17,5 @@ namespace CoreFoundation.Variables
         public NFloat(float value) : base(value)
         {
         }
-
-        public NFloat(NFloat source) : base(source)
-        {
-        }
-
-        public override NamedVariable Clone()
-        {
-            return new NFloat(this);
-        }
     }
 }

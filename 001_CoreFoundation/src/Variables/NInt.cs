@@ -17,14 +17,5 @@ namespace CoreFoundation.Variables
         public NInt(int value) : base(value)
         {
         }
-
-        public NInt(NInt source) : base(source)
-        {
-        }
-
-        public override NamedVariable Clone()
-        {
-            return new NInt(this);
-        }
     }
 }

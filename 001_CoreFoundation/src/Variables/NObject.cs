@@ -19,15 +19,6 @@ namespace CoreFoundation.Variables
         {
         }
 
-        public NObject(NObject source) : base(source)
-        {
-        }
-
-        public override NamedVariable Clone()
-        {
-            return new NObject(this);
-        }
-
         /// <summary>
         /// The value as T, or the T component of a GameObject or of a component's GameObject.
         /// </summary>

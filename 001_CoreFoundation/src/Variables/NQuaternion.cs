@@ -10,22 +10,5 @@ namespace CoreFoundation.Variables
     public class NQuaternion : NamedVariable<Quaternion>
     {
         public override NamedVariableType Type => NamedVariableType.Quaternion;
-
-        public NQuaternion()
-        {
-        }
-
-        public NQuaternion(Quaternion value) : base(value)
-        {
-        }
-
-        public NQuaternion(NQuaternion source) : base(source)
-        {
-        }
-
-        public override NamedVariable Clone()
-        {
-            return new NQuaternion(this);
-        }
     }
 }

@@ -10,22 +10,5 @@ namespace CoreFoundation.Variables
     public class NRect : NamedVariable<Rect>
     {
         public override NamedVariableType Type => NamedVariableType.Rect;
-
-        public NRect()
-        {
-        }
-
-        public NRect(Rect value) : base(value)
-        {
-        }
-
-        public NRect(NRect source) : base(source)
-        {
-        }
-
-        public override NamedVariable Clone()
-        {
-            return new NRect(this);
-        }
     }
 }

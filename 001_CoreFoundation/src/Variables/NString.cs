@@ -17,14 +17,5 @@ namespace CoreFoundation.Variables
         public NString(string value) : base(value)
         {
         }
-
-        public NString(NString source) : base(source)
-        {
-        }
-
-        public override NamedVariable Clone()
-        {
-            return new NString(this);
-        }
     }
 }

@@ -18,14 +18,5 @@ namespace CoreFoundation.Variables
         public NVector3(Vector3 value) : base(value)
         {
         }
-
-        public NVector3(NVector3 source) : base(source)
-        {
-        }
-
-        public override NamedVariable Clone()
-        {
-            return new NVector3(this);
-        }
     }
 }

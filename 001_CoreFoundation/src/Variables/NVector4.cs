@@ -10,22 +10,5 @@ namespace CoreFoundation.Variables
     public class NVector4 : NamedVariable<Vector4>
     {
         public override NamedVariableType Type => NamedVariableType.Vector4;
-
-        public NVector4()
-        {
-        }
-
-        public NVector4(Vector4 value) : base(value)
-        {
-        }
-
-        public NVector4(NVector4 source) : base(source)
-        {
-        }
-
-        public override NamedVariable Clone()
-        {
-            return new NVector4(this);
-        }
     }
 }

@@ -37,7 +37,15 @@ namespace CoreFoundation.Variables
             Copy(source);
         }
 
-        public abstract NamedVariable Clone();
+        /// <summary>
+        /// A new variable of the same type that Copy fills from this one.
+        /// </summary>
+        public virtual NamedVariable Clone()
+        {
+            NamedVariable copy = (NamedVariable) Activator.CreateInstance(GetType());
+            copy.Copy(this);
+            return copy;
+        }
 
         public abstract int CompareTo(object target);
 
@@ -124,10 +132,6 @@ namespace CoreFoundation.Variables
         protected NamedVariable(T value)
         {
             this.value = value;
-        }
-
-        protected NamedVariable(NamedVariable<T> source) : base(source)
-        {
         }
 
         public override void Copy(NamedVariable source)
