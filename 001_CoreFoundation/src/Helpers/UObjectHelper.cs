@@ -70,14 +70,6 @@ namespace CoreFoundation.Helpers
             }
         }
 
-        public static void AttachChild(Transform parent, GameObject child)
-        {
-            if (child != null)
-            {
-                AttachChild(parent, child.transform);
-            }
-        }
-
         /// <summary>
         /// Depth-first search of root's descendants for the first one with the given name.
         /// </summary>
@@ -109,27 +101,9 @@ namespace CoreFoundation.Helpers
         /// <summary>
         /// The transform of a Transform, GameObject or Component; null for anything else.
         /// </summary>
-        public static Transform GetTransform(object obj)
+        public static Transform GetTransform(Object obj)
         {
-            Transform transform = obj as Transform;
-            if (transform != null)
-            {
-                return transform;
-            }
-
-            GameObject gameObject = obj as GameObject;
-            if (gameObject != null)
-            {
-                return gameObject.transform;
-            }
-
-            Component component = obj as Component;
-            if (component != null)
-            {
-                return component.transform;
-            }
-
-            return null;
+            return To<Transform>(obj);
         }
 
         /// <summary>
@@ -168,21 +142,13 @@ namespace CoreFoundation.Helpers
         /// <summary>
         /// 重置局部位置、旋转和缩放
         /// </summary>
-        public static void Normalize(Transform transform)
-        {
-            if (transform != null)
-            {
-                transform.localPosition = Vector3.zero;
-                transform.localRotation = Quaternion.identity;
-                transform.localScale = Vector3.one;
-            }
-        }
-
         public static void Normalize(GameObject gameObject)
         {
             if (gameObject != null)
             {
-                Normalize(gameObject.transform);
+                gameObject.transform.localPosition = Vector3.zero;
+                gameObject.transform.localRotation = Quaternion.identity;
+                gameObject.transform.localScale = Vector3.one;
             }
         }
 
