@@ -78,7 +78,10 @@ namespace CoreFoundation
             return index >= 0 && index < values.Count ? values[index] : null;
         }
 
-        private NValue Find(string key, MutableType type)
+        /// <summary>
+        /// The value stored under key when it holds that type, or null.
+        /// </summary>
+        protected NValue Find(string key, MutableType type)
         {
             NValue value = Find(key);
             return value != null && value.Type == type ? value : null;

@@ -17,30 +17,13 @@ namespace CoreFoundation
 
         public DataResult<Color> GetColor(string key)
         {
-            NValue value = Find(key);
-            if (value == null || value.Type != MutableType.Color)
-            {
-                return new DataResult<Color>(false, Color.white);
-            }
-
-            return new DataResult<Color>(true, value.ColorValue);
+            NValue value = Find(key, MutableType.Color);
+            return new DataResult<Color>(value != null, value != null ? value.ColorValue : Color.white);
         }
 
         public DataResult<List<Color>> GetColors(string key)
         {
-            NArray array = FindArray(key);
-            if (array == null || array.ElementType != NamedVariableType.Color)
-            {
-                return new DataResult<List<Color>>(false, null);
-            }
-
-            List<Color> list = new List<Color>();
-            for (int i = 0; i < array.Length; i++)
-            {
-                list.Add((Color) array[i]);
-            }
-
-            return new DataResult<List<Color>>(true, list);
+            return GetList<Color>(key, NamedVariableType.Color);
         }
 
         /// <summary>
@@ -48,19 +31,7 @@ namespace CoreFoundation
         /// </summary>
         public DataResult<List<T>> GetObjects<T>(string key) where T : UnityEngine.Object
         {
-            NArray array = FindArray(key);
-            if (array == null || array.ElementType != NamedVariableType.Object)
-            {
-                return new DataResult<List<T>>(false, null);
-            }
-
-            List<T> list = new List<T>();
-            for (int i = 0; i < array.Length; i++)
-            {
-                list.Add(array[i] as T);
-            }
-
-            return new DataResult<List<T>>(true, list);
+            return GetList<T>(key, NamedVariableType.Object);
         }
 
         /// <summary>
@@ -109,6 +80,27 @@ namespace CoreFoundation
             }
 
             return new DataResult<object>(true, list);
+        }
+
+        /// <summary>
+        /// The elements of the array under key when its elements are of elementType; an element that
+        /// is not a T comes back as T's default.
+        /// </summary>
+        private DataResult<List<T>> GetList<T>(string key, NamedVariableType elementType)
+        {
+            NArray array = FindArray(key);
+            if (array == null || array.ElementType != elementType)
+            {
+                return new DataResult<List<T>>(false, null);
+            }
+
+            List<T> list = new List<T>();
+            for (int i = 0; i < array.Length; i++)
+            {
+                list.Add(array[i] is T ? (T) array[i] : default(T));
+            }
+
+            return new DataResult<List<T>>(true, list);
         }
 
         private NArray FindArray(string key)
