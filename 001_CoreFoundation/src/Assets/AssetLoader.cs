@@ -50,15 +50,9 @@ namespace CoreFoundation.Assets
             handle.Listen<AssetHandle>(OnAssetLoaded);
 
             UnityEngine.Object asset = GetCacheAsset(AssetManager.AssetId(name), type);
-            Coroutine coroutine = asset != null
+            return Depend(handle, asset != null
                 ? StartCoroutine(CompleteNextFrame, new KeyValuePair<YieldHandle, UnityEngine.Object>(handle, asset))
-                : StartCoroutine(LoadAsyncImpl, handle);
-            if (coroutine != null && !handle.IsCompleted)
-            {
-                handle.Depend(coroutine);
-            }
-
-            return handle;
+                : StartCoroutine(LoadAsyncImpl, handle));
         }
 
         /// <summary>
@@ -86,25 +80,13 @@ namespace CoreFoundation.Assets
         public YieldHandle LoadSceneAsync(string name)
         {
             AssetSceneHandle handle = new AssetSceneHandle(name);
-            Coroutine coroutine = StartCoroutine(LoadSceneAsyncImpl, handle);
-            if (coroutine != null && !handle.IsCompleted)
-            {
-                handle.Depend(coroutine);
-            }
-
-            return handle;
+            return Depend(handle, StartCoroutine(LoadSceneAsyncImpl, handle));
         }
 
         public YieldHandle UnloadSceneAsync(string name)
         {
             AssetSceneHandle handle = new AssetSceneHandle(name);
-            Coroutine coroutine = StartCoroutine(UnloadSceneAsyncImpl, handle);
-            if (coroutine != null && !handle.IsCompleted)
-            {
-                handle.Depend(coroutine);
-            }
-
-            return handle;
+            return Depend(handle, StartCoroutine(UnloadSceneAsyncImpl, handle));
         }
 
         public virtual IEnumerator Prepare()
@@ -196,6 +178,19 @@ namespace CoreFoundation.Assets
         {
             UnityEngine.Object asset = GetCacheAsset(assetId);
             return asset != null && (type == null || type.IsInstanceOfType(asset)) ? asset : null;
+        }
+
+        /// <summary>
+        /// Makes the handle wait for the coroutine that completes it, unless it has completed already.
+        /// </summary>
+        private static T Depend<T>(T handle, Coroutine coroutine) where T : YieldHandle
+        {
+            if (coroutine != null && !handle.IsCompleted)
+            {
+                handle.Depend(coroutine);
+            }
+
+            return handle;
         }
 
         private void OnAssetLoaded(AssetHandle handle)
