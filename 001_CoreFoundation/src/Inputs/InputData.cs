@@ -33,11 +33,7 @@ namespace CoreFoundation.Inputs
         {
         }
 
-        public InputData(int id, Vector3 current, Vector3 start) : this(id, current, start, false)
-        {
-        }
-
-        public InputData(int id, Vector3 current, Vector3 start, bool continued)
+        public InputData(int id, Vector3 current, Vector3 start, bool continued = false)
         {
             this.Id = id;
             this.Current = current;
