@@ -5,7 +5,6 @@ namespace ExtraFoundation.Components
     /// <summary>
     /// 性能统计：挂在Launcher上，调试控制台的fps指令开关它
     /// </summary>
-    [AddComponentMenu("MelvaLio/Debugger/Performance Statistics")]
     public class PerformanceStatistics : MonoBehaviour
     {
     }
