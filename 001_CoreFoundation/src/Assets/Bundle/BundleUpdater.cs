@@ -179,14 +179,7 @@ namespace CoreFoundation.Assets.Bundle
 
         
 
-        /// <summary>
-        /// The main package's updater (package index 0) with the default concurrency.
-        /// </summary>
-        public BundleUpdater() : this(0)
-        {
-        }
-
-        public BundleUpdater(int packageIndex)
+        public BundleUpdater(int packageIndex = 0)
         {
             this.packageIndex = packageIndex;
             concurrency = defaultConcurrency;
@@ -198,7 +191,8 @@ namespace CoreFoundation.Assets.Bundle
             this.concurrency = concurrency;
         }
 
-        public static void Initialize(BundleLoader loader, string url, int concurrency)
+        // auditUrl, the address of a store-review state, is taken and not used: no file here reads that state.
+        public static void Initialize(BundleLoader loader, string url, int concurrency, string auditUrl = null)
         {
             tempPath = IOHelper.Combine(Application.temporaryCachePath, "Updater");
             try
@@ -215,15 +209,6 @@ namespace CoreFoundation.Assets.Bundle
 
             baseRemoteUrl = IOHelper.Combine(url, Launcher.Platform.PlatformName);
             baseRemoteUrl = IOHelper.AdjustUrl(baseRemoteUrl);
-        }
-
-        /// <summary>
-        /// As Initialize(loader, url, concurrency). No file here reads a store-review state, so auditUrl is taken
-        /// and not used.
-        /// </summary>
-        public static void Initialize(BundleLoader loader, string url, int concurrency, string auditUrl)
-        {
-            Initialize(loader, url, concurrency);
         }
 
         public static bool QueueUpdate(BundleUpdater updater)
