@@ -75,26 +75,12 @@ namespace CoreFoundation.Variables
         }
 
         /// <summary>
-        /// Orders comparable values (float); other values (Color) give 0 when equal. Null, other
-        /// types or unequal values give Int32.MinValue.
+        /// Compares with a value, or with the value of this kind of variable or of the linked kind.
         /// </summary>
         public override int CompareTo(object target)
         {
             IValue<T> v = target as IValue<T>;
-            object other = v != null ? v.Value : target;
-            if (!(other is T))
-            {
-                return Int32.MinValue;
-            }
-
-            T current = Value;
-            IComparable comparable = current as IComparable;
-            if (comparable != null)
-            {
-                return comparable.CompareTo(other);
-            }
-
-            return current.Equals(other) ? 0 : Int32.MinValue;
+            return CompareValue(Value, v != null ? v.Value : target);
         }
 
         public override string ToString()

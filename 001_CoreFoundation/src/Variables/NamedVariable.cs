@@ -71,6 +71,26 @@ namespace CoreFoundation.Variables
         }
 
         /// <summary>
+        /// Orders comparable values (numbers, strings, enums of one type); any other equal value
+        /// gives 0, and null, other types or unequal values give Int32.MinValue.
+        /// </summary>
+        protected static int CompareValue<T>(T value, object other)
+        {
+            if (!(other is T))
+            {
+                return Int32.MinValue;
+            }
+
+            IComparable comparable = value as IComparable;
+            if (comparable != null && value.GetType() == other.GetType())
+            {
+                return comparable.CompareTo(other);
+            }
+
+            return object.Equals(value, other) ? 0 : Int32.MinValue;
+        }
+
+        /// <summary>
         /// The variable this one is linked to, or null when id is not positive or nothing is found.
         /// </summary>
         protected NamedVariable GetLinkedVariable()
@@ -146,26 +166,10 @@ namespace CoreFoundation.Variables
             value = v.value;
         }
 
-        /// <summary>
-        /// Orders comparable values (numbers, strings, enums of one type); any other equal value
-        /// gives 0, and null, other types or unequal values give Int32.MinValue.
-        /// </summary>
         public override int CompareTo(object target)
         {
             NamedVariable<T> v = target as NamedVariable<T>;
-            object other = v != null ? v.Value : target;
-            if (!(other is T))
-            {
-                return Int32.MinValue;
-            }
-
-            IComparable comparable = Value as IComparable;
-            if (comparable != null && Value.GetType() == other.GetType())
-            {
-                return comparable.CompareTo(other);
-            }
-
-            return object.Equals(Value, other) ? 0 : Int32.MinValue;
+            return CompareValue(Value, v != null ? v.Value : target);
         }
 
         public override string ToString()
