@@ -71,6 +71,7 @@ namespace CoreFoundation.Variables
             }
 
             base.Copy(source);
+            // A member-wise copy, as the copy constructors of ScalableFloat and ScalableColor make.
             value = (TScalable) ReflectHelper.Clone(s.value);
         }
 
