@@ -52,11 +52,6 @@ namespace UnityEngine
             this.gameObject.GetComponents(results);
         }
 
-        public Component[] GetComponents(Type type)
-        {
-            return this.gameObject.GetComponents(type);
-        }
-
         public T GetComponentInChildren<T>()
         {
             return this.gameObject.GetComponentInChildren<T>();
@@ -217,19 +212,5 @@ namespace UnityEngine
             EngineLoop.CancelInvoke(this, null);
         }
 
-        public void CancelInvoke(string methodName)
-        {
-            EngineLoop.CancelInvoke(this, methodName);
-        }
-
-        public bool IsInvoking(string methodName)
-        {
-            return EngineLoop.IsInvoking(this, methodName);
-        }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
-        }
     }
 }

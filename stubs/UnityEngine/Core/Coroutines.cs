@@ -161,8 +161,6 @@ namespace UnityEngine
 
         public int priority { get; set; }
 
-        public bool allowSceneActivation { get; set; } = true;
-
         internal void Complete()
         {
             this.isDone = true;

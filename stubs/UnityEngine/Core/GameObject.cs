@@ -147,26 +147,6 @@ namespace UnityEngine
             return (T)(object)this.GetComponent(typeof(T));
         }
 
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in this.components)
-            {
-                if (!c.destroyed && c.GetType().Name == type)
-                {
-                    return c;
-                }
-            }
-
-            return null;
-        }
-
-        public Component[] GetComponents(Type type)
-        {
-            List<Component> found = new List<Component>();
-            this.CollectComponents(type, found);
-            return found.ToArray();
-        }
-
         public T[] GetComponents<T>()
         {
             List<T> found = new List<T>();
@@ -198,13 +178,6 @@ namespace UnityEngine
             return found.Count > 0 ? found[0] : default(T);
         }
 
-        public Component GetComponentInChildren(Type type)
-        {
-            List<Component> found = new List<Component>();
-            EngineLoop.CollectInChildren(this, type, false, found);
-            return found.Count > 0 ? found[0] : null;
-        }
-
         public T[] GetComponentsInChildren<T>()
         {
             return this.GetComponentsInChildren<T>(false);
@@ -231,13 +204,6 @@ namespace UnityEngine
             {
                 results.Add((T)(object)c);
             }
-        }
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive)
-        {
-            List<Component> found = new List<Component>();
-            EngineLoop.CollectInChildren(this, type, includeInactive, found);
-            return found.ToArray();
         }
 
         public T GetComponentInParent<T>()

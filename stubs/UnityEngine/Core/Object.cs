@@ -223,11 +223,6 @@ namespace UnityEngine
             return all.Length > 0 ? all[0] : null;
         }
 
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            return (T)FindObjectOfType(typeof(T));
-        }
-
         /// <summary>Active scene objects of the type; the array's element type is the asked type.</summary>
         public static Object[] FindObjectsOfType(Type type)
         {
@@ -241,9 +236,5 @@ namespace UnityEngine
             return (Object[])array;
         }
 
-        public static T[] FindObjectsOfType<T>() where T : Object
-        {
-            return (T[])FindObjectsOfType(typeof(T));
-        }
     }
 }

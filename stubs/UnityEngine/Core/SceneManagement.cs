@@ -60,11 +60,6 @@ namespace UnityEngine.SceneManagement
             get { return this.data != null && this.data.isLoaded; }
         }
 
-        public int rootCount
-        {
-            get { return this.data != null ? this.data.roots.Count : 0; }
-        }
-
         public bool IsValid()
         {
             return this.data != null;
@@ -127,8 +122,6 @@ namespace UnityEngine.SceneManagement
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 
-        public static event UnityAction<Scene> sceneUnloaded;
-
         /// <summary>
         /// Stand-in only: names a scene that can be loaded (its build index is the order of registration) and
         /// what it holds; build creates the scene's objects.
@@ -180,11 +173,6 @@ namespace UnityEngine.SceneManagement
         public static Scene GetSceneByName(string name)
         {
             return new Scene(scenes.Find(s => s.name == name || s.path == name));
-        }
-
-        public static Scene GetSceneByPath(string scenePath)
-        {
-            return new Scene(scenes.Find(s => s.path == scenePath));
         }
 
         public static Scene GetSceneByBuildIndex(int buildIndex)
@@ -342,11 +330,6 @@ namespace UnityEngine.SceneManagement
                     SetActiveScene(new Scene(scenes[0]));
                 }
             }
-
-            if (sceneUnloaded != null)
-            {
-                sceneUnloaded(new Scene(data));
-            }
         }
 
         internal static SceneData TargetScene()
@@ -396,7 +379,6 @@ namespace UnityEngine.SceneManagement
             loadingScene = null;
             activeSceneChanged = null;
             sceneLoaded = null;
-            sceneUnloaded = null;
             registered.Add(new KeyValuePair<string, Action>("Assets/Scenes/Main.unity", null));
             activeScene = new SceneData { name = "Main", path = "Assets/Scenes/Main.unity", buildIndex = 0, isLoaded = true };
             scenes.Add(activeScene);

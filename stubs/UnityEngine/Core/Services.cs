@@ -76,8 +76,6 @@ namespace UnityEngine
 
         public static float timeScale { get; set; } = 1f;
 
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-
         public static int frameCount { get; private set; }
 
         public static int renderedFrameCount { get; private set; }

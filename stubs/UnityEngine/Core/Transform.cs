@@ -63,28 +63,6 @@ namespace UnityEngine
             return scene != null ? scene.roots.IndexOf(this.gameObject) : 0;
         }
 
-        public void SetSiblingIndex(int index)
-        {
-            if (this.parentTransform == null)
-            {
-                return;
-            }
-
-            List<Transform> siblings = this.parentTransform.children;
-            siblings.Remove(this);
-            siblings.Insert(Mathf.Clamp(index, 0, siblings.Count), this);
-        }
-
-        public void SetAsLastSibling()
-        {
-            this.SetSiblingIndex(int.MaxValue);
-        }
-
-        public void SetAsFirstSibling()
-        {
-            this.SetSiblingIndex(0);
-        }
-
         public bool IsChildOf(Transform parent)
         {
             for (Transform t = this; t != null; t = t.parentTransform)
@@ -157,14 +135,6 @@ namespace UnityEngine
             EngineLoop.SendMessage(go, "OnTransformParentChanged", null);
         }
 
-        public void DetachChildren()
-        {
-            foreach (Transform child in this.children.ToArray())
-            {
-                child.SetParent(null, true);
-            }
-        }
-
         /// <summary>Finds a descendant by a '/' separated path of names.</summary>
         public Transform Find(string name)
         {
@@ -224,12 +194,6 @@ namespace UnityEngine
         {
             get { return this.localScaleValue; }
             set { this.localScaleValue = value; this.hasChanged = true; }
-        }
-
-        public Vector3 localEulerAngles
-        {
-            get { return this.localRotationValue.eulerAngles; }
-            set { this.localRotation = Quaternion.Euler(value); }
         }
 
         public Vector3 position
@@ -335,56 +299,5 @@ namespace UnityEngine
             return this.localToWorldMatrix.MultiplyVector(vector);
         }
 
-        public Vector3 InverseTransformVector(Vector3 vector)
-        {
-            return this.worldToLocalMatrix.MultiplyVector(vector);
-        }
-
-        public void LookAt(Transform target)
-        {
-            this.LookAt(target.position, Vector3.up);
-        }
-
-        public void LookAt(Vector3 worldPosition)
-        {
-            this.LookAt(worldPosition, Vector3.up);
-        }
-
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-        {
-            Vector3 direction = worldPosition - this.position;
-            if (direction.sqrMagnitude > 0f)
-            {
-                this.rotation = Quaternion.LookRotation(direction, worldUp);
-            }
-        }
-
-        public void Rotate(Vector3 eulerAngles)
-        {
-            this.Rotate(eulerAngles, Space.Self);
-        }
-
-        public void Rotate(Vector3 eulerAngles, Space relativeTo)
-        {
-            Quaternion delta = Quaternion.Euler(eulerAngles);
-            if (relativeTo == Space.Self)
-            {
-                this.localRotation = this.localRotationValue * delta;
-            }
-            else
-            {
-                this.rotation = delta * this.rotation;
-            }
-        }
-
-        public void Translate(Vector3 translation)
-        {
-            this.Translate(translation, Space.Self);
-        }
-
-        public void Translate(Vector3 translation, Space relativeTo)
-        {
-            this.position = this.position + (relativeTo == Space.Self ? this.TransformDirection(translation) : translation);
-        }
     }
 }
