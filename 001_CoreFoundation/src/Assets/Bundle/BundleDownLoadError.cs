@@ -15,6 +15,11 @@ namespace CoreFoundation.Assets.Bundle
 		loadError,
 		headError,
 		succeed,
+		none,
+		downmain,
+		decryption,
+		save,
+		abort,
 		OutOfTime,
 		// The names the download manager screen tests for a failed write, a failed download and
 		// success.
