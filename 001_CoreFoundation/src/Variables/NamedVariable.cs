@@ -37,7 +37,15 @@ namespace CoreFoundation.Variables
             Copy(source);
         }
 
-        public abstract NamedVariable Clone();
+        /// <summary>
+        /// A new variable of the same type that Copy fills from this one.
+        /// </summary>
+        public virtual NamedVariable Clone()
+        {
+            NamedVariable copy = (NamedVariable) Activator.CreateInstance(GetType());
+            copy.Copy(this);
+            return copy;
+        }
 
         public abstract int CompareTo(object target);
 
@@ -60,6 +68,26 @@ namespace CoreFoundation.Variables
             {
                 iValue.Value = value;
             }
+        }
+
+        /// <summary>
+        /// Orders comparable values (numbers, strings, enums of one type); any other equal value
+        /// gives 0, and null, other types or unequal values give Int32.MinValue.
+        /// </summary>
+        protected static int CompareValue<T>(T value, object other)
+        {
+            if (!(other is T))
+            {
+                return Int32.MinValue;
+            }
+
+            IComparable comparable = value as IComparable;
+            if (comparable != null && value.GetType() == other.GetType())
+            {
+                return comparable.CompareTo(other);
+            }
+
+            return object.Equals(value, other) ? 0 : Int32.MinValue;
         }
 
         /// <summary>
@@ -126,10 +154,6 @@ namespace CoreFoundation.Variables
             this.value = value;
         }
 
-        protected NamedVariable(NamedVariable<T> source) : base(source)
-        {
-        }
-
         public override void Copy(NamedVariable source)
         {
             NamedVariable<T> v = source as NamedVariable<T>;
@@ -142,26 +166,10 @@ namespace CoreFoundation.Variables
             value = v.value;
         }
 
-        /// <summary>
-        /// Orders comparable values (numbers, strings, enums of one type); any other equal value
-        /// gives 0, and null, other types or unequal values give Int32.MinValue.
-        /// </summary>
         public override int CompareTo(object target)
         {
             NamedVariable<T> v = target as NamedVariable<T>;
-            object other = v != null ? v.Value : target;
-            if (!(other is T))
-            {
-                return Int32.MinValue;
-            }
-
-            IComparable comparable = Value as IComparable;
-            if (comparable != null && Value.GetType() == other.GetType())
-            {
-                return comparable.CompareTo(other);
-            }
-
-            return object.Equals(Value, other) ? 0 : Int32.MinValue;
+            return CompareValue(Value, v != null ? v.Value : target);
         }
 
         public override string ToString()
