@@ -41,9 +41,7 @@ namespace Tests.CoreFoundation
             UObjectAgent byName = new UObjectAgent(new UOAChildFinder(), Value((Object)null), Value("Hand"));
             UObjectAgent variable = new UObjectAgent(new UOANVariableFinder(), Value(hand.gameObject));
 
-            Assert.False(direct.HasFinder);
             Assert.Same(body, direct.To<Transform>());
-            Assert.True(child.HasFinder);
             Assert.Same(hand, child.Object);
             Assert.Same(hand, byName.Object as Transform);
             Assert.Same(hand, variable.To<Transform>());

@@ -129,7 +129,6 @@ namespace Tests.CoreFoundation
             Assert.False(SDKManager.Command("CoreTest.Missing"));
             Assert.False(SDKManager.Command("CoreTest.Share", null, "hi", "not a number"));
             Assert.False(SDKManager.QueueCommand(string.Empty));
-            Assert.False(SDKManager.Command("CoreTest.Missing"));
             Assert.Empty(CoreTestAdapter.Calls);
 
             SDKCommandCallback always = Callback("always");

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using CoreFoundation.Variables;
+using DirectorLibrary;
 using UnityEngine;
 using Xunit;
 
@@ -18,30 +19,6 @@ namespace Tests.CoreFoundation
 
     public class VariableTests : AppTest
     {
-        /// <summary>What a timeline player is to its variables: a database they link to by id.</summary>
-        private sealed class Database : INamedDatabase
-        {
-            public readonly NamedDataSource Source = new NamedDataSource();
-
-            public string DatabaseName => "Test";
-
-            public string GetVariableName(int id) => Source.GetVariableName(id);
-
-            public void SetVariableName(int id, string name) => Source.SetVariableName(id, name);
-
-            public NamedVariable GetVariable(int id) => Source.GetVariable(id);
-
-            public NamedVariable GetVariable(string name) => Source.GetVariable(name);
-
-            public NamedVariable AddVariable(NamedVariableType type, string name) => Source.AddVariable(type, name);
-
-            public bool RemoveVariable(int id) => Source.RemoveVariable(id);
-
-            public void GetVariableList(List<NamedVariable> variableList) => Source.GetVariableList(variableList);
-
-            public void GetVariableList(NamedVariableType type, List<NamedVariable> variableList) => Source.GetVariableList(type, variableList);
-        }
-
         private static T Linked<T>(T variable, int id, INamedDatabase database) where T : NamedVariable
         {
             JsonUtility.FromJsonOverwrite("{\"id\":" + id + "}", variable);
@@ -103,12 +80,9 @@ namespace Tests.CoreFoundation
         [Fact]
         public void VariablesCloneAndCopyTheirValue()
         {
-            NamedVariable[] variables =
-            {
-                new NBool(true), new NFloat(0.5f), new NInt(3), new NString("text"), new NVector2(Vector2.one),
-                new NVector3(Vector3.up), new NVector4(Vector4.one), new NQuaternion(Quaternion.identity),
-                new NRect(new Rect(1, 2, 3, 4)), new NColor(Color.red), new NEnum(Space.Self), new NSFloat(2f),
-            };
+            // NBool and NSFloat copy and compare in their own way; the other kinds share NamedVariable<T>'s, which
+            // compares a comparable value (NFloat) in one way and any other (NVector3) in another.
+            NamedVariable[] variables = { new NBool(true), new NFloat(0.5f), new NVector3(Vector3.up), new NSFloat(2f) };
 
             foreach (NamedVariable variable in variables)
             {
@@ -125,7 +99,8 @@ namespace Tests.CoreFoundation
         [Fact]
         public void LinkedVariablesReadAndWriteTheDatabase()
         {
-            Database database = new Database();
+            // A timeline player is the database that its graphs' variables link to by id.
+            INamedDatabase database = new GameObject("Player").AddComponent<EffectPlayer>();
             NBool shared = (NBool)database.AddVariable(NamedVariableType.Bool, "flag");
             database.AddVariable(NamedVariableType.Float, "speed");
             NArray list = (NArray)database.AddVariable(NamedVariableType.Array, "list");

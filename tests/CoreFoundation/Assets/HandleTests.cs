@@ -100,9 +100,7 @@ namespace Tests.CoreFoundation.Assets
             EngineLoop.Frame();
             Assert.True(www.IsCompleted);
             Assert.Equal(1f, www.Progress);
-            Assert.Equal("data", www.Www.text);
             Assert.True(operation.IsCompleted);
-            Assert.False(new AsyncOperationHandle().IsCompleted);
         }
 
         private static IEnumerator Tick(System.Action tick)

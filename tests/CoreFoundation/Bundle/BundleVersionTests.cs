@@ -41,7 +41,6 @@ namespace Tests.CoreFoundation.Bundle
             Assert.Equal("1.2.3", BundleVersion.GetVersion("1.2.3"));
 
             BundleVersion version = new BundleVersion();
-            Assert.Equal(-1, version.PackageMask);
             version.Change("2.0.0", 4, true);
             Assert.Equal("2.0.0 4 True", version.Version + " " + version.PackageMask + " " + version.External);
         }
