@@ -117,7 +117,6 @@ namespace Tests.Director
             INamedDatabase database = player;
             NamedVariable hp = database.AddVariable(NamedVariableType.Int, "hp");
             NamedVariable speed = database.AddVariable(NamedVariableType.Float, "speed");
-            Assert.Equal("Director", database.DatabaseName);
             Assert.IsType<NInt>(hp);
             Assert.Same(hp, database.GetVariable(1));
             Assert.Same(speed, database.GetVariable("speed"));

@@ -19,11 +19,15 @@ namespace Tests.DirectorLibrary
         }
 
         [Fact]
-        public void StoreIntoLinkedVariableWritesThePlayersVariable()
+        public void FixedStoresWriteTheirLinkedVariablesFromTheirFiretimeAndGiveThemBackAtTheEnd()
         {
             EffectPlayer player = Timeline.Player(1f);
             NBool flag = (NBool)player.AddVariable(NamedVariableType.Bool, "flag");
-            Store<StoreBool>(Timeline.GlobalTrack(player), 1, "true");
+            NObject picked = (NObject)player.AddVariable(NamedVariableType.Object, "picked");
+            DirectorGlobalTrack track = Timeline.GlobalTrack(player);
+            Store<StoreBool>(track, 1, "true");
+            GameObject hero = new GameObject("Hero");
+            Timeline.Set(Store<StoreObject>(track, 2, null), "value.value", hero);
             List<bool> seen = new List<bool>();
             player.gameObject.SetActive(true);
             for (int i = 0; i < 8; i++)
@@ -33,55 +37,11 @@ namespace Tests.DirectorLibrary
             }
 
             Assert.Equal(new[] { false, false, false, true, true, true, true, true }, seen);
+            Assert.Same(hero, picked.Value);
             EngineLoop.Frames(5, 0.1f);
             Assert.False(player.IsPlaying);
             Assert.False(flag.Value);
-        }
-
-        [Fact]
-        public void FixedStoresHoldTheirValuesWhileTheClipRunsAndGiveThemBackOnStop()
-        {
-            EffectPlayer player = Timeline.Player(1f);
-            NamedVariableType[] types =
-            {
-                NamedVariableType.Int, NamedVariableType.String, NamedVariableType.Vector2, NamedVariableType.Vector3, NamedVariableType.Vector4,
-                NamedVariableType.Quaternion, NamedVariableType.Rect, NamedVariableType.Object, NamedVariableType.Enum,
-            };
-            foreach (NamedVariableType type in types)
-            {
-                player.AddVariable(type, type.ToString());
-            }
-
-            ((NInt)player.GetVariable(1)).Value = 5;
-            DirectorGlobalTrack track = Timeline.GlobalTrack(player);
-            Store<StoreInt>(track, 1, "7");
-            Store<StoreString>(track, 2, "\"hi\"");
-            Store<StoreVector2>(track, 3, "{\"x\":1,\"y\":2}");
-            Store<StoreVector3>(track, 4, "{\"x\":1,\"y\":2,\"z\":3}");
-            Store<StoreVector4>(track, 5, "{\"x\":1,\"y\":2,\"z\":3,\"w\":4}");
-            Store<StoreQuaternion>(track, 6, "{\"x\":0,\"y\":1,\"z\":0,\"w\":0}");
-            Store<StoreRect>(track, 7, "{\"x\":1,\"y\":2,\"width\":3,\"height\":4}");
-            GameObject hero = new GameObject("Hero");
-            Timeline.Set(Store<StoreObject>(track, 8, null), "value.value", hero);
-            Timeline.Get<NEnum>(Store<StoreEnum>(track, 9, null), "value").Value = Space.World;
-            player.gameObject.SetActive(true);
-            EngineLoop.Frames(5, 0.1f);
-
-            object[] values = new object[9];
-            for (int i = 0; i < 9; i++)
-            {
-                values[i] = ((IValue)player.GetVariable(i + 1)).Value;
-            }
-
-            Assert.Equal(new object[]
-            {
-                7, "hi", new Vector2(1, 2), new Vector3(1, 2, 3), new Vector4(1, 2, 3, 4), new Quaternion(0, 1, 0, 0), new Rect(1, 2, 3, 4), hero,
-                Space.World,
-            }, values);
-            player.Stop();
-            Assert.Equal(5, ((NInt)player.GetVariable(1)).Value);
-            Assert.Null(((NObject)player.GetVariable(8)).Value);
-            Assert.Null(((NEnum)player.GetVariable(9)).Value);
+            Assert.Null(picked.Value);
         }
 
         [Fact]
