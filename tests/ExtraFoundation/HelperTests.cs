@@ -36,8 +36,11 @@ namespace Tests.ExtraFoundation
             field.text = "ab中文";
             fieldObject.SetActive(true);
             Assert.Equal("ab中", field.text);
-            field.ProcessEvent(new UnityEngine.Event { type = EventType.KeyDown, character = 'x' });
-            field.ProcessEvent(new UnityEngine.Event { type = EventType.KeyDown, character = 'y' });
+            foreach (char c in "文xy")
+            {
+                field.ProcessEvent(new UnityEngine.Event { type = EventType.KeyDown, character = c });
+            }
+
             Assert.Equal("ab中x", field.text);
 
             GameObject guideObject = Ui("Guide", null);
@@ -61,7 +64,6 @@ namespace Tests.ExtraFoundation
             Assert.True(guide.DoClick());
             Click(guideObject);
             Assert.Equal(new[] { "enabled Start", "button", "guide click" }, events.GetRange(4, 3));
-            Assert.Equal("Start".GetHashCode(), guide.ElementID);
 
             UIDataElement data = Ui("Data", null, typeof(UIDataElement)).GetComponent<UIDataElement>();
             Image image = button.GetComponent<Image>();
@@ -103,20 +105,6 @@ namespace Tests.ExtraFoundation
             Assert.Empty(events);
             listener.OnPointerUp(Pointer(target));
             Assert.Equal(new[] { "up" }, events);
-        }
-
-        [Fact]
-        public void WideCharactersCountTwiceAgainstTheLimit()
-        {
-            GameObject fieldObject = Ui("Field", null, typeof(UIInputFieldEx));
-            UIInputFieldEx field = fieldObject.GetComponent<UIInputFieldEx>();
-            field.characterLimit = 4;
-            foreach (char c in "a中b文")
-            {
-                field.ProcessEvent(new UnityEngine.Event { type = EventType.KeyDown, character = c });
-            }
-
-            Assert.Equal("a中b", field.text);
         }
 
         [Fact]

@@ -50,16 +50,17 @@ namespace Tests.ExtraFoundation
         public void ComponentsSetTheirStateOnCamerasMaterialsAndRenderers()
         {
             Camera main = NewCamera("Main");
+            main.depthTextureMode = DepthTextureMode.DepthNormals;
             GameObject fog = new GameObject("Fog");
             fog.transform.localScale = new Vector3(1f, 2f, 3f);
             fog.AddComponent<VolumeFog>();
-            Assert.Equal(DepthTextureMode.Depth, main.depthTextureMode);
+            Assert.Equal(DepthTextureMode.DepthNormals | DepthTextureMode.Depth, main.depthTextureMode);
             MaterialPropertyBlock block = new MaterialPropertyBlock();
             fog.GetComponent<Renderer>().GetPropertyBlock(block);
             Assert.Equal(new Vector4(0f, 0f, 0f, 1f), block.GetVector("FogParam"));
             Assert.Equal("MelvaLio/Effect/VolumeFog", fog.GetComponent<Renderer>().sharedMaterial.shader.name);
             fog.SetActive(false);
-            Assert.Equal(DepthTextureMode.None, main.depthTextureMode);
+            Assert.Equal(DepthTextureMode.DepthNormals, main.depthTextureMode);
 
             GameObject light = new GameObject("Light");
             light.transform.forward = Vector3.down;
@@ -109,18 +110,6 @@ namespace Tests.ExtraFoundation
             Assert.Equal(0f, main.layerCullDistances[3]);
             distorted.SetActive(false);
             Assert.Equal(flags, DistortEffectManager.GetCount());
-        }
-
-        [Fact]
-        public void FogAddsTheDepthFlagToTheCamerasOwn()
-        {
-            Camera main = NewCamera("Main");
-            main.depthTextureMode = DepthTextureMode.DepthNormals;
-            GameObject fog = new GameObject("Fog", typeof(VolumeFog));
-            Assert.Equal(DepthTextureMode.DepthNormals | DepthTextureMode.Depth, main.depthTextureMode);
-
-            fog.SetActive(false);
-            Assert.Equal(DepthTextureMode.DepthNormals, main.depthTextureMode);
         }
 
         [Fact]

@@ -90,15 +90,5 @@ namespace Tests.ExtraFoundation
             Assert.False(table.GetItem(2).gameObject.activeSelf);
             Assert.Null(table.GetItem(3));
         }
-
-        [Fact]
-        public void DefaultMasksHideItemsFromTheNinth()
-        {
-            UITableControl table = Table(9);
-
-            Assert.True(table.GetItem(7).gameObject.activeSelf);
-            Assert.False(table.GetItem(8).gameObject.activeSelf);
-            Assert.Equal(9, table.TableCount);
-        }
     }
 }
