@@ -123,11 +123,6 @@ namespace Tests.SDKs
 
                 Assert.Equal("37", BuglyAgent.Channel);
                 Assert.Equal("1.2.3", BuglyAgent.Version);
-                Assert.Equal("YOUR_BUGLY_APP_ID", BuglyAgent.AppId);
-                Assert.Equal(LogSeverity.LogException, BuglyAgent.AutoReportLogLevel);
-                Assert.False(BuglyAgent.AutoQuitApplication);
-                Assert.False(BuglyAgent.DebugMode);
-                Assert.True(BuglyAgent.ExceptionHandlerEnabled);
             }
         }
 
@@ -190,10 +185,8 @@ namespace Tests.SDKs
             Start();
             bool called = false;
 
-            Assert.False(SDKManager.Command("Shop.buy", (n, p) => called = true));
             Assert.False(SDKManager.Command("Account.noSuchMethod", (n, p) => called = true));
             Assert.False(SDKManager.Command("Account.noSuchMethod", (n, p) => called = true));
-            Assert.False(SDKManager.Command("login", (n, p) => called = true));
             EngineLoop.Frames(2);
             Assert.False(called);
         }

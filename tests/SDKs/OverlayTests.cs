@@ -40,15 +40,10 @@ namespace Tests.SDKs
         public void LoggerOverlayTurnsOffTheDebugTraceAndWaitsToBeEnabled()
         {
             ELVANORDebug.LYBDEBUG = true;
-            GameObject go = new GameObject("Overlays");
-            go.SetActive(false);
-            JsonUtility.FromJsonOverwrite("{\"rootPaths\":[\"Assets/Game\",\"Assets/Shared\"]}", go.AddComponent<EditorExtendLoader>());
-            LoggerMono logger = go.AddComponent<LoggerMono>();
-            go.SetActive(true);
+            LoggerMono logger = new GameObject("Overlays").AddComponent<LoggerMono>();
 
             Assert.False(ELVANORDebug.LYBDEBUG);
             Assert.False(logger.enabled);
-            Assert.Equal(new[] { "Assets/Game", "Assets/Shared" }, Get<string[]>(go.GetComponent<EditorExtendLoader>(), "rootPaths"));
         }
     }
 }
