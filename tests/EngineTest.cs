@@ -5,6 +5,7 @@ using System.Reflection.Emit;
 using CoreFoundation;
 using CoreFoundation.Assets.Bundle;
 using CoreFoundation.Managers;
+using Example;
 using UnityEngine;
 using Xunit;
 
@@ -56,6 +57,77 @@ namespace Tests
                 il.Emit(OpCodes.Ret);
                 rerun.Invoke(null, null);
             }
+        }
+
+        public const string BundleLoaderClass = "CoreFoundation.Assets.Bundle.BundleLoader";
+
+        /// <summary>A first scene's Launcher data naming the loader class, with more of the platform setting's fields.</summary>
+        public static string LauncherData(string loaderClass = "CoreFoundation.Assets.AssetDefaultLoader", string setting = "")
+        {
+            return "{\"entryClass\":\"Example.ExampleApp\",\"defaultSetting\":{\"loaderClass\":\"" + loaderClass + "\",\"debugLevel\":3"
+                + (setting.Length > 0 ? "," + setting : string.Empty) + "}}";
+        }
+
+        /// <summary>Starts the app from its first scene (content: what else the scene holds), as the engine would.</summary>
+        public static void StartApp(string launcherData = FirstScene.LauncherData, Action<GameObject> content = null)
+        {
+            FirstScene.Build(launcherData, true, content);
+            Assert.True(EngineLoop.RunUntil(() => App.IsInitialized, 300));
+        }
+
+        /// <summary>
+        /// Sets a field as a scene's data does: private ones of base classes too, a dotted path through nested fields,
+        /// a Type for a static one.
+        /// </summary>
+        public static void Set(object target, string path, object value)
+        {
+            int dot = path.LastIndexOf('.');
+            object owner = dot < 0 ? target : Get<object>(target, path.Substring(0, dot));
+            Type type = owner as Type;
+            Field(type ?? owner.GetType(), path.Substring(dot + 1)).SetValue(type != null ? null : owner, value);
+        }
+
+        public static T Get<T>(object target, string path)
+        {
+            foreach (string name in path.Split('.'))
+            {
+                target = Field(target.GetType(), name).GetValue(target);
+            }
+
+            return (T)target;
+        }
+
+        private static FieldInfo Field(Type type, string name)
+        {
+            for (Type t = type; t != null; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (f != null)
+                {
+                    return f;
+                }
+            }
+
+            throw new MissingFieldException(type.Name, name);
+        }
+
+        /// <summary>
+        /// Adds a component whose serialized fields come from JSON and the references given, as a scene file fills
+        /// them before the object wakes.
+        /// </summary>
+        protected static T AddFilled<T>(GameObject go, string json, params KeyValuePair<string, object>[] references) where T : Component
+        {
+            bool active = go.activeSelf;
+            go.SetActive(false);
+            T component = go.AddComponent<T>();
+            JsonUtility.FromJsonOverwrite(json, component);
+            foreach (KeyValuePair<string, object> reference in references)
+            {
+                Set(component, reference.Key, reference.Value);
+            }
+
+            go.SetActive(active);
+            return component;
         }
 
         public virtual void Dispose()

@@ -15,7 +15,7 @@ namespace Tests.CoreFoundation
         public int Level { get; set; }
     }
 
-    public class AgentTests : AppTest
+    public class AgentTests : EngineTest
     {
         private static NValue Value(Object value)
         {

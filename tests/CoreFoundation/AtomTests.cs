@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests.CoreFoundation
 {
-    public class AtomTests : AppTest
+    public class AtomTests : EngineTest
     {
         private readonly List<string> events = new List<string>();
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using CoreFoundation;
 using CoreFoundation.Managers;
 using UnityEngine;
 using Xunit;
@@ -31,7 +30,7 @@ namespace Tests.CoreFoundation
         }
     }
 
-    public class CameraTests : AppTest
+    public class CameraTests : EngineTest
     {
         private sealed class Controller : CameraController
         {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.CoreFoundation
 {
-    public class InputTests : AppTest
+    public class InputTests : EngineTest
     {
         private const float Dt = 0.02f;
         private readonly List<string> events = new List<string>();

@@ -31,7 +31,7 @@ namespace Tests.CoreFoundation
         public int level;
     }
 
-    public class MappingTests : AppTest
+    public class MappingTests : EngineTest
     {
         private const string SettingsData = "{\"className\":\"Tests.CoreFoundation.MappedSettings\",\"dataSet\":{"
             + "\"keys\":[\"count\",\"speed\",\"skipped\",\"Title\",\"Fixed\",\"space\"],\"values\":[{\"type\":0,\"intValue\":3},"
@@ -100,8 +100,8 @@ namespace Tests.CoreFoundation
         public void ScalableFloatReadsItsSource()
         {
             ScalableFloat value = new ScalableFloat(4f) { Min = 2f, Max = 6f };
-            SetField(value, "curve1", AnimationCurve.Linear(0f, 0f, 1f, 1f));
-            SetField(value, "curve2", AnimationCurve.Linear(0f, 1f, 1f, 1f));
+            Set(value, "curve1", AnimationCurve.Linear(0f, 0f, 1f, 1f));
+            Set(value, "curve2", AnimationCurve.Linear(0f, 1f, 1f, 1f));
             float constant = value.GetValue(0.5f);
             value.type = ScalableFloat.SourceType.Curve;
             float curve = value.GetValue(0.5f);
@@ -123,8 +123,8 @@ namespace Tests.CoreFoundation
         {
             Gradient gradient = new Gradient { colorKeys = new[] { new GradientColorKey(new Color(0f, 0f, 0f), 0f), new GradientColorKey(Color.white, 1f) } };
             ScalableColor value = new ScalableColor(Color.red) { type = ScalableColor.SourceType.Gradient };
-            SetField(value, "gradient1", gradient);
-            SetField(value, "gradient2", new Gradient());
+            Set(value, "gradient1", gradient);
+            Set(value, "gradient2", new Gradient());
             LoopMode[] modes = { LoopMode.Once, LoopMode.Loop, LoopMode.PingPong, LoopMode.Clamp };
             float[] expected = { 0f, 0.25f, 0.75f, 1f };
 

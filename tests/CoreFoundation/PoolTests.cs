@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.CoreFoundation
 {
-    public class PoolTests : AppTest
+    public class PoolTests : EngineTest
     {
         private readonly List<string> calls = new List<string>();
 

@@ -74,7 +74,7 @@ namespace Tests.CoreFoundation
         }
     }
 
-    public class SDKTests : AppTest
+    public class SDKTests : EngineTest
     {
         private readonly List<string> callbacks = new List<string>();
 

@@ -25,7 +25,7 @@ namespace Tests.CoreFoundation
         }
     }
 
-    public class SceneTests : AppTest
+    public class SceneTests : EngineTest
     {
         private const string LevelPath = "Assets/Scenes/Level1.unity";
 

@@ -16,8 +16,7 @@ namespace Tests.CoreFoundation
         {
             using (LauncherEvents events = new LauncherEvents())
             {
-                FirstScene.Build();
-                Assert.True(EngineLoop.RunUntil(() => App.IsInitialized, 100));
+                StartApp();
 
                 Assert.Equal(new[] { "Preparing", "Prepared", "Initialized" }, events.Steps);
                 Assert.IsType<ExampleApp>(Singleton<App>.Instance);
@@ -52,7 +51,7 @@ namespace Tests.CoreFoundation
         {
             using (LauncherEvents events = new LauncherEvents())
             {
-                FirstScene.Build("{\"entryClass\":\"Example.ExampleApp\",\"defaultSetting\":{\"loaderClass\":\"NoSuchLoader\"}}");
+                FirstScene.Build(LauncherData("NoSuchLoader"));
                 EngineLoop.Frames(10);
 
                 Assert.Null(AssetManager.Loader);
@@ -63,8 +62,7 @@ namespace Tests.CoreFoundation
         [Fact]
         public void QuitGuardThatRefusesStopsTheQuit()
         {
-            FirstScene.Build();
-            EngineLoop.RunUntil(() => App.IsInitialized, 100);
+            StartApp();
             System.Action<Whether> refuse = guard => guard.Failed();
             App.QuitGuard += refuse;
 
@@ -83,8 +81,7 @@ namespace Tests.CoreFoundation
         [Fact]
         public void ResetStopsUpdatesUntilRestartFinishes()
         {
-            FirstScene.Build();
-            EngineLoop.RunUntil(() => App.IsInitialized, 100);
+            StartApp();
             App app = Singleton<App>.Instance;
 
             app.Reset();
@@ -103,8 +100,7 @@ namespace Tests.CoreFoundation
         public void PauseReachesTheApp()
         {
             List<bool> paused = new List<bool>();
-            FirstScene.Build();
-            EngineLoop.RunUntil(() => App.IsInitialized, 100);
+            StartApp();
             App.AppPaused += paused.Add;
 
             EngineLoop.Pause(true);
@@ -116,9 +112,7 @@ namespace Tests.CoreFoundation
         [Fact]
         public void AppArgumentsCanBeSetOnlyWhileSetupsRun()
         {
-            FirstScene.Build("{\"entryClass\":\"Example.ExampleApp\",\"defaultSetting\":{\"loaderClass\":"
-                + "\"CoreFoundation.Assets.AssetDefaultLoader\",\"argsKey\":[\"ChannelName\"],\"argsVal\":[\"37\"]}}");
-            EngineLoop.RunUntil(() => App.IsInitialized, 100);
+            StartApp(LauncherData(setting: "\"argsKey\":[\"ChannelName\"],\"argsVal\":[\"37\"]"));
 
             Launcher.SetAppArg("ChannelName", "other");
 

@@ -30,7 +30,7 @@ namespace Tests.CoreFoundation
         }
     }
 
-    public class UtilityTests : AppTest
+    public class UtilityTests : EngineTest
     {
         private sealed class Handler : ILogHandler
         {
@@ -82,8 +82,7 @@ namespace Tests.CoreFoundation
         [Fact]
         public void LogFollowsThePlatformSettingsLevel()
         {
-            FirstScene.Build(FirstScene.LauncherData.Replace("\"debugLevel\":3", "\"debugLevel\":1"));
-            EngineLoop.RunUntil(() => App.IsInitialized, 100);
+            StartApp(FirstScene.LauncherData.Replace("\"debugLevel\":3", "\"debugLevel\":1"));
             Log.LogHandler = handler;
 
             LogEach();

@@ -17,7 +17,7 @@ namespace Tests.CoreFoundation
         public void Move(Vector3 to) { Calls.Add("move " + to); }
     }
 
-    public class VariableTests : AppTest
+    public class VariableTests : EngineTest
     {
         private static T Linked<T>(T variable, int id, INamedDatabase database) where T : NamedVariable
         {
@@ -29,7 +29,7 @@ namespace Tests.CoreFoundation
         private static NSetterData Setter(UnityEngine.Object target, string json)
         {
             NSetterData setter = JsonUtility.FromJson<NSetterData>(json);
-            SetField(setter, "targetUObject", target);
+            Set(setter, "targetUObject", target);
             return setter;
         }
 

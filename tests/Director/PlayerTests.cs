@@ -1,6 +1,4 @@
-using System.Collections.Generic;
 using CoreFoundation;
-using CoreFoundation.Variables;
 using Director;
 using DirectorLibrary;
 using UnityEngine;

@@ -1,8 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Reflection;
-using CoreFoundation;
-using CoreFoundation.Variables;
 using Director;
 using DirectorLibrary;
 using UnityEngine;
@@ -71,41 +67,6 @@ namespace Tests.Director
             {
                 JsonUtility.FromJsonOverwrite(json, target);
             }
-        }
-
-        /// <summary>
-        /// Sets a serialized field (a dotted path through nested fields) that JSON can't fill: engine-object
-        /// references, curves and gradients, as the serializer holds them.
-        /// </summary>
-        public static void Set(object target, string path, object value)
-        {
-            int dot = path.LastIndexOf('.');
-            object owner = dot < 0 ? target : Get<object>(target, path.Substring(0, dot));
-            Field(owner, path.Substring(dot + 1)).SetValue(owner, value);
-        }
-
-        public static T Get<T>(object target, string path)
-        {
-            foreach (string name in path.Split('.'))
-            {
-                target = Field(target, name).GetValue(target);
-            }
-
-            return (T)target;
-        }
-
-        private static FieldInfo Field(object target, string name)
-        {
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (field != null)
-                {
-                    return field;
-                }
-            }
-
-            throw new MissingFieldException(target.GetType().Name, name);
         }
 
         /// <summary>Activates the root (Awake, OnEnable) and plays frames until the player stops or the limit.</summary>

@@ -1,4 +1,3 @@
-using CoreFoundation;
 using CoreFoundation.Variables;
 using Director;
 using DirectorLibrary;
@@ -54,12 +53,12 @@ namespace Tests.DirectorLibrary
             Transform follow = Actor(player, "Follow", out track);
             FollowTarget followTarget = Timeline.Graph<FollowTarget>(track, 0.2f, 0.4f, "{\"yaw\":90,\"distance\":2}");
             followTarget.TargetAgentObject("target", goal);
-            Timeline.Get<NEnum>(followTarget, "space").Value = Space.World;
+            Get<NEnum>(followTarget, "space").Value = Space.World;
             Transform sync = Actor(player, "Sync", out track);
             SyncTransform syncTransform = Timeline.Graph<SyncTransform>(track, 0.2f, 0.4f,
                 "{\"syncPosition\":true,\"syncRotation\":true,\"rotationSpace\":1,\"rotationValue\":{\"value\":{\"x\":0,\"y\":45,\"z\":0}},\"syncParent\":true}");
-            Timeline.Set(syncTransform, "positionTarget.value", side);
-            Timeline.Set(syncTransform, "parentTarget.value", goal);
+            Set(syncTransform, "positionTarget.value", side);
+            Set(syncTransform, "parentTarget.value", goal);
             player.gameObject.SetActive(true);
             EngineLoop.Frames(5, 0.1f);
 
@@ -111,8 +110,8 @@ namespace Tests.DirectorLibrary
             Transform from = new GameObject("From").transform;
             Transform to = new GameObject("To").transform;
             to.position = new Vector3(0, 5, 0);
-            Timeline.Set(line, "origin.value", from);
-            Timeline.Set(line, "target.value", to.gameObject);
+            Set(line, "origin.value", from);
+            Set(line, "target.value", to.gameObject);
             player.gameObject.SetActive(true);
             EngineLoop.Frames(5, 0.1f);
 

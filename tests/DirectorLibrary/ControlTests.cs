@@ -47,8 +47,8 @@ namespace Tests.DirectorLibrary
             player.LoopMode = LoopMode.Loop;
             DirectorGlobalTrack track = Timeline.GlobalTrack(player);
             int once = 0, looping = 0;
-            Timeline.Get<UnityEvent>(Timeline.Graph<Timer>(track, 0.1f, 0f, "{\"time\":0.2}"), "action").AddListener(() => once++);
-            Timeline.Get<UnityEvent>(Timeline.Graph<Timer>(track, 0.1f, 0f, "{\"time\":0.2,\"loop\":true}"), "action").AddListener(() => looping++);
+            Get<UnityEvent>(Timeline.Graph<Timer>(track, 0.1f, 0f, "{\"time\":0.2}"), "action").AddListener(() => once++);
+            Get<UnityEvent>(Timeline.Graph<Timer>(track, 0.1f, 0f, "{\"time\":0.2,\"loop\":true}"), "action").AddListener(() => looping++);
             player.gameObject.SetActive(true);
             EngineLoop.Frames(20, 0.1f);
             Assert.Equal(1, once);
@@ -78,10 +78,10 @@ namespace Tests.DirectorLibrary
             Timeline.Graph<SetActive>(Timeline.ActorTrack(player, hero.transform), 0.2f);
             DirectorGlobalTrack track = Timeline.GlobalTrack(player);
             SetGameObjectActive show = Timeline.Graph<SetGameObjectActive>(track, 0.2f, 0f, "{\"active\":{\"value\":true}}");
-            Timeline.Set(show, "target.value", door);
+            Set(show, "target.value", door);
             ConditionActive condition = Timeline.Graph<ConditionActive>(track, 0.2f, 0f,
                 "{\"condition\":{\"mode\":2,\"operands\":[{\"id\":1}]},\"targets\":[{\"id\":-1}]}");
-            Timeline.Set(condition, "targets", new[] { new NObject(lamp) });
+            Set(condition, "targets", new[] { new NObject(lamp) });
             player.gameObject.SetActive(true);
             EngineLoop.Frames(5, 0.1f);
             Assert.Equal(new[] { false, true, false }, new[] { hero.activeSelf, door.activeSelf, lamp.activeSelf });
@@ -138,7 +138,7 @@ namespace Tests.DirectorLibrary
             Timeline.Graph<DebugLog>(track, 0.2f, 0f, "{\"type\":0,\"message\":{\"value\":\"error\"}}");
             Timeline.Graph<DebugLog>(track, 0.2f, 0f, "{\"type\":4,\"message\":{\"value\":\"boom\"}}");
             TimeScaleCurve curve = Timeline.Graph<TimeScaleCurve>(track, 0.2f, 0.4f);
-            Timeline.Set(curve, "curve", AnimationCurve.Linear(0, 1, 1, 0.5f));
+            Set(curve, "curve", AnimationCurve.Linear(0, 1, 1, 0.5f));
             RecordingLog log = new RecordingLog();
             ILogHandler saved = Log.LogHandler;
             Log.LogHandler = log;

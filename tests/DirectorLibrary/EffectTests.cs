@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using CoreFoundation;
 using CoreFoundation.Inputs;
 using CoreFoundation.Managers;
-using CoreFoundation.Variables;
 using Director;
 using DirectorLibrary;
 using Tests.Director;
@@ -17,8 +15,7 @@ namespace Tests.DirectorLibrary
         [Fact]
         public void CameraEffectsShakeTheMainCameraAndSwitchTheirImageEffectsOnAndOff()
         {
-            Example.FirstScene.Build();
-            Assert.True(EngineLoop.RunUntil(() => App.IsInitialized, 100));
+            StartApp();
             CameraManager manager = CameraManager.Main;
             Camera camera = manager.Camera;
             RecordEffect blur = new RecordEffect("CentreBlur"), gray = new RecordEffect("CameraGray"), black = new RecordEffect("SceneLightFiter");
@@ -35,7 +32,7 @@ namespace Tests.DirectorLibrary
             player.gameObject.SetActive(true);
             EngineLoop.Frames(5, 0.1f);
 
-            float lift = 4f * Timeline.Get<AnimationCurve>(shake, "positionCurve").Evaluate((player.PlaybackTime - 0.2f) / 0.4f);
+            float lift = 4f * Get<AnimationCurve>(shake, "positionCurve").Evaluate((player.PlaybackTime - 0.2f) / 0.4f);
             Assert.Equal(lift, camera.worldToCameraMatrix.m13, 3);
             Assert.Equal(new[] { 1, 1, 1 }, new[] { blur.Level, gray.Level, black.Level });
             Assert.Equal(new[] { "2:1", "1:0.01", "3:0", "1:0.01", "3:0" }, blur.Calls);
@@ -60,11 +57,11 @@ namespace Tests.DirectorLibrary
             AudioSource music = new GameObject("Music").AddComponent<AudioSource>();
             AudioClip bang = new AudioClip(), song = new AudioClip();
             PlayAudio oneShot = Timeline.Graph<PlayAudio>(track, 0.1f, 0f, "{\"pitch\":{\"value\":{\"value\":1.5}}}");
-            Timeline.Set(oneShot, "audioSource.value", shots);
-            Timeline.Set(oneShot, "audioClip.value", bang);
+            Set(oneShot, "audioSource.value", shots);
+            Set(oneShot, "audioClip.value", bang);
             PlayAudio looped = Timeline.Graph<PlayAudio>(track, 0.3f, 0f, "{\"oneShot\":{\"value\":false},\"autoStop\":{\"value\":true}}");
-            Timeline.Set(looped, "audioSource.value", music.gameObject);
-            Timeline.Set(looped, "audioClip.value", song);
+            Set(looped, "audioSource.value", music.gameObject);
+            Set(looped, "audioClip.value", song);
             player.gameObject.SetActive(true);
             EngineLoop.Frames(5, 0.1f);
             Assert.Equal(new[] { bang }, shots.oneShots);
@@ -107,7 +104,7 @@ namespace Tests.DirectorLibrary
             group.TargetAgent.Object = animation.transform;
             AnimationTrack track = Timeline.Add<AnimationTrack>(group, "{\"blendInTime\":0.5}");
             AnimationClip wave = new AnimationClip { name = "wave", legacy = true };
-            Timeline.Set(Timeline.Graph<PlayAnimation>(track, 0.2f, 0.4f, "{\"offset\":1}"), "clip", wave);
+            Set(Timeline.Graph<PlayAnimation>(track, 0.2f, 0.4f, "{\"offset\":1}"), "clip", wave);
             PropertyAnimation slide = Timeline.Graph<PropertyAnimation>(track, 0.2f, 0.4f);
             slide.CurveDatas.Add(new PropertyAnimation.CurveAnimationData
             {

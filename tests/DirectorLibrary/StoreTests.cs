@@ -27,7 +27,7 @@ namespace Tests.DirectorLibrary
             DirectorGlobalTrack track = Timeline.GlobalTrack(player);
             Store<StoreBool>(track, 1, "true");
             GameObject hero = new GameObject("Hero");
-            Timeline.Set(Store<StoreObject>(track, 2, null), "value.value", hero);
+            Set(Store<StoreObject>(track, 2, null), "value.value", hero);
             List<bool> seen = new List<bool>();
             player.gameObject.SetActive(true);
             for (int i = 0; i < 8; i++)
@@ -74,11 +74,11 @@ namespace Tests.DirectorLibrary
             NColor tint = (NColor)player.AddVariable(NamedVariableType.Color, "tint");
             DirectorGlobalTrack track = Timeline.GlobalTrack(player);
             StoreFloat storeFloat = Store<StoreFloat>(track, 1, "{\"type\":1,\"min\":0,\"max\":10}", 0.2f, 0.4f);
-            Timeline.Set(storeFloat, "value.value.curve1", AnimationCurve.Linear(0, 0, 1, 1));
+            Set(storeFloat, "value.value.curve1", AnimationCurve.Linear(0, 0, 1, 1));
             StoreColor storeColor = Store<StoreColor>(track, 2, "{\"type\":1}", 0.2f, 0.4f);
             Gradient gradient = new Gradient();
             gradient.colorKeys = new[] { new GradientColorKey(new Color(0, 0, 0, 1), 0f), new GradientColorKey(Color.white, 1f) };
-            Timeline.Set(storeColor, "value.value.gradient1", gradient);
+            Set(storeColor, "value.value.gradient1", gradient);
             player.gameObject.SetActive(true);
             EngineLoop.Frames(6, 0.1f);
 
@@ -110,8 +110,8 @@ namespace Tests.DirectorLibrary
             Timeline.Graph<StoreCondition>(track, 0.2f, 0.3f, "{\"variable\":{\"id\":4},\"source\":{\"mode\":2,\"operands\":[{\"id\":3}]}}");
             Timeline.Graph<StoreAgentObject>(track, 0.2f, 0f, "{\"variable\":{\"id\":5}}").TargetAgentObject("agentObject", b);
             StoreValue storeValue = Timeline.Graph<StoreValue>(track, 0.2f, 0.3f, "{\"enter\":{\"enable\":true,\"propertyName\":\"name\"},\"exit\":{\"enable\":true,\"propertyName\":\"name\"}}");
-            Timeline.Set(storeValue, "enter.targetUObject", a);
-            Timeline.Set(storeValue, "exit.targetUObject", a);
+            Set(storeValue, "enter.targetUObject", a);
+            Set(storeValue, "exit.targetUObject", a);
             armed.Value = true;
             player.gameObject.SetActive(true);
             EngineLoop.Frames(5, 0.1f);
@@ -122,9 +122,9 @@ namespace Tests.DirectorLibrary
             Assert.Same(b, picked.Value);
             a.name = "Renamed";
             EngineLoop.Frames(3, 0.1f);
-            Assert.Equal("A", Timeline.Get<NValue>(storeValue, "enter.value").StringValue);
-            Assert.Equal("Renamed", Timeline.Get<NValue>(storeValue, "exit.value").StringValue);
-            Assert.Equal(MutableType.Int, Timeline.Get<NValue>(storeValue, "stay.value").Type);
+            Assert.Equal("A", Get<NValue>(storeValue, "enter.value").StringValue);
+            Assert.Equal("Renamed", Get<NValue>(storeValue, "exit.value").StringValue);
+            Assert.Equal(MutableType.Int, Get<NValue>(storeValue, "stay.value").Type);
 
             player.Stop();
             Assert.Equal(0f, time.Value);
@@ -138,7 +138,7 @@ namespace Tests.DirectorLibrary
         /// <summary>Points a graph's object agent at an engine object, as the scene file would.</summary>
         public static void TargetAgentObject(this Component graph, string field, Object target)
         {
-            Timeline.Get<UObjectAgent>(graph, field).Object = target;
+            EngineTest.Get<UObjectAgent>(graph, field).Object = target;
         }
     }
 }

@@ -1,6 +1,5 @@
 using CoreFoundation;
 using CoreFoundation.Managers;
-using Example;
 using ExtraFoundation.Components;
 using UnityEngine;
 using UnityEngine.UI;
@@ -44,8 +43,7 @@ namespace Tests.ExtraFoundation
         [Fact]
         public void HoldOpensTheConsoleWhoseCommandsActOnTheApp()
         {
-            FirstScene.Build();
-            Assert.True(EngineLoop.RunUntil(() => App.IsInitialized, 100));
+            StartApp();
             GameObject launcher = Launcher.Instance.gameObject;
             PerformanceStatistics statistics = launcher.AddComponent<PerformanceStatistics>();
             GameObject uiCamera = new GameObject("UICamera");

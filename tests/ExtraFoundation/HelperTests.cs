@@ -4,7 +4,6 @@ using CoreFoundation;
 using CoreFoundation.Variables;
 using ExtraFoundation.Components;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 

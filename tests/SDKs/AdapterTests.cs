@@ -20,7 +20,7 @@ namespace Tests.SDKs
         [Fact]
         public void AccountLoginAndPayAnswerThroughTheAccountSdk()
         {
-            Start();
+            StartApp();
 
             Assert.Equal(GameAccountActivity.PackageName, Account37SDK.bundleIdentifier);
             Assert.Equal(GameAccountActivity.PackageName, App.GetAppArg("BundleIdentifier"));
@@ -34,7 +34,7 @@ namespace Tests.SDKs
         [Fact]
         public void DeviceInfoAnswersEachQuery()
         {
-            Start();
+            StartApp();
 
             Assert.Equal(new object[] { (int)NetworkReachability.ReachableViaLocalAreaNetwork, -50f }, Command("Misc.NetInfo"));
             Assert.Equal(new object[] { 2, 1f }, Command("Misc.BatteryInfo"));
@@ -52,7 +52,7 @@ namespace Tests.SDKs
         [Fact]
         public void PushKeepsTheRegistrationTagsAndAliasAndSendsNotifications()
         {
-            Start();
+            StartApp();
             List<object> aliasReplies = new List<object>();
             SDKManager.RegisterCommandCallback("UMeng.AddAlias", (n, p) => aliasReplies.Add(p[0]));
 
@@ -74,7 +74,7 @@ namespace Tests.SDKs
         [Fact]
         public void VoiceRecordsSendsPlaysAndSetsTheLanguage()
         {
-            Start();
+            StartApp();
             Assert.Equal(new object[] { 0, string.Empty }, Command("Voice.Login", "uid1", "nick"));
             Assert.True(YunVaImSDK.instance.LoggedIn);
 
@@ -119,7 +119,7 @@ namespace Tests.SDKs
                 BundleSet set = new BundleSet();
                 set.Add("ui", BundleSet.Default, "1", "ui/title.txt");
                 set.Write(folders.Builtin, "1.2.3");
-                Start(LauncherData("CoreFoundation.Assets.Bundle.BundleLoader", "\"argsKey\":[\"ChannelName\"],\"argsVal\":[\"37\"]"));
+                StartApp(LauncherData(BundleLoaderClass, "\"argsKey\":[\"ChannelName\"],\"argsVal\":[\"37\"]"));
 
                 Assert.Equal("37", BuglyAgent.Channel);
                 Assert.Equal("1.2.3", BuglyAgent.Version);
@@ -131,7 +131,7 @@ namespace Tests.SDKs
         {
             using (LauncherEvents events = new LauncherEvents())
             {
-                Start();
+                StartApp();
 
                 Assert.Equal(new[] { "Preparing", "Prepared", "Initialized" }, events.Steps);
                 Assert.True(SDKManager.IsInitialized);
@@ -147,8 +147,7 @@ namespace Tests.SDKs
         [Fact]
         public void SkipSdkStartsTheAppWithoutAdapters()
         {
-            Start("{\"entryClass\":\"Example.ExampleApp\",\"defaultSetting\":{\"loaderClass\":"
-                + "\"CoreFoundation.Assets.AssetDefaultLoader\",\"argsKey\":[\"SkipSDK\"],\"argsVal\":[\"true\"]}}");
+            StartApp(LauncherData(setting: "\"argsKey\":[\"SkipSDK\"],\"argsVal\":[\"true\"]"));
 
             Assert.False(SDKManager.IsInitialized);
             Assert.Equal(0, GameObject.Find("Launcher").transform.childCount);
@@ -182,7 +181,7 @@ namespace Tests.SDKs
         [Fact]
         public void CommandThatNoAdapterTakesIsRefusedAndNotKeptPending()
         {
-            Start();
+            StartApp();
             bool called = false;
 
             Assert.False(SDKManager.Command("Account.noSuchMethod", (n, p) => called = true));
@@ -194,7 +193,7 @@ namespace Tests.SDKs
         [Fact]
         public void AccountReplyWithAnEmptyPayloadGivesAnEmptyString()
         {
-            Start();
+            StartApp();
             List<object[]> replies = new List<object[]>();
             SDKManager.RegisterCommandCallback("Account.logout", (n, p) => replies.Add(p));
 

@@ -1,5 +1,4 @@
 using System.IO;
-using CoreFoundation;
 using CoreFoundation.Assets;
 using CoreFoundation.Assets.Bundle;
 using Tests.CoreFoundation.Assets;
@@ -46,7 +45,7 @@ namespace Tests.SDKs
         public void BackgroundDownloadFetchesWhatThePackageLacksAndTellsItsManager()
         {
             this.Publish();
-            Start(this.Launcher(true), this.Screen);
+            StartApp(this.Launcher(true), this.Screen);
             Assert.True(BundleBGDownLoad.IsOpen);
             Assert.Equal(this.server.Url, BundleBGDownLoad.DownloadURL);
             Assert.True(this.manager.enabled);
@@ -62,7 +61,7 @@ namespace Tests.SDKs
         [Fact]
         public void ClosedBackgroundDownloadDisablesItsManager()
         {
-            Start(this.Launcher(false), this.Screen);
+            StartApp(this.Launcher(false), this.Screen);
 
             Assert.False(BundleBGDownLoad.IsOpen);
             Assert.False(this.manager.enabled);
@@ -72,7 +71,7 @@ namespace Tests.SDKs
         [Fact]
         public void FailedDownloadOpensTheBoxWhoseRetryFetchesTheBundle()
         {
-            Start(this.Launcher(true), this.Screen);
+            StartApp(this.Launcher(true), this.Screen);
             AssetHandle hall = AssetManager.LoadAsync("assets/extra/hall.txt");
 
             Assert.True(this.server.Pump(() => this.messageBox.activeSelf));
@@ -98,7 +97,7 @@ namespace Tests.SDKs
 
         private string Launcher(bool open)
         {
-            return LauncherData("CoreFoundation.Assets.Bundle.BundleLoader", "\"appSetupList\":[{\"className\":\"BundleBGDownLoadSetup\","
+            return LauncherData(BundleLoaderClass, "\"appSetupList\":[{\"className\":\"BundleBGDownLoadSetup\","
                 + "\"dataSet\":{\"keys\":[\"isOpen\",\"remoteUrl\"],\"values\":[{\"type\":2,\"boolValue\":" + (open ? "true" : "false")
                 + "},{\"type\":3,\"stringValue\":\"" + this.server.Url + "\"}]}}]");
         }

@@ -11,7 +11,7 @@ namespace Tests.SDKs
         [Fact]
         public void MemoryProfilerSamplesLuaMonoAndEngineMemoryAndPoolCounts()
         {
-            Start();
+            StartApp();
             Launcher.debugState = "dll ok";
             Lua.lua = new LuaState();
             try

@@ -67,7 +67,7 @@ namespace Tests.SDKs
         [Fact]
         public void UpdateScreenFillsItsBarUpToTheLaunchersStepAndShowsTips()
         {
-            Start(FirstScene.LauncherData, this.UpdateScreen);
+            StartApp(FirstScene.LauncherData, this.UpdateScreen);
             Assert.InRange(this.progress.value, 0.01f, 0.5f);
 
             EngineLoop.Frames(40);
@@ -133,7 +133,7 @@ namespace Tests.SDKs
 
         private string UpdaterLauncher()
         {
-            return LauncherData("CoreFoundation.Assets.Bundle.BundleLoader", "\"appSetupList\":[{\"className\":\"BundleUpdaterSetup\","
+            return LauncherData(BundleLoaderClass, "\"appSetupList\":[{\"className\":\"BundleUpdaterSetup\","
                 + "\"dataSet\":{\"keys\":[\"remoteUrl\",\"concurrency\"],\"values\":[{\"type\":3,\"stringValue\":\"" + this.server.Url
                 + "\"},{\"type\":0,\"intValue\":2}]}}]");
         }

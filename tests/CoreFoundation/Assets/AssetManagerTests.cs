@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using CoreFoundation;
 using CoreFoundation.Assets;
-using Example;
 using UnityEngine;
 using Xunit;
 using static Tests.CoreFoundation.Assets.BundleFolders;
@@ -22,8 +21,7 @@ namespace Tests.CoreFoundation.Assets
             }
 
             AssetDefaultLoader.LoadImplEvent += this.OnLoadStarted;
-            FirstScene.Build();
-            Assert.True(EngineLoop.RunUntil(() => App.IsInitialized, 100));
+            StartApp();
         }
 
         public override void Dispose()

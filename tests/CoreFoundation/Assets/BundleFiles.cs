@@ -7,7 +7,6 @@ using CoreFoundation;
 using CoreFoundation.Assets;
 using CoreFoundation.Assets.Bundle;
 using CoreFoundation.Helpers;
-using Example;
 using UnityEngine;
 
 namespace Tests.CoreFoundation.Assets
@@ -18,8 +17,8 @@ namespace Tests.CoreFoundation.Assets
     /// </summary>
     public sealed class BundleFolders : IDisposable
     {
-        public const string BundleLauncher = "{\"entryClass\":\"Example.ExampleApp\",\"defaultSetting\":"
-            + "{\"loaderClass\":\"CoreFoundation.Assets.Bundle.BundleLoader\",\"debugLevel\":3}}";
+        /// <summary>A first scene's Launcher data naming BundleLoader.</summary>
+        public static readonly string BundleLauncher = EngineTest.LauncherData(EngineTest.BundleLoaderClass);
 
         public readonly string Root = Path.Combine(Path.GetTempPath(), "bundle-test-" + Guid.NewGuid().ToString("N"));
 
@@ -42,19 +41,12 @@ namespace Tests.CoreFoundation.Assets
 
         public string Server { get { return Path.Combine(this.Root, "server"); } }
 
-        /// <summary>Starts the app from a first scene whose Launcher names BundleLoader; true once it is initialized.</summary>
-        public static bool StartApp()
-        {
-            FirstScene.Build(BundleLauncher);
-            return EngineLoop.RunUntil(() => App.IsInitialized, 300);
-        }
-
         /// <summary>Quits the app as the engine does at exit, then starts it again on a fresh engine, on the same folders.</summary>
-        public static bool RestartApp()
+        public static void RestartApp()
         {
             new ProgramRun().Dispose();
             new ProgramRun();
-            return StartApp();
+            EngineTest.StartApp(BundleLauncher);
         }
 
         /// <summary>Runs the project's load on the player loop until its handle completes.</summary>

@@ -59,7 +59,7 @@ namespace Tests.CoreFoundation.Assets
             external.Write(this.folders.External, "1.0.1", "ui");
             SceneManager.Register("level1", () => new GameObject("Level1Root"));
 
-            Assert.True(StartApp());
+            StartApp(BundleLauncher);
             Assert.True(this.Loader.Version.External);
             Assert.Equal("1.0.1", this.Loader.Version.Version);
             Assert.True(this.Loader.isLoad(this.set["basic"].Id));
@@ -84,7 +84,7 @@ namespace Tests.CoreFoundation.Assets
             this.set.Write(this.folders.Builtin, "1.0.0", "basic", "level", "altered");
             File.WriteAllText(Path.Combine(this.folders.Builtin, "broken.bundle"), "{not a container");
             File.AppendAllText(Path.Combine(this.folders.Builtin, "altered.bundle"), " ");
-            Assert.True(StartApp());
+            StartApp(BundleLauncher);
 
             AssetHandle missing = Await(AssetManager.LoadAsync("assets/ui/title.txt"));
             Assert.True(missing.IsCompleted);
@@ -100,7 +100,7 @@ namespace Tests.CoreFoundation.Assets
             this.set.Add("extra", BundleSet.FromFile, "1", "assets/extra/data.txt");
             this.set.Dependencies["assets/secret/key.txt"] = new[] { "assets/extra/data.txt" };
             this.set.Write(this.folders.Builtin, "1.0.0");
-            Assert.True(StartApp());
+            StartApp(BundleLauncher);
 
             Assert.Equal("assets/secret/key.txt@1", Text(AssetManager.Load("assets/secret/key.txt")));
             Assert.True(this.Loader.isLoad(this.set["extra"].Id));
@@ -121,7 +121,7 @@ namespace Tests.CoreFoundation.Assets
             this.set.Write(this.folders.Builtin, "1.0.0");
             this.set["secret"].Decryptor = -1;
             File.WriteAllBytes(Path.Combine(this.folders.Builtin, "secret.bundle"), this.set["secret"].Bytes());
-            Assert.True(StartApp());
+            StartApp(BundleLauncher);
             Assert.ThrowsAny<CryptographicException>(() => AssetManager.Load("assets/secret/key.txt"));
         }
 
@@ -141,7 +141,7 @@ namespace Tests.CoreFoundation.Assets
             this.set.Write(this.folders.Builtin, "1.0.0");
             Assert.Null(ReflectHelper.GetType("Downloaded.Plugin"));
 
-            Assert.True(StartApp());
+            StartApp(BundleLauncher);
             Assert.NotNull(ReflectHelper.GetType("Downloaded.Plugin"));
             Shader cached = Shaders.Find("toon");
             Assert.NotSame(Shader.Find("toon"), cached);
@@ -153,7 +153,7 @@ namespace Tests.CoreFoundation.Assets
             this.set.Add("hud", BundleSet.FromFile, "1", "assets/hud/a.txt");
             this.set["basic"].Persistent = true;
             this.set.Write(this.folders.Builtin, "1.0.0");
-            Assert.True(StartApp());
+            StartApp(BundleLauncher);
             LoadAndDrop("assets/hud/a.txt", "assets/basic/shared.txt");
             UnityEngine.Object held = AssetManager.Load("assets/secret/key.txt");
             Assert.True(this.Loader.isLoad(this.set["hud"].Id));

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using CoreFoundation;
-using Example;
 using UnityEngine;
 using Xunit;
 
@@ -41,8 +40,7 @@ namespace Tests.CoreFoundation.Assets
         [Fact]
         public void InterruptEndsTheHandleItsDependenciesAndCoroutines()
         {
-            FirstScene.Build();
-            Assert.True(EngineLoop.RunUntil(() => App.IsInitialized, 100));
+            StartApp();
             int ticks = 0;
             DefaultHandle handle = new DefaultHandle();
             DefaultHandle child = new DefaultHandle();

@@ -131,7 +131,7 @@ namespace Tests.CoreFoundation.Bundle
 
             Resources.Register("hasBundleList", new TextAsset(IOHelper.PathHashCode("core").ToString()));
             BundleBGDownLoad.OpenBGDownLoadBunlde(this.server.Url, true);
-            Assert.True(StartApp());
+            StartApp(BundleLauncher);
         }
 
         private string LoadText(string name)

@@ -4,7 +4,6 @@ using CoreFoundation;
 using CoreFoundation.Assets;
 using CoreFoundation.Assets.Bundle;
 using Tests.CoreFoundation.Assets;
-using UnityEngine;
 using Xunit;
 using static Tests.CoreFoundation.Assets.BundleFolders;
 
@@ -51,7 +50,7 @@ namespace Tests.CoreFoundation.Bundle
         [Fact]
         public void HotUpdateFetchesTheChangedBundlesAndTheNewVersion()
         {
-            Assert.True(StartApp());
+            StartApp(BundleLauncher);
             BundleUpdater updater = this.Queue(new BundleUpdater(0));
             Assert.True(this.server.Pump(() => this.events.Count > 0));
             int bytes = this.remote["ui"].Bytes().Length + this.remote["map"].Bytes().Length;
@@ -67,7 +66,7 @@ namespace Tests.CoreFoundation.Bundle
             Assert.False(File.Exists(Path.Combine(this.folders.External, "hud.bundle")));
             Assert.DoesNotContain("linuxplayer/hud.bundle", this.server.Log());
 
-            Assert.True(RestartApp());
+            RestartApp();
             Assert.Equal("assets/ui/title.txt@2", Text(Await(AssetManager.LoadAsync("assets/ui/title.txt")).Asset));
             Assert.Equal("assets/map/world.txt@1", Text(AssetManager.Load("assets/map/world.txt")));
         }
@@ -76,7 +75,7 @@ namespace Tests.CoreFoundation.Bundle
         public void UpToDateOrExpiredAppFetchesNothing()
         {
             this.Serve("1.0.0", "1.0.0");
-            Assert.True(StartApp());
+            StartApp(BundleLauncher);
             this.Queue(new BundleUpdater(0));
             Assert.True(this.server.Pump(() => this.events.Count > 0));
             Assert.Equal(new[] { "Completed" }, this.events);
@@ -93,7 +92,7 @@ namespace Tests.CoreFoundation.Bundle
         public void FailingServerEndsInTheErrorStateUntilRetry()
         {
             this.server.Failing.Add("linuxplayer/config.json");
-            Assert.True(StartApp());
+            StartApp(BundleLauncher);
             BundleUpdater updater = this.Queue(new BundleUpdater(0));
             Assert.True(this.server.Pump(() => this.events.Count > 0));
             Assert.Equal(new[] { "Failed DownloadConfig " + this.server.Url + "linuxplayer/config.json" }, this.events);
@@ -113,7 +112,7 @@ namespace Tests.CoreFoundation.Bundle
             this.remote.Bundles.Clear();
             this.remote.Bundles.AddRange(this.local.Bundles);
             this.Serve("1.0.0", "1.0.0");
-            Assert.True(StartApp());
+            StartApp(BundleLauncher);
             Assert.Null(AssetManager.Load("assets/dlc/level.txt"));
 
             BundleUpdater updater = this.Queue(new BundleUpdater(1));
@@ -123,7 +122,7 @@ namespace Tests.CoreFoundation.Bundle
             Assert.True(this.server.Pump(() => this.events.Count > 1));
             Assert.Equal("Completed", this.events[1]);
 
-            Assert.True(RestartApp());
+            RestartApp();
             Assert.Equal(1, ((BundleLoader)AssetManager.Loader).Version.PackageMask);
             Assert.Equal("assets/dlc/level.txt@1", Text(Await(AssetManager.LoadAsync("assets/dlc/level.txt")).Asset));
         }
