@@ -37,8 +37,7 @@ namespace Tests.Director
             Timeline.Graph<DirectorEventAction>(track, 0.1f, 0f, "{\"trigger\":" + Agent("trigger") + ",\"reverse\":" + Agent("reverse") + "}");
             Timeline.Graph<DirectorEventClip>(track, 0.3f, 0.2f, "{\"enter\":" + Agent("enter") + ",\"stay\":" + Agent("stay") + ",\"exit\":"
                 + Agent("exit") + ",\"reverseEnter\":" + Agent("reverseEnter") + ",\"reverseExit\":" + Agent("reverseExit") + "}");
-            player.gameObject.SetActive(true);
-            EngineLoop.Frames(7, 0.1f);
+            Timeline.Play(player, 7);
             player.Goto(0f);
             EngineLoop.Frame(0.1f);
 
@@ -57,8 +56,7 @@ namespace Tests.Director
             DirectorBatchAction batch = Timeline.Graph<DirectorBatchAction>(Timeline.GlobalTrack(player), 0.3f);
             Timeline.Graph<TraceAction>(batch, 0f).name = "BA";
             Timeline.Graph<TraceClip>(batch, 0f, 0.5f).name = "BC";
-            player.gameObject.SetActive(true);
-            EngineLoop.Frames(5, 0.1f);
+            Timeline.Play(player, 5);
             Assert.Equal(new[] { "BA:Trigger@0.3", "BC:Enter", "BC:Stay0.3", "BC:Exit" }, Timeline.Trace);
 
             Timeline.Trace.Clear();
@@ -87,8 +85,7 @@ namespace Tests.Director
             Timeline.Graph<ScaleProbe>(track, 0f, 5f).name = "PingPong";
             track.transform.GetChild(1).GetComponent<ScaleProbe>().LoopType = DirectorLoopType.Loop;
             track.transform.GetChild(2).GetComponent<ScaleProbe>().LoopType = DirectorLoopType.PingPong;
-            player.gameObject.SetActive(true);
-            EngineLoop.Frame(0.1f);
+            Timeline.Play(player, 1);
 
             Assert.Equal(new[] { "Once:Once 5 1", "Loop:Loop 2 3", "PingPong:PingPong 2.5 2" }, Timeline.Trace);
         }
@@ -98,8 +95,7 @@ namespace Tests.Director
         {
             EffectPlayer player = Timeline.Player(1f);
             Timeline.Graph<KeyProbe>(Timeline.GlobalTrack(player), 0.2f, 0.5f, "{\"keys\":[{\"fireTime\":0.3},{\"fireTime\":0.1}]}");
-            player.gameObject.SetActive(true);
-            EngineLoop.Frames(9, 0.1f);
+            Timeline.Play(player, 9);
             Assert.Equal(new[] { "Enter0.1", "Exit0.1", "Enter0.3", "Exit0.3" }, Timeline.Trace);
 
             Timeline.Trace.Clear();

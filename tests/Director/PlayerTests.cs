@@ -48,8 +48,7 @@ namespace Tests.Director
             DirectorGlobalTrack track = Timeline.GlobalTrack(player);
             Timeline.Graph<TraceAction>(track, 0.3f).name = "X";
             Timeline.Graph<TraceAction>(track, 0.3f).name = "Y";
-            player.gameObject.SetActive(true);
-            EngineLoop.Frames(5, 0.1f);
+            Timeline.Play(player, 5);
             player.Goto(0.1f);
             EngineLoop.Frame(0.1f);
 
@@ -60,8 +59,7 @@ namespace Tests.Director
         public void GotoJumpsForwardThroughEventsAndBackwardWithReverseEvents()
         {
             EffectPlayer player = ThreeGraphs();
-            player.gameObject.SetActive(true);
-            EngineLoop.Frame(0.1f);
+            Timeline.Play(player, 1);
             player.Goto(0.9f);
             EngineLoop.Frame(0.1f);
             Assert.Equal(0.9f, player.PlaybackTime);
@@ -77,8 +75,7 @@ namespace Tests.Director
         public void PauseHoldsTheTimeAndResumeGoesOn()
         {
             EffectPlayer player = ThreeGraphs();
-            player.gameObject.SetActive(true);
-            EngineLoop.Frames(3, 0.1f);
+            Timeline.Play(player, 3);
             player.Pause();
             float paused = player.PlaybackTime;
             EngineLoop.Frames(10, 0.1f);
@@ -96,8 +93,7 @@ namespace Tests.Director
         public void StopRestoresOnlyWhenTheTimelineRestores()
         {
             EffectPlayer restoring = ThreeGraphs();
-            restoring.gameObject.SetActive(true);
-            EngineLoop.Frames(7, 0.1f);
+            Timeline.Play(restoring, 7);
             restoring.Stop();
             Assert.Equal(new[] { "A:Trigger@0.3", "C:Enter", "C:Stay0.0", "C:Restore", "A:Restore" }, Timeline.Trace);
             Assert.False(restoring.IsPlaying);
@@ -105,8 +101,7 @@ namespace Tests.Director
 
             EffectPlayer keeping = ThreeGraphs();
             keeping.IsRestore = false;
-            keeping.gameObject.SetActive(true);
-            EngineLoop.Frames(7, 0.1f);
+            Timeline.Play(keeping, 7);
             keeping.Stop();
             Assert.Equal(new[] { "A:Trigger@0.3", "C:Enter", "C:Stay0.0" }, Timeline.Trace);
         }
@@ -117,8 +112,7 @@ namespace Tests.Director
             EffectPlayer player = ThreeGraphs();
             int finished = 0;
             player.Finished += p => finished++;
-            player.gameObject.SetActive(true);
-            EngineLoop.Frames(2, 0.1f);
+            Timeline.Play(player, 2);
             player.Skip();
             Assert.False(player.IsPlaying);
             Assert.Equal(1, finished);
@@ -155,8 +149,7 @@ namespace Tests.Director
             EffectPlayer player = Timeline.Player(0.5f);
             player.LoopMode = mode;
             Timeline.Graph<TraceAction>(Timeline.GlobalTrack(player), 0.2f).name = "A";
-            player.gameObject.SetActive(true);
-            EngineLoop.Frames(16, 0.1f);
+            Timeline.Play(player, 16);
 
             Assert.Equal(playing, player.IsPlaying);
             Assert.Equal(trace, string.Join("|", Timeline.Trace));
@@ -166,8 +159,7 @@ namespace Tests.Director
         public void NegativeSpeedPlaysBackwardAndPausesAtTheStart()
         {
             EffectPlayer player = ThreeGraphs();
-            player.gameObject.SetActive(true);
-            EngineLoop.Frame(0.1f);
+            Timeline.Play(player, 1);
             player.PlaybackSpeed = -5f;
             player.Goto(0.95f);
             EngineLoop.Frame(0.1f);
@@ -191,8 +183,7 @@ namespace Tests.Director
             EffectPlayer player = Timeline.Player(1f, "{\"updateMethod\":1,\"scaleTime\":false}");
             Timeline.Graph<TraceAction>(Timeline.GlobalTrack(player), 0.3f).name = "A";
             Time.timeScale = 0f;
-            player.gameObject.SetActive(true);
-            EngineLoop.Frames(6, 0.1f);
+            Timeline.Play(player, 6);
 
             Assert.Equal(new[] { "A:Trigger@0.3" }, Timeline.Trace);
         }

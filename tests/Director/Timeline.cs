@@ -69,12 +69,18 @@ namespace Tests.Director
             }
         }
 
-        /// <summary>Activates the root (Awake, OnEnable) and plays frames until the player stops or the limit.</summary>
-        public static void Run(EffectPlayer player, int maxFrames = 300, float dt = 0.1f)
+        /// <summary>Activates the root (Awake, OnEnable; auto play starts on the first frame) and plays frames of 0.1 s.</summary>
+        public static void Play(EffectPlayer player, int frames)
         {
             player.gameObject.SetActive(true);
-            EngineLoop.Frame(dt);
-            EngineLoop.RunUntil(() => !player || !player.IsPlaying, maxFrames, dt);
+            EngineLoop.Frames(frames, 0.1f);
+        }
+
+        /// <summary>Plays until the player stops.</summary>
+        public static void Run(EffectPlayer player)
+        {
+            Play(player, 1);
+            EngineLoop.RunUntil(() => !player || !player.IsPlaying, 300, 0.1f);
         }
     }
 

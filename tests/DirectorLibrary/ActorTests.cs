@@ -59,8 +59,7 @@ namespace Tests.DirectorLibrary
                 "{\"syncPosition\":true,\"syncRotation\":true,\"rotationSpace\":1,\"rotationValue\":{\"value\":{\"x\":0,\"y\":45,\"z\":0}},\"syncParent\":true}");
             Set(syncTransform, "positionTarget.value", side);
             Set(syncTransform, "parentTarget.value", goal);
-            player.gameObject.SetActive(true);
-            EngineLoop.Frames(5, 0.1f);
+            Timeline.Play(player, 5);
 
             float p = (player.PlaybackTime - 0.2f) / 0.4f;
             Near(new Vector3(4 * p, 0, 0), move.localPosition);
@@ -112,8 +111,7 @@ namespace Tests.DirectorLibrary
             to.position = new Vector3(0, 5, 0);
             Set(line, "origin.value", from);
             Set(line, "target.value", to.gameObject);
-            player.gameObject.SetActive(true);
-            EngineLoop.Frames(5, 0.1f);
+            Timeline.Play(player, 5);
 
             MaterialPropertyBlock block = new MaterialPropertyBlock();
             quad.GetPropertyBlock(block);

@@ -25,8 +25,7 @@ namespace Tests.DirectorLibrary
             Timeline.Graph<PausePlayer>(track, 0.5f);
             Timeline.Graph<StopPlayer>(track, 0.9f);
             Timeline.Graph<TraceAction>(track, 0.9f).name = "Late";
-            player.gameObject.SetActive(true);
-            EngineLoop.Frames(5, 0.1f);
+            Timeline.Play(player, 5);
             Assert.Equal(0.8f, player.PlaybackTime);
             Assert.True(player.IsPaused);
 
@@ -49,8 +48,7 @@ namespace Tests.DirectorLibrary
             int once = 0, looping = 0;
             Get<UnityEvent>(Timeline.Graph<Timer>(track, 0.1f, 0f, "{\"time\":0.2}"), "action").AddListener(() => once++);
             Get<UnityEvent>(Timeline.Graph<Timer>(track, 0.1f, 0f, "{\"time\":0.2,\"loop\":true}"), "action").AddListener(() => looping++);
-            player.gameObject.SetActive(true);
-            EngineLoop.Frames(20, 0.1f);
+            Timeline.Play(player, 20);
             Assert.Equal(1, once);
             Assert.Equal(3, looping);
 
@@ -82,8 +80,7 @@ namespace Tests.DirectorLibrary
             ConditionActive condition = Timeline.Graph<ConditionActive>(track, 0.2f, 0f,
                 "{\"condition\":{\"mode\":2,\"operands\":[{\"id\":1}]},\"targets\":[{\"id\":-1}]}");
             Set(condition, "targets", new[] { new NObject(lamp) });
-            player.gameObject.SetActive(true);
-            EngineLoop.Frames(5, 0.1f);
+            Timeline.Play(player, 5);
             Assert.Equal(new[] { false, true, false }, new[] { hero.activeSelf, door.activeSelf, lamp.activeSelf });
 
             player.Goto(0f);
@@ -110,8 +107,7 @@ namespace Tests.DirectorLibrary
             Timeline.Graph<SetMecanimInteger>(track, 0.4f, 0f, "{\"paramName\":\"count\",\"intValue\":3}");
             Timeline.Graph<SetMecanimBoolean>(track, 0.4f, 0f, "{\"paramName\":\"run\",\"boolValue\":true}");
             Timeline.Graph<SetMecanimFloat>(track, 0.6f, 0f, "{\"paramName\":\"speed\",\"floatValue\":5}");
-            player.gameObject.SetActive(true);
-            EngineLoop.Frames(8, 0.1f);
+            Timeline.Play(player, 8);
             Assert.Equal(5f, animator.GetFloat("speed"));
             Assert.Equal(3, animator.GetInteger("count"));
             Assert.True(animator.GetBool("run"));
@@ -144,8 +140,7 @@ namespace Tests.DirectorLibrary
             Log.LogHandler = log;
             try
             {
-                player.gameObject.SetActive(true);
-                EngineLoop.Frames(4, 0.1f);
+                Timeline.Play(player, 4);
             }
             finally
             {

@@ -29,8 +29,7 @@ namespace Tests.DirectorLibrary
             Timeline.Graph<CameraCentreBlur>(track, 0.2f, 0.2f);
             Timeline.Graph<ScreenGray>(track, 0.2f, 0.2f);
             Timeline.Graph<BlackScreenEffect>(track, 0.2f, 0.2f);
-            player.gameObject.SetActive(true);
-            EngineLoop.Frames(5, 0.1f);
+            Timeline.Play(player, 5);
 
             float lift = 4f * Get<AnimationCurve>(shake, "positionCurve").Evaluate((player.PlaybackTime - 0.2f) / 0.4f);
             Assert.Equal(lift, camera.worldToCameraMatrix.m13, 3);
@@ -62,8 +61,7 @@ namespace Tests.DirectorLibrary
             PlayAudio looped = Timeline.Graph<PlayAudio>(track, 0.3f, 0f, "{\"oneShot\":{\"value\":false},\"autoStop\":{\"value\":true}}");
             Set(looped, "audioSource.value", music.gameObject);
             Set(looped, "audioClip.value", song);
-            player.gameObject.SetActive(true);
-            EngineLoop.Frames(5, 0.1f);
+            Timeline.Play(player, 5);
             Assert.Equal(new[] { bang }, shots.oneShots);
             Assert.Equal(1.5f, shots.pitch);
             Assert.Same(song, music.clip);
@@ -86,8 +84,7 @@ namespace Tests.DirectorLibrary
             ParticleTrack track = Timeline.Add<ParticleTrack>(Timeline.Add<DirectorGlobalGroup>(player));
             ParticleSystem sparks = new GameObject("Sparks").AddComponent<ParticleSystem>();
             Timeline.Graph<PlayParticle>(track, 0.2f, 0.4f).Particle = sparks;
-            player.gameObject.SetActive(true);
-            EngineLoop.Frames(5, 0.1f);
+            Timeline.Play(player, 5);
             Assert.Equal(new[] { "Play" }, sparks.calls);
 
             player.Stop();
@@ -110,8 +107,7 @@ namespace Tests.DirectorLibrary
             {
                 RelativePath = "", Type = "UnityEngine.Transform", PropertyName = "localPosition.x", Curve = AnimationCurve.Linear(0, 0, 1, 1),
             });
-            player.gameObject.SetActive(true);
-            EngineLoop.Frames(5, 0.1f);
+            Timeline.Play(player, 5);
 
             float t = player.PlaybackTime, weight = t / 0.5f;
             AnimationState idle = animation["idle"], waving = animation["wave"], sliding = animation[slide.Clip.name];

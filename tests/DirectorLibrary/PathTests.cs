@@ -41,8 +41,7 @@ namespace Tests.DirectorLibrary
             Timeline.Fill(path, Line);
             Transform mover = new GameObject("Mover").transform;
             clip.TargetAgentObject("targetObject", mover);
-            player.gameObject.SetActive(true);
-            EngineLoop.Frames(5, 0.1f);
+            Timeline.Play(player, 5);
 
             Assert.Equal(10f * (player.PlaybackTime - 0.2f), mover.position.x, 3);
             Assert.True(Quaternion.LookRotation(Vector3.right) == mover.rotation);

@@ -52,8 +52,7 @@ namespace Tests.DirectorLibrary
             NInt count = (NInt)player.AddVariable(NamedVariableType.Int, "count");
             count.Value = 5;
             Store<StoreInt>(Timeline.GlobalTrack(player), 1, "7");
-            player.gameObject.SetActive(true);
-            EngineLoop.Frames(5, 0.1f);
+            Timeline.Play(player, 5);
             Assert.Equal(7, count.Value);
 
             player.Goto(0.1f);
@@ -79,8 +78,7 @@ namespace Tests.DirectorLibrary
             Gradient gradient = new Gradient();
             gradient.colorKeys = new[] { new GradientColorKey(new Color(0, 0, 0, 1), 0f), new GradientColorKey(Color.white, 1f) };
             Set(storeColor, "value.value.gradient1", gradient);
-            player.gameObject.SetActive(true);
-            EngineLoop.Frames(6, 0.1f);
+            Timeline.Play(player, 6);
 
             float progress = (player.PlaybackTime - 0.2f) / 0.4f;
             Assert.Equal(progress * 10f, speed.Value, 3);
@@ -113,8 +111,7 @@ namespace Tests.DirectorLibrary
             Set(storeValue, "enter.targetUObject", a);
             Set(storeValue, "exit.targetUObject", a);
             armed.Value = true;
-            player.gameObject.SetActive(true);
-            EngineLoop.Frames(5, 0.1f);
+            Timeline.Play(player, 5);
 
             Assert.Equal(player.PlaybackTime, time.Value);
             Assert.Equal(5f, distance.Value, 3);
