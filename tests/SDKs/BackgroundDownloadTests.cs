@@ -2,9 +2,7 @@ using System.IO;
 using CoreFoundation.Assets;
 using CoreFoundation.Assets.Bundle;
 using Tests.CoreFoundation.Assets;
-using Tests.CoreFoundation.Bundle;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Tests.SDKs
@@ -13,32 +11,16 @@ namespace Tests.SDKs
     /// The background download as a game's first scene opens it: BundleBGDownLoadSetup (an app setup of the platform
     /// setting) and the download failure box under Launcher/UIRoot, against the test's own server.
     /// </summary>
-    public class BackgroundDownloadTests : SdkTest
+    public class BackgroundDownloadTests : ScreenTest
     {
-        private readonly BundleFolders folders = new BundleFolders();
-        private readonly LoopbackServer server;
-        private readonly BundleSet set = new BundleSet();
         private BundleBGDownLoadManger manager;
-        private GameObject messageBox;
-        private Text messageText;
-        private GameObject ok;
-        private GameObject retry;
-        private GameObject quit;
 
         public BackgroundDownloadTests()
         {
-            this.server = new LoopbackServer(this.folders.Server);
             this.set.Add("ui", BundleSet.Default, "1", "assets/ui/title.txt");
             this.set.Add("extra", BundleSet.Default, "1", "assets/extra/hall.txt");
             this.set.Write(this.folders.Builtin, "1.0.0", "ui");
             Resources.Register("hasBundleList", new TextAsset(this.set["ui"].Id.ToString()));
-        }
-
-        public override void Dispose()
-        {
-            base.Dispose();
-            this.server.Dispose();
-            this.folders.Dispose();
         }
 
         [Fact]
@@ -105,13 +87,7 @@ namespace Tests.SDKs
         /// <summary>Launcher/UIRoot/BundleBGDownLoadManger as the scene holds it, with its message box.</summary>
         private void Screen(GameObject launcher)
         {
-            GameObject screen = Ui("BundleBGDownLoadManger", Ui("UIRoot", launcher.transform).transform);
-            this.manager = screen.AddComponent<BundleBGDownLoadManger>();
-            this.messageBox = Ui("MessageBox", screen.transform);
-            this.messageText = Ui("Message", this.messageBox.transform, typeof(Text)).GetComponent<Text>();
-            this.ok = Ui("OK", this.messageBox.transform, typeof(Button));
-            this.retry = Ui("Retry", this.messageBox.transform, typeof(Button));
-            this.quit = Ui("Quit", this.messageBox.transform, typeof(Button));
+            this.manager = this.MessageScreen(launcher, "BundleBGDownLoadManger").AddComponent<BundleBGDownLoadManger>();
             Set(this.manager, "messageBox", this.messageBox);
             Set(this.manager, "messageText", this.messageText);
             Set(this.manager, "messageOK", this.ok);

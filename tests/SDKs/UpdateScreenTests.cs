@@ -4,7 +4,6 @@ using CoreFoundation;
 using CoreFoundation.Assets;
 using Example;
 using Tests.CoreFoundation.Assets;
-using Tests.CoreFoundation.Bundle;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -15,16 +14,8 @@ namespace Tests.SDKs
     /// The hot update as a game's first scene runs it: BundleUpdaterSetup (an app setup of the platform setting) and
     /// the update screen under Launcher/UIRoot, against the test's own server.
     /// </summary>
-    public class UpdateScreenTests : SdkTest
+    public class UpdateScreenTests : ScreenTest
     {
-        private readonly BundleFolders folders = new BundleFolders();
-        private readonly LoopbackServer server;
-        private readonly BundleSet set = new BundleSet();
-        private GameObject messageBox;
-        private Text messageText;
-        private GameObject ok;
-        private GameObject retry;
-        private GameObject quit;
         private Slider progress;
         private Text tips;
         private RawImage foreground;
@@ -32,17 +23,9 @@ namespace Tests.SDKs
 
         public UpdateScreenTests()
         {
-            this.server = new LoopbackServer(this.folders.Server);
             this.set.Add("ui", BundleSet.Default, "1", "assets/ui/title.txt");
             this.set.Add("level", BundleSet.FromFile, "1", "assets/level/map.txt");
             this.set.Write(this.folders.Builtin, "1.0.0");
-        }
-
-        public override void Dispose()
-        {
-            base.Dispose();
-            this.server.Dispose();
-            this.folders.Dispose();
         }
 
         [Fact]
@@ -119,16 +102,13 @@ namespace Tests.SDKs
             Assert.Equal(new[] { 1f, 0f }, new[] { this.foreground.color.a, this.foreground2.color.a });
         }
 
-        /// <summary>The server's update for this platform: config.json, then the asset version whose level bundle changed.</summary>
+        /// <summary>The server's update for this platform: the app version, then the asset version whose level bundle changed.</summary>
         private void Publish(string appVersion, string assetVersion = "1.0.1")
         {
-            string folder = Path.Combine(this.folders.Server, Application.platform.ToString().ToLower());
             BundleSet update = new BundleSet();
             update.Bundles.Add(this.set["ui"]);
             update.Add("level", BundleSet.FromFile, "2", "assets/level/map.txt");
-            update.Write(folder, assetVersion);
-            File.WriteAllText(Path.Combine(folder, "config.json"), "{\"default\":{\"name\":\"default\",\"enabled\":\"true\",\"appVersion\":\""
-                + appVersion + "\",\"assetLocation\":\"\",\"appDownloadUrl\":\"" + this.server.Url + "app\",\"serverAddress\":\"\"}}");
+            update.Publish(this.folders.Server, assetVersion, appVersion, this.server.Url + "app");
         }
 
         private string UpdaterLauncher()
@@ -141,14 +121,9 @@ namespace Tests.SDKs
         /// <summary>Launcher/UIRoot/BundleUpdater as the scene holds it: the viewer's fields set, its buttons wired to it.</summary>
         private void UpdateScreen(GameObject launcher)
         {
-            GameObject screen = Ui("BundleUpdater", Ui("UIRoot", launcher.transform).transform);
+            GameObject screen = this.MessageScreen(launcher, "BundleUpdater");
             BundleUpdateViewer viewer = screen.AddComponent<BundleUpdateViewer>();
             this.progress = Ui("Progress", screen.transform, typeof(Slider)).GetComponent<Slider>();
-            this.messageBox = Ui("MessageBox", screen.transform);
-            this.messageText = Ui("Message", this.messageBox.transform, typeof(Text)).GetComponent<Text>();
-            this.ok = Ui("OK", this.messageBox.transform, typeof(Button));
-            this.retry = Ui("Retry", this.messageBox.transform, typeof(Button));
-            this.quit = Ui("Quit", this.messageBox.transform, typeof(Button));
             GameObject loading = Ui("Loading", screen.transform, typeof(Text));
             this.messageBox.SetActive(false);
             Set(viewer, "progressSilder", this.progress);

@@ -35,11 +35,6 @@ namespace Tests.CoreFoundation.Bundle
             this.Serve("1.0.1", "1.0.0");
         }
 
-        private string Remote
-        {
-            get { return Path.Combine(this.folders.Server, "linuxplayer"); }
-        }
-
         public override void Dispose()
         {
             base.Dispose();
@@ -137,12 +132,9 @@ namespace Tests.CoreFoundation.Bundle
             return updater;
         }
 
-        /// <summary>What the server holds under the platform's folder: config.json, version.txt, the database and bundles.</summary>
         private void Serve(string version, string appVersion)
         {
-            this.remote.Write(this.Remote, version);
-            File.WriteAllText(Path.Combine(this.Remote, "config.json"), "{\"default\":{\"name\":\"default\",\"enabled\":\"true\",\"appVersion\":\""
-                + appVersion + "\",\"assetLocation\":\"\",\"appDownloadUrl\":\"http://127.0.0.1/download\",\"serverAddress\":\"\"},\"channels\":[]}");
+            this.remote.Publish(this.folders.Server, version, appVersion, "http://127.0.0.1/download");
         }
     }
 }
