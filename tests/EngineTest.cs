@@ -169,4 +169,18 @@ namespace Tests
             Launcher.Failed -= this.failed;
         }
     }
+
+    /// <summary>A log handler that records each line it is given.</summary>
+    public sealed class RecordingLog : ILogHandler
+    {
+        public readonly List<string> Lines = new List<string>();
+
+        public void Info(object message, uint logLevel) { Lines.Add("info " + logLevel + " " + message); }
+
+        public void Warning(object message) { Lines.Add("warning " + message); }
+
+        public void Error(object message) { Lines.Add("error " + message); }
+
+        public void Exception(Exception exception) { Lines.Add("exception " + exception.Message); }
+    }
 }

@@ -5,13 +5,24 @@ using Xunit;
 
 namespace Tests.CoreFoundation
 {
-    /// <summary>An image effect that records each step the camera asks of it.</summary>
+    /// <summary>
+    /// An image effect that records each step the camera asks of it, and as a game's effect its refreshes: Refresh(2, 1)
+    /// switches it on and (2, -1) off.
+    /// </summary>
     public class RecordingEffect : ImageEffect
     {
         public static readonly List<string> Calls = new List<string>();
         public static readonly List<RenderTexture[]> Blits = new List<RenderTexture[]>();
 
         public bool valid = true;
+        public readonly List<string> Refreshes = new List<string>();
+        public int Level;
+
+        public override void Refresh(int key, float value)
+        {
+            Refreshes.Add(key + ":" + value);
+            Level += key == 2 ? (int)value : 0;
+        }
 
         protected override void OnInitialize() { Calls.Add("Initialize " + Name); }
 

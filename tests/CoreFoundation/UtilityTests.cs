@@ -32,19 +32,6 @@ namespace Tests.CoreFoundation
 
     public class UtilityTests : EngineTest
     {
-        private sealed class Handler : ILogHandler
-        {
-            public readonly List<string> Lines = new List<string>();
-
-            public void Info(object message, uint logLevel) { Lines.Add("info " + logLevel + " " + message); }
-
-            public void Warning(object message) { Lines.Add("warning " + message); }
-
-            public void Error(object message) { Lines.Add("error " + message); }
-
-            public void Exception(Exception exception) { Lines.Add("exception " + exception.Message); }
-        }
-
         private sealed class Listener : IMecanimEventListener
         {
         }
@@ -57,7 +44,7 @@ namespace Tests.CoreFoundation
         {
         }
 
-        private readonly Handler handler = new Handler();
+        private readonly RecordingLog handler = new RecordingLog();
         private readonly ILogHandler defaultHandler = Log.LogHandler;
 
         public override void Dispose()

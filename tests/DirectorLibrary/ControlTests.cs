@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using CoreFoundation;
 using CoreFoundation.Variables;
@@ -150,24 +149,11 @@ namespace Tests.DirectorLibrary
             float drawn = UnityEngine.Random.value;
             UnityEngine.Random.InitState(Time.renderedFrameCount);
             Assert.Equal(UnityEngine.Random.value, drawn);
-            Assert.Equal(new[] { "Info:info", "Warning:warn", "Error:error", "Exception:boom" }, log.Lines);
+            Assert.Equal(new[] { "info 3 info", "warning warn", "error error", "exception boom" }, log.Lines);
             EngineLoop.Frame(0.1f);
             Assert.Equal(1f - 0.5f * (player.PlaybackTime - 0.2f) / 0.4f, Time.timeScale, 3);
             player.Stop();
             Assert.Equal(1f, Time.timeScale);
         }
-    }
-
-    internal sealed class RecordingLog : ILogHandler
-    {
-        public readonly List<string> Lines = new List<string>();
-
-        public void Info(object message, uint logLevel) { Lines.Add("Info:" + message); }
-
-        public void Warning(object message) { Lines.Add("Warning:" + message); }
-
-        public void Error(object message) { Lines.Add("Error:" + message); }
-
-        public void Exception(Exception exception) { Lines.Add("Exception:" + exception.Message); }
     }
 }

@@ -3,6 +3,7 @@ using CoreFoundation.Inputs;
 using CoreFoundation.Managers;
 using Director;
 using DirectorLibrary;
+using Tests.CoreFoundation;
 using Tests.Director;
 using UnityEngine;
 using Xunit;
@@ -18,7 +19,8 @@ namespace Tests.DirectorLibrary
             StartApp();
             CameraManager manager = CameraManager.Main;
             Camera camera = manager.Camera;
-            RecordEffect blur = new RecordEffect("CentreBlur"), gray = new RecordEffect("CameraGray"), black = new RecordEffect("SceneLightFiter");
+            RecordingEffect blur = new RecordingEffect { Name = "CentreBlur" }, gray = new RecordingEffect { Name = "CameraGray" };
+            RecordingEffect black = new RecordingEffect { Name = "SceneLightFiter" };
             manager.AddImageEffect(blur);
             manager.AddImageEffect(gray);
             manager.AddImageEffect(black);
@@ -34,9 +36,9 @@ namespace Tests.DirectorLibrary
             float lift = 4f * Get<AnimationCurve>(shake, "positionCurve").Evaluate((player.PlaybackTime - 0.2f) / 0.4f);
             Assert.Equal(lift, camera.worldToCameraMatrix.m13, 3);
             Assert.Equal(new[] { 1, 1, 1 }, new[] { blur.Level, gray.Level, black.Level });
-            Assert.Equal(new[] { "2:1", "1:0.01", "3:0", "1:0.01", "3:0" }, blur.Calls);
-            Assert.Equal(new[] { "2:1", "1:0.01", "1:0.01" }, gray.Calls);
-            Assert.Equal(new[] { "2:1", "1:0.5", "1:0.5" }, black.Calls);
+            Assert.Equal(new[] { "2:1", "1:0.01", "3:0", "1:0.01", "3:0" }, blur.Refreshes);
+            Assert.Equal(new[] { "2:1", "1:0.01", "1:0.01" }, gray.Refreshes);
+            Assert.Equal(new[] { "2:1", "1:0.5", "1:0.5" }, black.Refreshes);
 
             EngineLoop.Frames(10, 0.1f);
             Assert.False(player.IsPlaying);
@@ -121,28 +123,6 @@ namespace Tests.DirectorLibrary
             player.Stop();
             Assert.False(idle.enabled);
             Assert.Null(animation["wave"]);
-        }
-    }
-
-    /// <summary>An image effect as a game's would be: Refresh(2, 1) switches it on and (2, -1) off.</summary>
-    internal sealed class RecordEffect : ImageEffect
-    {
-        public readonly List<string> Calls = new List<string>();
-        public int Level;
-
-        public RecordEffect(string name)
-        {
-            Name = name;
-        }
-
-        public override void Refresh(int key, float value)
-        {
-            Calls.Add(key + ":" + value);
-            Level += key == 2 ? (int)value : 0;
-        }
-
-        protected override void OnRenderImage(RenderTexture src, RenderTexture dst)
-        {
         }
     }
 }

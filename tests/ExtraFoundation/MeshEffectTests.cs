@@ -20,16 +20,6 @@ namespace Tests.ExtraFoundation
             return new Gradient { colorKeys = new[] { new GradientColorKey(Color.red, 0f), new GradientColorKey(Color.blue, 1f) } };
         }
 
-        /// <summary>An orthographic camera that maps a screen pixel to one unit, the screen's centre to the origin.</summary>
-        private static Camera PixelCamera()
-        {
-            Camera camera = new GameObject("Camera", typeof(Camera)).GetComponent<Camera>();
-            camera.orthographic = true;
-            camera.orthographicSize = Screen.height / 2f;
-            camera.transform.position = new Vector3(0f, 0f, -10f);
-            return camera;
-        }
-
         [Fact]
         public void EffectsAndGraphicsGiveTheirVerticesColoursAndMaterials()
         {

@@ -18,17 +18,6 @@ namespace Tests.ExtraFoundation
             return camera;
         }
 
-        /// <summary>A canvas seen by an orthographic camera that maps one unit to one screen pixel.</summary>
-        private static Canvas CameraCanvas()
-        {
-            Canvas canvas = NewCanvas();
-            canvas.worldCamera = NewCamera("UI");
-            canvas.worldCamera.orthographic = true;
-            canvas.worldCamera.orthographicSize = Screen.height / 2f;
-            canvas.worldCamera.transform.position = new Vector3(0f, 0f, -10f);
-            return canvas;
-        }
-
         /// <summary>A background element that records the order it is drawn in.</summary>
         private sealed class Element : IRenderElement
         {
@@ -115,7 +104,8 @@ namespace Tests.ExtraFoundation
         [Fact]
         public void RenderTexturesGoToTheirCamerasAndImages()
         {
-            Canvas canvas = CameraCanvas();
+            Canvas canvas = NewCanvas();
+            canvas.worldCamera = PixelCamera();
             Camera source = NewCamera("Source");
             source.clearFlags = CameraClearFlags.Skybox;
             AutoUIRenderTexture auto = Ui("Auto", canvas.transform, typeof(AutoUIRenderTexture)).GetComponent<AutoUIRenderTexture>();
