@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using CoreFoundation;
 using CoreFoundation.Variables;
 using Director;

@@ -38,7 +38,7 @@ namespace Tests.SDKs
 
         protected ScreenTest()
         {
-            this.server = new LoopbackServer(this.folders.Server);
+            this.server = this.folders.Serve();
         }
 
         /// <summary>Launcher/UIRoot/name with its message box: the message text and the OK, Retry and Quit buttons.</summary>
@@ -56,7 +56,6 @@ namespace Tests.SDKs
         public override void Dispose()
         {
             base.Dispose();
-            this.server.Dispose();
             this.folders.Dispose();
         }
     }

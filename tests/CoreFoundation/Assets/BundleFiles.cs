@@ -7,6 +7,7 @@ using CoreFoundation;
 using CoreFoundation.Assets;
 using CoreFoundation.Assets.Bundle;
 using CoreFoundation.Helpers;
+using Tests.CoreFoundation.Bundle;
 using UnityEngine;
 
 namespace Tests.CoreFoundation.Assets
@@ -21,6 +22,7 @@ namespace Tests.CoreFoundation.Assets
         public static readonly string BundleLauncher = EngineTest.LauncherData(EngineTest.BundleLoaderClass);
 
         public readonly string Root = Path.Combine(Path.GetTempPath(), "bundle-test-" + Guid.NewGuid().ToString("N"));
+        private LoopbackServer http;
 
         public BundleFolders()
         {
@@ -40,6 +42,12 @@ namespace Tests.CoreFoundation.Assets
         public string Cache { get { return Path.Combine(this.Root, "cache"); } }
 
         public string Server { get { return Path.Combine(this.Root, "server"); } }
+
+        /// <summary>Starts the test's own update server on the Server folder; it stops when the folders go.</summary>
+        public LoopbackServer Serve()
+        {
+            return this.http = new LoopbackServer(this.Server);
+        }
 
         /// <summary>Quits the app as the engine does at exit, then starts it again on a fresh engine, on the same folders.</summary>
         public static void RestartApp()
@@ -63,6 +71,7 @@ namespace Tests.CoreFoundation.Assets
 
         public void Dispose()
         {
+            this.http?.Dispose();
             Application.streamingAssetsPath = Application.persistentDataPath = Application.temporaryCachePath = null;
             try
             {
@@ -71,6 +80,18 @@ namespace Tests.CoreFoundation.Assets
             catch (IOException)
             {
             }
+        }
+    }
+
+    /// <summary>A test on bundle folders of its own, which go once the test's program has quit.</summary>
+    public abstract class BundleTest : EngineTest
+    {
+        protected readonly BundleFolders folders = new BundleFolders();
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            this.folders.Dispose();
         }
     }
 

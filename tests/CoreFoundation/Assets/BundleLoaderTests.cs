@@ -17,9 +17,8 @@ using static Tests.CoreFoundation.Assets.BundleFolders;
 namespace Tests.CoreFoundation.Assets
 {
     /// <summary>The bundle loader as the Launcher starts it, from a version file, database and bundles in temp folders.</summary>
-    public class BundleLoaderTests : EngineTest
+    public class BundleLoaderTests : BundleTest
     {
-        private readonly BundleFolders folders = new BundleFolders();
         private readonly BundleSet set = new BundleSet();
 
         public BundleLoaderTests()
@@ -37,12 +36,6 @@ namespace Tests.CoreFoundation.Assets
         private BundleLoader Loader
         {
             get { return (BundleLoader)AssetManager.Loader; }
-        }
-
-        public override void Dispose()
-        {
-            base.Dispose();
-            this.folders.Dispose();
         }
 
         [Fact]

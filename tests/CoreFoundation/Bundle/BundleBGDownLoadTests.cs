@@ -16,9 +16,8 @@ namespace Tests.CoreFoundation.Bundle
     /// The background download of the bundles that are not in the package, from the test's own loopback server
     /// (opened with OpenBGDownLoadBunlde), begun when the game sets BeginBGDownLoad.
     /// </summary>
-    public class BundleBGDownLoadTests : EngineTest
+    public class BundleBGDownLoadTests : BundleTest
     {
-        private readonly BundleFolders folders = new BundleFolders();
         private readonly LoopbackServer server;
         private readonly BundleSet set = new BundleSet();
         private readonly List<string> completed = new List<string>();
@@ -26,24 +25,11 @@ namespace Tests.CoreFoundation.Bundle
 
         public BundleBGDownLoadTests()
         {
-            this.server = new LoopbackServer(this.folders.Server);
+            this.server = this.folders.Serve();
             BundleBGDownLoad.LoadedFilePath = Path.Combine(this.folders.External, "ZL_Loader.txt");
             BundleBGDownLoad.Completed += this.completed.Add;
             BundleBGDownLoad.Failed += this.failed.Add;
             this.set.Add("core", BundleSet.FromFile, "1", "assets/core/a.txt");
-        }
-
-        public override void Dispose()
-        {
-            base.Dispose();
-            BundleBGDownLoad.Completed -= this.completed.Add;
-            BundleBGDownLoad.Failed -= this.failed.Add;
-            BundleBGDownLoad.IsOpen = BundleBGDownLoad.BeginBGDownLoad = BundleBGDownLoad.Abort = false;
-            BundleUpdater.SkipDownLoadBundle = false;
-            BundleBGDownLoad.RetryBGDownLoadBundle();
-            BundleLoader.RetryDownLoadAssets();
-            this.server.Dispose();
-            this.folders.Dispose();
         }
 
         [Fact]

@@ -10,9 +10,8 @@ using static Tests.CoreFoundation.Assets.BundleFolders;
 namespace Tests.CoreFoundation.Bundle
 {
     /// <summary>The hot update against the test's own loopback server, pointed at through BundleUpdater.Initialize.</summary>
-    public class BundleUpdaterTests : EngineTest
+    public class BundleUpdaterTests : BundleTest
     {
-        private readonly BundleFolders folders = new BundleFolders();
         private readonly LoopbackServer server;
         private readonly BundleSet local = new BundleSet();
         private readonly BundleSet remote = new BundleSet();
@@ -20,7 +19,7 @@ namespace Tests.CoreFoundation.Bundle
 
         public BundleUpdaterTests()
         {
-            this.server = new LoopbackServer(this.folders.Server);
+            this.server = this.folders.Serve();
             foreach (BundleSet set in new[] { this.local, this.remote })
             {
                 set.Add("basic", BundleSet.FromFile, "1", "assets/basic/shared.txt");
@@ -33,13 +32,6 @@ namespace Tests.CoreFoundation.Bundle
             this.remote.Add("ui", BundleSet.FromFile, "2", "assets/ui/title.txt");
             this.remote.Add("map", BundleSet.FromFile, "1", "assets/map/world.txt");
             this.Serve("1.0.1", "1.0.0");
-        }
-
-        public override void Dispose()
-        {
-            base.Dispose();
-            this.server.Dispose();
-            this.folders.Dispose();
         }
 
         [Fact]

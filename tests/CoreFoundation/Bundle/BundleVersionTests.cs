@@ -9,15 +9,8 @@ using Xunit;
 namespace Tests.CoreFoundation.Bundle
 {
     /// <summary>The version file of the bundles: built-in (streaming assets) and external (persistent data).</summary>
-    public class BundleVersionTests : EngineTest
+    public class BundleVersionTests : BundleTest
     {
-        private readonly BundleFolders folders = new BundleFolders();
-
-        public override void Dispose()
-        {
-            base.Dispose();
-            this.folders.Dispose();
-        }
 
         [Fact]
         public void LoadTakesTheNewerOfTheBuiltinAndExternalVersionFiles()
