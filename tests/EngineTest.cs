@@ -112,18 +112,22 @@ namespace Tests
         }
 
         /// <summary>
-        /// Adds a component whose serialized fields come from JSON and the references given, as a scene file fills
+        /// Adds a component whose serialized fields come from JSON (if any) and the fields given, as a scene file fills
         /// them before the object wakes.
         /// </summary>
-        protected static T AddFilled<T>(GameObject go, string json, params KeyValuePair<string, object>[] references) where T : Component
+        protected static T AddFilled<T>(GameObject go, string json, params (string Field, object Value)[] fields) where T : Component
         {
             bool active = go.activeSelf;
             go.SetActive(false);
             T component = go.AddComponent<T>();
-            JsonUtility.FromJsonOverwrite(json, component);
-            foreach (KeyValuePair<string, object> reference in references)
+            if (json != null)
             {
-                Set(component, reference.Key, reference.Value);
+                JsonUtility.FromJsonOverwrite(json, component);
+            }
+
+            foreach ((string field, object value) in fields)
+            {
+                Set(component, field, value);
             }
 
             go.SetActive(active);

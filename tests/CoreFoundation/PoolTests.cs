@@ -41,18 +41,13 @@ namespace Tests.CoreFoundation
             public int Value = 7;
         }
 
-        private static KeyValuePair<string, object> Ref(string name, object value)
-        {
-            return new KeyValuePair<string, object>(name, value);
-        }
-
         [Fact]
         public void PoolComponentBuildsSpawnsAndRecyclesUnderItself()
         {
             StartApp();
             GameObject bullet = new GameObject("Bullet");
             GameObject poolObject = new GameObject("Pool");
-            PoolComponent pool = AddFilled<PoolComponent>(poolObject, "{\"count\":2}", Ref("template", bullet.transform));
+            PoolComponent pool = AddFilled<PoolComponent>(poolObject, "{\"count\":2}", ("template", bullet.transform));
             pool.Spawned.AddListener(t => calls.Add("spawned " + t.name));
             pool.Recycled.AddListener(t => calls.Add("recycled " + t.name));
             pool.Completed.AddListener(() => calls.Add("completed"));

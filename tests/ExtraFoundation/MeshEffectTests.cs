@@ -20,6 +20,12 @@ namespace Tests.ExtraFoundation
             return new Gradient { colorKeys = new[] { new GradientColorKey(Color.red, 0f), new GradientColorKey(Color.blue, 1f) } };
         }
 
+        /// <summary>A sheet of tiles over a sprite, as a scene holds it.</summary>
+        private static ImageWithSheet Sheet(string json)
+        {
+            return AddFilled<ImageWithSheet>(Ui("Sheet", null), json, ("m_Sprite", new Sprite()));
+        }
+
         [Fact]
         public void EffectsAndGraphicsGiveTheirVerticesColoursAndMaterials()
         {
@@ -35,14 +41,7 @@ namespace Tests.ExtraFoundation
             hollow.disableGraphic = false;
             hollow.FillHollowedByLocalData(Vector2.zero, new Vector2(20f, 20f));
 
-            GameObject sheetObject = Ui("Sheet", null);
-            sheetObject.SetActive(false);
-            ImageWithSheet sheet = sheetObject.AddComponent<ImageWithSheet>();
-            sheet.sprite = new Sprite();
-            Set(sheet, "tileX", 2);
-            Set(sheet, "tileY", 2);
-            Set(sheet, "end", 3);
-            sheetObject.SetActive(true);
+            ImageWithSheet sheet = Sheet("{\"tileX\":2,\"tileY\":2,\"end\":3}");
 
             PageCurlEffect curl = Ui("Curl", null, typeof(PageCurlEffect)).GetComponent<PageCurlEffect>();
             Texture2D page = new Texture2D(4, 4);
@@ -121,13 +120,7 @@ namespace Tests.ExtraFoundation
         [Fact]
         public void SheetRunsFromItsFirstFrameToItsLastAndAgain()
         {
-            GameObject sheetObject = Ui("Sheet", null);
-            sheetObject.SetActive(false);
-            ImageWithSheet sheet = sheetObject.AddComponent<ImageWithSheet>();
-            sheet.sprite = new Sprite();
-            Set(sheet, "tileX", 3);
-            Set(sheet, "end", 2);
-            sheetObject.SetActive(true);
+            ImageWithSheet sheet = Sheet("{\"tileX\":3,\"end\":2}");
 
             List<int> tiles = new List<int>();
             for (int i = 0; i < 14; i++)

@@ -31,12 +31,9 @@ namespace Tests.ExtraFoundation
             Assert.Equal(new Vector3(0f, 0f, -Mathf.Sqrt(3f)), model.transform.position);
             Assert.Equal(Vector3.forward, model.transform.forward);
 
-            GameObject multiObject = Ui("Multi", canvas.transform);
-            multiObject.SetActive(false);
-            DirectMultiModelRender multi = multiObject.AddComponent<DirectMultiModelRender>();
             DirectModelRender other = Ui("Other", canvas.transform, typeof(DirectModelRender)).GetComponent<DirectModelRender>();
-            Set(multi, "displays", new List<DirectModelRender> { panel, other });
-            multiObject.SetActive(true);
+            DirectMultiModelRender multi = AddFilled<DirectMultiModelRender>(Ui("Multi", canvas.transform), null,
+                ("displays", new List<DirectModelRender> { panel, other }));
             GameObject second = Model("Second");
             Assert.True(multi.AddModel(second, 1, Vector3.forward));
             Assert.Same(second, other.Obj);
@@ -47,17 +44,12 @@ namespace Tests.ExtraFoundation
             Assert.False(second.activeSelf);
             Assert.False(other.enabled);
 
-            GameObject rendererObject = new GameObject("RenderToTexture");
-            rendererObject.SetActive(false);
-            UIRenderToTexture toTexture = rendererObject.AddComponent<UIRenderToTexture>();
             RawImage image = Ui("Image", canvas.transform, typeof(RawImage)).GetComponent<RawImage>();
             Camera camera = new GameObject("Camera", typeof(Camera)).GetComponent<Camera>();
             Transform modelRoot = new GameObject("Root").transform;
             modelRoot.gameObject.layer = 5;
-            Set(toTexture, "m_RawImage", image);
-            Set(toTexture, "m_Camera", camera);
-            Set(toTexture, "m_ModeRoot", modelRoot);
-            rendererObject.SetActive(true);
+            UIRenderToTexture toTexture = AddFilled<UIRenderToTexture>(new GameObject("RenderToTexture"), null, ("m_RawImage", image),
+                ("m_Camera", camera), ("m_ModeRoot", modelRoot));
             Assert.Equal(512, toTexture.RTexture.width);
             Assert.Same(toTexture.RTexture, camera.targetTexture);
             Assert.Same(toTexture.RTexture, image.texture);
@@ -99,18 +91,14 @@ namespace Tests.ExtraFoundation
         [Fact]
         public void ClearingTheSlotsShutsEveryPanelDown()
         {
-            GameObject multiObject = Ui("Multi", null);
-            multiObject.SetActive(false);
-            DirectMultiModelRender multi = multiObject.AddComponent<DirectMultiModelRender>();
             DirectModelRender panel = Ui("Panel", null, typeof(DirectModelRender)).GetComponent<DirectModelRender>();
-            Set(multi, "displays", new List<DirectModelRender> { panel, null });
-            Set(multi, "disableClear", true);
-            multiObject.SetActive(true);
+            DirectMultiModelRender multi = AddFilled<DirectMultiModelRender>(Ui("Multi", null), "{\"disableClear\":true}",
+                ("displays", new List<DirectModelRender> { panel, null }));
             GameObject model = Model("Model");
             Assert.False(multi.AddModel(model, 1, Vector3.forward));
             Assert.True(multi.AddModel(model, 0, Vector3.forward));
 
-            multiObject.SetActive(false);
+            multi.gameObject.SetActive(false);
             Assert.False(model.activeSelf);
             Assert.False(panel.enabled);
             Assert.Null(panel.Obj);

@@ -65,16 +65,10 @@ namespace Tests.ExtraFoundation
             Assert.Equal(7, renderer.sortingOrder);
 
             LightmapSettings.lightmaps = new[] { new LightmapData() };
-            GameObject lightmapped = new GameObject("Lightmapped");
-            lightmapped.SetActive(false);
-            ExpansionLightmap expansion = lightmapped.AddComponent<ExpansionLightmap>();
             Texture2D map = new Texture2D(1, 1);
-            Set(expansion, "lightmapLights", new List<Texture2D> { map });
-            Set(expansion, "lightmapDirs", new List<Texture2D> { map });
-            Set(expansion, "renders", new List<Renderer> { renderer });
-            Set(expansion, "lightmapIndex", new List<int> { 0 });
-            Set(expansion, "lightmapScaleOffset", new List<Vector4> { new Vector4(0.5f, 0.5f, 0f, 0f) });
-            lightmapped.SetActive(true);
+            AddFilled<ExpansionLightmap>(new GameObject("Lightmapped"), null, ("lightmapLights", new List<Texture2D> { map }),
+                ("lightmapDirs", new List<Texture2D> { map }), ("renders", new List<Renderer> { renderer }), ("lightmapIndex", new List<int> { 0 }),
+                ("lightmapScaleOffset", new List<Vector4> { new Vector4(0.5f, 0.5f, 0f, 0f) }));
 
             CameraCull cull = main.gameObject.AddComponent<CameraCull>();
             cull.enabled = false;

@@ -12,14 +12,8 @@ namespace Tests.ExtraFoundation
         private static DuplicatorElement Duplicator(int count, string templateName)
         {
             GameObject list = Ui("List", null);
-            GameObject template = Ui("Item", list.transform);
-            list.SetActive(false);
-            DuplicatorElement duplicator = list.AddComponent<DuplicatorElement>();
-            Set(duplicator, "templateObject", template);
-            Set(duplicator, "cloneCount", count);
-            Set(duplicator, "templateName", templateName);
-            list.SetActive(true);
-            return duplicator;
+            return AddFilled<DuplicatorElement>(list, null, ("templateObject", Ui("Item", list.transform)), ("cloneCount", count),
+                ("templateName", templateName));
         }
 
         [Fact]
@@ -32,13 +26,8 @@ namespace Tests.ExtraFoundation
             EngineLoop.Frame();
             Assert.False(duplicator.enabled);
 
-            GameObject prefab = new GameObject("Prefab");
             GameObject holder = new GameObject("Holder");
-            holder.SetActive(false);
-            PrefabReplicator replicator = holder.AddComponent<PrefabReplicator>();
-            Set(replicator, "prefab", prefab);
-            Set(replicator, "count", 2);
-            holder.SetActive(true);
+            PrefabReplicator replicator = AddFilled<PrefabReplicator>(holder, "{\"count\":2}", ("prefab", new GameObject("Prefab")));
             Assert.Equal(2, replicator.Instances.Length);
             Assert.All(replicator.Instances, i => Assert.Equal("EditorOnly", i.tag));
             Object.DestroyImmediate(replicator.Instances[0]);

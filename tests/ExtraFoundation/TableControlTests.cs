@@ -23,17 +23,9 @@ namespace Tests.ExtraFoundation
             Set(item, "disabledColor", Color.blue);
             template.SetActive(false);
 
-            GameObject tableObject = Ui("Table", null);
-            tableObject.SetActive(false);
-            UITableControl table = tableObject.AddComponent<UITableControl>();
-            Set(table, "itemTemplate", item);
-            Set(table, "tableCount", count);
-            Set(table, "itemNames", "A,B,C,D");
-            Set(table, "spacing", new Vector2(10f, 20f));
-            Set(table, "hidedMask", hidedMask);
-            Set(table, "disableMask", disableMask);
-            Set(table, "axis", vertical ? GridLayoutGroup.Axis.Vertical : GridLayoutGroup.Axis.Horizontal);
-            tableObject.SetActive(true);
+            UITableControl table = AddFilled<UITableControl>(Ui("Table", null), "{\"itemNames\":\"A,B,C,D\",\"spacing\":{\"x\":10,\"y\":20}}",
+                ("itemTemplate", item), ("tableCount", count), ("hidedMask", hidedMask), ("disableMask", disableMask),
+                ("axis", vertical ? GridLayoutGroup.Axis.Vertical : GridLayoutGroup.Axis.Horizontal));
             table.ItemClickedEvent = (i, index) => clicked.Add(new KeyValuePair<UITableItem, int>(i, index));
             return table;
         }

@@ -75,11 +75,7 @@ namespace Tests.ExtraFoundation
             GameObject shown = new GameObject("Shown");
             GameObject hidden = new GameObject("Hidden");
             GameObject go = Ui("Toggle", null);
-            go.SetActive(false);
-            ToggleObjects objects = go.AddComponent<ToggleObjects>();
-            Set(objects, "actives", new[] { shown, null });
-            Set(objects, "deactives", new[] { hidden });
-            go.SetActive(true);
+            AddFilled<ToggleObjects>(go, null, ("actives", new[] { shown, null }), ("deactives", new[] { hidden }));
             Assert.False(shown.activeSelf);
             Assert.True(hidden.activeSelf);
 
