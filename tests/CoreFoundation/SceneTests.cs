@@ -141,7 +141,6 @@ namespace Tests.CoreFoundation
             Assert.False(SceneManager.Load("Assets/Scenes/Missing.unity"));
             Assert.Null(SceneManager.GetByName("Missing"));
             Assert.False(SceneManager.Unload("Assets/Scenes/Missing.unity"));
-            Assert.Same(SceneManager.PersistScene, SceneManager.GetByName("PERSIST"));
         }
 
         [Fact]

@@ -3,8 +3,10 @@ using CoreFoundation;
 using CoreFoundation.Assets;
 using CoreFoundation.Managers;
 using Example;
+using NativeSdks;
 using UnityEngine;
 using Xunit;
+using YunvaIM;
 
 namespace Tests.CoreFoundation
 {
@@ -12,7 +14,7 @@ namespace Tests.CoreFoundation
     public class StartupTests : EngineTest
     {
         [Fact]
-        public void StartupReachesAppInitialized()
+        public void StartupReachesAppInitializedWithEveryAdapterInPriorityOrder()
         {
             using (LauncherEvents events = new LauncherEvents())
             {
@@ -22,6 +24,12 @@ namespace Tests.CoreFoundation
                 Assert.IsType<ExampleApp>(Singleton<App>.Instance);
                 Assert.IsType<AssetDefaultLoader>(AssetManager.Loader);
                 Assert.True(SDKManager.IsInitialized);
+                Transform launcher = Launcher.Instance.transform;
+                Assert.Equal("Account37SDKReceiver", launcher.GetChild(0).name);
+                Assert.NotNull(launcher.Find("MiscMsgObj"));
+                Assert.NotNull(launcher.Find("UMengMsgObj"));
+                Assert.Equal("YOUR_YUNVA_APP_ID", YvLoginInit.AppId);
+                Assert.NotNull(YunVaImSDK.instance);
                 Assert.NotNull(CameraManager.Main);
                 Assert.Equal("Persist", SceneManager.PersistScene.Name);
                 int updates = ExampleApp.Updates;

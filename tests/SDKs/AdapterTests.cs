@@ -127,24 +127,6 @@ namespace Tests.SDKs
         }
 
         [Fact]
-        public void StartupInitializesEveryAdapterInPriorityOrder()
-        {
-            using (LauncherEvents events = new LauncherEvents())
-            {
-                StartApp();
-
-                Assert.Equal(new[] { "Preparing", "Prepared", "Initialized" }, events.Steps);
-                Assert.True(SDKManager.IsInitialized);
-                Transform launcher = GameObject.Find("Launcher").transform;
-                Assert.Equal("Account37SDKReceiver", launcher.GetChild(0).name);
-                Assert.NotNull(launcher.Find("MiscMsgObj"));
-                Assert.NotNull(launcher.Find("UMengMsgObj"));
-                Assert.Equal("YOUR_YUNVA_APP_ID", YvLoginInit.AppId);
-                Assert.NotNull(YunVaImSDK.instance);
-            }
-        }
-
-        [Fact]
         public void SkipSdkStartsTheAppWithoutAdapters()
         {
             StartApp(LauncherData(setting: "\"argsKey\":[\"SkipSDK\"],\"argsVal\":[\"true\"]"));
