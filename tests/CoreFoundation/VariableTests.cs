@@ -80,8 +80,8 @@ namespace Tests.CoreFoundation
         [Fact]
         public void VariablesCloneAndCopyTheirValue()
         {
-            // NBool and NSFloat copy and compare in their own way; the other kinds share NamedVariable<T>'s, which
-            // compares a comparable value (NFloat) in one way and any other (NVector3) in another.
+            // NBool copies and compares in its own way, the scalable kinds (NSFloat) in theirs; the other kinds share
+            // NamedVariable<T>'s, whose CompareValue orders a comparable value (NFloat) and matches any other (NVector3).
             NamedVariable[] variables = { new NBool(true), new NFloat(0.5f), new NVector3(Vector3.up), new NSFloat(2f) };
 
             foreach (NamedVariable variable in variables)
