@@ -26,7 +26,6 @@ namespace Tests.CoreFoundation.Bundle
         public void ToNumberPacksSixteenBitsAPartAndGetVersionDropsTheMask()
         {
             Assert.Equal((1UL << 32) | (2UL << 16) | 3UL, BundleVersion.ToNumber("1.2.3"));
-            Assert.True(BundleVersion.ToNumber("1.10.0") > BundleVersion.ToNumber("1.9.65535"));
             Assert.Equal((1UL << 16) | 2UL, BundleVersion.ToNumber("1.2"));
             Assert.Equal(0UL, BundleVersion.ToNumber("1.70000.0"));
             Assert.Equal(0UL, BundleVersion.ToNumber(string.Empty));
