@@ -129,6 +129,8 @@ namespace Tests.CoreFoundation
             Assert.False(SDKManager.Command("CoreTest.Missing"));
             Assert.False(SDKManager.Command("CoreTest.Share", null, "hi", "not a number"));
             Assert.False(SDKManager.QueueCommand(string.Empty));
+            // A refused command is not left pending: a pending one would answer true.
+            Assert.False(SDKManager.Command("CoreTest.Missing"));
             Assert.Empty(CoreTestAdapter.Calls);
 
             SDKCommandCallback always = Callback("always");
