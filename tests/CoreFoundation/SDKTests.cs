@@ -74,7 +74,7 @@ namespace Tests.CoreFoundation
         }
     }
 
-    public class SDKTests : AppTest
+    public class SDKTests : EngineTest
     {
         private readonly List<string> callbacks = new List<string>();
 
@@ -129,6 +129,7 @@ namespace Tests.CoreFoundation
             Assert.False(SDKManager.Command("CoreTest.Missing"));
             Assert.False(SDKManager.Command("CoreTest.Share", null, "hi", "not a number"));
             Assert.False(SDKManager.QueueCommand(string.Empty));
+            // A refused command is not left pending: a pending one would answer true.
             Assert.False(SDKManager.Command("CoreTest.Missing"));
             Assert.Empty(CoreTestAdapter.Calls);
 

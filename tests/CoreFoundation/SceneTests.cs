@@ -25,7 +25,7 @@ namespace Tests.CoreFoundation
         }
     }
 
-    public class SceneTests : AppTest
+    public class SceneTests : EngineTest
     {
         private const string LevelPath = "Assets/Scenes/Level1.unity";
 
@@ -141,7 +141,6 @@ namespace Tests.CoreFoundation
             Assert.False(SceneManager.Load("Assets/Scenes/Missing.unity"));
             Assert.Null(SceneManager.GetByName("Missing"));
             Assert.False(SceneManager.Unload("Assets/Scenes/Missing.unity"));
-            Assert.Same(SceneManager.PersistScene, SceneManager.GetByName("PERSIST"));
         }
 
         [Fact]

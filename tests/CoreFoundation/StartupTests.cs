@@ -3,8 +3,10 @@ using CoreFoundation;
 using CoreFoundation.Assets;
 using CoreFoundation.Managers;
 using Example;
+using NativeSdks;
 using UnityEngine;
 using Xunit;
+using YunvaIM;
 
 namespace Tests.CoreFoundation
 {
@@ -12,17 +14,22 @@ namespace Tests.CoreFoundation
     public class StartupTests : EngineTest
     {
         [Fact]
-        public void StartupReachesAppInitialized()
+        public void StartupReachesAppInitializedWithEveryAdapterInPriorityOrder()
         {
             using (LauncherEvents events = new LauncherEvents())
             {
-                FirstScene.Build();
-                Assert.True(EngineLoop.RunUntil(() => App.IsInitialized, 100));
+                StartApp();
 
                 Assert.Equal(new[] { "Preparing", "Prepared", "Initialized" }, events.Steps);
                 Assert.IsType<ExampleApp>(Singleton<App>.Instance);
                 Assert.IsType<AssetDefaultLoader>(AssetManager.Loader);
                 Assert.True(SDKManager.IsInitialized);
+                Transform launcher = Launcher.Instance.transform;
+                Assert.Equal("Account37SDKReceiver", launcher.GetChild(0).name);
+                Assert.NotNull(launcher.Find("MiscMsgObj"));
+                Assert.NotNull(launcher.Find("UMengMsgObj"));
+                Assert.Equal("YOUR_YUNVA_APP_ID", YvLoginInit.AppId);
+                Assert.NotNull(YunVaImSDK.instance);
                 Assert.NotNull(CameraManager.Main);
                 Assert.Equal("Persist", SceneManager.PersistScene.Name);
                 int updates = ExampleApp.Updates;
@@ -52,7 +59,7 @@ namespace Tests.CoreFoundation
         {
             using (LauncherEvents events = new LauncherEvents())
             {
-                FirstScene.Build("{\"entryClass\":\"Example.ExampleApp\",\"defaultSetting\":{\"loaderClass\":\"NoSuchLoader\"}}");
+                FirstScene.Build(LauncherData("NoSuchLoader"));
                 EngineLoop.Frames(10);
 
                 Assert.Null(AssetManager.Loader);
@@ -63,8 +70,7 @@ namespace Tests.CoreFoundation
         [Fact]
         public void QuitGuardThatRefusesStopsTheQuit()
         {
-            FirstScene.Build();
-            EngineLoop.RunUntil(() => App.IsInitialized, 100);
+            StartApp();
             System.Action<Whether> refuse = guard => guard.Failed();
             App.QuitGuard += refuse;
 
@@ -83,8 +89,7 @@ namespace Tests.CoreFoundation
         [Fact]
         public void ResetStopsUpdatesUntilRestartFinishes()
         {
-            FirstScene.Build();
-            EngineLoop.RunUntil(() => App.IsInitialized, 100);
+            StartApp();
             App app = Singleton<App>.Instance;
 
             app.Reset();
@@ -103,8 +108,7 @@ namespace Tests.CoreFoundation
         public void PauseReachesTheApp()
         {
             List<bool> paused = new List<bool>();
-            FirstScene.Build();
-            EngineLoop.RunUntil(() => App.IsInitialized, 100);
+            StartApp();
             App.AppPaused += paused.Add;
 
             EngineLoop.Pause(true);
@@ -116,9 +120,7 @@ namespace Tests.CoreFoundation
         [Fact]
         public void AppArgumentsCanBeSetOnlyWhileSetupsRun()
         {
-            FirstScene.Build("{\"entryClass\":\"Example.ExampleApp\",\"defaultSetting\":{\"loaderClass\":"
-                + "\"CoreFoundation.Assets.AssetDefaultLoader\",\"argsKey\":[\"ChannelName\"],\"argsVal\":[\"37\"]}}");
-            EngineLoop.RunUntil(() => App.IsInitialized, 100);
+            StartApp(LauncherData(setting: "\"argsKey\":[\"ChannelName\"],\"argsVal\":[\"37\"]"));
 
             Launcher.SetAppArg("ChannelName", "other");
 

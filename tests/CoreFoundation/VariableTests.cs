@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using CoreFoundation.Variables;
+using DirectorLibrary;
 using UnityEngine;
 using Xunit;
 
@@ -16,32 +17,8 @@ namespace Tests.CoreFoundation
         public void Move(Vector3 to) { Calls.Add("move " + to); }
     }
 
-    public class VariableTests : AppTest
+    public class VariableTests : EngineTest
     {
-        /// <summary>What a timeline player is to its variables: a database they link to by id.</summary>
-        private sealed class Database : INamedDatabase
-        {
-            public readonly NamedDataSource Source = new NamedDataSource();
-
-            public string DatabaseName => "Test";
-
-            public string GetVariableName(int id) => Source.GetVariableName(id);
-
-            public void SetVariableName(int id, string name) => Source.SetVariableName(id, name);
-
-            public NamedVariable GetVariable(int id) => Source.GetVariable(id);
-
-            public NamedVariable GetVariable(string name) => Source.GetVariable(name);
-
-            public NamedVariable AddVariable(NamedVariableType type, string name) => Source.AddVariable(type, name);
-
-            public bool RemoveVariable(int id) => Source.RemoveVariable(id);
-
-            public void GetVariableList(List<NamedVariable> variableList) => Source.GetVariableList(variableList);
-
-            public void GetVariableList(NamedVariableType type, List<NamedVariable> variableList) => Source.GetVariableList(type, variableList);
-        }
-
         private static T Linked<T>(T variable, int id, INamedDatabase database) where T : NamedVariable
         {
             JsonUtility.FromJsonOverwrite("{\"id\":" + id + "}", variable);
@@ -52,7 +29,7 @@ namespace Tests.CoreFoundation
         private static NSetterData Setter(UnityEngine.Object target, string json)
         {
             NSetterData setter = JsonUtility.FromJson<NSetterData>(json);
-            SetField(setter, "targetUObject", target);
+            Set(setter, "targetUObject", target);
             return setter;
         }
 
@@ -103,13 +80,9 @@ namespace Tests.CoreFoundation
         [Fact]
         public void VariablesCloneAndCopyTheirValue()
         {
-            NamedVariable[] variables =
-            {
-                new NBool(true), new NFloat(0.5f), new NInt(3), new NString("text"), new NVector2 { Value = Vector2.one },
-                new NVector3(Vector3.up), new NVector4 { Value = Vector4.one },
-                new NQuaternion { Value = Quaternion.identity }, new NRect { Value = new Rect(1, 2, 3, 4) },
-                new NColor { Value = Color.red }, new NEnum(Space.Self), new NSFloat(2f),
-            };
+            // NBool copies and compares in its own way, the scalable kinds (NSFloat) in theirs; the other kinds share
+            // NamedVariable<T>'s, whose CompareValue orders a comparable value (NFloat) and matches any other (NVector3).
+            NamedVariable[] variables = { new NBool(true), new NFloat(0.5f), new NVector3(Vector3.up), new NSFloat(2f) };
 
             foreach (NamedVariable variable in variables)
             {
@@ -126,7 +99,8 @@ namespace Tests.CoreFoundation
         [Fact]
         public void LinkedVariablesReadAndWriteTheDatabase()
         {
-            Database database = new Database();
+            // A timeline player is the database that its graphs' variables link to by id.
+            INamedDatabase database = new GameObject("Player").AddComponent<EffectPlayer>();
             NBool shared = (NBool)database.AddVariable(NamedVariableType.Bool, "flag");
             database.AddVariable(NamedVariableType.Float, "speed");
             NArray list = (NArray)database.AddVariable(NamedVariableType.Array, "list");

@@ -1,5 +1,3 @@
-using System;
-using System.Collections.Generic;
 using CoreFoundation;
 using CoreFoundation.Variables;
 using Director;
@@ -25,8 +23,7 @@ namespace Tests.DirectorLibrary
             Timeline.Graph<PausePlayer>(track, 0.5f);
             Timeline.Graph<StopPlayer>(track, 0.9f);
             Timeline.Graph<TraceAction>(track, 0.9f).name = "Late";
-            player.gameObject.SetActive(true);
-            EngineLoop.Frames(5, 0.1f);
+            Timeline.Play(player, 5);
             Assert.Equal(0.8f, player.PlaybackTime);
             Assert.True(player.IsPaused);
 
@@ -47,10 +44,9 @@ namespace Tests.DirectorLibrary
             player.LoopMode = LoopMode.Loop;
             DirectorGlobalTrack track = Timeline.GlobalTrack(player);
             int once = 0, looping = 0;
-            Timeline.Get<UnityEvent>(Timeline.Graph<Timer>(track, 0.1f, 0f, "{\"time\":0.2}"), "action").AddListener(() => once++);
-            Timeline.Get<UnityEvent>(Timeline.Graph<Timer>(track, 0.1f, 0f, "{\"time\":0.2,\"loop\":true}"), "action").AddListener(() => looping++);
-            player.gameObject.SetActive(true);
-            EngineLoop.Frames(20, 0.1f);
+            Get<UnityEvent>(Timeline.Graph<Timer>(track, 0.1f, 0f, "{\"time\":0.2}"), "action").AddListener(() => once++);
+            Get<UnityEvent>(Timeline.Graph<Timer>(track, 0.1f, 0f, "{\"time\":0.2,\"loop\":true}"), "action").AddListener(() => looping++);
+            Timeline.Play(player, 20);
             Assert.Equal(1, once);
             Assert.Equal(3, looping);
 
@@ -78,12 +74,11 @@ namespace Tests.DirectorLibrary
             Timeline.Graph<SetActive>(Timeline.ActorTrack(player, hero.transform), 0.2f);
             DirectorGlobalTrack track = Timeline.GlobalTrack(player);
             SetGameObjectActive show = Timeline.Graph<SetGameObjectActive>(track, 0.2f, 0f, "{\"active\":{\"value\":true}}");
-            Timeline.Set(show, "target.value", door);
+            Set(show, "target.value", door);
             ConditionActive condition = Timeline.Graph<ConditionActive>(track, 0.2f, 0f,
                 "{\"condition\":{\"mode\":2,\"operands\":[{\"id\":1}]},\"targets\":[{\"id\":-1}]}");
-            Timeline.Set(condition, "targets", new[] { new NObject(lamp) });
-            player.gameObject.SetActive(true);
-            EngineLoop.Frames(5, 0.1f);
+            Set(condition, "targets", new[] { new NObject(lamp) });
+            Timeline.Play(player, 5);
             Assert.Equal(new[] { false, true, false }, new[] { hero.activeSelf, door.activeSelf, lamp.activeSelf });
 
             player.Goto(0f);
@@ -110,8 +105,7 @@ namespace Tests.DirectorLibrary
             Timeline.Graph<SetMecanimInteger>(track, 0.4f, 0f, "{\"paramName\":\"count\",\"intValue\":3}");
             Timeline.Graph<SetMecanimBoolean>(track, 0.4f, 0f, "{\"paramName\":\"run\",\"boolValue\":true}");
             Timeline.Graph<SetMecanimFloat>(track, 0.6f, 0f, "{\"paramName\":\"speed\",\"floatValue\":5}");
-            player.gameObject.SetActive(true);
-            EngineLoop.Frames(8, 0.1f);
+            Timeline.Play(player, 8);
             Assert.Equal(5f, animator.GetFloat("speed"));
             Assert.Equal(3, animator.GetInteger("count"));
             Assert.True(animator.GetBool("run"));
@@ -138,14 +132,13 @@ namespace Tests.DirectorLibrary
             Timeline.Graph<DebugLog>(track, 0.2f, 0f, "{\"type\":0,\"message\":{\"value\":\"error\"}}");
             Timeline.Graph<DebugLog>(track, 0.2f, 0f, "{\"type\":4,\"message\":{\"value\":\"boom\"}}");
             TimeScaleCurve curve = Timeline.Graph<TimeScaleCurve>(track, 0.2f, 0.4f);
-            Timeline.Set(curve, "curve", AnimationCurve.Linear(0, 1, 1, 0.5f));
+            Set(curve, "curve", AnimationCurve.Linear(0, 1, 1, 0.5f));
             RecordingLog log = new RecordingLog();
             ILogHandler saved = Log.LogHandler;
             Log.LogHandler = log;
             try
             {
-                player.gameObject.SetActive(true);
-                EngineLoop.Frames(4, 0.1f);
+                Timeline.Play(player, 4);
             }
             finally
             {
@@ -155,24 +148,11 @@ namespace Tests.DirectorLibrary
             float drawn = UnityEngine.Random.value;
             UnityEngine.Random.InitState(Time.renderedFrameCount);
             Assert.Equal(UnityEngine.Random.value, drawn);
-            Assert.Equal(new[] { "Info:info", "Warning:warn", "Error:error", "Exception:boom" }, log.Lines);
+            Assert.Equal(new[] { "info 3 info", "warning warn", "error error", "exception boom" }, log.Lines);
             EngineLoop.Frame(0.1f);
             Assert.Equal(1f - 0.5f * (player.PlaybackTime - 0.2f) / 0.4f, Time.timeScale, 3);
             player.Stop();
             Assert.Equal(1f, Time.timeScale);
         }
-    }
-
-    internal sealed class RecordingLog : ILogHandler
-    {
-        public readonly List<string> Lines = new List<string>();
-
-        public void Info(object message, uint logLevel) { Lines.Add("Info:" + message); }
-
-        public void Warning(object message) { Lines.Add("Warning:" + message); }
-
-        public void Error(object message) { Lines.Add("Error:" + message); }
-
-        public void Exception(Exception exception) { Lines.Add("Exception:" + exception.Message); }
     }
 }

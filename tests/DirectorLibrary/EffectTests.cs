@@ -1,10 +1,9 @@
 using System.Collections.Generic;
-using CoreFoundation;
 using CoreFoundation.Inputs;
 using CoreFoundation.Managers;
-using CoreFoundation.Variables;
 using Director;
 using DirectorLibrary;
+using Tests.CoreFoundation;
 using Tests.Director;
 using UnityEngine;
 using Xunit;
@@ -17,11 +16,11 @@ namespace Tests.DirectorLibrary
         [Fact]
         public void CameraEffectsShakeTheMainCameraAndSwitchTheirImageEffectsOnAndOff()
         {
-            Example.FirstScene.Build();
-            Assert.True(EngineLoop.RunUntil(() => App.IsInitialized, 100));
+            StartApp();
             CameraManager manager = CameraManager.Main;
             Camera camera = manager.Camera;
-            RecordEffect blur = new RecordEffect("CentreBlur"), gray = new RecordEffect("CameraGray"), black = new RecordEffect("SceneLightFiter");
+            RecordingEffect blur = new RecordingEffect { Name = "CentreBlur" }, gray = new RecordingEffect { Name = "CameraGray" };
+            RecordingEffect black = new RecordingEffect { Name = "SceneLightFiter" };
             manager.AddImageEffect(blur);
             manager.AddImageEffect(gray);
             manager.AddImageEffect(black);
@@ -32,15 +31,14 @@ namespace Tests.DirectorLibrary
             Timeline.Graph<CameraCentreBlur>(track, 0.2f, 0.2f);
             Timeline.Graph<ScreenGray>(track, 0.2f, 0.2f);
             Timeline.Graph<BlackScreenEffect>(track, 0.2f, 0.2f);
-            player.gameObject.SetActive(true);
-            EngineLoop.Frames(5, 0.1f);
+            Timeline.Play(player, 5);
 
-            float lift = 4f * Timeline.Get<AnimationCurve>(shake, "positionCurve").Evaluate((player.PlaybackTime - 0.2f) / 0.4f);
+            float lift = 4f * Get<AnimationCurve>(shake, "positionCurve").Evaluate((player.PlaybackTime - 0.2f) / 0.4f);
             Assert.Equal(lift, camera.worldToCameraMatrix.m13, 3);
             Assert.Equal(new[] { 1, 1, 1 }, new[] { blur.Level, gray.Level, black.Level });
-            Assert.Equal(new[] { "2:1", "1:0.01", "3:0", "1:0.01", "3:0" }, blur.Calls);
-            Assert.Equal(new[] { "2:1", "1:0.01", "1:0.01" }, gray.Calls);
-            Assert.Equal(new[] { "2:1", "1:0.5", "1:0.5" }, black.Calls);
+            Assert.Equal(new[] { "2:1", "1:0.01", "3:0", "1:0.01", "3:0" }, blur.Refreshes);
+            Assert.Equal(new[] { "2:1", "1:0.01", "1:0.01" }, gray.Refreshes);
+            Assert.Equal(new[] { "2:1", "1:0.5", "1:0.5" }, black.Refreshes);
 
             EngineLoop.Frames(10, 0.1f);
             Assert.False(player.IsPlaying);
@@ -60,13 +58,12 @@ namespace Tests.DirectorLibrary
             AudioSource music = new GameObject("Music").AddComponent<AudioSource>();
             AudioClip bang = new AudioClip(), song = new AudioClip();
             PlayAudio oneShot = Timeline.Graph<PlayAudio>(track, 0.1f, 0f, "{\"pitch\":{\"value\":{\"value\":1.5}}}");
-            Timeline.Set(oneShot, "audioSource.value", shots);
-            Timeline.Set(oneShot, "audioClip.value", bang);
+            Set(oneShot, "audioSource.value", shots);
+            Set(oneShot, "audioClip.value", bang);
             PlayAudio looped = Timeline.Graph<PlayAudio>(track, 0.3f, 0f, "{\"oneShot\":{\"value\":false},\"autoStop\":{\"value\":true}}");
-            Timeline.Set(looped, "audioSource.value", music.gameObject);
-            Timeline.Set(looped, "audioClip.value", song);
-            player.gameObject.SetActive(true);
-            EngineLoop.Frames(5, 0.1f);
+            Set(looped, "audioSource.value", music.gameObject);
+            Set(looped, "audioClip.value", song);
+            Timeline.Play(player, 5);
             Assert.Equal(new[] { bang }, shots.oneShots);
             Assert.Equal(1.5f, shots.pitch);
             Assert.Same(song, music.clip);
@@ -89,8 +86,7 @@ namespace Tests.DirectorLibrary
             ParticleTrack track = Timeline.Add<ParticleTrack>(Timeline.Add<DirectorGlobalGroup>(player));
             ParticleSystem sparks = new GameObject("Sparks").AddComponent<ParticleSystem>();
             Timeline.Graph<PlayParticle>(track, 0.2f, 0.4f).Particle = sparks;
-            player.gameObject.SetActive(true);
-            EngineLoop.Frames(5, 0.1f);
+            Timeline.Play(player, 5);
             Assert.Equal(new[] { "Play" }, sparks.calls);
 
             player.Stop();
@@ -107,14 +103,13 @@ namespace Tests.DirectorLibrary
             group.TargetAgent.Object = animation.transform;
             AnimationTrack track = Timeline.Add<AnimationTrack>(group, "{\"blendInTime\":0.5}");
             AnimationClip wave = new AnimationClip { name = "wave", legacy = true };
-            Timeline.Set(Timeline.Graph<PlayAnimation>(track, 0.2f, 0.4f, "{\"offset\":1}"), "clip", wave);
+            Set(Timeline.Graph<PlayAnimation>(track, 0.2f, 0.4f, "{\"offset\":1}"), "clip", wave);
             PropertyAnimation slide = Timeline.Graph<PropertyAnimation>(track, 0.2f, 0.4f);
             slide.CurveDatas.Add(new PropertyAnimation.CurveAnimationData
             {
                 RelativePath = "", Type = "UnityEngine.Transform", PropertyName = "localPosition.x", Curve = AnimationCurve.Linear(0, 0, 1, 1),
             });
-            player.gameObject.SetActive(true);
-            EngineLoop.Frames(5, 0.1f);
+            Timeline.Play(player, 5);
 
             float t = player.PlaybackTime, weight = t / 0.5f;
             AnimationState idle = animation["idle"], waving = animation["wave"], sliding = animation[slide.Clip.name];
@@ -128,28 +123,6 @@ namespace Tests.DirectorLibrary
             player.Stop();
             Assert.False(idle.enabled);
             Assert.Null(animation["wave"]);
-        }
-    }
-
-    /// <summary>An image effect as a game's would be: Refresh(2, 1) switches it on and (2, -1) off.</summary>
-    internal sealed class RecordEffect : ImageEffect
-    {
-        public readonly List<string> Calls = new List<string>();
-        public int Level;
-
-        public RecordEffect(string name)
-        {
-            Name = name;
-        }
-
-        public override void Refresh(int key, float value)
-        {
-            Calls.Add(key + ":" + value);
-            Level += key == 2 ? (int)value : 0;
-        }
-
-        protected override void OnRenderImage(RenderTexture src, RenderTexture dst)
-        {
         }
     }
 }

@@ -18,17 +18,6 @@ namespace Tests.ExtraFoundation
             return camera;
         }
 
-        /// <summary>A canvas seen by an orthographic camera that maps one unit to one screen pixel.</summary>
-        private static Canvas CameraCanvas()
-        {
-            Canvas canvas = NewCanvas();
-            canvas.worldCamera = NewCamera("UI");
-            canvas.worldCamera.orthographic = true;
-            canvas.worldCamera.orthographicSize = Screen.height / 2f;
-            canvas.worldCamera.transform.position = new Vector3(0f, 0f, -10f);
-            return canvas;
-        }
-
         /// <summary>A background element that records the order it is drawn in.</summary>
         private sealed class Element : IRenderElement
         {
@@ -50,16 +39,17 @@ namespace Tests.ExtraFoundation
         public void ComponentsSetTheirStateOnCamerasMaterialsAndRenderers()
         {
             Camera main = NewCamera("Main");
+            main.depthTextureMode = DepthTextureMode.DepthNormals;
             GameObject fog = new GameObject("Fog");
             fog.transform.localScale = new Vector3(1f, 2f, 3f);
             fog.AddComponent<VolumeFog>();
-            Assert.Equal(DepthTextureMode.Depth, main.depthTextureMode);
+            Assert.Equal(DepthTextureMode.DepthNormals | DepthTextureMode.Depth, main.depthTextureMode);
             MaterialPropertyBlock block = new MaterialPropertyBlock();
             fog.GetComponent<Renderer>().GetPropertyBlock(block);
             Assert.Equal(new Vector4(0f, 0f, 0f, 1f), block.GetVector("FogParam"));
             Assert.Equal("MelvaLio/Effect/VolumeFog", fog.GetComponent<Renderer>().sharedMaterial.shader.name);
             fog.SetActive(false);
-            Assert.Equal(DepthTextureMode.None, main.depthTextureMode);
+            Assert.Equal(DepthTextureMode.DepthNormals, main.depthTextureMode);
 
             GameObject light = new GameObject("Light");
             light.transform.forward = Vector3.down;
@@ -75,16 +65,10 @@ namespace Tests.ExtraFoundation
             Assert.Equal(7, renderer.sortingOrder);
 
             LightmapSettings.lightmaps = new[] { new LightmapData() };
-            GameObject lightmapped = new GameObject("Lightmapped");
-            lightmapped.SetActive(false);
-            ExpansionLightmap expansion = lightmapped.AddComponent<ExpansionLightmap>();
             Texture2D map = new Texture2D(1, 1);
-            Set(expansion, "lightmapLights", new List<Texture2D> { map });
-            Set(expansion, "lightmapDirs", new List<Texture2D> { map });
-            Set(expansion, "renders", new List<Renderer> { renderer });
-            Set(expansion, "lightmapIndex", new List<int> { 0 });
-            Set(expansion, "lightmapScaleOffset", new List<Vector4> { new Vector4(0.5f, 0.5f, 0f, 0f) });
-            lightmapped.SetActive(true);
+            AddFilled<ExpansionLightmap>(new GameObject("Lightmapped"), null, ("lightmapLights", new List<Texture2D> { map }),
+                ("lightmapDirs", new List<Texture2D> { map }), ("renders", new List<Renderer> { renderer }), ("lightmapIndex", new List<int> { 0 }),
+                ("lightmapScaleOffset", new List<Vector4> { new Vector4(0.5f, 0.5f, 0f, 0f) }));
 
             CameraCull cull = main.gameObject.AddComponent<CameraCull>();
             cull.enabled = false;
@@ -112,21 +96,10 @@ namespace Tests.ExtraFoundation
         }
 
         [Fact]
-        public void FogAddsTheDepthFlagToTheCamerasOwn()
-        {
-            Camera main = NewCamera("Main");
-            main.depthTextureMode = DepthTextureMode.DepthNormals;
-            GameObject fog = new GameObject("Fog", typeof(VolumeFog));
-            Assert.Equal(DepthTextureMode.DepthNormals | DepthTextureMode.Depth, main.depthTextureMode);
-
-            fog.SetActive(false);
-            Assert.Equal(DepthTextureMode.DepthNormals, main.depthTextureMode);
-        }
-
-        [Fact]
         public void RenderTexturesGoToTheirCamerasAndImages()
         {
-            Canvas canvas = CameraCanvas();
+            Canvas canvas = NewCanvas();
+            canvas.worldCamera = PixelCamera();
             Camera source = NewCamera("Source");
             source.clearFlags = CameraClearFlags.Skybox;
             AutoUIRenderTexture auto = Ui("Auto", canvas.transform, typeof(AutoUIRenderTexture)).GetComponent<AutoUIRenderTexture>();

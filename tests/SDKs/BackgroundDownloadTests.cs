@@ -1,11 +1,8 @@
 using System.IO;
-using CoreFoundation;
 using CoreFoundation.Assets;
 using CoreFoundation.Assets.Bundle;
 using Tests.CoreFoundation.Assets;
-using Tests.CoreFoundation.Bundle;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Tests.SDKs
@@ -14,39 +11,23 @@ namespace Tests.SDKs
     /// The background download as a game's first scene opens it: BundleBGDownLoadSetup (an app setup of the platform
     /// setting) and the download failure box under Launcher/UIRoot, against the test's own server.
     /// </summary>
-    public class BackgroundDownloadTests : SdkTest
+    public class BackgroundDownloadTests : ScreenTest
     {
-        private readonly BundleFolders folders = new BundleFolders();
-        private readonly LoopbackServer server;
-        private readonly BundleSet set = new BundleSet();
         private BundleBGDownLoadManger manager;
-        private GameObject messageBox;
-        private Text messageText;
-        private GameObject ok;
-        private GameObject retry;
-        private GameObject quit;
 
         public BackgroundDownloadTests()
         {
-            this.server = new LoopbackServer(this.folders.Server);
             this.set.Add("ui", BundleSet.Default, "1", "assets/ui/title.txt");
             this.set.Add("extra", BundleSet.Default, "1", "assets/extra/hall.txt");
             this.set.Write(this.folders.Builtin, "1.0.0", "ui");
             Resources.Register("hasBundleList", new TextAsset(this.set["ui"].Id.ToString()));
         }
 
-        public override void Dispose()
-        {
-            base.Dispose();
-            this.server.Dispose();
-            this.folders.Dispose();
-        }
-
         [Fact]
         public void BackgroundDownloadFetchesWhatThePackageLacksAndTellsItsManager()
         {
             this.Publish();
-            Start(this.Launcher(true), this.Screen);
+            StartApp(this.Launcher(true), this.Screen);
             Assert.True(BundleBGDownLoad.IsOpen);
             Assert.Equal(this.server.Url, BundleBGDownLoad.DownloadURL);
             Assert.True(this.manager.enabled);
@@ -62,7 +43,7 @@ namespace Tests.SDKs
         [Fact]
         public void ClosedBackgroundDownloadDisablesItsManager()
         {
-            Start(this.Launcher(false), this.Screen);
+            StartApp(this.Launcher(false), this.Screen);
 
             Assert.False(BundleBGDownLoad.IsOpen);
             Assert.False(this.manager.enabled);
@@ -72,7 +53,7 @@ namespace Tests.SDKs
         [Fact]
         public void FailedDownloadOpensTheBoxWhoseRetryFetchesTheBundle()
         {
-            Start(this.Launcher(true), this.Screen);
+            StartApp(this.Launcher(true), this.Screen);
             AssetHandle hall = AssetManager.LoadAsync("assets/extra/hall.txt");
 
             Assert.True(this.server.Pump(() => this.messageBox.activeSelf));
@@ -98,7 +79,7 @@ namespace Tests.SDKs
 
         private string Launcher(bool open)
         {
-            return LauncherData("CoreFoundation.Assets.Bundle.BundleLoader", "\"appSetupList\":[{\"className\":\"BundleBGDownLoadSetup\","
+            return LauncherData(BundleLoaderClass, "\"appSetupList\":[{\"className\":\"BundleBGDownLoadSetup\","
                 + "\"dataSet\":{\"keys\":[\"isOpen\",\"remoteUrl\"],\"values\":[{\"type\":2,\"boolValue\":" + (open ? "true" : "false")
                 + "},{\"type\":3,\"stringValue\":\"" + this.server.Url + "\"}]}}]");
         }
@@ -106,13 +87,7 @@ namespace Tests.SDKs
         /// <summary>Launcher/UIRoot/BundleBGDownLoadManger as the scene holds it, with its message box.</summary>
         private void Screen(GameObject launcher)
         {
-            GameObject screen = Ui("BundleBGDownLoadManger", Ui("UIRoot", launcher.transform).transform);
-            this.manager = screen.AddComponent<BundleBGDownLoadManger>();
-            this.messageBox = Ui("MessageBox", screen.transform);
-            this.messageText = Ui("Message", this.messageBox.transform, typeof(Text)).GetComponent<Text>();
-            this.ok = Ui("OK", this.messageBox.transform, typeof(Button));
-            this.retry = Ui("Retry", this.messageBox.transform, typeof(Button));
-            this.quit = Ui("Quit", this.messageBox.transform, typeof(Button));
+            this.manager = this.MessageScreen(launcher, "BundleBGDownLoadManger").AddComponent<BundleBGDownLoadManger>();
             Set(this.manager, "messageBox", this.messageBox);
             Set(this.manager, "messageText", this.messageText);
             Set(this.manager, "messageOK", this.ok);

@@ -7,7 +7,7 @@ using CoreFoundation;
 using CoreFoundation.Assets;
 using CoreFoundation.Assets.Bundle;
 using CoreFoundation.Helpers;
-using Example;
+using Tests.CoreFoundation.Bundle;
 using UnityEngine;
 
 namespace Tests.CoreFoundation.Assets
@@ -18,10 +18,11 @@ namespace Tests.CoreFoundation.Assets
     /// </summary>
     public sealed class BundleFolders : IDisposable
     {
-        public const string BundleLauncher = "{\"entryClass\":\"Example.ExampleApp\",\"defaultSetting\":"
-            + "{\"loaderClass\":\"CoreFoundation.Assets.Bundle.BundleLoader\",\"debugLevel\":3}}";
+        /// <summary>A first scene's Launcher data naming BundleLoader.</summary>
+        public static readonly string BundleLauncher = EngineTest.LauncherData(EngineTest.BundleLoaderClass);
 
         public readonly string Root = Path.Combine(Path.GetTempPath(), "bundle-test-" + Guid.NewGuid().ToString("N"));
+        private LoopbackServer http;
 
         public BundleFolders()
         {
@@ -42,19 +43,18 @@ namespace Tests.CoreFoundation.Assets
 
         public string Server { get { return Path.Combine(this.Root, "server"); } }
 
-        /// <summary>Starts the app from a first scene whose Launcher names BundleLoader; true once it is initialized.</summary>
-        public static bool StartApp()
+        /// <summary>Starts the test's own update server on the Server folder; it stops when the folders go.</summary>
+        public LoopbackServer Serve()
         {
-            FirstScene.Build(BundleLauncher);
-            return EngineLoop.RunUntil(() => App.IsInitialized, 300);
+            return this.http = new LoopbackServer(this.Server);
         }
 
         /// <summary>Quits the app as the engine does at exit, then starts it again on a fresh engine, on the same folders.</summary>
-        public static bool RestartApp()
+        public static void RestartApp()
         {
             new ProgramRun().Dispose();
             new ProgramRun();
-            return StartApp();
+            EngineTest.StartApp(BundleLauncher);
         }
 
         /// <summary>Runs the project's load on the player loop until its handle completes.</summary>
@@ -71,6 +71,7 @@ namespace Tests.CoreFoundation.Assets
 
         public void Dispose()
         {
+            this.http?.Dispose();
             Application.streamingAssetsPath = Application.persistentDataPath = Application.temporaryCachePath = null;
             try
             {
@@ -79,6 +80,18 @@ namespace Tests.CoreFoundation.Assets
             catch (IOException)
             {
             }
+        }
+    }
+
+    /// <summary>A test on bundle folders of its own, which go once the test's program has quit.</summary>
+    public abstract class BundleTest : EngineTest
+    {
+        protected readonly BundleFolders folders = new BundleFolders();
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            this.folders.Dispose();
         }
     }
 
@@ -164,6 +177,18 @@ namespace Tests.CoreFoundation.Assets
             {
                 File.WriteAllBytes(Path.Combine(folder, spec.Name + ".bundle"), spec.Bytes());
             }
+        }
+
+        /// <summary>
+        /// What the update server holds for this platform: version.txt, the database and bundles, and config.json with the
+        /// app version it asks for and where a newer app downloads.
+        /// </summary>
+        public void Publish(string server, string version, string appVersion, string appDownloadUrl)
+        {
+            string folder = Path.Combine(server, Application.platform.ToString().ToLower());
+            this.Write(folder, version);
+            File.WriteAllText(Path.Combine(folder, "config.json"), "{\"default\":{\"name\":\"default\",\"enabled\":\"true\",\"appVersion\":\""
+                + appVersion + "\",\"assetLocation\":\"\",\"appDownloadUrl\":\"" + appDownloadUrl + "\",\"serverAddress\":\"\"},\"channels\":[]}");
         }
 
         public byte[] DatabaseBundle()

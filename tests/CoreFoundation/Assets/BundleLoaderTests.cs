@@ -17,9 +17,8 @@ using static Tests.CoreFoundation.Assets.BundleFolders;
 namespace Tests.CoreFoundation.Assets
 {
     /// <summary>The bundle loader as the Launcher starts it, from a version file, database and bundles in temp folders.</summary>
-    public class BundleLoaderTests : EngineTest
+    public class BundleLoaderTests : BundleTest
     {
-        private readonly BundleFolders folders = new BundleFolders();
         private readonly BundleSet set = new BundleSet();
 
         public BundleLoaderTests()
@@ -39,12 +38,6 @@ namespace Tests.CoreFoundation.Assets
             get { return (BundleLoader)AssetManager.Loader; }
         }
 
-        public override void Dispose()
-        {
-            base.Dispose();
-            this.folders.Dispose();
-        }
-
         [Fact]
         public void LoadsThroughEachLoadMethodFromTheNewerExternalVersion()
         {
@@ -59,7 +52,7 @@ namespace Tests.CoreFoundation.Assets
             external.Write(this.folders.External, "1.0.1", "ui");
             SceneManager.Register("level1", () => new GameObject("Level1Root"));
 
-            Assert.True(StartApp());
+            StartApp(BundleLauncher);
             Assert.True(this.Loader.Version.External);
             Assert.Equal("1.0.1", this.Loader.Version.Version);
             Assert.True(this.Loader.isLoad(this.set["basic"].Id));
@@ -84,7 +77,7 @@ namespace Tests.CoreFoundation.Assets
             this.set.Write(this.folders.Builtin, "1.0.0", "basic", "level", "altered");
             File.WriteAllText(Path.Combine(this.folders.Builtin, "broken.bundle"), "{not a container");
             File.AppendAllText(Path.Combine(this.folders.Builtin, "altered.bundle"), " ");
-            Assert.True(StartApp());
+            StartApp(BundleLauncher);
 
             AssetHandle missing = Await(AssetManager.LoadAsync("assets/ui/title.txt"));
             Assert.True(missing.IsCompleted);
@@ -100,7 +93,7 @@ namespace Tests.CoreFoundation.Assets
             this.set.Add("extra", BundleSet.FromFile, "1", "assets/extra/data.txt");
             this.set.Dependencies["assets/secret/key.txt"] = new[] { "assets/extra/data.txt" };
             this.set.Write(this.folders.Builtin, "1.0.0");
-            Assert.True(StartApp());
+            StartApp(BundleLauncher);
 
             Assert.Equal("assets/secret/key.txt@1", Text(AssetManager.Load("assets/secret/key.txt")));
             Assert.True(this.Loader.isLoad(this.set["extra"].Id));
@@ -121,7 +114,7 @@ namespace Tests.CoreFoundation.Assets
             this.set.Write(this.folders.Builtin, "1.0.0");
             this.set["secret"].Decryptor = -1;
             File.WriteAllBytes(Path.Combine(this.folders.Builtin, "secret.bundle"), this.set["secret"].Bytes());
-            Assert.True(StartApp());
+            StartApp(BundleLauncher);
             Assert.ThrowsAny<CryptographicException>(() => AssetManager.Load("assets/secret/key.txt"));
         }
 
@@ -141,7 +134,7 @@ namespace Tests.CoreFoundation.Assets
             this.set.Write(this.folders.Builtin, "1.0.0");
             Assert.Null(ReflectHelper.GetType("Downloaded.Plugin"));
 
-            Assert.True(StartApp());
+            StartApp(BundleLauncher);
             Assert.NotNull(ReflectHelper.GetType("Downloaded.Plugin"));
             Shader cached = Shaders.Find("toon");
             Assert.NotSame(Shader.Find("toon"), cached);
@@ -153,7 +146,7 @@ namespace Tests.CoreFoundation.Assets
             this.set.Add("hud", BundleSet.FromFile, "1", "assets/hud/a.txt");
             this.set["basic"].Persistent = true;
             this.set.Write(this.folders.Builtin, "1.0.0");
-            Assert.True(StartApp());
+            StartApp(BundleLauncher);
             LoadAndDrop("assets/hud/a.txt", "assets/basic/shared.txt");
             UnityEngine.Object held = AssetManager.Load("assets/secret/key.txt");
             Assert.True(this.Loader.isLoad(this.set["hud"].Id));

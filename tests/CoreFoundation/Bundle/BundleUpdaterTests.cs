@@ -4,16 +4,14 @@ using CoreFoundation;
 using CoreFoundation.Assets;
 using CoreFoundation.Assets.Bundle;
 using Tests.CoreFoundation.Assets;
-using UnityEngine;
 using Xunit;
 using static Tests.CoreFoundation.Assets.BundleFolders;
 
 namespace Tests.CoreFoundation.Bundle
 {
     /// <summary>The hot update against the test's own loopback server, pointed at through BundleUpdater.Initialize.</summary>
-    public class BundleUpdaterTests : EngineTest
+    public class BundleUpdaterTests : BundleTest
     {
-        private readonly BundleFolders folders = new BundleFolders();
         private readonly LoopbackServer server;
         private readonly BundleSet local = new BundleSet();
         private readonly BundleSet remote = new BundleSet();
@@ -21,7 +19,7 @@ namespace Tests.CoreFoundation.Bundle
 
         public BundleUpdaterTests()
         {
-            this.server = new LoopbackServer(this.folders.Server);
+            this.server = this.folders.Serve();
             foreach (BundleSet set in new[] { this.local, this.remote })
             {
                 set.Add("basic", BundleSet.FromFile, "1", "assets/basic/shared.txt");
@@ -36,22 +34,10 @@ namespace Tests.CoreFoundation.Bundle
             this.Serve("1.0.1", "1.0.0");
         }
 
-        private string Remote
-        {
-            get { return Path.Combine(this.folders.Server, "linuxplayer"); }
-        }
-
-        public override void Dispose()
-        {
-            base.Dispose();
-            this.server.Dispose();
-            this.folders.Dispose();
-        }
-
         [Fact]
         public void HotUpdateFetchesTheChangedBundlesAndTheNewVersion()
         {
-            Assert.True(StartApp());
+            StartApp(BundleLauncher);
             BundleUpdater updater = this.Queue(new BundleUpdater(0));
             Assert.True(this.server.Pump(() => this.events.Count > 0));
             int bytes = this.remote["ui"].Bytes().Length + this.remote["map"].Bytes().Length;
@@ -67,7 +53,7 @@ namespace Tests.CoreFoundation.Bundle
             Assert.False(File.Exists(Path.Combine(this.folders.External, "hud.bundle")));
             Assert.DoesNotContain("linuxplayer/hud.bundle", this.server.Log());
 
-            Assert.True(RestartApp());
+            RestartApp();
             Assert.Equal("assets/ui/title.txt@2", Text(Await(AssetManager.LoadAsync("assets/ui/title.txt")).Asset));
             Assert.Equal("assets/map/world.txt@1", Text(AssetManager.Load("assets/map/world.txt")));
         }
@@ -76,7 +62,7 @@ namespace Tests.CoreFoundation.Bundle
         public void UpToDateOrExpiredAppFetchesNothing()
         {
             this.Serve("1.0.0", "1.0.0");
-            Assert.True(StartApp());
+            StartApp(BundleLauncher);
             this.Queue(new BundleUpdater(0));
             Assert.True(this.server.Pump(() => this.events.Count > 0));
             Assert.Equal(new[] { "Completed" }, this.events);
@@ -93,7 +79,7 @@ namespace Tests.CoreFoundation.Bundle
         public void FailingServerEndsInTheErrorStateUntilRetry()
         {
             this.server.Failing.Add("linuxplayer/config.json");
-            Assert.True(StartApp());
+            StartApp(BundleLauncher);
             BundleUpdater updater = this.Queue(new BundleUpdater(0));
             Assert.True(this.server.Pump(() => this.events.Count > 0));
             Assert.Equal(new[] { "Failed DownloadConfig " + this.server.Url + "linuxplayer/config.json" }, this.events);
@@ -113,7 +99,7 @@ namespace Tests.CoreFoundation.Bundle
             this.remote.Bundles.Clear();
             this.remote.Bundles.AddRange(this.local.Bundles);
             this.Serve("1.0.0", "1.0.0");
-            Assert.True(StartApp());
+            StartApp(BundleLauncher);
             Assert.Null(AssetManager.Load("assets/dlc/level.txt"));
 
             BundleUpdater updater = this.Queue(new BundleUpdater(1));
@@ -123,7 +109,7 @@ namespace Tests.CoreFoundation.Bundle
             Assert.True(this.server.Pump(() => this.events.Count > 1));
             Assert.Equal("Completed", this.events[1]);
 
-            Assert.True(RestartApp());
+            RestartApp();
             Assert.Equal(1, ((BundleLoader)AssetManager.Loader).Version.PackageMask);
             Assert.Equal("assets/dlc/level.txt@1", Text(Await(AssetManager.LoadAsync("assets/dlc/level.txt")).Asset));
         }
@@ -138,12 +124,9 @@ namespace Tests.CoreFoundation.Bundle
             return updater;
         }
 
-        /// <summary>What the server holds under the platform's folder: config.json, version.txt, the database and bundles.</summary>
         private void Serve(string version, string appVersion)
         {
-            this.remote.Write(this.Remote, version);
-            File.WriteAllText(Path.Combine(this.Remote, "config.json"), "{\"default\":{\"name\":\"default\",\"enabled\":\"true\",\"appVersion\":\""
-                + appVersion + "\",\"assetLocation\":\"\",\"appDownloadUrl\":\"http://127.0.0.1/download\",\"serverAddress\":\"\"},\"channels\":[]}");
+            this.remote.Publish(this.folders.Server, version, appVersion, "http://127.0.0.1/download");
         }
     }
 }

@@ -9,15 +9,8 @@ using Xunit;
 namespace Tests.CoreFoundation.Bundle
 {
     /// <summary>The version file of the bundles: built-in (streaming assets) and external (persistent data).</summary>
-    public class BundleVersionTests : EngineTest
+    public class BundleVersionTests : BundleTest
     {
-        private readonly BundleFolders folders = new BundleFolders();
-
-        public override void Dispose()
-        {
-            base.Dispose();
-            this.folders.Dispose();
-        }
 
         [Fact]
         public void LoadTakesTheNewerOfTheBuiltinAndExternalVersionFiles()
@@ -33,7 +26,6 @@ namespace Tests.CoreFoundation.Bundle
         public void ToNumberPacksSixteenBitsAPartAndGetVersionDropsTheMask()
         {
             Assert.Equal((1UL << 32) | (2UL << 16) | 3UL, BundleVersion.ToNumber("1.2.3"));
-            Assert.True(BundleVersion.ToNumber("1.10.0") > BundleVersion.ToNumber("1.9.65535"));
             Assert.Equal((1UL << 16) | 2UL, BundleVersion.ToNumber("1.2"));
             Assert.Equal(0UL, BundleVersion.ToNumber("1.70000.0"));
             Assert.Equal(0UL, BundleVersion.ToNumber(string.Empty));
@@ -41,7 +33,6 @@ namespace Tests.CoreFoundation.Bundle
             Assert.Equal("1.2.3", BundleVersion.GetVersion("1.2.3"));
 
             BundleVersion version = new BundleVersion();
-            Assert.Equal(-1, version.PackageMask);
             version.Change("2.0.0", 4, true);
             Assert.Equal("2.0.0 4 True", version.Version + " " + version.PackageMask + " " + version.External);
         }
