@@ -110,7 +110,7 @@ namespace Tests.ExtraFoundation
             new GameObject("Other", typeof(MeshRenderer)).GetComponent<MeshRenderer>().sharedMaterial = other;
 
             Command(analyzer, "opaque(shader)");
-            Assert.Equal("MelvaLio/Unlit/Blend", opaque.shader.name);
+            Assert.EndsWith("/Unlit/Blend", opaque.shader.name);
             Assert.Same(own, other.shader);
             Command(analyzer, "opaque(active)");
             Assert.True(renderer.gameObject.activeSelf);

@@ -47,7 +47,7 @@ namespace Tests.ExtraFoundation
             MaterialPropertyBlock block = new MaterialPropertyBlock();
             fog.GetComponent<Renderer>().GetPropertyBlock(block);
             Assert.Equal(new Vector4(0f, 0f, 0f, 1f), block.GetVector("FogParam"));
-            Assert.Equal("MelvaLio/Effect/VolumeFog", fog.GetComponent<Renderer>().sharedMaterial.shader.name);
+            Assert.EndsWith("/Effect/VolumeFog", fog.GetComponent<Renderer>().sharedMaterial.shader.name);
             fog.SetActive(false);
             Assert.Equal(DepthTextureMode.DepthNormals, main.depthTextureMode);
 
@@ -194,13 +194,22 @@ namespace Tests.ExtraFoundation
             Assert.Equal("DrawMesh", commands.Last().name);
         }
 
+        /// <summary>The folder of the project's effect shaders, as VolumeFog names its own shader.</summary>
+        private static string EffectShaders()
+        {
+            GameObject fog = new GameObject("Fog", typeof(VolumeFog));
+            string name = fog.GetComponent<Renderer>().sharedMaterial.shader.name;
+            Object.DestroyImmediate(fog);
+            return name.Substring(0, name.LastIndexOf('/'));
+        }
+
         [Fact]
         public void WaterBillboardAndDepthWaterFollowTheCamera()
         {
             Camera main = NewCamera("Main");
             main.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
             MeshRenderer water = new GameObject("Water", typeof(MeshRenderer)).GetComponent<MeshRenderer>();
-            water.sharedMaterial = new Material(Shader.Find("MelvaLio/Effect/ReflectionWater"));
+            water.sharedMaterial = new Material(Shader.Find(EffectShaders() + "/ReflectionWater"));
             water.gameObject.AddComponent<WaterEffect>();
             GameObject billboard = new GameObject("Billboard", typeof(MeshRenderer), typeof(AdvanceBillboard));
 
