@@ -67,7 +67,7 @@ namespace CoreFoundation
                 DirectoryNode child = children[i];
                 // Prefix matching is plain text, so a directory named "a" is also treated as a
                 // prefix of "ab".
-                if (!child.Name.IStartsWith(name))
+                if (!name.IStartsWith(child.Name))
                     continue;
                 if (child.Name.IEquals(name))
                 {
@@ -204,10 +204,6 @@ namespace CoreFoundation
 
         public bool Remove(string name)
         {
-            // Avoid remove the root directory node.
-            if (!string.IsNullOrEmpty(this.name) && parent == null)
-                return false;
-
             for (int i = 0; i < children.Count; i++)
             {
                 DirectoryNode node = children[i];

@@ -54,7 +54,7 @@ namespace Tests.CoreFoundation
         public void BindingsDecideInTurnAndTheCommandRunsItselfOnlyWhenNoneAccepts()
         {
             CommandBinding passOn = Bind(CommandBinding.Create<Refused>());
-            passOn.CanExecute += e => calls.Add("pass on");
+            passOn.CanExecute += e => { calls.Add("pass on"); e.ContinueRouting = true; };
             passOn.Executed += e => calls.Add("pass on executed");
             Bind(CommandBinding.Create<Refused>());
             CommandBinding accept = Bind(CommandBinding.Create<Refused>());

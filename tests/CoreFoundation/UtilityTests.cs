@@ -188,5 +188,29 @@ namespace Tests.CoreFoundation
             UnityEngine.Object.DestroyImmediate(manager.gameObject);
             Assert.Null(SingletonComponent<Manager>.Instance);
         }
+
+        [Fact]
+        public void DirectoryTreeGivesARemovedFoldersFilesBackToItsParent()
+        {
+            string root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(root + "/levels/forest");
+            System.IO.File.WriteAllText(root + "/levels/forest/tree.txt", "");
+            try
+            {
+                DirectoryTree tree = new DirectoryTree();
+                tree.Add(root);
+                DirectoryNode levels = tree.Add(root + "/levels");
+                tree.Add(root + "/levels/forest");
+                Assert.Empty(levels.FileList);
+
+                Assert.True(tree.Remove(root + "/levels/forest"));
+                Assert.Equal(new[] { root + "/levels/forest/tree.txt" }, levels.FileList);
+                Assert.False(tree.Remove(root + "/levels/forest"));
+            }
+            finally
+            {
+                System.IO.Directory.Delete(root, true);
+            }
+        }
     }
 }

@@ -109,30 +109,42 @@ namespace Tests.Director
         [Fact]
         public void PlayerKeepsNamedVariablesByIdAndName()
         {
-            EffectPlayer player = Timeline.Player(1f);
+            // Two variables as scene data holds them, and the playback speed linked to the first by id.
+            EffectPlayer player = Timeline.Player(1f, "{\"playbackSpeed\":{\"id\":1},\"dataSource\":{\"lastId\":2,\"entries\":["
+                + "{\"id\":1,\"name\":\"boost\",\"type\":1,\"value\":{\"type\":1,\"floatValue\":1.5}},"
+                + "{\"id\":2,\"name\":\"label\",\"type\":3,\"value\":{\"type\":3,\"stringValue\":\"fast\"}}]}}");
+            Timeline.Play(player, 1);
             INamedDatabase database = player;
+            NFloat boost = (NFloat)database.GetVariable("boost");
+            Assert.Same(boost, database.GetVariable(1));
+            Assert.Equal("fast", ((NString)database.GetVariable(2)).Value);
+            Assert.Same(database.GetVariable("label"), database.GetVariable(2));
+            Assert.Equal(1.5f, player.PlaybackSpeed);
+            player.PlaybackSpeed = 2f;
+            Assert.Equal(2f, boost.Value);
+
             NamedVariable hp = database.AddVariable(NamedVariableType.Int, "hp");
             NamedVariable speed = database.AddVariable(NamedVariableType.Float, "speed");
             Assert.IsType<NInt>(hp);
-            Assert.Same(hp, database.GetVariable(1));
+            Assert.Same(hp, database.GetVariable(3));
             Assert.Same(speed, database.GetVariable("speed"));
 
-            database.SetVariableName(1, "health");
-            Assert.Equal("health", database.GetVariableName(1));
+            database.SetVariableName(3, "health");
+            Assert.Equal("health", database.GetVariableName(3));
             Assert.Null(database.GetVariable("hp"));
             List<NamedVariable> all = new List<NamedVariable>();
             database.GetVariableList(all);
             List<NamedVariable> floats = new List<NamedVariable>();
             database.GetVariableList(NamedVariableType.Float, floats);
-            Assert.Equal(new[] { hp, speed }, all);
-            Assert.Equal(new[] { speed }, floats);
+            Assert.Equal(new[] { boost, database.GetVariable(2), hp, speed }, all);
+            Assert.Equal(new[] { boost, speed }, floats);
 
-            Assert.True(database.RemoveVariable(1));
-            Assert.False(database.RemoveVariable(1));
-            Assert.Null(database.GetVariable(1));
+            Assert.True(database.RemoveVariable(3));
+            Assert.False(database.RemoveVariable(3));
+            Assert.Null(database.GetVariable(3));
             database.AddVariable(NamedVariableType.Bool, "again");
-            Assert.Null(database.GetVariableName(1));
-            Assert.Equal("again", database.GetVariableName(3));
+            Assert.Null(database.GetVariableName(3));
+            Assert.Equal("again", database.GetVariableName(5));
         }
     }
 

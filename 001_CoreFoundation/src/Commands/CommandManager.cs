@@ -43,8 +43,6 @@ namespace CoreFoundation.Commands
             // them.
             CanExecuteEventArgs canExecuteEventArgs =
                 new CanExecuteEventArgs(command, parameters);
-            // One instance of each args object is shared across all bindings, so flags set by an
-            // earlier binding carry over to later ones.
             ExecutedEventArgs executedEventArgs =
                 new ExecutedEventArgs(command, parameters);
 
@@ -56,6 +54,8 @@ namespace CoreFoundation.Commands
             {
                 CommandBinding binding = bindings[i];
 
+                canExecuteEventArgs.CanExecute = false;
+                canExecuteEventArgs.ContinueRouting = false;
                 binding.OnCanExecute(canExecuteEventArgs);
 
                 if (canExecuteEventArgs.Handled)

@@ -10,12 +10,36 @@ namespace CoreFoundation.Variables
     [Serializable]
     public class NamedDataSource
     {
+        /// <summary>
+        /// The serializer fills fields by their declared types, so an entry keeps its type and value, and the
+        /// variable is built from them on first lookup.
+        /// </summary>
         [Serializable]
         private class Entry
         {
             public int id;
             public string name;
+            public NamedVariableType type;
+            public NValue value = new NValue();
+            [NonSerialized]
             public NamedVariable variable;
+
+            public NamedVariable Variable
+            {
+                get
+                {
+                    if (variable == null)
+                    {
+                        variable = Create(type);
+                        if (variable != null && variable.ValueType.IsInstanceOfType(value.Value))
+                        {
+                            variable.SetValue(value.Value);
+                        }
+                    }
+
+                    return variable;
+                }
+            }
         }
 
         [SerializeField] private List<Entry> entries = new List<Entry>();
@@ -39,7 +63,7 @@ namespace CoreFoundation.Variables
         public NamedVariable GetVariable(int id)
         {
             Entry entry = Find(id);
-            return entry != null ? entry.variable : null;
+            return entry != null ? entry.Variable : null;
         }
 
         /// <summary>
@@ -51,7 +75,7 @@ namespace CoreFoundation.Variables
             {
                 if (entries[i].name == name)
                 {
-                    return entries[i].variable;
+                    return entries[i].Variable;
                 }
             }
 
@@ -72,6 +96,7 @@ namespace CoreFoundation.Variables
             Entry entry = new Entry();
             entry.id = ++lastId;
             entry.name = name;
+            entry.type = type;
             entry.variable = variable;
             entries.Add(entry);
             return variable;
@@ -89,7 +114,7 @@ namespace CoreFoundation.Variables
         {
             for (int i = 0; i < entries.Count; i++)
             {
-                variableList.Add(entries[i].variable);
+                variableList.Add(entries[i].Variable);
             }
         }
 
@@ -100,9 +125,9 @@ namespace CoreFoundation.Variables
         {
             for (int i = 0; i < entries.Count; i++)
             {
-                if (entries[i].variable.Type == type)
+                if (entries[i].type == type)
                 {
-                    variableList.Add(entries[i].variable);
+                    variableList.Add(entries[i].Variable);
                 }
             }
         }
