@@ -26,13 +26,17 @@ namespace Tests.SDKs
         [Fact]
         public void BackgroundDownloadFetchesWhatThePackageLacksAndTellsItsManager()
         {
-            this.Publish();
             StartApp(this.Launcher(true), this.Screen);
             Assert.True(BundleBGDownLoad.IsOpen);
             Assert.Equal(this.server.Url, BundleBGDownLoad.DownloadURL);
             Assert.True(this.manager.enabled);
 
+            // The server lacks the bundle at first: the failure opens the box, and its retry fetches the bundle.
             BundleBGDownLoad.BeginBGDownLoad = true;
+            Assert.True(this.server.Pump(() => this.messageBox.activeSelf));
+            Assert.Equal("资源下载失败,请检查网络", this.messageText.text);
+            this.Publish();
+            Click(this.retry);
             Assert.True(this.server.Pump(() => Get<string>(this.manager, "strDownLoadCompletedPor").Length > 0));
             Assert.Equal("下载中:0/1", Get<string>(this.manager, "strDownLoadCompletedPor"));
             Assert.Equal(this.set["extra"].Bytes(), File.ReadAllBytes(Path.Combine(this.folders.External, "extra.bundle")));

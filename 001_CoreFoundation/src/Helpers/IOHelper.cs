@@ -184,7 +184,7 @@ namespace CoreFoundation.Helpers
 
         public static byte[] ReadAllBytes(string path)
         {
-            return File.ReadAllBytes(path);
+            return File.Exists(path) ? File.ReadAllBytes(path) : null;
         }
 
         public static string ReadAllText(string path)

@@ -181,13 +181,13 @@ namespace Tests.CoreFoundation.Assets
 
         /// <summary>
         /// What the update server holds for this platform: version.txt, the database and bundles, and config.json with the
-        /// app version it asks for and where a newer app downloads.
+        /// app version it asks for and where a newer app downloads (and no "enabled", which leaves the update on).
         /// </summary>
         public void Publish(string server, string version, string appVersion, string appDownloadUrl)
         {
             string folder = Path.Combine(server, Application.platform.ToString().ToLower());
             this.Write(folder, version);
-            File.WriteAllText(Path.Combine(folder, "config.json"), "{\"default\":{\"name\":\"default\",\"enabled\":\"true\",\"appVersion\":\""
+            File.WriteAllText(Path.Combine(folder, "config.json"), "{\"default\":{\"name\":\"default\",\"appVersion\":\""
                 + appVersion + "\",\"assetLocation\":\"\",\"appDownloadUrl\":\"" + appDownloadUrl + "\",\"serverAddress\":\"\"},\"channels\":[]}");
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Reflection.Emit;
@@ -12,6 +13,9 @@ using CoreFoundation.Assets.Bundle;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using CoreSceneManager = CoreFoundation.Managers.SceneManager;
+using Scene = CoreFoundation.Managers.Scene;
+using SceneRoot = CoreFoundation.Managers.SceneRoot;
 using static Tests.CoreFoundation.Assets.BundleFolders;
 
 namespace Tests.CoreFoundation.Assets
@@ -29,7 +33,6 @@ namespace Tests.CoreFoundation.Assets
             this.set.Add("secret", BundleSet.FromMemory, "1", "assets/secret/key.txt").Decryptor = 0;
             this.set.Add("level", BundleSet.FromFile, "1", "assets/scenes/level1.unity").Scene = true;
             this.set.Basics.Add("basic");
-            this.set.Preloads.Add("level");
             this.set.Dependencies["assets/ui/title.txt"] = new[] { "assets/basic/shared.txt", "assets/fonts/main.txt" };
         }
 
@@ -48,9 +51,8 @@ namespace Tests.CoreFoundation.Assets
             external.Add("ui", BundleSet.Default, "2", "assets/ui/title.txt");
             external.Dependencies["assets/ui/title.txt"] = this.set.Dependencies["assets/ui/title.txt"];
             external.Basics.Add("basic");
-            external.Preloads.Add("level");
             external.Write(this.folders.External, "1.0.1", "ui");
-            SceneManager.Register("level1", () => new GameObject("Level1Root"));
+            SceneManager.Register("level1", () => new GameObject("Level1Root").AddComponent<SceneRoot>());
 
             StartApp(BundleLauncher);
             Assert.True(this.Loader.Version.External);
@@ -63,8 +65,15 @@ namespace Tests.CoreFoundation.Assets
             Assert.Equal("assets/secret/key.txt@1", Text(AssetManager.Load("assets/secret/key.txt")));
             Assert.Equal("assets/basic/shared.txt@1", Text(AssetManager.Load("assets/basic/shared.txt", typeof(TextAsset))));
 
-            Await(AssetManager.LoadSceneAsync("assets/scenes/level1.unity"));
+            // The scene's bundle is not loaded yet: the async scene load loads it first.
+            List<string> loaded = new List<string>();
+            Action<Scene> onLoaded = scene => loaded.Add(scene.Name);
+            CoreSceneManager.Loaded += onLoaded;
+            Await(CoreSceneManager.LoadAsync("assets/scenes/level1.unity"));
+            CoreSceneManager.Loaded -= onLoaded;
             Assert.True(SceneManager.GetSceneByName("level1").isLoaded);
+            Assert.Equal("Level1Root", CoreSceneManager.GetByName("level1").Root.name);
+            Assert.Equal(new[] { "level1" }, loaded);
             Await(AssetManager.UnloadSceneAsync("assets/scenes/level1.unity"));
             Assert.False(SceneManager.GetSceneByName("level1").IsValid());
         }
@@ -83,6 +92,7 @@ namespace Tests.CoreFoundation.Assets
             Assert.True(missing.IsCompleted);
             Assert.Null(missing.Asset);
             Assert.Null(AssetManager.Load("assets/broken/a.txt"));
+            Assert.Null(AssetManager.Load("assets/secret/key.txt"));
             Assert.Null(Await(AssetManager.LoadAsync("assets/altered/a.txt")).Asset);
             Assert.Null(AssetManager.Load("assets/none.txt"));
         }

@@ -74,9 +74,12 @@ namespace Tests.CoreFoundation.Bundle
 
             BundleBGDownLoad.RetryBGDownLoadBundle();
             BundleLoader.RetryDownLoadAssets();
-            Assert.True(this.server.Pump(() => BundleBGDownLoad.BGDownLoadState() == 2 && this.completed.Count == 1));
-            Assert.Equal(new[] { "0/3" }, this.completed);
+            // The queue goes on, then the failed bundles are tried again.
+            Assert.True(this.server.Pump(() => this.failed.Count == 4));
+            Assert.Equal(new[] { "2/3" }, this.completed);
             Assert.True(File.Exists(Path.Combine(this.folders.External, "fine.bundle")));
+            Assert.Equal(6, this.server.Log().Count(r => r == "bundles/gone.bundle"));
+            Assert.Equal(1, BundleBGDownLoad.BGDownLoadState());
         }
 
         [Fact]

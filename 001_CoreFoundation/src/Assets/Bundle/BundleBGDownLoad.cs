@@ -263,11 +263,11 @@ namespace CoreFoundation.Assets.Bundle
             }
             while (true)
             {
-                if (prepareLoadList.Count == 0)
+                if (prepareLoadList.Count == 0 && failDownloadList.Count == 0)
                 {
                     break;
                 }
-                if (failMark)
+                if (failMark || prepareLoadList.Count == 0)
                 {
                     yield return new WaitForSeconds(2);
                     continue;
@@ -691,6 +691,7 @@ namespace CoreFoundation.Assets.Bundle
 
             Debug.LogError("PWTest : DownLoadBundleFail is " + bundleDownloadInfo.info.Name + " : " + bundleDownloadInfo.errCode.ToString() + " ==> failData is " + txt);
             Failed?.Invoke(failCount + txt);
+            BGDownLoadBundleFailEvent?.Invoke(bundleDownloadInfo.info.Name, bundleDownloadInfo.errCode);
             if (failCount > 10)
             {
                 failMark = true;
@@ -701,6 +702,11 @@ namespace CoreFoundation.Assets.Bundle
         {
             failMark = false;
             failCount = 0;
+            for (int i = 0; i < failDownloadList.Count; ++i)
+            {
+                prepareLoadList.Enqueue(failDownloadList[i].info);
+            }
+            failDownloadList.Clear();
         }
 
         void OutputSystemInfo()

@@ -379,8 +379,9 @@ namespace CoreFoundation.Assets.Bundle
             BundleProxy bundle = null;
             int id = AssetManager.AssetId(context.Name);
             var bundleInfo = this.database.GetBundleInfoByAssetId(id);
-            if (bundleInfo != null)
+            if (bundleInfo != null && !this.bundleProxyDict.TryGetValue(bundleInfo.Id, out bundle))
             {
+                yield return LoadAsync(context.Name, null);
                 this.bundleProxyDict.TryGetValue(bundleInfo.Id, out bundle);
             }
 

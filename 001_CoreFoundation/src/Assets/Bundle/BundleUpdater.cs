@@ -84,9 +84,8 @@ namespace CoreFoundation.Assets.Bundle
                 {
                     if (!enabledValue.HasValue)
                     {
-                        bool value = true;
-                        bool.TryParse(enabled, out value);
-                        enabledValue = value;
+                        bool value;
+                        enabledValue = bool.TryParse(enabled, out value) ? value : true;
                     }
 
                     return enabledValue.Value;
