@@ -13,8 +13,8 @@ public class LoggerMono : MonoBehaviour
     private bool m_bShow = true;
     private string m_txt = string.Empty;
     /// <summary>
-    /// The component disables itself, so OnGUI does not run until something enables it again. The
-    /// platform check returns either way.
+    /// The component disables itself, so OnGUI does not run until something enables it again. Off
+    /// Windows it captures the engine's log from the start.
     /// </summary>
     private void Awake()
     {
@@ -24,6 +24,7 @@ public class LoggerMono : MonoBehaviour
         {
 			return;
         }
+        Application.logMessageReceived += OnLogCallBack;
     }
     bool showDownLoadInfo = false;
     private void OnLogCallBack(string condition, string stackTrace, LogType type)

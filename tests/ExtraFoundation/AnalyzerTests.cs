@@ -10,21 +10,15 @@ namespace Tests.ExtraFoundation
     /// <summary>Job 11: the debug console's commands, and the trigger that opens and closes it.</summary>
     public class AnalyzerTests : UITest
     {
-        /// <summary>Types the command into the console's field and presses Enter, as the IMGUI pass delivers it.</summary>
-        private static void Command(PerformanceAnalyzer analyzer, string command)
+        /// <summary>Types the command into the console's focused field and presses Return, for the next IMGUI pass.</summary>
+        private static void Command(string command)
         {
-            Set(analyzer, "inputCommand", command);
             GUI.focusedControl = "MyTextField";
+            GUI.Type(command);
             UnityEngine.Event.current = new UnityEngine.Event { type = EventType.KeyDown, keyCode = KeyCode.Return };
-            try
-            {
-                Call(analyzer, "OnGUI");
-            }
-            finally
-            {
-                GUI.focusedControl = string.Empty;
-                UnityEngine.Event.current = new UnityEngine.Event();
-            }
+            EngineLoop.Frame();
+            GUI.focusedControl = string.Empty;
+            UnityEngine.Event.current = new UnityEngine.Event();
         }
 
         /// <summary>Holds the mouse on the trigger for three seconds and a frame.</summary>
@@ -46,6 +40,7 @@ namespace Tests.ExtraFoundation
             StartApp();
             GameObject launcher = Launcher.Instance.gameObject;
             PerformanceStatistics statistics = launcher.AddComponent<PerformanceStatistics>();
+            statistics.enabled = false;
             GameObject uiCamera = new GameObject("UICamera");
             uiCamera.transform.SetParent(launcher.transform);
             GameObject child = new GameObject("Child");
@@ -62,10 +57,19 @@ namespace Tests.ExtraFoundation
             Assert.True(blocker.raycastTarget);
             Assert.Equal(new Vector2(420f, 200f), blocker.rectTransform.sizeDelta);
 
-            Command(analyzer, "fps()");
-            Command(analyzer, "ui()");
-            Command(analyzer, "active(root/CHILD)");
-            Command(analyzer, "wireframe()");
+            // fps() through the OK button shows the frame rate counted over the frames played; a second one hides it.
+            GUI.focusedControl = "MyTextField";
+            GUI.Type("fps()");
+            GUI.Press("OK");
+            EngineLoop.Frames(20);
+            float fps = float.Parse(GUI.Drawn.Find(t => t.StartsWith("FPS: ")).Substring(5));
+            Assert.InRange(fps, 1f, 30.5f);
+            Command("fps()");
+            EngineLoop.Frame();
+            Assert.DoesNotContain(GUI.Drawn, t => t.StartsWith("FPS"));
+            Command("ui()");
+            Command("active(root/CHILD)");
+            Command("wireframe()");
             Assert.False(statistics.enabled);
             Assert.False(uiCamera.activeSelf);
             Assert.False(child.activeSelf);
@@ -82,17 +86,17 @@ namespace Tests.ExtraFoundation
         public void ConsoleLogsUnknownCommandsKeepsMarkedOnesAndExits()
         {
             PerformanceAnalyzer analyzer = new GameObject("Console", typeof(PerformanceAnalyzer)).GetComponent<PerformanceAnalyzer>();
-            Command(analyzer, "nothing");
-            Command(analyzer, "active(no/such)");
-            Command(analyzer, "dance()");
+            Command("nothing");
+            Command("active(no/such)");
+            Command("dance()");
             Assert.Equal("The command format error: nothing\nCan not found the path object: no/such\nUnrecognized command: dance()\n",
                 Get<string>(analyzer, "commandLog"));
 
-            Command(analyzer, "@cls()");
+            Command("@cls()");
             Assert.Equal(string.Empty, Get<string>(analyzer, "commandLog"));
             Assert.Equal("@cls()", Get<string>(analyzer, "inputCommand"));
 
-            Command(analyzer, "exit()");
+            Command("exit()");
             EngineLoop.Frame();
             Assert.True(analyzer == null);
         }
@@ -109,14 +113,14 @@ namespace Tests.ExtraFoundation
             renderer.sharedMaterial = opaque;
             new GameObject("Other", typeof(MeshRenderer)).GetComponent<MeshRenderer>().sharedMaterial = other;
 
-            Command(analyzer, "opaque(shader)");
+            Command("opaque(shader)");
             Assert.EndsWith("/Unlit/Blend", opaque.shader.name);
             Assert.Same(own, other.shader);
-            Command(analyzer, "opaque(active)");
+            Command("opaque(active)");
             Assert.True(renderer.gameObject.activeSelf);
-            Command(analyzer, "opaque(active)");
+            Command("opaque(active)");
             Assert.False(renderer.gameObject.activeSelf);
-            Command(analyzer, "opaque(shader)");
+            Command("opaque(shader)");
             Assert.Same(own, opaque.shader);
         }
     }

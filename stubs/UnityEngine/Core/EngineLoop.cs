@@ -1,7 +1,8 @@
 // Stand-in only (no such type in the Unity engine): plays the engine's player loop for a host program or a test.
 // Per frame it starts new behaviours (Start before their first Update), runs FixedUpdate, Update, Invoke timers,
-// coroutines, LateUpdate and the canvas update (Canvas.willRenderCanvases), destroys what was destroyed, and advances
-// Time. It also keeps the engine's registry of live objects and sends the engine's messages by reflection.
+// coroutines, LateUpdate, the canvas update (Canvas.willRenderCanvases), the cameras and the IMGUI pass (OnGUI),
+// destroys what was destroyed, and advances Time. It also keeps the engine's registry of live objects and sends the
+// engine's messages by reflection.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -90,6 +91,7 @@ namespace UnityEngine
             HasQuit = false;
             Time.Reset();
             Input.Reset();
+            GUI.Reset();
             PlayerPrefs.DeleteAll();
             Resources.Reset();
             Application.Reset();
@@ -145,6 +147,9 @@ namespace UnityEngine
             {
                 camera.Render();
             }
+
+            GUI.BeginPass();
+            CallUpdate("OnGUI");
 
             foreach (KeyValuePair<Object, float> pending in pendingDestroys.ToArray())
             {

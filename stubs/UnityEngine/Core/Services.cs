@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's static services (UnityEngine): Time, Application, Screen, Input and Touch,
-// PlayerPrefs (in memory), Debug (to the console) and SystemInfo. What the engine would read from the device,
-// the host sets (Application.platform and paths, Screen size, Input's mouse and touches).
+// PlayerPrefs (in memory), Debug (to the console and to Application.logMessageReceived, with a stack trace for
+// exceptions only) and SystemInfo. What the engine would read from the device, the host sets (Application.platform
+// and paths, Screen size, Input's mouse and touches).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -116,6 +117,11 @@ namespace UnityEngine
 
     public static partial class Application
     {
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+        /// <summary>Raised by every Debug.Log* call.</summary>
+        public static event LogCallback logMessageReceived;
+
         private static string root;
         private static string dataPathValue;
         private static string persistentPathValue;
@@ -218,8 +224,17 @@ namespace UnityEngine
             }
         }
 
+        internal static void Log(string condition, string stackTrace, LogType type)
+        {
+            if (logMessageReceived != null)
+            {
+                logMessageReceived(condition, stackTrace, type);
+            }
+        }
+
         internal static void Reset()
         {
+            logMessageReceived = null;
             OpenedUrls.Clear();
             QuitRequested = false;
             platform = RuntimePlatform.LinuxPlayer;
@@ -360,11 +375,13 @@ namespace UnityEngine
         public static void Log(object message)
         {
             Console.WriteLine(message);
+            Application.Log(message + string.Empty, string.Empty, LogType.Log);
         }
 
         public static void LogWarning(object message)
         {
             Console.WriteLine("Warning: " + message);
+            Application.Log(message + string.Empty, string.Empty, LogType.Warning);
         }
 
         public static void LogWarningFormat(string format, params object[] args)
@@ -375,6 +392,7 @@ namespace UnityEngine
         public static void LogError(object message)
         {
             Console.WriteLine("Error: " + message);
+            Application.Log(message + string.Empty, string.Empty, LogType.Error);
         }
 
         public static void LogErrorFormat(string format, params object[] args)
@@ -385,6 +403,7 @@ namespace UnityEngine
         public static void LogException(Exception exception)
         {
             Console.WriteLine("Exception: " + exception);
+            Application.Log(exception.GetType().Name + ": " + exception.Message, exception.StackTrace, LogType.Exception);
         }
     }
 

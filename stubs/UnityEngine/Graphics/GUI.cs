@@ -1,6 +1,10 @@
 // Stand-in for the Unity engine's immediate-mode GUI (UnityEngine: GUI, GUILayout, GUIStyle, GUIStyleState, GUISkin,
-// GUIContent, Event): plain holders; nothing is drawn, no button is ever pressed and every field keeps its input. A
-// host may give a named control the keyboard focus (GUI.focusedControl) and set the event that OnGUI reads.
+// GUIContent, Event): nothing is drawn. The player loop runs one IMGUI pass a frame (OnGUI); the labels' and boxes'
+// text of the last pass can be read (GUI.Drawn). For the next pass a host may press a button by its text
+// (GUI.Press) and type into the text field that has the keyboard focus (GUI.focusedControl, GUI.Type), and set the
+// event that OnGUI reads.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public enum EventType
@@ -27,6 +31,8 @@ namespace UnityEngine
     public partial class GUIContent
     {
         public static readonly GUIContent none = new GUIContent();
+
+        public string text { get; set; } = string.Empty;
     }
 
     public partial class GUIStyleState
@@ -62,24 +68,82 @@ namespace UnityEngine
             set { currentSkin = value; }
         }
 
-        public static void Label(Rect position, string text) { }
+        private static readonly List<string> presses = new List<string>();
+        private static readonly List<string> pressed = new List<string>();
+        private static string typing;
+        private static string typed;
+        private static string nextControlName;
 
-        public static void Label(Rect position, string text, GUIStyle style) { }
+        /// <summary>Stand-in only: the text that labels and boxes drew in the last pass, in order.</summary>
+        public static readonly List<string> Drawn = new List<string>();
 
-        public static void Box(Rect position, GUIContent content) { }
+        /// <summary>Stand-in only: the button with this text answers true once in the next pass.</summary>
+        public static void Press(string text) { presses.Add(text); }
 
-        public static bool Button(Rect position, string text) { return false; }
+        /// <summary>Stand-in only: the text is typed over the focused text field's content in the next pass.</summary>
+        public static void Type(string text) { typing = text; }
 
-        public static string TextField(Rect position, string text) { return text; }
+        public static void Label(Rect position, string text) { Draw(text); }
+
+        public static void Label(Rect position, string text, GUIStyle style) { Draw(text); }
+
+        public static void Box(Rect position, GUIContent content) { Draw(content.text); }
+
+        public static bool Button(Rect position, string text)
+        {
+            nextControlName = null;
+            return pressed.Remove(text);
+        }
+
+        public static string TextField(Rect position, string text)
+        {
+            if (typed != null && nextControlName != null && nextControlName == focusedControl)
+            {
+                text = typed;
+                typed = null;
+            }
+
+            nextControlName = null;
+            return text;
+        }
 
         public static bool Toggle(Rect position, bool value, string text) { return value; }
 
-        public static void SetNextControlName(string name) { }
+        public static void SetNextControlName(string name) { nextControlName = name; }
 
         /// <summary>Stand-in only: the name of the control that has the keyboard focus; none unless the host sets one.</summary>
         public static string focusedControl { get; set; } = string.Empty;
 
         public static string GetNameOfFocusedControl() { return focusedControl; }
+
+        internal static void Draw(string text)
+        {
+            if (!string.IsNullOrEmpty(text))
+            {
+                Drawn.Add(text);
+            }
+        }
+
+        /// <summary>Starts a pass: the presses and typing asked for take effect, and nothing is drawn yet.</summary>
+        internal static void BeginPass()
+        {
+            pressed.Clear();
+            pressed.AddRange(presses);
+            presses.Clear();
+            typed = typing;
+            typing = null;
+            nextControlName = null;
+            Drawn.Clear();
+        }
+
+        internal static void Reset()
+        {
+            presses.Clear();
+            typing = null;
+            BeginPass();
+            focusedControl = string.Empty;
+            Event.current = new Event();
+        }
     }
 
     public static partial class GUILayout
@@ -92,6 +156,6 @@ namespace UnityEngine
 
         public static void EndScrollView() { }
 
-        public static void Label(string text) { }
+        public static void Label(string text) { GUI.Draw(text); }
     }
 }
