@@ -12,7 +12,7 @@ namespace Tests.ExtraFoundation
         private readonly List<KeyValuePair<UITableItem, int>> clicked = new List<KeyValuePair<UITableItem, int>>();
 
         /// <summary>A table of count items from a 100x40 template with a label, as a scene holds it.</summary>
-        private UITableControl Table(int count, uint hidedMask = 0xFF, uint disableMask = 0xFF, bool vertical = false)
+        private UITableControl Table(int count, uint hidedMask = 0xFF, uint disableMask = 0xFF, bool vertical = false, Transform panel = null)
         {
             GameObject template = Ui("Item", null, typeof(UITableItem));
             ((RectTransform)template.transform).sizeDelta = new Vector2(100f, 40f);
@@ -23,7 +23,7 @@ namespace Tests.ExtraFoundation
             Set(item, "disabledColor", Color.blue);
             template.SetActive(false);
 
-            UITableControl table = AddFilled<UITableControl>(Ui("Table", null), "{\"itemNames\":\"A,B,C,D\",\"spacing\":{\"x\":10,\"y\":20}}",
+            UITableControl table = AddFilled<UITableControl>(Ui("Table", panel), "{\"itemNames\":\"A,B,C,D\",\"spacing\":{\"x\":10,\"y\":20}}",
                 ("itemTemplate", item), ("tableCount", count), ("hidedMask", hidedMask), ("disableMask", disableMask),
                 ("axis", vertical ? GridLayoutGroup.Axis.Vertical : GridLayoutGroup.Axis.Horizontal));
             table.ItemClickedEvent = (i, index) => clicked.Add(new KeyValuePair<UITableItem, int>(i, index));
@@ -78,9 +78,24 @@ namespace Tests.ExtraFoundation
             Click(table.GetItem(1).gameObject);
             Assert.Equal(1, table.SelectIndex);
 
+            table.ChangeItemDisableValue(1, true);
+            table.ChangeItemDisableValue(1, false);
+            Assert.Equal(UITableItemStatus.Selected, table.GetItem(1).ItemState);
+
             table.ChangeHidedValue(2, true);
+            table.ChangeItemDisableValue(2, true);
             Assert.False(table.GetItem(2).gameObject.activeSelf);
             Assert.Null(table.GetItem(3));
+
+            // A panel not yet shown: its table takes the changes when it wakes.
+            GameObject panel = new GameObject("Panel");
+            panel.SetActive(false);
+            table = Table(3, panel: panel.transform);
+            table.ChangeHidedValue(1, true);
+            table.ChangeItemDisableValue(0, false);
+            panel.SetActive(true);
+            Assert.False(table.GetItem(1).gameObject.activeSelf);
+            Assert.Equal(UITableItemStatus.Selected, table.GetItem(0).ItemState);
         }
     }
 }

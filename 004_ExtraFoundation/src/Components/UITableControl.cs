@@ -64,11 +64,11 @@ namespace ExtraFoundation.Components
         }
         public void ChangeItemDisableValue(int index, bool value)
         {
-            ChangeMaskValue(ref disableMask, index, value, UITableItemStatus.Diabeld);
+            ChangeMaskValue(ref disableMask, index, value);
         }
         public void ChangeHidedValue(int index, bool value)
         {
-            ChangeMaskValue(ref hidedMask, index, value, UITableItemStatus.Hided);
+            ChangeMaskValue(ref hidedMask, index, value);
         }
 
         #region 调度algin graph
@@ -163,21 +163,20 @@ namespace ExtraFoundation.Components
         #endregion
 
         /// <summary>
-        /// With value true the bit is set; otherwise it is toggled, so clearing a bit that is
-        /// already clear sets it. Only indices 0 to 31 fit in the mask.
+        /// With value true the bit is cleared (disabled or hidden); otherwise it is set. The item
+        /// then shows the state both masks give. Only indices 0 to 31 fit in the mask.
         /// </summary>
-        private void ChangeMaskValue(ref uint mask, int index, bool value, UITableItemStatus status)
+        private void ChangeMaskValue(ref uint mask, int index, bool value)
         {
             if (value)
             {
-                mask |= (uint)(1 << index);
-                UpdateItemStatus(index, status);
+                mask &= ~(uint)(1 << index);
             }
             else
             {
-                mask ^= (uint)(1 << index);
-                UpdateItemStatus(index, UITableItemStatus.Normal);
+                mask |= (uint)(1 << index);
             }
+            UpdateItemStatus(index);
         }
 
         private void OnItemClicked(UITableItem item)
