@@ -41,6 +41,11 @@ namespace Tests.ExtraFoundation
             }
 
             Assert.Equal("ab中x", field.text);
+            fieldObject.SetActive(false);
+            field.characterLimit = 0;
+            fieldObject.SetActive(true);
+            field.ProcessEvent(new UnityEngine.Event { type = EventType.KeyDown, character = 'y' });
+            Assert.Equal("ab中xy", field.text);
 
             GameObject guideObject = Ui("Guide", null);
             guideObject.SetActive(false);

@@ -42,11 +42,12 @@ namespace ExtraFoundation.Components
 		}
 
 		/// <summary>
-		/// Remaining units: a limit of 10 with "ab中" leaves 10 - 1 - 1 - 2 = 6.
+		/// Remaining units: a limit of 10 with "ab中" leaves 10 - 1 - 1 - 2 = 6. A limit of 0 means
+		/// no limit.
 		/// </summary>
 		private int GetSurplusLength(string text)
 		{
-			int len = this.characterLimit;
+			int len = this.characterLimit > 0 ? this.characterLimit : int.MaxValue;
 			for (int i = 0; i < text.Length; i++)
 			{
 				if (text[i] > 127)
@@ -62,7 +63,7 @@ namespace ExtraFoundation.Components
 
 		private string CheckText(string text)
 		{
-			int len = this.characterLimit;
+			int len = this.characterLimit > 0 ? this.characterLimit : int.MaxValue;
 			for (int i = 0; i < text.Length; i++)
 			{
 				if (text[i] > 127)
