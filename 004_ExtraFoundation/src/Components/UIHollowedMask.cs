@@ -87,6 +87,7 @@ namespace ExtraFoundation.Components
         {
             // The target is kept so RefreshData can follow it as it moves.
             hollowedRectTrans = rectTrans;
+            needUpdate = true;
 
             Vector3[] worldCorners = new Vector3[4];
             rectTrans.GetWorldCorners(worldCorners);
