@@ -187,11 +187,18 @@ namespace Tests.ExtraFoundation
             }
 
             Canvas canvas = NewCanvas();
-            Ui("Background", canvas.transform, typeof(Image), typeof(UIBackgroundElement));
+            GameObject background = Ui("Background", canvas.transform, typeof(Image), typeof(UIBackgroundElement));
             EngineLoop.Frame();
             Assert.True(BackgroundManager.Instance.Render(target, camera));
             Graphics.Call[] commands = (Graphics.Call[])Graphics.calls.Last().args[1];
             Assert.Equal("DrawMesh", commands.Last().name);
+
+            // Turned off, the element hands its image back to the canvas, which keeps drawing it.
+            background.GetComponent<UIBackgroundElement>().enabled = false;
+            background.GetComponent<Image>().sprite = new Sprite();
+            EngineLoop.Frame();
+            Assert.Empty(EngineLoop.Exceptions);
+            Assert.False(BackgroundManager.Instance.Render(target, camera));
         }
 
         /// <summary>The folder of the project's effect shaders, as VolumeFog names its own shader.</summary>

@@ -140,7 +140,6 @@ namespace ExtraFoundation.Components
         {
             BackgroundManager.Instance.RemoveElement(this);
             graphic.canvasRenderer.cull = false;
-            graphic = null;
             RecalculateClipping();
         }
 
