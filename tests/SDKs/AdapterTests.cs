@@ -42,6 +42,8 @@ namespace Tests.SDKs
             Assert.True((long)Command("Misc.GetReadSystem")[0] > 0);
             Assert.True((long)Command("Misc.GetSDReadSystem")[0] > 0);
             Assert.Equal(new object[] { true }, Command("Misc.RemoveView"));
+            Assert.Equal(new object[] { true }, Command("Misc.Threshold", 20, 80));
+            Assert.Equal(new object[] { true }, Command("Misc.Restart"));
             string photo = (string)Command("Misc.TakePhotoChoose")[0];
             string picture = (string)Command("Misc.TakePickChoose")[0];
             Assert.True(File.Exists(photo));

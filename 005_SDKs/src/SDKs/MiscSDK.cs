@@ -95,6 +95,7 @@ namespace SDKs
         {
             // Passes the first two command parameters to Java unchanged.
             javaMisc.CallStatic("SetThreshold", parameters[0], parameters[1]);
+            OnCommanded(name, new object[] { true });
             return true;
         }
 
@@ -144,6 +145,7 @@ namespace SDKs
         public bool Restart(string name, object[] parameters)
         {
             javaMisc.CallStatic("Restart");
+            OnCommanded(name, new object[] { true });
             return true;
         }
 
