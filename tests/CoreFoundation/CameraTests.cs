@@ -89,9 +89,10 @@ namespace Tests.CoreFoundation
             Ray centre = main.ScreenPointToRay(new Vector3(640f, 360f, 0f));
             Assert.True(Vector3.Angle(main.transform.forward, centre.direction) < 0.01f);
 
-            main.SetRenderSetting(false, 1f);
+            main.SetRenderSetting(false, 0.5f);
             EngineLoop.Frame();
             Assert.Null(main.Camera.targetTexture);
+            Assert.True(Vector3.Angle(main.transform.forward, main.ScreenPointToRay(new Vector3(640f, 360f, 0f)).direction) < 0.01f);
             Assert.Equal(new RenderTexture[] { target, null }, targets);
         }
 
@@ -122,7 +123,8 @@ namespace Tests.CoreFoundation
             StartApp();
             CameraManager main = CameraManager.Main;
             GameObject other = new GameObject("Other Camera");
-            other.AddComponent<Camera>();
+            RenderTexture minimap = new RenderTexture(256, 256, 16);
+            other.AddComponent<Camera>().targetTexture = minimap;
 
             CameraManager manager = AddFilled<CameraManager>(other, "{\"mainCamera\":true,\"effectMappers\":[{\"className\":"
                 + "\"Tests.CoreFoundation.RecordingEffect\",\"dataSet\":{\"keys\":[\"Priority\"],\"values\":[{\"type\":0,\"intValue\":7}]}}]}");
@@ -130,6 +132,13 @@ namespace Tests.CoreFoundation
             Assert.Same(main, CameraManager.Main);
             Assert.Equal(7, manager.GetImageEffect("RecordingEffect").Priority);
             Assert.Equal(new[] { "Initialize RecordingEffect" }, RecordingEffect.Calls);
+
+            // The scene's own target texture stays on the camera and is never handed back as a temporary.
+            EngineLoop.Frame();
+            Assert.Same(minimap, manager.Camera.targetTexture);
+            Object.Destroy(other);
+            EngineLoop.Frame();
+            Assert.DoesNotContain(minimap, RenderTexture.releasedTemporaries);
         }
     }
 }

@@ -98,8 +98,8 @@ namespace CoreFoundation.Managers
         public Ray ScreenPointToRay(Vector3 position)
         {
             // Maps screen pixels into render-texture pixels while keeping the depth; at scale 0.5
-            // the point (800, 600, 10) becomes (400, 300, 10).
-            Vector3 finalPosition = position * scale;
+            // the point (800, 600, 10) becomes (400, 300, 10). On screen the point is used as is.
+            Vector3 finalPosition = this.isRenderTex ? position * scale : position;
             finalPosition.z = position.z;
 
             return this.unityCamera.ScreenPointToRay(finalPosition);
@@ -194,13 +194,10 @@ namespace CoreFoundation.Managers
 
         private void OnDestroy()
         {
-            Camera unityCamera = this.GetComponent<Camera>();
-
-            if (unityCamera.targetTexture != null)
+            if (this.renderTexture != null)
             {
-                // The target texture is assumed to come from GetTemporary in LateUpdate, so it is
-                // handed back to the pool.
-                RenderTexture.ReleaseTemporary(unityCamera.targetTexture);
+                // The texture from GetTemporary in LateUpdate is handed back to the pool.
+                RenderTexture.ReleaseTemporary(this.renderTexture);
             }
 
             if (processor == null)
@@ -272,7 +269,7 @@ namespace CoreFoundation.Managers
                 this.processor.enabled = validCount > 0;
             }
 
-            RenderTexture current = this.unityCamera.targetTexture;
+            RenderTexture current = this.renderTexture;
             RenderTexture temp = current;
 
             if (this.isRenderTex)
@@ -297,7 +294,7 @@ namespace CoreFoundation.Managers
             // get the new target, or null when rendering goes back to the screen.
             if (temp != current)
             {
-                this.unityCamera.targetTexture = current;
+                this.unityCamera.targetTexture = this.renderTexture = current;
 
                 if (temp != null)
                 {
@@ -390,6 +387,7 @@ namespace CoreFoundation.Managers
         private Camera unityCamera = null;
         private CameraController cameraController = null;
         private ImageEffectProcessor processor = null;
+        private RenderTexture renderTexture = null;
         private bool isRenderTex = false;
         private float scale = 1f;
 
