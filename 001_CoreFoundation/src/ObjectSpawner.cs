@@ -218,18 +218,17 @@ namespace CoreFoundation {
                 Rebuild(Capacity * 2);
             } else if(IncreaseMode == -2) {
                 // Recycle returns true for any instance found in the pool, so this takes back the
-                // slot at stopIndex; the last slot is never chosen because the cursor wraps at
-                // Count - 1.
+                // slot at stopIndex.
                 while(!Recycle(itemPool[stopIndex].itemObject)) {
                     stopIndex++;
 
-                    if(stopIndex >= itemPool.Count - 1) {
+                    if(stopIndex >= itemPool.Count) {
                         stopIndex = 0;
                     }
                 }
 
                 stopIndex++;
-                if(stopIndex >= itemPool.Count - 1) {
+                if(stopIndex >= itemPool.Count) {
                     stopIndex = 0;
                 }
             } else {

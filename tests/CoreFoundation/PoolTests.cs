@@ -63,6 +63,7 @@ namespace Tests.CoreFoundation
             Assert.Equal(2, pool.ResidueCount);
             Assert.True(first.gameObject.activeSelf && third.gameObject.activeSelf);
             Assert.False(second.gameObject.activeSelf);
+            Assert.False(poolObject.transform.GetChild(3).gameObject.activeSelf);
             Assert.Same(poolObject.transform, second.parent);
             Assert.Equal(new[] { "spawned Bullet(Clone)", "spawned Bullet(Clone)", "completed", "spawned Bullet(Clone)",
                 "recycled Bullet(Clone)" }, calls);
@@ -83,11 +84,13 @@ namespace Tests.CoreFoundation
                 ObjectSpawner<Item> spawner = new ObjectSpawner<Item>(new Item(calls, "t"), 2) { IncreaseMode = modes[i] };
                 spawner.Capacity = 1;
                 Item first = spawner.Spawn();
-                spawner.Spawn();
+                Item second = spawner.Spawn();
                 Item third = spawner.Spawn();
 
                 Assert.Equal(capacities[i], spawner.Capacity);
                 Assert.Equal(modes[i] == -2, ReferenceEquals(first, third));
+                // Recovery takes back the slots in turn, so the next one is the second, not the first again.
+                Assert.Equal(modes[i] == -2, ReferenceEquals(second, spawner.Spawn()));
             }
         }
 

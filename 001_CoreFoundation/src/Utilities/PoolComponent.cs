@@ -82,6 +82,7 @@ namespace CoreFoundation.Utilities
 
 		void OnBuilded(Transform instance)
 		{
+			UObjectHelper.SetActive(instance, false);
 			UObjectHelper.AttachChild(transform, instance);
 			if (null != this.Builded)
 				this.Builded.Invoke(instance);
