@@ -43,10 +43,14 @@ namespace Tests.CoreFoundation.Bundle
             int bytes = this.remote["ui"].Bytes().Length + this.remote["map"].Bytes().Length;
             Assert.Equal(new[] { "Detected " + bytes }, this.events);
             Assert.False(File.Exists(Path.Combine(this.folders.External, "ui.bundle")));
+            List<float> progress = new List<float>();
+            updater.Progressing += (stage, value) => progress.Add(value);
 
             Assert.True(updater.Download());
             Assert.True(this.server.Pump(() => this.events.Count > 1));
             Assert.Equal("Completed", this.events[1]);
+            // Both bundles start at once, and nothing has arrived when the download first reports.
+            Assert.Equal(0f, progress[0]);
             Assert.Equal("1.0.1\n0", File.ReadAllText(Path.Combine(this.folders.External, "version.txt")));
             Assert.Equal(this.remote.DatabaseBundle(), File.ReadAllBytes(Path.Combine(this.folders.External, "database.bundle")));
             Assert.Equal(this.remote["map"].Bytes(), File.ReadAllBytes(Path.Combine(this.folders.External, "map.bundle")));

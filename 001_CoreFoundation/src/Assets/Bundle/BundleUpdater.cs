@@ -902,11 +902,7 @@ namespace CoreFoundation.Assets.Bundle
             for (int i = 0; i < downloadingList.Count; i++)
             {
                 BundleDownloadInfo downloadInfo = downloadingList[i];
-                if (downloadInfo.www == null)
-                {
-                    num += downloadInfo.info.Size;
-                }
-                else
+                if (downloadInfo.www != null)
                 {
                     num += downloadInfo.www.progress * downloadInfo.info.Size;
                 }
