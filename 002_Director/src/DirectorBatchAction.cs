@@ -104,9 +104,9 @@ namespace Director
 				{
 					var drc = drt as DirectorClip;
 					drc.DoEnter();
-					// Each child clip is squeezed into one instant: enter, a single stay at this
-					// action's Firetime, then exit.
-					drc.DoStay(Firetime);
+					// Each child clip is squeezed into one instant: enter, a single stay at the
+					// clip's end, then exit.
+					drc.DoStay(drc.Duration);
 					drc.DoExit();
 				}
 			}
@@ -130,7 +130,7 @@ namespace Director
 				{
 					var drc = drt as DirectorClip;
 					drc.DoReverseEnter();
-					drc.DoStay(Firetime);
+					drc.DoStay(0);
 					drc.DoReverseExit();
 				}
 			}

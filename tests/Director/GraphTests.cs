@@ -57,12 +57,12 @@ namespace Tests.Director
             Timeline.Graph<TraceAction>(batch, 0f).name = "BA";
             Timeline.Graph<TraceClip>(batch, 0f, 0.5f).name = "BC";
             Timeline.Play(player, 5);
-            Assert.Equal(new[] { "BA:Trigger@0.3", "BC:Enter", "BC:Stay0.3", "BC:Exit" }, Timeline.Trace);
+            Assert.Equal(new[] { "BA:Trigger@0.3", "BC:Enter", "BC:Stay0.5", "BC:Exit" }, Timeline.Trace);
 
             Timeline.Trace.Clear();
             player.Goto(0f);
             EngineLoop.Frame(0.1f);
-            Assert.Equal(new[] { "BC:ReverseEnter", "BC:Stay0.3", "BC:Restore", "BC:ReverseExit", "BA:Restore", "BA:Reverse@0.0" }, Timeline.Trace);
+            Assert.Equal(new[] { "BC:ReverseEnter", "BC:Stay0.0", "BC:Restore", "BC:ReverseExit", "BA:Restore", "BA:Reverse@0.0" }, Timeline.Trace);
         }
 
         [Fact]
