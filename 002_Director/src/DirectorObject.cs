@@ -299,7 +299,7 @@ namespace Director
 		/// <summary>
 		/// Packs each level's sibling slot into 6 bits, with self lowest, so lower ordinals rank
 		/// higher. Each field holds 0..63, so sibling indices must stay below 64. Ordinal 1 under a
-		/// root at ordinal 0 gives 62 | 63&lt;&lt;6 = 4094, shifted left by 14. More than five
+		/// root at ordinal 0 gives 62 | 63&lt;&lt;6 = 4094, shifted left by 20. More than five
 		/// levels logs and returns 0.
 		/// </summary>
 		protected virtual uint GetPriority()
@@ -324,7 +324,7 @@ namespace Director
 				parent = parent.parent;
 			}
 
-			value = value << (32 - (levels + 1) * bitCount);
+			value = value << (32 - levels * bitCount);
 			return value;
 		}
 

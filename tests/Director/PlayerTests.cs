@@ -48,11 +48,20 @@ namespace Tests.Director
             DirectorGlobalTrack track = Timeline.GlobalTrack(player);
             Timeline.Graph<TraceAction>(track, 0.3f).name = "X";
             Timeline.Graph<TraceAction>(track, 0.3f).name = "Y";
+            // A track one level deeper: an actor group in a folder group.
+            DirectorActorGroup actors = Timeline.Add<DirectorActorGroup>(Timeline.Add<DirectorFolderGroup>(player));
+            DirectorActorTrack deep = Timeline.Add<DirectorActorTrack>(actors);
+            Timeline.Graph<TraceAction>(deep, 0.3f).name = "P";
+            Timeline.Graph<TraceAction>(deep, 0.3f).name = "Q";
             Timeline.Play(player, 5);
             player.Goto(0.1f);
             EngineLoop.Frame(0.1f);
 
-            Assert.Equal(new[] { "X:Trigger@0.3", "Y:Trigger@0.3", "Y:Restore", "Y:Reverse@0.1", "X:Restore", "X:Reverse@0.1" }, Timeline.Trace);
+            Assert.Equal(new[]
+            {
+                "X:Trigger@0.3", "Y:Trigger@0.3", "P:Trigger@0.3", "Q:Trigger@0.3",
+                "Y:Restore", "Y:Reverse@0.1", "X:Restore", "X:Reverse@0.1", "Q:Restore", "Q:Reverse@0.1", "P:Restore", "P:Reverse@0.1",
+            }, Timeline.Trace);
         }
 
         [Fact]
