@@ -88,9 +88,9 @@ namespace DirectorLibrary
             base.OnStay(selfTime);
             if (isPlaying)
             {
-                float val = amount.GetValue(selfTime);
+                float val = amount.GetValue(selfTime / Duration);
                 ImageEffect effect = GetImageEffect();
-                // Per-frame amount, sampled at the clip's local time.
+                // Per-frame amount, sampled at the clip's progress.
                 effect.Refresh(1, val);
             }
         }

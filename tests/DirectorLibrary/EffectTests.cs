@@ -30,7 +30,8 @@ namespace Tests.DirectorLibrary
             CameraShake shake = Timeline.Graph<CameraShake>(track, 0.2f, 0.4f);
             Timeline.Graph<CameraCentreBlur>(track, 0.2f, 0.2f);
             Timeline.Graph<ScreenGray>(track, 0.2f, 0.2f);
-            Timeline.Graph<BlackScreenEffect>(track, 0.2f, 0.2f);
+            BlackScreenEffect fade = Timeline.Graph<BlackScreenEffect>(track, 0.2f, 0.2f, "{\"amount\":{\"value\":{\"type\":1,\"min\":0,\"max\":1}}}");
+            Set(fade, "amount.value.curve1", AnimationCurve.Linear(0, 0, 1, 1));
             Timeline.Play(player, 5);
 
             float lift = 4f * Get<AnimationCurve>(shake, "positionCurve").Evaluate((player.PlaybackTime - 0.2f) / 0.4f);
@@ -38,7 +39,8 @@ namespace Tests.DirectorLibrary
             Assert.Equal(new[] { 1, 1, 1 }, new[] { blur.Level, gray.Level, black.Level });
             Assert.Equal(new[] { "2:1", "1:0.01", "3:0", "1:0.01", "3:0" }, blur.Refreshes);
             Assert.Equal(new[] { "2:1", "1:0.01", "1:0.01" }, gray.Refreshes);
-            Assert.Equal(new[] { "2:1", "1:0.5", "1:0.5" }, black.Refreshes);
+            Assert.Equal(3, black.Refreshes.Count);
+            Assert.Equal((player.PlaybackTime - 0.2f) / 0.2f, float.Parse(black.Refreshes[2].Substring(2)), 3);
 
             EngineLoop.Frames(10, 0.1f);
             Assert.False(player.IsPlaying);
