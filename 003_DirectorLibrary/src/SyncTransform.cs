@@ -149,7 +149,7 @@ namespace DirectorLibrary
 			if(syncScale)
 			{
 				if(scaleSpace == Space.World){
-					var tmp = agent.worldToLocalMatrix.MultiplyPoint( (Vector3)scaleValue );
+					var tmp = agent.parent == null ? (Vector3)scaleValue : agent.parent.worldToLocalMatrix.MultiplyVector((Vector3)scaleValue);
 					agent.localScale = tmp;
 					if(scaleTarget.Value != null)
 					{
@@ -163,7 +163,7 @@ namespace DirectorLibrary
 						}
 						else
 						{
-							var tmp2 = agent.parent.worldToLocalMatrix.MultiplyPoint(t.lossyScale);
+							var tmp2 = agent.parent.worldToLocalMatrix.MultiplyVector(t.lossyScale);
 							agent.localScale = tmp2;
 						}
 					}

@@ -56,9 +56,14 @@ namespace Tests.DirectorLibrary
             Get<NEnum>(followTarget, "space").Value = Space.World;
             Transform sync = Actor(player, "Sync", out track);
             SyncTransform syncTransform = Timeline.Graph<SyncTransform>(track, 0.2f, 0.4f,
-                "{\"syncPosition\":true,\"syncRotation\":true,\"rotationSpace\":1,\"rotationValue\":{\"value\":{\"x\":0,\"y\":45,\"z\":0}},\"syncParent\":true}");
+                "{\"syncPosition\":true,\"syncRotation\":true,\"rotationSpace\":1,\"rotationValue\":{\"value\":{\"x\":0,\"y\":45,\"z\":0}},\"syncScale\":true,\"syncParent\":true}");
             Set(syncTransform, "positionTarget.value", side);
+            Transform big = new GameObject("Big").transform;
+            big.localScale = Vector3.one * 3;
+            Set(syncTransform, "scaleTarget.value", big);
             Set(syncTransform, "parentTarget.value", goal);
+            Transform grow = Actor(player, "Grow", out track);
+            Timeline.Graph<SyncTransform>(track, 0.2f, 0.4f, "{\"syncScale\":true,\"scaleValue\":{\"value\":{\"x\":2,\"y\":2,\"z\":2}}}");
             Timeline.Play(player, 5);
 
             float p = (player.PlaybackTime - 0.2f) / 0.4f;
@@ -73,9 +78,11 @@ namespace Tests.DirectorLibrary
             Near(side.position, sync.position);
             Near(Quaternion.Euler(0, 45, 0), sync.localRotation);
             Assert.Same(goal, sync.parent);
+            Near(Vector3.one * 3, sync.localScale);
+            Near(Vector3.one * 2, grow.localScale);
 
             player.Stop();
-            foreach (Transform actor in new[] { move, rotate, scale, moveTo, rotateTo, lookAt, lookAtPoint, follow, sync })
+            foreach (Transform actor in new[] { move, rotate, scale, moveTo, rotateTo, lookAt, lookAtPoint, follow, sync, grow })
             {
                 Near(Vector3.zero, actor.position);
                 Near(Quaternion.identity, actor.rotation);
