@@ -34,6 +34,8 @@ namespace DirectorLibrary
 			// the clip decides what moves.
 			path.MoveObject = targetObject;
 			path.EditorPlay();
+			// EditorPlay marks the path as playing; the clip moves it by Run, not its own Update.
+			path.enabled = false;
 		}
 		protected override void OnRestoring()
 		{

@@ -36,9 +36,7 @@ namespace Tests.DirectorLibrary
             EffectPlayer player = Timeline.Player(1f);
             PathTrack track = Timeline.Add<PathTrack>(Timeline.Add<DirectorGlobalGroup>(player));
             PathClip clip = Timeline.Graph<PathClip>(track, 0.2f, 0.4f);
-            CurvePath path = clip.GetComponent<CurvePath>();
-            path.enabled = false;
-            Timeline.Fill(path, Line);
+            Timeline.Fill(clip.GetComponent<CurvePath>(), Line);
             Transform mover = new GameObject("Mover").transform;
             clip.TargetAgentObject("targetObject", mover);
             Timeline.Play(player, 5);
