@@ -758,9 +758,15 @@ namespace DirectorLibrary
 		void UpdateTargetPosition(int pointIndex, float t)
 		{
 			
-			// The final point starts no segment, so the target stays where it is.
+			// The final point starts no segment: from there on the target stands at the last
+			// segment's end.
 			if (pointIndex >= Count - 1)
-				return;
+			{
+				if (pointIndex == 0)
+					return;
+				pointIndex--;
+				t = float.MaxValue;
+			}
 			Vector3 tempPosition = Vector3.zero;
 			PathPointData startPoint = points[pointIndex];
 			PathPointData endPoint = points[pointIndex + 1];

@@ -33,9 +33,9 @@ namespace Tests.DirectorLibrary
         [Fact]
         public void PathClipMovesItsTargetAlongTheCurvePathAndStopPutsItBack()
         {
-            EffectPlayer player = Timeline.Player(1f);
+            EffectPlayer player = Timeline.Player(2f);
             PathTrack track = Timeline.Add<PathTrack>(Timeline.Add<DirectorGlobalGroup>(player));
-            PathClip clip = Timeline.Graph<PathClip>(track, 0.2f, 0.4f);
+            PathClip clip = Timeline.Graph<PathClip>(track, 0.2f, 1.2f);
             Timeline.Fill(clip.GetComponent<CurvePath>(), Line);
             Transform mover = new GameObject("Mover").transform;
             clip.TargetAgentObject("targetObject", mover);
@@ -43,6 +43,9 @@ namespace Tests.DirectorLibrary
 
             Assert.Equal(10f * (player.PlaybackTime - 0.2f), mover.position.x, 3);
             Assert.True(Quaternion.LookRotation(Vector3.right) == mover.rotation);
+            // Past the path's end the target stands at its last point.
+            EngineLoop.Frames(10, 0.1f);
+            Assert.Equal(10f, mover.position.x, 3);
             player.Stop();
             Assert.Equal(Vector3.zero, mover.position);
             Assert.True(Quaternion.identity == mover.rotation);
