@@ -30,12 +30,13 @@ namespace ExtraFoundation.Components
         private void Update()
         {
             frameCount++;
-            float elapsed = Time.realtimeSinceStartup - lastTime;
+            float now = Time.realtimeSinceStartup;
+            float elapsed = now - lastTime;
             if (elapsed >= interval)
             {
                 frameRate = string.Format("FPS: {0:F1}", frameCount / elapsed);
                 frameCount = 0;
-                lastTime = Time.realtimeSinceStartup;
+                lastTime = now;
             }
         }
 
