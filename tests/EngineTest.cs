@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Reflection.Emit;
 using CoreFoundation;
+using CoreFoundation.Assets;
 using CoreFoundation.Assets.Bundle;
 using CoreFoundation.Managers;
 using Example;
@@ -26,7 +27,8 @@ namespace Tests
 
             // A new run of the program starts these classes afresh: the SDK manager without the adapters it made in
             // the last run, the voice SDK's singleton able to make itself again (it stops once the program has quit),
-            // and the bundle updater, loader and background download without the last run's switches and events.
+            // and the default and bundle loaders, the bundle updater and the background download without the last run's
+            // switches and events.
             foreach (Type type in ProgramStatics)
             {
                 ResetStatics(type);
@@ -35,7 +37,8 @@ namespace Tests
 
         private static readonly Type[] ProgramStatics =
         {
-            typeof(SDKManager), typeof(YunvaIM.MonoSingleton<YunvaIM.YunVaImSDK>), typeof(BundleUpdater), typeof(BundleLoader), typeof(BundleBGDownLoad)
+            typeof(SDKManager), typeof(YunvaIM.MonoSingleton<YunvaIM.YunVaImSDK>), typeof(AssetDefaultLoader), typeof(BundleUpdater), typeof(BundleLoader),
+            typeof(BundleBGDownLoad)
         };
 
         /// <summary>Every static field back at its default, then the class's static initializers run again.</summary>

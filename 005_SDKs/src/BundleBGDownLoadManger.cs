@@ -1,8 +1,10 @@
 using System.Collections;
 using System.IO;
 using CoreFoundation;
+using CoreFoundation.Assets;
 using CoreFoundation.Assets.Bundle;
 using CoreFoundation.Helpers;
+using CoreFoundation.Managers;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Events;
@@ -24,8 +26,8 @@ public class BundleBGDownLoadManger : MonoBehaviour
     public long SDReadSystemSize = 300;
     public string minSDReadText = "为了您能够更加流畅的进行游戏，请保证有多于300M的空间，愿您愉快的游戏！！！";
     /// <summary>
-    /// Fields in this region only feed GetSDReadSystemCallBack; the warning shows at most once per
-    /// instance because showMinSDReadWarning is never reset.
+    /// Fields in this region feed Update's poll and GetSDReadSystemCallBack; the warning shows at
+    /// most once per instance because showMinSDReadWarning is never reset.
     /// </summary>
     float time = 0;
     long SDReadSystem = 0;
@@ -97,10 +99,38 @@ public class BundleBGDownLoadManger : MonoBehaviour
         messageRetry.GetComponent<Button>().onClick.AddListener(onClickRetry);
         messageQuit.GetComponent<Button>().onClick.AddListener(onClickQuit);
         DontDestroyOnLoad(this.gameObject);
+        BundleBGDownLoad.IsCopyUsedBundle = isCopyUsedBundle;
+        if (isWriteUsedAsset || isWriteUsedAB)
+        {
+            m_logPath = Application.persistentDataPath + "/UsedAsset.txt";
+            m_logABPath = Application.persistentDataPath + "/UsedAB.txt";
+            CreateLogFile();
+        }
+        if (isWriteUsedAsset)
+        {
+            AssetDefaultLoader.LoadImplEvent += copyRes;
+        }
+        if (isWriteUsedAB)
+        {
+            BundleLoader.LoadBundleEvent += hash => copyRes(hash.ToString(), useABList, m_logABPath);
+        }
     }
 
     private void Start()
     {
+    }
+
+    /// <summary>
+    /// Asks the device SDK for the free storage every detectionTime seconds.
+    /// </summary>
+    private void Update()
+    {
+        time += Time.deltaTime;
+        if (time >= detectionTime)
+        {
+            time = 0;
+            SDKManager.Command("Misc.GetSDReadSystem", GetSDReadSystemCallBack);
+        }
     }
 
     /// <summary>
@@ -199,18 +229,23 @@ public class BundleBGDownLoadManger : MonoBehaviour
     }
 
     /// <summary>
-    /// The file is opened in append mode, so m_logPath must already exist or be creatable;
+    /// The file is opened in append mode, so the log path must already exist or be creatable;
     /// CreateLogFile empties it by deleting and recreating.
     /// </summary>
     void copyRes(string name)
     {
-        if (useAssetList.Contains(name))
+        copyRes(name, useAssetList, m_logPath);
+    }
+
+    void copyRes(string name, ArrayList useList, string logPath)
+    {
+        if (useList.Contains(name))
         {
             return;
         }
-        useAssetList.Add(name);
+        useList.Add(name);
 
-        var fw = File.Open(m_logPath, FileMode.Append, FileAccess.Write);
+        var fw = File.Open(logPath, FileMode.Append, FileAccess.Write);
         using (var sw = new StreamWriter(fw))
         {
             sw.WriteLine(name);

@@ -1,6 +1,9 @@
+using System;
 using System.IO;
+using System.Linq;
 using CoreFoundation.Assets;
 using CoreFoundation.Assets.Bundle;
+using CoreFoundation.Helpers;
 using Tests.CoreFoundation.Assets;
 using UnityEngine;
 using Xunit;
@@ -74,6 +77,64 @@ namespace Tests.SDKs
             Assert.Equal("assets/extra/hall.txt@1", BundleFolders.Text(hall.Asset));
         }
 
+        [Fact]
+        public void LowStorageOpensTheWarningOnceAtTheNextPoll()
+        {
+            StartApp(this.Launcher(true), this.Screen);
+            int poll = (int)(this.manager.detectionTime * 30) + 2;
+            Assert.False(EngineLoop.RunUntil(() => this.messageBox.activeSelf, poll));
+
+            this.manager.SDReadSystemSize = long.MaxValue;
+            Assert.True(EngineLoop.RunUntil(() => this.messageBox.activeSelf, poll));
+            Assert.Equal(this.manager.minSDReadText, this.messageText.text);
+            Assert.True(this.ok.activeSelf);
+            Assert.False(this.retry.activeSelf);
+            Assert.False(this.quit.activeSelf);
+            Click(this.ok);
+            Assert.False(this.messageBox.activeSelf);
+            Assert.False(EngineLoop.RunUntil(() => this.messageBox.activeSelf, poll));
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void CopyUsedBundleCopiesEachBundleLoadedInTheEditor(bool copy)
+        {
+            Application.platform = RuntimePlatform.WindowsEditor;
+            StartApp(this.Launcher(true), this.Screen("isCopyUsedBundle", copy));
+            Assert.Equal("assets/ui/title.txt@1", BundleFolders.Text(BundleFolders.Await(AssetManager.LoadAsync("assets/ui/title.txt")).Asset));
+            Assert.Equal(copy, File.Exists(Path.Combine(this.folders.Root, "Temp", "first", "ui.bundle")));
+        }
+
+        [Fact]
+        public void UsedAssetLogHoldsEachAssetTheDefaultLoaderLoadsOnce()
+        {
+            Resources.Register("assets/ui/title", new TextAsset("title"));
+            Resources.Register("assets/ui/logo", new TextAsset("logo"));
+            StartApp(this.Launcher(true, "CoreFoundation.Assets.AssetDefaultLoader"), this.Screen("isWriteUsedAsset"));
+            foreach (string name in new[] { "assets/ui/title.txt", "assets/ui/logo.txt", "assets/ui/title.txt" })
+            {
+                Assert.NotNull(BundleFolders.Await(AssetManager.LoadAsync(name)).Asset);
+            }
+
+            Assert.Equal(new[] { "assets/ui/title.txt", "assets/ui/logo.txt" }, File.ReadAllLines(Path.Combine(this.folders.External, "UsedAsset.txt")));
+        }
+
+        [Fact]
+        public void UsedBundleLogHoldsEachLoadedBundlesHashOnce()
+        {
+            this.Publish();
+            StartApp(this.Launcher(true), this.Screen("isWriteUsedAB"));
+            foreach (string name in new[] { "assets/ui/title.txt", "assets/extra/hall.txt", "assets/ui/title.txt" })
+            {
+                AssetHandle handle = AssetManager.LoadAsync(name);
+                Assert.True(this.server.Pump(() => handle.IsCompleted));
+            }
+
+            Assert.Equal(new[] { this.set["ui"], this.set["extra"] }.Select(b => IOHelper.PathHashCode("original/" + b.Name).ToString()),
+                File.ReadAllLines(Path.Combine(this.folders.External, "UsedAB.txt")));
+        }
+
         /// <summary>The server's bundles folder holds what the package lacks.</summary>
         private void Publish()
         {
@@ -81,9 +142,9 @@ namespace Tests.SDKs
             File.WriteAllBytes(Path.Combine(this.folders.Server, "bundles", "extra.bundle"), this.set["extra"].Bytes());
         }
 
-        private string Launcher(bool open)
+        private string Launcher(bool open, string loaderClass = BundleLoaderClass)
         {
-            return LauncherData(BundleLoaderClass, "\"appSetupList\":[{\"className\":\"BundleBGDownLoadSetup\","
+            return LauncherData(loaderClass, "\"appSetupList\":[{\"className\":\"BundleBGDownLoadSetup\","
                 + "\"dataSet\":{\"keys\":[\"isOpen\",\"remoteUrl\"],\"values\":[{\"type\":2,\"boolValue\":" + (open ? "true" : "false")
                 + "},{\"type\":3,\"stringValue\":\"" + this.server.Url + "\"}]}}]");
         }
@@ -97,6 +158,16 @@ namespace Tests.SDKs
             Set(this.manager, "messageOK", this.ok);
             Set(this.manager, "messageRetry", this.retry);
             Set(this.manager, "messageQuit", this.quit);
+        }
+
+        /// <summary>The manager's screen with one of its settings set.</summary>
+        private Action<GameObject> Screen(string setting, bool on = true)
+        {
+            return launcher =>
+            {
+                this.Screen(launcher);
+                Set(this.manager, setting, on);
+            };
         }
     }
 }

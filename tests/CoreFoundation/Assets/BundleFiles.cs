@@ -14,7 +14,7 @@ namespace Tests.CoreFoundation.Assets
 {
     /// <summary>
     /// Temp folders that the engine's paths point at while a test runs: Builtin (streaming assets), External
-    /// (persistent data), Cache (temporary cache) and Server (what a test's update server serves).
+    /// (persistent data), Cache (temporary cache), Data (the app's data) and Server (what a test's update server serves).
     /// </summary>
     public sealed class BundleFolders : IDisposable
     {
@@ -29,7 +29,8 @@ namespace Tests.CoreFoundation.Assets
             Application.streamingAssetsPath = this.Builtin;
             Application.persistentDataPath = this.External;
             Application.temporaryCachePath = this.Cache;
-            foreach (string folder in new[] { this.Builtin, this.External, this.Cache, this.Server })
+            Application.dataPath = this.Data;
+            foreach (string folder in new[] { this.Builtin, this.External, this.Cache, this.Data, this.Server })
             {
                 Directory.CreateDirectory(folder);
             }
@@ -40,6 +41,8 @@ namespace Tests.CoreFoundation.Assets
         public string External { get { return Path.Combine(this.Root, "external"); } }
 
         public string Cache { get { return Path.Combine(this.Root, "cache"); } }
+
+        public string Data { get { return Path.Combine(this.Root, "data"); } }
 
         public string Server { get { return Path.Combine(this.Root, "server"); } }
 
@@ -72,7 +75,7 @@ namespace Tests.CoreFoundation.Assets
         public void Dispose()
         {
             this.http?.Dispose();
-            Application.streamingAssetsPath = Application.persistentDataPath = Application.temporaryCachePath = null;
+            Application.streamingAssetsPath = Application.persistentDataPath = Application.temporaryCachePath = Application.dataPath = null;
             try
             {
                 Directory.Delete(this.Root, true);

@@ -49,8 +49,11 @@ namespace Tests.CoreFoundation.Bundle
             Assert.True(updater.Download());
             Assert.True(this.server.Pump(() => this.events.Count > 1));
             Assert.Equal("Completed", this.events[1]);
-            // Both bundles start at once, and nothing has arrived when the download first reports.
+            // Both bundles start at once, and nothing has arrived when the download first reports; only the last
+            // bundle's arrival reports it whole.
             Assert.Equal(0f, progress[0]);
+            Assert.Equal(1f, progress[progress.Count - 1]);
+            Assert.DoesNotContain(1f, progress.GetRange(0, progress.Count - 1));
             Assert.Equal("1.0.1\n0", File.ReadAllText(Path.Combine(this.folders.External, "version.txt")));
             Assert.Equal(this.remote.DatabaseBundle(), File.ReadAllBytes(Path.Combine(this.folders.External, "database.bundle")));
             Assert.Equal(this.remote["map"].Bytes(), File.ReadAllBytes(Path.Combine(this.folders.External, "map.bundle")));

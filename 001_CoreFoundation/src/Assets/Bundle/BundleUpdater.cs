@@ -795,6 +795,7 @@ namespace CoreFoundation.Assets.Bundle
 
             downloadingList.Remove(downloadInfo);
             downloadedList.Add(downloadInfo);
+            UpdateProgress();
         }
 
         private void OnDownloadBundleFailed(BundleInfo bundleInfo)
