@@ -102,8 +102,8 @@ public class BundleBGDownLoadManger : MonoBehaviour
         BundleBGDownLoad.IsCopyUsedBundle = isCopyUsedBundle;
         if (isWriteUsedAsset || isWriteUsedAB)
         {
-            m_logPath = Application.persistentDataPath + "/UsedAsset.txt";
-            m_logABPath = Application.persistentDataPath + "/UsedAB.txt";
+            m_logPath = IOHelper.ExternalPath("UsedAsset.txt");
+            m_logABPath = IOHelper.ExternalPath("UsedAB.txt");
             CreateLogFile();
         }
         if (isWriteUsedAsset)
