@@ -1,8 +1,8 @@
 // Stand-in for the voice SDK's C# side (YunvaIM.YunVaImSDK and its reply types): a voice service is not rebuilt.
 // It answers through the callbacks each call hands it, on a later frame, with replies built from the call's
 // input: a recording is a blank file at the path given, its length the time between start and stop; its "upload"
-// is that file's URL, under the id the recording was started with; recognition finds no words; playing lasts the
-// recording's length.
+// is that file's URL, with the file's name as its id; each reply carries the ext the recording was started with;
+// recognition finds no words; playing lasts the recording's length.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -37,6 +37,7 @@ namespace YunvaIM
         public int result;
         public string fileid;
         public string fileurl;
+        public string ext;
     }
 
     public class ImSpeechStopResp
@@ -121,7 +122,7 @@ namespace YunvaIM
             this.replies.Enqueue(() =>
             {
                 stopResponse?.Invoke(new ImRecordStopResp { time = (uint)(length * 1000f), ext = ext });
-                uploadResponse?.Invoke(new ImUploadFileResp { fileid = ext, fileurl = new Uri(Path.GetFullPath(path)).AbsoluteUri });
+                uploadResponse?.Invoke(new ImUploadFileResp { fileid = Path.GetFileName(path), ext = ext, fileurl = new Uri(Path.GetFullPath(path)).AbsoluteUri });
                 speechResponse?.Invoke(new ImSpeechStopResp { ext = ext });
             });
         }

@@ -235,12 +235,12 @@ namespace SDKs
         }
 
         /// <summary>
-        /// This lookup uses fileid as the key, not ext.
+        /// Like the other callbacks, this finds the Msg by ext, the recording id.
         /// </summary>
         void OnUploadResp(string name, ImUploadFileResp uploadResp)
         {
             Msg msg = null;
-            if (!messages.TryGetValue( uploadResp.fileid, out msg))
+            if (!messages.TryGetValue( uploadResp.ext, out msg))
             {
                 return;
             }
@@ -251,13 +251,13 @@ namespace SDKs
                 // recognized text. Every other mode is reported here.
                 if (msg.mode != (int)yvspeech.speech_file_and_url)
                 {
-                    messages.Remove(uploadResp.fileid);
+                    messages.Remove(uploadResp.ext);
                     OnCommanded(name, msg.url, msg.time, msg.mode, string.Empty, msg.ext, uploadResp.result);
                 }
             }
             else
             {
-                messages.Remove(uploadResp.fileid);
+                messages.Remove(uploadResp.ext);
                 OnCommanded(name, string.Empty, 0, msg.mode, string.Empty, msg.ext, uploadResp.result);
             }
         }
