@@ -187,10 +187,9 @@ namespace CoreFoundation
                     case MutableType.Quaternion: return typeof(Quaternion);
                     case MutableType.Rect: return typeof(Rect);
                     case MutableType.Color: return typeof(Color);
-                    case MutableType.Enum:
-                    // Enum and Object both resolve their type from stringValue; for Object only
-                    // that stored name is used, never objectValue.
-                    case MutableType.Object: return ReflectHelper.GetType(stringValue);
+                    case MutableType.Enum: return ReflectHelper.GetType(stringValue);
+                    // An Object value gives its object's type; with no object, the name in stringValue.
+                    case MutableType.Object: return objectValue != null ? objectValue.GetType() : ReflectHelper.GetType(stringValue);
                 }
                 return null;
             }

@@ -85,7 +85,7 @@ namespace Tests.CoreFoundation
                 MutableValue copy = new MutableValue(new MutableValue(MutableValue.GetType(value.GetType())) { Value = value });
 
                 Assert.Equal(value, copy.Value);
-                Assert.True(value is UnityEngine.Object || value.GetType() == copy.ValueType);
+                Assert.Equal(value.GetType(), copy.ValueType);
             }
 
             Assert.Equal(MutableType.None, MutableValue.GetType(typeof(double)));
