@@ -70,11 +70,15 @@ namespace Tests.CoreFoundation
             NArray floats = new NArray(new[] { 1f, 2f });
             floats[1] = null;
             floats.ElementType = NamedVariableType.Int;
+            NArray assigned = new NArray(new[] { 1f });
+            assigned.Value = new object[] { 2f, 3f };
+            assigned.Resize(3);
 
             Assert.Equal(new object[] { Color.green, Color.white }, new[] { colors[0], colors[1] });
             Assert.Equal(0, floats.Length);
             Assert.Equal(1, colors.CompareTo(floats));
             Assert.Equal(int.MinValue, colors.CompareTo(colors.Clone()));
+            Assert.Equal(new object[] { 2f, 3f, 0f }, new[] { assigned[0], assigned[1], assigned[2] });
         }
 
         [Fact]
@@ -108,9 +112,12 @@ namespace Tests.CoreFoundation
             NFloat speed = Linked(new NFloat(), 2, database);
             NArray linkedList = Linked(new NArray(), 3, database);
             NBool empty = Linked(new NBool(true), 0, database);
+            JsonUtility.FromJsonOverwrite("{\"floatValues\":[7]}", list);
+            object first = linkedList[0];
 
             linked.Value = true;
             speed.SetValue(4f);
+            linkedList.Value = new object[] { 5f };
             linkedList.Resize(2);
             empty.Value = true;
 
@@ -118,6 +125,7 @@ namespace Tests.CoreFoundation
             Assert.True(linked.Clone() is NBool clone && clone.Value);
             Assert.Equal(4f, ((NFloat)database.GetVariable("speed")).Value);
             Assert.Equal(2, list.Length);
+            Assert.Equal(new object[] { 7f, 5f, 0f }, new[] { first, list[0], list[1] });
             Assert.False(empty.Value);
             Assert.False(Linked(new NBool(true), 9, database).Value);
         }

@@ -52,9 +52,9 @@ namespace CoreFoundation.Variables
                         NArray a = linkedVariable as NArray;
                         if (a != null)
                         {
-                            // Reads the linked array's field directly, not its Value. An
-                            // uninitialised linked cache therefore comes back as null.
-                            return a.value;
+                            // Through the linked array's Value, so an uninitialised cache is
+                            // built from its backing arrays.
+                            return a.Value;
                         }
                     }
 
@@ -75,18 +75,24 @@ namespace CoreFoundation.Variables
                         NArray a = linkedVariable as NArray;
                         if (a != null)
                         {
-                            a.value = value;
+                            a.Value = value;
                         }
                     }
                 }
                 else if (id != 0)
                 {
-                    if (this.value == null)
+                    // The backing arrays take the new elements, so Resize and SaveChanges keep
+                    // them; null only drops the cache, which is then rebuilt from them.
+                    if (value != null)
                     {
-                        InitArray();
+                        Reset(value.Length);
                     }
 
                     this.value = value;
+                    if (value != null)
+                    {
+                        SaveChanges();
+                    }
                 }
             }
         }
