@@ -109,6 +109,8 @@ namespace CoreFoundation {
             Template = template;
             originCount = count;
             itemPool = new List<PoolItem>(originCount);
+            ResidueCount = 0;
+            stopIndex = 0;
             Rebuild(count);
             return true;
         }
@@ -126,6 +128,8 @@ namespace CoreFoundation {
             Template = template;
             originCount = array.Length;
             itemPool = new List<PoolItem>(originCount);
+            ResidueCount = 0;
+            stopIndex = 0;
             for(int i = 0; i < array.Length; i++) {
                 if(array[i] == null) {
                     continue;
@@ -160,6 +164,8 @@ namespace CoreFoundation {
             Template = template;
             originCount = collection.Count;
             itemPool = new List<PoolItem>(collection.Count);
+            ResidueCount = 0;
+            stopIndex = 0;
             for(int i = 0; i < collection.Count; i++) {
                 if(collection[i] == null) {
                     continue;

@@ -42,6 +42,8 @@ namespace CoreFoundation {
             // during the second.
             progress += this.length;
             if(progress >= 1.0f) {
+                // The banked share is not counted again through the old step.
+                this.length = 0.0f;
                 Log.Warning("Progress is out of range.");
                 return;
             }

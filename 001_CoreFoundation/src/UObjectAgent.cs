@@ -49,6 +49,7 @@ namespace CoreFoundation
             if (finder != null)
             {
                 this.finderName = finder.GetType().FullName;
+                this.lastFinderName = this.finderName;
             }
         }
 
@@ -151,8 +152,8 @@ private IUObjectAgentFinder GetFinder()
             {
                 return this.GetFinder();
             }
-            // The cache and the name are set together so that GetFinder does not rebuild the
-            // finder from the name.
+            // The cache, the name and the last name are set together so that GetFinder does not
+            // rebuild the finder from the name.
             set
             {
                 if (value != null)
@@ -164,6 +165,7 @@ private IUObjectAgentFinder GetFinder()
                     this.finderName = string.Empty;
                 }
                 this.finderCache = value;
+                this.lastFinderName = this.finderName;
             }
         }
 

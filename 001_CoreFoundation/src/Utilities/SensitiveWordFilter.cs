@@ -36,8 +36,8 @@ namespace CoreFoundation.Utilities
 				Array.Sort(words);
 				Array.Reverse(words);
 			}
-			// One slot per char code; a word whose first char is U+FFFF would index out of range.
-			this.memoryLexicon = new List<string>[65535];
+			// One slot per char code, U+FFFF included.
+			this.memoryLexicon = new List<string>[65536];
 			foreach (var word in words)
 			{
 				if (word.Length <= 0)
