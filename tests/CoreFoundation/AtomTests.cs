@@ -66,6 +66,15 @@ namespace Tests.CoreFoundation
         }
 
         [Fact]
+        public void SmoothMoverWhoseRampsOverrunItsPathArrives()
+        {
+            SmoothMover smooth = Watch(new SmoothMover { Position = Vector3.zero, Target = new Vector3(10f, 0f, 0f), Speed = 4f }, "smooth");
+            smooth.Play();
+
+            Assert.True(EngineLoop.RunUntil(() => smooth.Completed, 60, 0.1f));
+        }
+
+        [Fact]
         public void MoverAlreadyAtItsTargetCompletes()
         {
             Mover mover = Watch(new Mover(Vector3.one, Vector3.one, 1f), "mover");

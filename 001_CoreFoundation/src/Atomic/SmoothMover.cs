@@ -176,7 +176,8 @@ namespace CoreFoundation.Atomic
 				}
 				else
 				{
-					var temp = Mathf.Sqrt(2.0f * dacc * distance + this.Speed * this.Speed);
+					// The third ramp covers what the first leaves of the distance.
+					var temp = Mathf.Sqrt(2.0f * dacc * (distance - firstsegmentLen) + this.Speed * this.Speed);
 					this.thirdSegmentTime = (temp - this.Speed) / dacc;
 					this.thirdSegmentTime = Mathf.Abs(this.thirdSegmentTime);
 				}
