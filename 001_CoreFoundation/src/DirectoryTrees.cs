@@ -164,6 +164,13 @@ namespace CoreFoundation
             }
 
             node = MakeNode(tree, this, name, cacheFileList);
+            // Children that fall under the new node move beneath it, as the tree's roots do.
+            for (int i = 0; i < children.Count; i++)
+            {
+                DirectoryNode child = children[i];
+                if (node.Add(child) == child)
+                    i--;
+            }
             children.Add(node);
             return node;
         }
@@ -233,7 +240,9 @@ namespace CoreFoundation
             List<string> tmp = new List<string>();
             tmp.AddRange(fileList);
             fileList.Clear();
-            CollectFileList(false);
+            // A folder deleted from disk holds no files, so all its files are reported removed.
+            if (Directory.Exists(name))
+                CollectFileList(false);
 
             for (int i = 0; i < children.Count; i++)
             {

@@ -206,6 +206,17 @@ namespace Tests.CoreFoundation
                 Assert.True(tree.Remove(root + "/levels/forest"));
                 Assert.Equal(new[] { root + "/levels/forest/tree.txt" }, levels.FileList);
                 Assert.False(tree.Remove(root + "/levels/forest"));
+
+                // A folder added between a node and its deeper child takes that child under it.
+                Assert.True(tree.Remove(root + "/levels"));
+                tree.Add(root + "/levels/forest");
+                Assert.Empty(tree.Add(root + "/levels").FileList);
+
+                List<string> removed = new List<string>();
+                tree.FileRemoved += (node, file) => removed.Add(file);
+                System.IO.Directory.Delete(root + "/levels", true);
+                tree.Refresh();
+                Assert.Equal(new[] { root + "/levels/forest/tree.txt" }, removed);
             }
             finally
             {
