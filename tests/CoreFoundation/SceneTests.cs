@@ -95,6 +95,8 @@ namespace Tests.CoreFoundation
 
             YieldHandle load = SceneManager.LoadAsync(LevelPath);
             Assert.True(EngineLoop.RunUntil(() => load.IsCompleted, 10));
+            YieldHandle again = SceneManager.LoadAsync(LevelPath);
+            Assert.True(EngineLoop.RunUntil(() => again.IsCompleted, 10));
             Scene level = SceneManager.GetByName("level1");
 
             Assert.Equal(new[] { "Switched Persist Level1", "Loaded Level1" }, events);

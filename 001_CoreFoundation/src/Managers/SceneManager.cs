@@ -128,12 +128,17 @@ namespace CoreFoundation.Managers
         {
             var name = IOHelper.GetFileNameWithoutExt(path);
             var scene = GetByName(name);
-            // Unlike Load, a scene already listed is loaded again rather than returning early.
-            if (scene == null)
+            // As in Load, a scene already listed is not loaded again; its handle completes on the
+            // next frame, so listeners can still be added.
+            if (scene != null)
             {
-                scene = new Scene(path);
-                sceneList.Add(scene);
+                var listed = new DefaultHandle();
+                App.StartCoroutine(CompleteNextFrame, listed);
+                return listed;
             }
+
+            scene = new Scene(path);
+            sceneList.Add(scene);
 
             var h = AssetManager.LoadSceneAsync(path);
             h.Listen((handle) =>
@@ -338,6 +343,12 @@ namespace CoreFoundation.Managers
             LightmapSettings.lightProbes = null;
             if (Switched != null)
                 Switched(GetByName(last.name), GetByName(current.name));
+        }
+
+        private static IEnumerator CompleteNextFrame(YieldHandle handle)
+        {
+            yield return null;
+            handle.Complete();
         }
     }
 }
