@@ -445,8 +445,7 @@ namespace CoreFoundation.Managers
             // The app argument must parse as true; any other value runs normal initialization.
             if (!string.IsNullOrEmpty(strSkipSDK) && bool.TryParse(strSkipSDK, out skipSDK) && skipSDK)
             {
-                // Yielding a state does not end the coroutine, so adapters are still created after
-                // this.
+                // The caller stops at Skipped, so no adapter is created after this.
                 yield return CoroutineState.Skipped;
             }
 
