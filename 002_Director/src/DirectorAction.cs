@@ -108,8 +108,9 @@ namespace Director
 
             lastEventType = EventType.Enter;
             hasTouched = true;
-            OnTrigger();
+            // Caches before the trigger changes the state, so a restore puts back the original.
             OnCaching();
+            OnTrigger();
             RefreshDisableState();
         }
 
@@ -146,8 +147,9 @@ namespace Director
         {  
             var time = Firetime;
 
-            // Each crossing of the fire time queues one event: Enter going past it, ReverseExit at
-            // or before it once triggered.
+            // Each crossing of the fire time queues one event: Enter going past it, ReverseExit
+            // before it once triggered, or back on it from later, so a play head held on the fire
+            // time does not flip the action.
             if (lastEventType == EventType.ReverseExit)
             {
                 if (playbackTime >= time)
@@ -157,7 +159,7 @@ namespace Director
             }
             else if (lastEventType == EventType.Enter)
             {
-                if (playbackTime <= time)
+                if (playbackTime < time || (playbackTime == time && player.LastPlaybackTime > time))
                 {
                     PushEvent(time, onReverseCallback, EventType.ReverseExit, false);
                 }

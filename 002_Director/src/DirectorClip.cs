@@ -221,8 +221,9 @@ namespace Director
 			}
 			this.lastEventType = EventType.Enter;
 			this.hasTouched = true;
-			this.OnEnter();
+			// Caches before the user event changes the state, so a restore puts back the original.
 			this.OnCaching();
+			this.OnEnter();
 			// update disable state after user event
 			this.RefreshDisableState();
 		}
@@ -366,7 +367,9 @@ namespace Director
 					PushEvent(firetime, onExitCallback, EventType.Exit, true);
 				}
 			} else if (this.lastEventType == EventType.Exit) {
-				if (playbackTime <= firetime) {
+				// On Firetime itself only when coming back from later, so a held play head does not
+				// flip it.
+				if (playbackTime < firetime || (playbackTime == firetime && this.player.LastPlaybackTime > firetime)) {
 					PushEvent(firetime, onReverseEnterCallback, EventType.ReverseEnter, false);
 					PushEvent(firetime, onStayCallback, EventType.Stay, false);
 					PushEvent(firetime, onReverseExitCallback, EventType.ReverseExit, false);

@@ -66,6 +66,21 @@ namespace Tests.Director
         }
 
         [Fact]
+        public void ActionAndClipCacheTheStateFromBeforeTheirTriggerForTheRestore()
+        {
+            EffectPlayer player = Timeline.Player(1f);
+            Transform a = new GameObject("A").transform, c = new GameObject("C").transform;
+            Timeline.Graph<NudgeAction>(Timeline.ActorTrack(player, a), 0.2f);
+            Timeline.Graph<NudgeClip>(Timeline.ActorTrack(player, c), 0.2f, 0.2f);
+            Timeline.Play(player, 4);
+            Assert.Equal(new[] { 1f, 1f }, new[] { a.position.y, c.position.y });
+
+            player.Goto(0f);
+            EngineLoop.Frame(0.1f);
+            Assert.Equal(new[] { 0f, 0f }, new[] { a.position.y, c.position.y });
+        }
+
+        [Fact]
         public void BlendClipWeighsItsBlendInAndOut()
         {
             EffectPlayer player = Timeline.Player(1f);
@@ -159,6 +174,23 @@ namespace Tests.Director
     public class TargetAction : DirectorAction
     {
         protected override void OnTrigger() { Timeline.Trace.Add(name + ":" + (Target != null ? Target.name : "none")); }
+    }
+
+    /// <summary>Graphs that lift their actor in their hook and keep the pose from before for the restore.</summary>
+    public class NudgeAction : DirectorAction
+    {
+        private Vector3 cache;
+        protected override void OnCaching() { cache = Target.position; }
+        protected override void OnTrigger() { Target.position += Vector3.up; }
+        protected override void OnRestoring() { Target.position = cache; }
+    }
+
+    public class NudgeClip : DirectorClip
+    {
+        private Vector3 cache;
+        protected override void OnCaching() { cache = Target.position; }
+        protected override void OnEnter() { Target.position += Vector3.up; }
+        protected override void OnRestoring() { Target.position = cache; }
     }
 
     public class BlendProbe : DirectorBlendClip

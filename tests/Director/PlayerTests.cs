@@ -81,6 +81,21 @@ namespace Tests.Director
         }
 
         [Fact]
+        public void APlayHeadHeldOnAFireTimeFiresItsGraphsOnce()
+        {
+            EffectPlayer player = Timeline.Player(1f);
+            DirectorGlobalTrack track = Timeline.GlobalTrack(player);
+            Timeline.Graph<TraceAction>(track, 0.3f).name = "A";
+            Timeline.Graph<TraceClip>(track, 0.3f).name = "I";
+            Timeline.Play(player, 1);
+            player.Goto(0.3f);
+            EngineLoop.Frame(0.1f);
+            player.Goto(0.3f);
+            EngineLoop.Frame(0.1f);
+            Assert.Equal(new[] { "A:Trigger@0.3", "I:Enter", "I:Stay0.0", "I:Exit" }, Timeline.Trace);
+        }
+
+        [Fact]
         public void PauseHoldsTheTimeAndResumeGoesOn()
         {
             EffectPlayer player = ThreeGraphs();
