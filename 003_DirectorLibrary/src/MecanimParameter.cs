@@ -73,8 +73,10 @@ namespace DirectorLibrary
             // OnRestoring to return to.
             this.stateNameHash = animator.GetCurrentAnimatorStateInfo(0).fullPathHash;
 
-            // OnInitialize added this Animator's stack.
-            var list = playbackMap[animator];
+            // OnInitialize added this Animator's stack; another timeline's shutdown on the same
+            // Animator may have removed it since, which leaves none.
+            Stack<MecanimParameter> list;
+            playbackMap.TryGetValue(animator, out list);
             if (list != null)
             {
                 list.Push(this);
@@ -92,7 +94,8 @@ namespace DirectorLibrary
 
             animator.Play(this.stateNameHash, 0);
 
-            var list = playbackMap[animator];
+            Stack<MecanimParameter> list;
+            playbackMap.TryGetValue(animator, out list);
             // The bottom entry is never popped, so at least one action always stays available to
             // re-apply.
             if (list == null || list.Count < 2)

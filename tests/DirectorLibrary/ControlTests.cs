@@ -118,6 +118,18 @@ namespace Tests.DirectorLibrary
             player.Goto(0.3f);
             EngineLoop.Frame(0.1f);
             Assert.Equal(2f, animator.GetFloat("speed"));
+
+            // Another timeline on the same Animator goes on after this one is destroyed.
+            EffectPlayer other = Timeline.Player(1f);
+            DirectorActorGroup second = Timeline.Add<DirectorActorGroup>(other);
+            second.TargetAgent.Object = hero.transform;
+            Timeline.Graph<SetMecanimFloat>(Timeline.Add<MecanimTrack>(second), 0.2f, 0f, "{\"paramName\":\"speed\",\"floatValue\":7}");
+            Timeline.Play(other, 1);
+            Object.Destroy(player.gameObject);
+            EngineLoop.Frames(3, 0.1f);
+            other.Goto(0f);
+            EngineLoop.Frame(0.1f);
+            Assert.Equal(7f, animator.GetFloat("speed"));
             Assert.Empty(EngineLoop.Exceptions);
         }
 
