@@ -176,9 +176,9 @@ namespace DirectorLibrary
                     int minFrame = startFrame.Value;
                     int maxFrame = endFrame.Value;
                     int nFrame = maxFrame - minFrame + 1;
-                    // Curve output 0..1 maps to 0..nFrame. It is not offset by startFrame, and an
-                    // output of exactly 1 yields nFrame.
-                    frameIndex = (int)Mathf.Lerp(0f, nFrame, curve.Evaluate(playTime));
+                    // Curve output 0..1 maps to startFrame..endFrame; an output of exactly 1 shows
+                    // endFrame.
+                    frameIndex = minFrame + Mathf.Min((int)Mathf.Lerp(0f, nFrame, curve.Evaluate(playTime)), nFrame - 1);
                     break;
                 }
             }

@@ -107,6 +107,9 @@ namespace Tests.DirectorLibrary
             MeshRenderer sheet = Actor(player, "Sheet", out track).gameObject.AddComponent<MeshRenderer>();
             sheet.sharedMaterial = new Material(Shader.Find("Standard"));
             Timeline.Graph<TextureSheet>(track, 0.2f, 0.4f, "{\"tilesX\":{\"value\":2},\"tilesY\":{\"value\":2},\"fps\":{\"value\":{\"value\":10}},\"endFrame\":{\"value\":3}}");
+            MeshRenderer ends = Actor(player, "Ends", out track).gameObject.AddComponent<MeshRenderer>();
+            Set(Timeline.Graph<TextureSheet>(track, 0.2f, 0.4f, "{\"tilesX\":{\"value\":2},\"tilesY\":{\"value\":2},\"playMode\":6,\"startFrame\":{\"value\":2},"
+                + "\"endFrame\":{\"value\":3}}"), "curve", AnimationCurve.Linear(0, 1, 1, 1));
             MeshRenderer swap = Actor(player, "Swap", out track).gameObject.AddComponent<MeshRenderer>();
             Material original = new Material(Shader.Find("Standard"));
             swap.sharedMaterial = original;
@@ -126,6 +129,8 @@ namespace Tests.DirectorLibrary
             Assert.Equal(0.5f, block.GetFloat("_Glow"));
             sheet.GetPropertyBlock(block);
             Assert.Equal(new Vector4(0.5f, 0.5f, 0.5f, 0.5f), block.GetVector("_MainTex_ST"));
+            ends.GetPropertyBlock(block);
+            Assert.Equal(new Vector4(0.5f, 0.5f, 0.5f, 0f), block.GetVector("_MainTex_ST"));
             Assert.NotSame(original, swap.sharedMaterial);
             Assert.Equal(new Color(1, 0, 0, 1), swap.sharedMaterial.GetColor("_Tint"));
             Assert.Equal(2, beam.numPositions);
