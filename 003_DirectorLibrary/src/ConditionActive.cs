@@ -34,14 +34,15 @@ namespace DirectorLibrary
                 // Reallocated only when the target count changes, so indices line up with targets.
                 activeCache = new bool[targets.Length];
             }
+            // The condition is evaluated once, so every target takes the same result.
+            bool result = condition.Test();
             for (int i = 0; i < targets.Length; i++)
             {
                 GameObject go = targets[i].Value as GameObject;
                 if (go != null)
                 {
                     activeCache[i] = go.activeSelf;
-                    // The condition is evaluated again for every target.
-                    UObjectHelper.SetActive(go, condition.Test());
+                    UObjectHelper.SetActive(go, result);
                 }
             }
         }

@@ -109,11 +109,11 @@ namespace DirectorLibrary
         }
 
         /// <summary>
-        /// Colors are stored as plain vectors, so no color-space conversion is applied.
+        /// Set as a color, so the engine converts it to the project's color space.
         /// </summary>
         protected virtual void ModifyColor(string name, Vector4 value)
         {
-            propertyBlockCache.SetVector(name, value);
+            propertyBlockCache.SetColor(name, value);
         }
 
         protected virtual void ModifyTexture(string name, Texture value)
