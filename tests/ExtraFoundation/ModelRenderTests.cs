@@ -89,6 +89,25 @@ namespace Tests.ExtraFoundation
         }
 
         [Fact]
+        public void StretchedPanelOnAScaledCanvasFitsAModelWithAPartNotYetMeshed()
+        {
+            Canvas canvas = NewCanvas();
+            canvas.transform.localScale = new Vector3(2f, 2f, 2f);
+            DirectModelRender panel = Ui("Panel", canvas.transform, typeof(DirectModelRender)).GetComponent<DirectModelRender>();
+            RectTransform rect = (RectTransform)panel.transform;
+            rect.anchorMin = Vector2.zero;
+            rect.anchorMax = Vector2.one;
+            rect.sizeDelta = new Vector2(-200f, -100f);
+            GameObject model = Model("Model");
+            new GameObject("Part", typeof(MeshFilter)).transform.SetParent(model.transform);
+            panel.SetObject(model, Vector3.forward);
+            EngineLoop.Frame();
+
+            // The panel is 200x200 canvas units, 400x400 in the world: the 2-unit model is scaled to fill it.
+            Assert.Equal(new Vector3(200f, 200f, 200f), model.transform.localScale);
+        }
+
+        [Fact]
         public void ClearingTheSlotsShutsEveryPanelDown()
         {
             DirectModelRender panel = Ui("Panel", null, typeof(DirectModelRender)).GetComponent<DirectModelRender>();

@@ -203,6 +203,8 @@ namespace ExtraFoundation.Components
 
             // Only active children are included.
             obj.GetComponentsInChildren(false, temp2);
+            // A filter whose mesh is not assigned yet has no size to add.
+            temp2.RemoveAll(filter => filter.sharedMesh == null);
 
             if (!b)
             {
@@ -274,10 +276,12 @@ namespace ExtraFoundation.Components
 
             Bounds newBounds = GeometryUtility.CalculateBounds(tempPoint, rootCanvas.transform.worldToLocalMatrix);
 
-            Vector3 sizeDelta = rectTransform.sizeDelta;
+            // The panel's real size, taken into root canvas space as well.
+            Vector3 size = rectTransform.rect.size;
             Vector3 scale = transform.lossyScale;
-            float mx = (newBounds.size.x / (sizeDelta.x * scale.x));
-            float my = (newBounds.size.y / (sizeDelta.y * scale.y));
+            Vector3 rootScale = rootCanvas.transform.lossyScale;
+            float mx = (newBounds.size.x / (size.x * scale.x / rootScale.x));
+            float my = (newBounds.size.y / (size.y * scale.y / rootScale.y));
             // The tighter axis decides: a model twice the panel's width and half its height gives
             // m = 2, scale = 0.5.
             float m = Mathf.Max(mx, my);
