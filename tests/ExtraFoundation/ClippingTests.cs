@@ -50,5 +50,18 @@ namespace Tests.ExtraFoundation
 
             Assert.False(material.IsKeywordEnabled("ENABLE_CLIP_RECT"));
         }
+
+        [Fact]
+        public void ModelMovedUnderAnotherCanvasTakesItsClipRectFromThatCanvas()
+        {
+            Build();
+            Canvas other = NewCanvas();
+            other.transform.position = new Vector3(1000f, 0f, 0f);
+            Rect2DMaskEx otherMask = Ui("Mask", other.transform, typeof(Rect2DMaskEx)).GetComponent<Rect2DMaskEx>();
+            model.transform.SetParent(otherMask.transform, false);
+            EngineLoop.Frame();
+
+            Assert.Equal(new Vector4(950f, -50f, 1050f, 50f), material.GetVector("_ClipRect"));
+        }
     }
 }

@@ -109,6 +109,8 @@ namespace ExtraFoundation.Components
         protected override void OnTransformParentChanged()
         {
             base.OnTransformParentChanged();
+            // A new parent may lie under another canvas, so the cached one is found again.
+            cacheCanvas = null;
             UpdateChildrenRender();
             UpdateClipParent();
         }
@@ -141,8 +143,8 @@ namespace ExtraFoundation.Components
         {
             get
             {
-                // The first Canvas found upward is cached and reused until it becomes null, so
-                // later reparenting to another canvas does not refresh it.
+                // The first Canvas found upward is cached and reused until it becomes null or the
+                // parent changes.
                 if (cacheCanvas == null)
                 {
                     gameObject.GetComponentsInParent<Canvas>(false, list);
