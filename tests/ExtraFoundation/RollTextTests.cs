@@ -79,6 +79,19 @@ namespace Tests.ExtraFoundation
         }
 
         [Fact]
+        public void FlipTextShowsAFirstLetterAndSetToEmptyClearsIt()
+        {
+            UIFlipText flip = Ui("Flip", null, typeof(UIFlipText)).GetComponent<UIFlipText>();
+            flip.flipInterval = 0f;
+            flip.text = "0";
+            Assert.True(EngineLoop.RunUntil(() => flip.text == "0", 100));
+
+            flip.text = string.Empty;
+            EngineLoop.Frame();
+            Assert.Equal(string.Empty, flip.text);
+        }
+
+        [Fact]
         public void FlipTextRollsAgainAfterReachingTheEndOfItsLetters()
         {
             UIFlipText flip = Ui("Flip", null, typeof(UIFlipText)).GetComponent<UIFlipText>();

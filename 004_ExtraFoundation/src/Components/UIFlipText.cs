@@ -81,8 +81,12 @@ namespace ExtraFoundation.Components
 
         void Prepare()
         {
+            // An empty target clears the shown text at once; there is nothing to flip through.
             if (string.IsNullOrEmpty(destString))
+            {
+                base.text = destString;
                 return;
+            }
 
             nextChars = destString.ToCharArray();
             if (nextChars == null)
@@ -174,8 +178,10 @@ namespace ExtraFoundation.Components
             }
             else
             {
-                // Once every character matches the target, clearing nextChars stops Update from
-                // stepping.
+                // Once every character matches the target, it is shown (a target made only of
+                // first letters, such as "0", matched without a step) and clearing nextChars stops
+                // Update from stepping.
+                base.text = destString;
                 nextChars = null;
             }
         }
