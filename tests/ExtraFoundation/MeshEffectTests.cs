@@ -111,6 +111,8 @@ namespace Tests.ExtraFoundation
             Assert.Equal(new Rect(100f, 0f, 50f, 20f), hollow.HollowedRect);
             Assert.False(hollow.IsRaycastLocationValid(centre + new Vector2(120f, 0f), camera));
             Assert.True(hollow.IsRaycastLocationValid(centre, camera));
+            // On a screen space overlay canvas no camera is given and the world is the screen.
+            Assert.False(hollow.IsRaycastLocationValid(new Vector2(110f, 5f), null));
             target.position = new Vector3(-100f, 50f, 0f);
             EngineLoop.Frame();
             Assert.Equal(new Rect(-100f, 50f, 50f, 20f), hollow.HollowedRect);

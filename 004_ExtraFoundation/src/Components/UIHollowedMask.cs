@@ -129,7 +129,8 @@ namespace ExtraFoundation.Components
                 return true;
             }
 
-            var localPosition = eventCamera.ScreenToWorldPoint(screenPoint);
+            // A screen space overlay canvas passes no camera; its world space is the screen's.
+            var localPosition = eventCamera != null ? eventCamera.ScreenToWorldPoint(screenPoint) : (Vector3)screenPoint;
             Vector2 position = transform.InverseTransformPoint(localPosition);
 
             // Adding half the size converts the centre-based hole into Rect's corner-based test; a
