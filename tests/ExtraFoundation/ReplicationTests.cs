@@ -37,6 +37,7 @@ namespace Tests.ExtraFoundation
             Assert.All(replicator.Instances, i => Assert.Equal("Prefab", i.name));
 
             GridTool grid = new GameObject("Grid", typeof(GridTool)).GetComponent<GridTool>();
+            Set(grid, "childSize", new Vector2(2f, 1f));
             Call(grid, "OnProduce");
             Assert.Equal(9, grid.transform.childCount);
             Transform cell = grid.transform.Find("8");
@@ -44,6 +45,10 @@ namespace Tests.ExtraFoundation
             Camera camera = grid.GetComponent<Camera>();
             Assert.True(camera.orthographic);
             Assert.True(camera.ViewportToWorldPoint(new Vector3(5f / 6f, 5f / 6f, 0f)) == cell.position);
+            // Cells keep the child size's shape, twice as wide as tall; the spheres leave the shared default material as it was.
+            Vector3 step = grid.transform.Find("4").position - grid.transform.Find("0").position;
+            Assert.Equal(2f, step.x / step.y, 4);
+            Assert.Equal("Standard", GameObject.CreatePrimitive(PrimitiveType.Cube).GetComponent<Renderer>().sharedMaterial.shader.name);
 
             GameObject runtimeOnly = new GameObject("EditorOnly", typeof(DestroyAtRuntime));
             Assert.True(runtimeOnly == null);
@@ -58,6 +63,8 @@ namespace Tests.ExtraFoundation
             Set(duplicator, "cloneCount", 2);
             Assert.Equal(new[] { "Item", "Slot0" }, duplicator.GetCloneObjects().Select(c => c.name));
             Assert.Equal(2, duplicator.transform.childCount);
+            Set(duplicator, "cloneCount", 0);
+            Assert.Equal(new[] { "Item" }, duplicator.GetCloneObjects().Select(c => c.name));
         }
     }
 }

@@ -118,7 +118,7 @@ namespace ExtraFoundation.Components
 			if ( UseTemplate )
 			{
 				templateObject.SetActive( !hideInitial );
-				cloneCount -= 1;
+				cloneCount = Mathf.Max( cloneCount - 1, 0 );
 			}
 
 

@@ -47,7 +47,7 @@ namespace ExtraFoundation.Components
         {
             attachCamera = GetComponent<Camera> ();
             attachCamera.orthographic = true;
-            attachCamera.aspect = childSize.y / childSize.x;
+            attachCamera.aspect = childSize.x / childSize.y;
             attachCamera.nearClipPlane = 0;
             attachCamera.farClipPlane = 20;
         }
@@ -169,7 +169,8 @@ namespace ExtraFoundation.Components
             {
                 DestroyImmediate (component);
             }
-            o.GetComponent<Renderer> ().sharedMaterial.shader = Shader.Find ("Unlit/Texture");
+            // A material of its own: the primitive's shared one is the engine's default material.
+            o.GetComponent<Renderer> ().sharedMaterial = new Material (Shader.Find ("Unlit/Texture"));
             return o;
         }
 

@@ -380,11 +380,19 @@ namespace UnityEngine
             return null;
         }
 
+        /// <summary>The engine's default material, which every primitive shares.</summary>
+        private static Material defaultMaterial;
+
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
             GameObject go = new GameObject(type.ToString());
             go.AddComponent<MeshFilter>().sharedMesh = new Mesh();
-            go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+            if (defaultMaterial == null)
+            {
+                defaultMaterial = new Material(Shader.Find("Standard"));
+            }
+
+            go.AddComponent<MeshRenderer>().sharedMaterial = defaultMaterial;
             if (type == PrimitiveType.Sphere)
             {
                 go.AddComponent<SphereCollider>();
