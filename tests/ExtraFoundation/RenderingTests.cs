@@ -66,7 +66,7 @@ namespace Tests.ExtraFoundation
 
             LightmapSettings.lightmaps = new[] { new LightmapData() };
             Texture2D map = new Texture2D(1, 1);
-            AddFilled<ExpansionLightmap>(new GameObject("Lightmapped"), null, ("lightmapLights", new List<Texture2D> { map }),
+            ExpansionLightmap expansion = AddFilled<ExpansionLightmap>(new GameObject("Lightmapped"), null, ("lightmapLights", new List<Texture2D> { map }),
                 ("lightmapDirs", new List<Texture2D> { map }), ("renders", new List<Renderer> { renderer }), ("lightmapIndex", new List<int> { 0 }),
                 ("lightmapScaleOffset", new List<Vector4> { new Vector4(0.5f, 0.5f, 0f, 0f) }));
 
@@ -89,6 +89,8 @@ namespace Tests.ExtraFoundation
             Assert.Equal(2, LightmapSettings.lightmaps.Length);
             Assert.Equal(1, renderer.lightmapIndex);
             Assert.Same(map, LightmapSettings.lightmaps[1].lightmapLight);
+            Object.DestroyImmediate(expansion.gameObject);
+            Assert.Null(LightmapSettings.lightmaps.Single().lightmapLight);
             cull.enabled = false;
             Assert.Equal(0f, main.layerCullDistances[3]);
             distorted.SetActive(false);
@@ -156,6 +158,25 @@ namespace Tests.ExtraFoundation
             Assert.Equal(Vector3.zero, models[2].transform.position);
             multi.RemoveData(models[2]);
             Assert.True(displays[2].canvasRenderer.cull);
+        }
+
+        [Fact]
+        public void InspectorCameraGetsItsClearFlagsBackAndFollowsTheBackground()
+        {
+            Canvas canvas = NewCanvas();
+            canvas.worldCamera = PixelCamera();
+            Camera source = NewCamera("Source");
+            source.clearFlags = CameraClearFlags.Skybox;
+            AutoUIRenderTexture auto = AddFilled<AutoUIRenderTexture>(Ui("Auto", canvas.transform), null, ("srcCamera", source));
+            EngineLoop.Frame();
+            Assert.Equal(CameraClearFlags.SolidColor, source.clearFlags);
+
+            // A background drawn into the texture from a later frame on leaves the camera clearing depth alone.
+            Ui("Background", canvas.transform, typeof(Image), typeof(UIBackgroundElement));
+            EngineLoop.Frames(2);
+            Assert.Equal(CameraClearFlags.Depth, source.clearFlags);
+            auto.enabled = false;
+            Assert.Equal(CameraClearFlags.Skybox, source.clearFlags);
         }
 
         [Fact]

@@ -46,6 +46,8 @@ namespace ExtraFoundation.Components
 
         private bool change = true;
 
+        private bool hasBackground;
+
         private Material glayMat;
 
         public Camera SrcCamera
@@ -106,6 +108,10 @@ namespace ExtraFoundation.Components
         {
             base.OnEnable();
             change = true;
+            // A camera assigned in the inspector has its own clear flags saved here, for
+            // OnResetCamera to give back.
+            if (srcCamera != null)
+                clearFlags = srcCamera.clearFlags;
             // Forces LateUpdate to recompute the viewport rectangle and pixel size on the first
             // frame after enabling.
             transform.hasChanged = true;
@@ -149,8 +155,11 @@ namespace ExtraFoundation.Components
             if (!notNeedBackground)
             {
                 // Render returns false when no background elements are registered; in that case
-                // the camera must clear to transparent itself.
+                // the camera must clear to transparent itself. Elements coming or going count as a
+                // change, so the clear flags follow them.
                 bool texChange = BackgroundManager.Instance.Render(tex, camera, viewportPoint);
+                change |= texChange != hasBackground;
+                hasBackground = texChange;
                 BackgroundTextureUpdate(change, tex, texChange);
             }
             else

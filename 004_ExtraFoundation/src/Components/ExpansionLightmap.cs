@@ -29,8 +29,10 @@ namespace ExtraFoundation.Components {
         }
 
         private void OnDestroy() {
-            // Clears every lightmap in the scene, including ones this component did not add.
-            LightmapSettings.lightmaps = new LightmapData[0];
+            // Drops the lightmaps this component appended; the scene's own ones stay.
+            List<LightmapData> datalist = new List<LightmapData>(LightmapSettings.lightmaps);
+            datalist.RemoveAll(ldata => lightmapLights.Contains(ldata.lightmapLight));
+            LightmapSettings.lightmaps = datalist.ToArray();
         }
 
         /// <summary>

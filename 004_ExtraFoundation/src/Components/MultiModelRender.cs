@@ -211,10 +211,10 @@ namespace ExtraFoundation.Components
             foreach (var pair in objs)
             {
                 var image = displays[pair.Key];
-                var modle = pair.Value.transform;
                 // Skipped entries do not advance cnt, so tile order follows only the models
                 // actually drawn, matching the order ConstructionMesh uses.
-                if (image == null || modle == null || !pair.Value.activeSelf) continue;
+                if (image == null || pair.Value == null || !pair.Value.activeSelf) continue;
+                var modle = pair.Value.transform;
 
                 if (image.canvasRenderer.cull)
                 {
