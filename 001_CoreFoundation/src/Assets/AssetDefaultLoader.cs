@@ -62,7 +62,8 @@ namespace CoreFoundation.Assets
         {
             type = type ?? typeof(UnityEngine.Object);
 
-            UnityEngine.Object obj = Resources.Load(name, type);
+            // Resources paths take no extension, so it is stripped here, as for async loads.
+            UnityEngine.Object obj = Resources.Load(IOHelper.GetPathWithoutExt(name), type);
             if (obj == null && ExtendLoader != null)
             {
                 obj = ExtendLoader(name, type);

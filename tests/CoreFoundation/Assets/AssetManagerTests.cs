@@ -36,6 +36,7 @@ namespace Tests.CoreFoundation.Assets
         {
             UnityEngine.Object a = AssetManager.Load("ui/a");
             Assert.Equal("ui/a", Text(a));
+            Assert.Same(a, AssetManager.Load("ui/a.txt"));
             Assert.Same(a, Await(AssetManager.LoadAsync<TextAsset>("ui/a.txt")).Asset);
             Assert.Equal("ui/b", Text(Await(AssetManager.LoadAsync("ui/b.txt", typeof(TextAsset))).Asset));
             AssetHandle missing = Await(AssetManager.LoadAsync("ui/none"));
