@@ -240,6 +240,7 @@ namespace UnityEngine
             platform = RuntimePlatform.LinuxPlayer;
             version = "1.0.0";
             targetFrameRate = -1;
+            internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         }
     }
 

@@ -83,6 +83,25 @@ namespace Tests.CoreFoundation.Bundle
         }
 
         [Fact]
+        public void NoNetworkHoldsTheQueueAndAFailedBundleLeavesTheDownloadFailed()
+        {
+            this.set.Add("gone", BundleSet.FromFile, "1", "assets/gone/a.txt");
+            this.set.Add("fine", BundleSet.FromFile, "1", "assets/fine/a.txt");
+            this.Start();
+            File.Delete(Path.Combine(this.folders.Server, "bundles", "gone.bundle"));
+            Application.internetReachability = NetworkReachability.NotReachable;
+            BundleBGDownLoad.BeginBGDownLoad = true;
+            this.server.Pump(() => false, 100);
+            Assert.Empty(this.server.Log());
+
+            // Back on the network, the queue empties with one bundle that failed its three tries.
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+            Assert.True(this.server.Pump(() => this.completed.Count == 1));
+            Assert.Equal(new[] { "1gone:download" }, this.failed);
+            Assert.Equal(1, BundleBGDownLoad.BGDownLoadState());
+        }
+
+        [Fact]
         public void AbortStopsADownloadAndATimedOutOneResumesWithARange()
         {
             this.set.Add("resume1", BundleSet.FromFile, "1", "assets/resume1/a.txt");

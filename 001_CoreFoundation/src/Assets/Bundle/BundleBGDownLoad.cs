@@ -222,7 +222,7 @@ namespace CoreFoundation.Assets.Bundle
             {
                 return 0;//正在加载中
             }
-            else if (failMark)
+            else if (failMark || failDownloadList.Count > 0)
             {
                 return 1;//下载失败
             }
@@ -275,6 +275,7 @@ namespace CoreFoundation.Assets.Bundle
                 if(Application.internetReachability == NetworkReachability.NotReachable)
                 {
                     yield return new WaitForSeconds(2);
+                    continue;
                 }
                 if (!downLoadByCarrierData)
                 {
