@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using CoreFoundation;
 using CoreFoundation.Assets;
 using CoreFoundation.Assets.Bundle;
@@ -96,6 +97,31 @@ namespace Tests.CoreFoundation.Bundle
             Assert.True(updater.Retry());
             Assert.True(this.server.Pump(() => this.events.Count > 1));
             Assert.StartsWith("Detected", this.events[1]);
+        }
+
+        [Fact]
+        public void HttpErrorOnABundleFailsTheUpdateAndRetryFetchesEachBundleOnce()
+        {
+            this.server.Failing.Add("linuxplayer/map.bundle");
+            StartApp(BundleLauncher);
+            BundleUpdater updater = this.Queue(new BundleUpdater(0));
+            Assert.True(this.server.Pump(() => this.events.Count > 0));
+            Assert.True(updater.Download());
+            Assert.True(this.server.Pump(() => this.events.Count > 1));
+            Assert.Equal("Failed DownloadBundle " + this.server.Url + "linuxplayer/map.bundle", this.events[1]);
+
+            this.server.Failing.Clear();
+            UnityEngine.EngineLoop.Frames(2);
+            List<float> progress = new List<float>();
+            updater.Progressing += (stage, value) => progress.Add(value);
+            Assert.True(updater.Retry());
+            Assert.True(this.server.Pump(() => this.events.Count > 2));
+            Assert.True(updater.Download());
+            Assert.True(this.server.Pump(() => this.events.Count > 3));
+            Assert.Equal("Completed", this.events[3]);
+            Assert.Equal(1f, progress[progress.Count - 1]);
+            Assert.Equal(2, this.server.Log().Count(r => r == "linuxplayer/map.bundle"));
+            Assert.Equal(this.remote["map"].Bytes(), File.ReadAllBytes(Path.Combine(this.folders.External, "map.bundle")));
         }
 
         [Fact]

@@ -478,6 +478,8 @@ namespace CoreFoundation.Assets.Bundle
 
         private IEnumerator CollectBundleList()
         {
+            missingList.Clear();
+            changedList.Clear();
             BundleDatabase localDB = null;
             var iter = LoadLocalDBFile(0, 0.5f);
             while (iter.MoveNext())
@@ -755,7 +757,7 @@ namespace CoreFoundation.Assets.Bundle
                 yield return CoroutineState.Failed;
             }
             byte[] bytes = null;
-            if (request.isError)
+            if (request.isError || request.responseCode >= 400)
             {
                 TouchFailed(BundleUpdateError.DownloadBundle, bundleUrl);
                 OnDownloadBundleFailed(bundleInfo);
