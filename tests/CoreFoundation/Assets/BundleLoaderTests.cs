@@ -107,6 +107,7 @@ namespace Tests.CoreFoundation.Assets
 
             Assert.Equal("assets/secret/key.txt@1", Text(AssetManager.Load("assets/secret/key.txt")));
             Assert.True(this.Loader.isLoad(this.set["extra"].Id));
+            Assert.Equal(this.set.Bundles.Count, BundleLoader.getBundleDatabase().BundleInfos.Length);
 
             // A bundle loaded through WWW can't load synchronously; that leaves the bundle to a later async load.
             Assert.Null(AssetManager.Load("assets/ui/title.txt"));

@@ -561,14 +561,11 @@ namespace CoreFoundation.Assets.Bundle
         }
         public static BundleDatabase getBundleDatabase()
         {
-            string builtinDatabaseUrl = IOHelper.BuiltinUrl("database.bundle");
-            WWW www = new WWW(builtinDatabaseUrl);
-            AssetBundle builtinDBBundle = www.assetBundle;
-            www.Dispose();
-            www = null;
+            string builtinDatabasePath = IOHelper.BuiltinPath("database.bundle");
+            AssetBundle builtinDBBundle = AssetBundle.LoadFromFile(builtinDatabasePath);
             if (builtinDBBundle == null)
             {
-                Log.ErrorFormat("Failed to load database file: {0}", builtinDatabaseUrl);
+                Log.ErrorFormat("Failed to load database file: {0}", builtinDatabasePath);
                 return null;
             }
 
@@ -578,6 +575,7 @@ namespace CoreFoundation.Assets.Bundle
                 builtinDatabase.Prepare();
                 builtinDatabase.Initialize();
             }
+            builtinDBBundle.Unload(false);
             return builtinDatabase;
         }
         /// <summary>
@@ -945,6 +943,7 @@ namespace CoreFoundation.Assets.Bundle
                                         }                                        
                                     }
                                     bytes = null;
+                                    failCount = 0;
                                     downLoading = false;
                                 }
                             }
@@ -1162,6 +1161,7 @@ namespace CoreFoundation.Assets.Bundle
                                         }                                        
                                     }
                                     bytes = null;
+                                    failCount = 0;
                                     downLoading = false;
                                 }
                             }
@@ -1382,6 +1382,7 @@ namespace CoreFoundation.Assets.Bundle
                                             request.Dispose();
                                         }                                        
                                     }
+                                    failCount = 0;
                                     downLoading = false;
                                 }
                             }
