@@ -93,7 +93,8 @@ namespace DirectorLibrary
                 }
                 else
                 {
-                    self.rotation *= rot;
+                    // Multiplying on the left applies it about the world axes.
+                    self.rotation = rot * self.rotation;
                 }
             }
             else
@@ -107,7 +108,7 @@ namespace DirectorLibrary
                 }
                 else
                 {
-                    self.rotation = rotationCache * rot;
+                    self.rotation = rot * rotationCache;
                 }
             }
         }

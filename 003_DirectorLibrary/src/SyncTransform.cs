@@ -149,7 +149,7 @@ namespace DirectorLibrary
 			if(syncScale)
 			{
 				if(scaleSpace == Space.World){
-					var tmp = agent.parent == null ? (Vector3)scaleValue : agent.parent.worldToLocalMatrix.MultiplyVector((Vector3)scaleValue);
+					var tmp = agent.parent == null ? (Vector3)scaleValue : LocalScale(agent.parent, (Vector3)scaleValue);
 					agent.localScale = tmp;
 					if(scaleTarget.Value != null)
 					{
@@ -163,7 +163,7 @@ namespace DirectorLibrary
 						}
 						else
 						{
-							var tmp2 = agent.parent.worldToLocalMatrix.MultiplyVector(t.lossyScale);
+							var tmp2 = LocalScale(agent.parent, t.lossyScale);
 							agent.localScale = tmp2;
 						}
 					}
@@ -189,6 +189,16 @@ namespace DirectorLibrary
 					agent.parent = t;
 				}
 			}
+		}
+
+		/// <summary>
+		/// A world scale as the local scale under the parent: divided by the parent's world scale
+		/// axis by axis, so the parent's position and rotation play no part.
+		/// </summary>
+		private static Vector3 LocalScale(Transform parent, Vector3 scale)
+		{
+			Vector3 parentScale = parent.lossyScale;
+			return new Vector3(scale.x / parentScale.x, scale.y / parentScale.y, scale.z / parentScale.z);
 		}
 	}
 }

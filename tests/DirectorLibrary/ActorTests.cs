@@ -64,6 +64,21 @@ namespace Tests.DirectorLibrary
             Set(syncTransform, "parentTarget.value", goal);
             Transform grow = Actor(player, "Grow", out track);
             Timeline.Graph<SyncTransform>(track, 0.2f, 0.4f, "{\"syncScale\":true,\"scaleValue\":{\"value\":{\"x\":2,\"y\":2,\"z\":2}}}");
+            // World space under a tilted, scaled parent: turns about the world's axes, scale against the parent's.
+            Transform tilted = new GameObject("Tilted").transform;
+            tilted.rotation = Quaternion.Euler(90, 0, 0);
+            tilted.localScale = Vector3.one * 2;
+            Transform turn = Actor(player, "Turn", out track);
+            Get<NEnum>(Timeline.Graph<RotateClip>(track, 0.2f, 0.4f, "{\"angle\":{\"value\":{\"x\":0,\"y\":90,\"z\":0}}}"), "space").Value = Space.World;
+            Transform spin = Actor(player, "Spin", out track);
+            Get<NEnum>(Timeline.Graph<RotateClip>(track, 0.2f, 0.4f, "{\"additiveMode\":true,\"angle\":{\"value\":{\"x\":0,\"y\":90,\"z\":0}}}"), "space").Value = Space.World;
+            Transform sized = Actor(player, "Sized", out track);
+            Set(Timeline.Graph<SyncTransform>(track, 0.2f, 0.4f, "{\"syncScale\":true}"), "scaleTarget.value", big);
+            foreach (Transform child in new[] { turn, spin, sized })
+            {
+                child.SetParent(tilted, false);
+            }
+
             Timeline.Play(player, 5);
 
             float p = (player.PlaybackTime - 0.2f) / 0.4f;
@@ -80,6 +95,10 @@ namespace Tests.DirectorLibrary
             Assert.Same(goal, sync.parent);
             Near(Vector3.one * 3, sync.localScale);
             Near(Vector3.one * 2, grow.localScale);
+            Near(Quaternion.Euler(0, 90 * p, 0) * tilted.rotation, turn.rotation);
+            Near(tilted.forward, spin.forward);
+            Assert.False(tilted.rotation == spin.rotation);
+            Near(Vector3.one * 1.5f, sized.localScale);
 
             player.Stop();
             foreach (Transform actor in new[] { move, rotate, scale, moveTo, rotateTo, lookAt, lookAtPoint, follow, sync, grow })
