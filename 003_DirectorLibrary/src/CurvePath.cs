@@ -448,9 +448,12 @@ namespace DirectorLibrary
 					}
 					else
 					{
+						// The arriving segment starts at the previous point; on ping-pong's way back it
+						// is the segment starting at this point, run from its end.
 						Vector3 p0, p1, p2, p3;
-						GetParamer(pointIndex, out p0, out p1, out p2, out p3);
-						preVirtualPosition = PathUtility.GetCurvePathPosition(p0, p1, p2, p3, 0.99f);
+						bool back = loopType == DirectorLoopType.PingPong && points.IndexOf(lastPoint) > pointIndex;
+						GetParamer(back ? pointIndex : points.IndexOf(lastPoint), out p0, out p1, out p2, out p3);
+						preVirtualPosition = PathUtility.GetCurvePathPosition(p0, p1, p2, p3, back ? 0.01f : 0.99f);
 					}
 					tempForward = point.Position - preVirtualPosition;
 					break;
@@ -657,13 +660,9 @@ namespace DirectorLibrary
 				{
 					if (pl != startId && pl != endId)
 					{
-						for (int i = count - 1; i > 0; i--)
+						for (int i = count - 1; i >= 0; i--)
 						{
 							OnEnterPoint(i);
-							if (i == 0)
-							{
-								OnEnterPoint(count - 1);
-							}
 						}
 					}
 					else
@@ -789,13 +788,16 @@ namespace DirectorLibrary
 			{
 				//设定速度 方便匀速运动，传入起始速度,终止速度，总体运动时长，运动两点直接物理长度，当前vt,计算已运动距离
 				float disToMoveToCurSection = 0f;
-				if (pointIndex == 0 && isSmoothnessBegin)
+				// The distance is taken over the length the target runs, and divided by it below.
+				float sectionLength = startPoint.PathLength;
+				if (pathType == PathType.AbsolutePath && pointIndex == 0 && isSmoothnessBegin)
 				{
+					sectionLength = (originalPosition - endPoint.Position).magnitude;
 					disToMoveToCurSection = PathUtility.VariableSpeedMoveDistance(
 						startPoint.Speed, 
 						endPoint.Speed, 
 						curSectionSpendTime, 
-						(originalPosition - endPoint.Position).magnitude, 
+						sectionLength, 
 						t);
 				}
 				else
@@ -808,7 +810,7 @@ namespace DirectorLibrary
 						t);
 				}
 				//当前运动距离，除以总体运动长度，返回当前时间运动到的总体时间百分比
-				normalizeedTime = disToMoveToCurSection / startPoint.PathLength;
+				normalizeedTime = disToMoveToCurSection / sectionLength;
 			}
 
 			// Clamping keeps the target at the end point during a stay or when the time goes past

@@ -52,6 +52,32 @@ namespace Tests.DirectorLibrary
         }
 
         [Fact]
+        public void PathClipsFaceTheirRunIntoAPointAfterACurveAndPaceADesignatedSmoothBegin()
+        {
+            EffectPlayer player = Timeline.Player(3f);
+            DirectorGlobalGroup group = Timeline.Add<DirectorGlobalGroup>(player);
+            // Run-forward facing on three points along +x, the first a curve.
+            PathClip run = Timeline.Graph<PathClip>(Timeline.Add<PathTrack>(group), 0.2f, 2f);
+            Timeline.Fill(run.GetComponent<CurvePath>(), "{\"pathType\":1,\"pathTime\":2,\"points\":[{\"startTimeSub\":0,\"pointType\":2,\"forwardType\":2},"
+                + "{\"position\":{\"x\":10,\"y\":0,\"z\":0},\"startTimeSub\":0.5,\"forwardType\":2},{\"position\":{\"x\":20,\"y\":0,\"z\":0},\"forwardType\":2}]}");
+            Transform runner = new GameObject("Runner").transform;
+            run.TargetAgentObject("targetObject", runner);
+            // A designated speed with a smooth begin runs from where the target stands (-10) to (10,0,0).
+            PathClip ease = Timeline.Graph<PathClip>(Timeline.Add<PathTrack>(group), 0.2f, 2f);
+            Timeline.Fill(ease.GetComponent<CurvePath>(), "{\"pathType\":1,\"speedType\":0,\"isSmoothnessBegin\":true,\"pathTime\":2,\"points\":["
+                + "{\"startTimeSub\":0,\"pathLength\":10},{\"position\":{\"x\":10,\"y\":0,\"z\":0}}]}");
+            Transform eased = new GameObject("Eased").transform;
+            eased.position = new Vector3(-10, 0, 0);
+            ease.TargetAgentObject("targetObject", eased);
+            Timeline.Play(player, 15);
+
+            float time = player.PlaybackTime - 0.2f;
+            Assert.InRange(time, 1.01f, 1.2f);
+            Assert.True(Quaternion.LookRotation(Vector3.right) == runner.rotation);
+            Assert.Equal(-10f + PathUtility.VariableSpeedMoveDistance(0, 0, 2, 20, time), eased.position.x, 3);
+        }
+
+        [Fact]
         public void PathManagerPlaysAPathOnAnActorAndTellsTheGameWhenItStops()
         {
             Transform actor = new GameObject("Actor").transform;
