@@ -159,6 +159,38 @@ namespace Tests.ExtraFoundation
         }
 
         [Fact]
+        public void RenderTextureAndBlurFollowNewCameras()
+        {
+            // The root canvas stands away from the world's origin, as a screen-space canvas does.
+            Canvas canvas = NewCanvas(Screen.width, Screen.height);
+            canvas.transform.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+            Camera first = NewCamera("First"), second = NewCamera("Second");
+            UIRenderTexture texture = AddFilled<UIRenderTexture>(Ui("Texture", canvas.transform), null, ("srcCamera", first), ("enableFade", true));
+            EngineLoop.Frame();
+            texture.SrcCamera = second;
+            EngineLoop.Frame();
+            Assert.NotNull(second.targetTexture);
+            Set(texture, "enableFade", false);
+            Call(texture, "OnValidate");
+            EngineLoop.Frame();
+            Assert.Same(second.targetTexture, texture.texture);
+
+            Camera capture = NewCamera("Capture");
+            canvas.worldCamera = capture;
+            UIScreenBlur blur = AddFilled<UIScreenBlur>(Ui("Blur", canvas.transform), null, ("froceFull", true));
+            Assert.Equal(canvas.transform.position, blur.transform.position);
+
+            // The camera goes with its scene before the capture; the next capture comes from a camera of another size.
+            Object.DestroyImmediate(capture.gameObject);
+            canvas.worldCamera = NewCamera("Next");
+            canvas.worldCamera.rect = new Rect(0f, 0f, 0.5f, 0.5f);
+            blur.Refersh();
+            Graphics.Call copy = canvas.worldCamera.GetCommandBuffers(CameraEvent.AfterImageEffects).Single().calls[0];
+            EngineLoop.Frames(2);
+            Assert.Same(((RenderTargetIdentifier)copy.args[1]).texture, Graphics.calls.Last(c => c.name == "Blit" && (int)c.args[3] == 1).args[0]);
+        }
+
+        [Fact]
         public void BackgroundElementsRenderInIndexOrder()
         {
             List<int> drawn = new List<int>();
@@ -233,6 +265,7 @@ namespace Tests.ExtraFoundation
             Assert.NotNull(water.sharedMaterial.GetTexture("_WaterReflectionTex"));
             Camera reflection = water.GetComponentsInChildren<Camera>().Single();
             Assert.Equal(0, reflection.cullingMask & (1 << 4));
+            Assert.DoesNotContain(reflection, Camera.allCameras);
             Assert.True(main.transform.forward == billboard.transform.forward);
 
             Mesh baked = depthObject.GetComponent<MeshFilter>().sharedMesh;

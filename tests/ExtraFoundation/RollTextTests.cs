@@ -53,6 +53,10 @@ namespace Tests.ExtraFoundation
             Assert.True(Get<bool>(line, "changeing"));
             Assert.True(EngineLoop.RunUntil(() => !Get<bool>(line, "changeing"), 200));
             Assert.Equal("AC", Front(line));
+            line.text = "AD";
+            EngineLoop.Frame();
+            line.text = string.Empty;
+            Assert.True(EngineLoop.RunUntil(() => !Get<bool>(line, "changeing"), 200));
 
             UIFlipText flip = Ui("Flip", null, typeof(UIFlipText)).GetComponent<UIFlipText>();
             flip.flipInterval = 0f;

@@ -96,6 +96,11 @@ namespace Tests.ExtraFoundation
             panel.SetActive(true);
             Assert.False(table.GetItem(1).gameObject.activeSelf);
             Assert.Equal(UITableItemStatus.Selected, table.GetItem(0).ItemState);
+
+            // Without a colour or sprite transition a hidden item shows again too.
+            Set(table, "transition", Selectable.Transition.None);
+            table.ChangeHidedValue(1, false);
+            Assert.True(table.GetItem(1).gameObject.activeSelf);
         }
     }
 }

@@ -176,8 +176,9 @@ namespace ExtraFoundation.Components
         }
 
         private void Prepare() {
-            // An empty or null value leaves the current display as it is.
-            if (string.IsNullOrEmpty(destString)) return;
+            // An empty or null value leaves the current display as it is; a roll under way stops at
+            // its next line.
+            if (string.IsNullOrEmpty(destString)) { nextChars = null; return; }
 
             this.nextChars = destString.ToCharArray();
             if (nextChars == null) return;

@@ -221,9 +221,10 @@ namespace ExtraFoundation.Components
             // tileY, fade, enableFade) take effect only after OnValidate or re-enable.
             if (isChange)
             {
-                // Checks temp, which is only allocated when fade is on; without fade temp stays
-                // null and textures are reallocated on every change.
-                if (temp == null || temp.width != width || temp.height != height)
+                // Checks temp, which is only allocated when fade is on; without fade textures are
+                // reallocated on every change, and so they are when the camera no longer renders
+                // into image (a new camera).
+                if (!enableFade || temp == null || temp.width != width || temp.height != height || srcCamera.targetTexture != image)
                 {
                     // Old textures are returned to the temporary pool before new ones at the
                     // current size are taken.
@@ -270,8 +271,8 @@ namespace ExtraFoundation.Components
 
         private void FadeRender()
         {
-            // Turning fade off drops its buffer from the camera; textures are not reallocated
-            // here.
+            // Turning fade off drops its buffer from the camera; textures were reallocated before,
+            // so the image shows the camera's own texture again.
             if (!enableFade)
             {
                 if (fadebuffer != null)

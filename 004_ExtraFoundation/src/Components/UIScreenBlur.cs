@@ -129,7 +129,7 @@ namespace ExtraFoundation.Components
                 screenRt.anchorMax = new Vector2(0.5f, 0.5f);
                 var rootRt = rawImage.canvas.rootCanvas.transform as RectTransform;
                 var rootRect = new Rect(rootRt.anchoredPosition, rootRt.sizeDelta);
-                screenRt.transform.position = Vector2.zero;
+                screenRt.transform.position = rootRt.position;
                 screenRt.sizeDelta = rootRt.sizeDelta;
             }
         }
@@ -160,10 +160,10 @@ namespace ExtraFoundation.Components
                 if(cacheCamera != null)
                 {
                     cacheCamera.RemoveCommandBuffer(UnityEngine.Rendering.CameraEvent.AfterImageEffects,buffer);
-                    // buffer is only dropped when the camera is still there, so with no camera the
-                    // old buffer is reused on the next submit.
-                    buffer = null;
                 }
+                // Dropped with the camera gone too, since temp, the texture it copies into, is
+                // released below.
+                buffer = null;
             }
 
             if(temp != null)

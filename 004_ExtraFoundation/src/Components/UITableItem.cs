@@ -113,11 +113,11 @@ namespace ExtraFoundation.Components
                                 }
                                 break;
                         }
-                        // Shows the item again when it was hidden before.
-                        UpdateActive(true);
                     }
                     break;
             }
+            // Shows the item again when it was hidden before.
+            UpdateActive(true);
         }
 
         void IPointerClickHandler.OnPointerClick(PointerEventData eventData)

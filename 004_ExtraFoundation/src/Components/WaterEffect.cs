@@ -142,7 +142,8 @@ namespace ExtraFoundation.Components
                 {
                     GameObject temp = new GameObject("ReflectionCamera");
                     reflectionCamera = temp.AddComponent<Camera>();
-                    reflectionCamera.enabled = true;
+                    // Rendered by hand in OnReflection, with culling inverted, never on its own.
+                    reflectionCamera.enabled = false;
                     reflectionCamera.transform.parent = transform;
                     temp.hideFlags = HideFlags.HideAndDontSave;
                 }

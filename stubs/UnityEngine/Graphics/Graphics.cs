@@ -73,6 +73,9 @@ namespace UnityEngine.Rendering
     /// <summary>A render target, built-in or a texture; the stand-in records the calls that name one and reads none.</summary>
     public partial struct RenderTargetIdentifier
     {
+        /// <summary>Stand-in only: the texture named, null for a built-in target.</summary>
+        public Texture texture;
+
         public static implicit operator RenderTargetIdentifier(BuiltinRenderTextureType type)
         {
             return new RenderTargetIdentifier();
@@ -80,7 +83,7 @@ namespace UnityEngine.Rendering
 
         public static implicit operator RenderTargetIdentifier(Texture texture)
         {
-            return new RenderTargetIdentifier();
+            return new RenderTargetIdentifier { texture = texture };
         }
     }
 
