@@ -660,9 +660,13 @@ namespace DirectorLibrary
 				{
 					if (pl != startId && pl != endId)
 					{
-						for (int i = count - 1; i >= 0; i--)
+						for (int i = count - 1; i > 0; i--)
 						{
 							OnEnterPoint(i);
+							if (i == 0)
+							{
+								OnEnterPoint(count - 1);
+							}
 						}
 					}
 					else
