@@ -63,7 +63,8 @@ namespace Tests.ExtraFoundation
             GUI.Press("OK");
             EngineLoop.Frames(20);
             float fps = float.Parse(GUI.Drawn.Find(t => t.StartsWith("FPS: ")).Substring(5));
-            Assert.InRange(fps, 1f, 30.5f);
+            // Counting starts mid-frame, so the first half second can hold 16 frames of 1/30 s.
+            Assert.InRange(fps, 1f, 32.1f);
             Command("fps()");
             EngineLoop.Frame();
             Assert.DoesNotContain(GUI.Drawn, t => t.StartsWith("FPS"));
