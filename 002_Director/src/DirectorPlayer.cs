@@ -62,8 +62,8 @@ namespace Director
             public uint priority;
             public int eventId;
             public float firetime;
-            public Action callback1;
-            public Action<float> callback2;
+            public Action callback;
+            public Action<float> selfTimeCallback;
         }
 
         private List<GraphEventData> graphEventList = new List<GraphEventData>();
@@ -628,15 +628,15 @@ namespace Director
 
                 var e = graphEventList[i];
                 
-                if(e.callback1 != null)
+                if(e.callback != null)
                 {
-                    e.callback1();
+                    e.callback();
                 }
-                else if(e.callback2 != null)
+                else if(e.selfTimeCallback != null)
                 {
                     // Receives how far the event time lies past the graph's fire time. Example:
                     // event 1.5, fire time 1.2 gives 0.3.
-                    e.callback2(e.eventTime - e.firetime);
+                    e.selfTimeCallback(e.eventTime - e.firetime);
                 }
             }
 
@@ -653,7 +653,7 @@ namespace Director
             e.firetime = firetime;
             e.eventId = eventId;
             e.eventTime = eventTime;
-            e.callback1 = callback;
+            e.callback = callback;
             e.forward = forward;
             e.priority = priority;
 
@@ -667,7 +667,7 @@ namespace Director
             e.eventId = eventId;
             e.eventTime = eventTime;
             e.firetime = firetime;
-            e.callback2 = callback;
+            e.selfTimeCallback = callback;
             e.forward = forward;
             e.priority = priority;
 
