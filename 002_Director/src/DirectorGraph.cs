@@ -74,13 +74,13 @@ namespace Director
         protected void PushEvent(float eventTime, Action callback, EventType type, bool forward)
         {
             uint priority = 0;
-            uint reverseType = (uint)(type);
+            uint eventId = (uint)(type);
             priority = forward ? Priority : BackwardPriority;
             // The low bits order same-time events by type. Enter adds 4 and ReverseExit adds 0, so
             // with equal priority Enter dispatches first.
-            priority = priority | (4 - reverseType);
+            priority = priority | (4 - eventId);
 
-            player.PushGraphEvent(instanceId, firetime, (int)reverseType, eventTime, callback, forward, priority);
+            player.PushGraphEvent(instanceId, firetime, (int)eventId, eventTime, callback, forward, priority);
 
             /*
              * Pass the event to the dependent node.
@@ -101,7 +101,7 @@ namespace Director
                 }
 
                 //Check for good event type.
-                bool exists = player.ContainsGraphEvent(initiator.instanceId, eventTime, (int)reverseType);
+                bool exists = player.ContainsGraphEvent(initiator.instanceId, eventTime, (int)eventId);
 
                 // A dependent already queued at this time and type is not queued twice.
                 if(!exists)
@@ -113,12 +113,12 @@ namespace Director
 
         protected void PushEvent(float eventTime, Action<float> callback, EventType type, bool forward)
         {
-            uint reverseType = (uint)type;
+            uint eventId = (uint)type;
             uint priority = 0;
             priority = forward ? Priority : BackwardPriority;
-            priority = priority | (4 - reverseType);
+            priority = priority | (4 - eventId);
 
-            player.PushGraphEvent(instanceId, firetime, (int)reverseType, eventTime, callback, forward, priority);
+            player.PushGraphEvent(instanceId, firetime, (int)eventId, eventTime, callback, forward, priority);
 
             /*
              * Pass the event to the dependent node.
@@ -138,7 +138,7 @@ namespace Director
                 }
 
                 //Check for good event type.
-                bool exists = player.ContainsGraphEvent(initiator.instanceId, eventTime, (int)reverseType);
+                bool exists = player.ContainsGraphEvent(initiator.instanceId, eventTime, (int)eventId);
 
                 if(!exists)
                 {
