@@ -92,21 +92,21 @@ namespace Director
 
             for (int i = 0; i < dependents.Length; ++i)
             {
-                var initiator = dependents[i];
+                var dependent = dependents[i];
 
                 // Dependents with a lower priority than this graph are skipped.
-                if (initiator.Priority < Priority)
+                if (dependent.Priority < Priority)
                 {
                     continue;
                 }
 
                 //Check for good event type.
-                bool exists = player.ContainsGraphEvent(initiator.instanceId, eventTime, (int)eventId);
+                bool exists = player.ContainsGraphEvent(dependent.instanceId, eventTime, (int)eventId);
 
                 // A dependent already queued at this time and type is not queued twice.
                 if(!exists)
                 {
-                    initiator.PushEvent(eventTime);
+                    dependent.PushEvent(eventTime);
                 }                
             }
         }
@@ -130,19 +130,19 @@ namespace Director
 
             for (int i = 0; i < dependents.Length; ++i)
             {
-                var initiator = dependents[i];
+                var dependent = dependents[i];
 
-                if(initiator.Priority < Priority)
+                if(dependent.Priority < Priority)
                 {
                     continue;
                 }
 
                 //Check for good event type.
-                bool exists = player.ContainsGraphEvent(initiator.instanceId, eventTime, (int)eventId);
+                bool exists = player.ContainsGraphEvent(dependent.instanceId, eventTime, (int)eventId);
 
                 if(!exists)
                 {
-                    initiator.PushEvent(eventTime);
+                    dependent.PushEvent(eventTime);
                 } 
             }
         }
