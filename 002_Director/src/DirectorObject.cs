@@ -49,8 +49,8 @@ namespace Director
 
 				if (parent is DirectorActorGroup)
 				{
-					var _parent = parent as DirectorActorGroup;
-					return _parent.GetTarget();
+					var actorGroup = parent as DirectorActorGroup;
+					return actorGroup.GetTarget();
 				}
 				else
 				{
