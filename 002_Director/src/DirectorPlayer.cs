@@ -681,7 +681,7 @@ namespace Director
                 var e = graphEventList[i];
                 if (e.instanceId == instanceId && e.eventId == eventId && e.eventTime == eventTime)
                 {
-                    return transform;
+                    return true;
                 }
             }
             return false;
