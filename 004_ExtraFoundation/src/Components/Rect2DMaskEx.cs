@@ -21,8 +21,8 @@ namespace ExtraFoundation.Components
         {
             base.Awake();
             var baseType = typeof(Rect2DMaskEx).BaseType;
-            FieldInfo baseType2 = baseType.GetField("m_ClipTargets", BindingFlags.NonPublic | BindingFlags.Instance);
-            m_ClipTargets = baseType2.GetValue(this) as System.Collections.Generic.HashSet<IClippable>;
+            FieldInfo clipTargetsField = baseType.GetField("m_ClipTargets", BindingFlags.NonPublic | BindingFlags.Instance);
+            m_ClipTargets = clipTargetsField.GetValue(this) as System.Collections.Generic.HashSet<IClippable>;
 
         }
 
