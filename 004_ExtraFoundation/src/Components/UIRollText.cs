@@ -110,7 +110,6 @@ namespace ExtraFoundation
 
 				// updatingCount counts characters still rolling; each one that finishes or needs
 				// no change decrements it.
-				var prev = updatingCount;
 				updatingCount = string.IsNullOrEmpty(destString)? 0 : destString.Length;
 				while (texts.Count < updatingCount)
 				{
@@ -168,7 +167,7 @@ namespace ExtraFoundation
 				char ch;
 				int type;
 				// Example: height 40, lineInterval 10, onceRollMs 150 gives 1000 × 50 / 150 ≈ 333.
-				var rollMs = 1000 * (height + lineInterval) / onceRollMs;
+				var rollSpeed = 1000 * (height + lineInterval) / onceRollMs;
 
 				var contChg = false;
 				for (int i = 0; i < destString.Length; i++)
@@ -201,7 +200,7 @@ namespace ExtraFoundation
 						lettersByType[type],
 						destString[i],
 						isUp,
-						rollMs,
+						rollSpeed,
 						xpos + (xoff + i) * width,
 						width,
 						height,
