@@ -69,8 +69,8 @@ namespace ExtraFoundation.Components
             
             // Speed in units per second. For example, itemHeigh 40 and onceRollMs 600 give about
             // 66.7 units per second.
-            float linePerMs = 1000f*itemHeigh / onceRollMs;
-            float moveLength = linePerMs * UnityEngine.Time.deltaTime;
+            float unitsPerSecond = 1000f*itemHeigh / onceRollMs;
+            float moveLength = unitsPerSecond * UnityEngine.Time.deltaTime;
             var first = items[0];
             var firstPos = first.rectTransform.anchoredPosition;
             int sign = isUp ? -1 : 1;
@@ -222,10 +222,10 @@ namespace ExtraFoundation.Components
             for(int i=0; i<destString.Length; i ++) {
                 char dc = destString[i];
                 if (dc == nextChars[i]) continue;
-                int idx, type,typeold;
+                int idx, passCount,typeold;
                 idx = nextWordsCtlData[i] >> 8;
                 typeold = (nextWordsCtlData[i] & 255) >> 4;
-                type = nextWordsCtlData[i] & 15;
+                passCount = nextWordsCtlData[i] & 15;
                 char[] typeChars = lettersByType[typeold];
 
                 // Each differing character steps through its sample set, restarts once for a
@@ -233,11 +233,11 @@ namespace ExtraFoundation.Components
                 if (idx < typeChars.Length) 
                     nextChars[i] = typeChars[idx++];
                 else {
-                    if (type > 0)
+                    if (passCount > 0)
                         nextChars[i] = dc;
-                    else { type ++; idx = 0;nextChars[i] = typeChars[idx++]; }
+                    else { passCount ++; idx = 0;nextChars[i] = typeChars[idx++]; }
                 }
-                nextWordsCtlData[i] = idx << 8 | (typeold << 4 | type);
+                nextWordsCtlData[i] = idx << 8 | (typeold << 4 | passCount);
             }
             item.text = new String(nextChars);
             // When the composed line equals the target, clearing nextChars ends the roll at the
