@@ -49,7 +49,6 @@ namespace ExtraFoundation.Components {
             }
 
             //ray cast from top to botom and save length at uv.z
-            Vector3[] new_uvs = new Vector3[vertices.Length];
             // Sized by UV count but filled by vertex count, so the mesh needs one UV per vertex.
             Vector3[] uvs_Array = new Vector3[uvs.Length];
 
@@ -70,9 +69,9 @@ namespace ExtraFoundation.Components {
                 uvs_Array[i].z = length;
             }
             
-            List<Vector3> _l = new List<Vector3>();
-            _l.AddRange(uvs_Array);
-            m.SetUVs(0, _l);
+            List<Vector3> uvList = new List<Vector3>();
+            uvList.AddRange(uvs_Array);
+            m.SetUVs(0, uvList);
             m.vertices = vertices;
 
             //destroy old mesh
