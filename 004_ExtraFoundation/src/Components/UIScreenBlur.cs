@@ -128,7 +128,6 @@ namespace ExtraFoundation.Components
                 screenRt.anchorMin = new Vector2(0.5f, 0.5f);
                 screenRt.anchorMax = new Vector2(0.5f, 0.5f);
                 var rootRt = rawImage.canvas.rootCanvas.transform as RectTransform;
-                var rootRect = new Rect(rootRt.anchoredPosition, rootRt.sizeDelta);
                 screenRt.transform.position = rootRt.position;
                 screenRt.sizeDelta = rootRt.sizeDelta;
             }
@@ -209,13 +208,13 @@ namespace ExtraFoundation.Components
                 var div = 1 << scale;
                 BulrMat.SetFloat("_BlurIntensity",blurIntensity);
 
-                var temp = RenderTexture.GetTemporary(cacheCamera.pixelWidth / div, cacheCamera.pixelHeight / div, 0);
-                Graphics.Blit(Temp,temp,BulrMat,1);
+                var downsampled = RenderTexture.GetTemporary(cacheCamera.pixelWidth / div, cacheCamera.pixelHeight / div, 0);
+                Graphics.Blit(Temp,downsampled,BulrMat,1);
                 // The buffer is removed once a frame is captured; capturing only once keeps later
                 // frames from showing the blur over itself.
                 DestoryCommandBuffer();
-                Graphics.Blit(temp,BulrTex,BulrMat,0);
-                RenderTexture.ReleaseTemporary(temp);
+                Graphics.Blit(downsampled,BulrTex,BulrMat,0);
+                RenderTexture.ReleaseTemporary(downsampled);
                 rawImage.texture = BulrTex;
             }
 
