@@ -130,8 +130,8 @@ namespace ExtraFoundation.Components
             }
 
             // A screen space overlay canvas passes no camera; its world space is the screen's.
-            var localPosition = eventCamera != null ? eventCamera.ScreenToWorldPoint(screenPoint) : (Vector3)screenPoint;
-            Vector2 position = transform.InverseTransformPoint(localPosition);
+            var worldPosition = eventCamera != null ? eventCamera.ScreenToWorldPoint(screenPoint) : (Vector3)screenPoint;
+            Vector2 position = transform.InverseTransformPoint(worldPosition);
 
             // Adding half the size converts the centre-based hole into Rect's corner-based test; a
             // point inside the hole is rejected so the click passes through to what lies beneath.
@@ -151,24 +151,24 @@ namespace ExtraFoundation.Components
             }
 
             // Outer rectangle from the pivot, as (left, bottom, right, top).
-            var rs = new Vector4(-rectTransform.pivot.x * rectTransform.rect.width, -rectTransform.pivot.y * rectTransform.rect.height,
+            var outer = new Vector4(-rectTransform.pivot.x * rectTransform.rect.width, -rectTransform.pivot.y * rectTransform.rect.height,
             (1 - rectTransform.pivot.x) * rectTransform.rect.width, (1 - rectTransform.pivot.y) * rectTransform.rect.height);
             // Inner rectangle around the hole centre, in the same order.
-            var rs1 = new Vector4(hollowedRect.position.x - hollowedRect.size.x / 2, hollowedRect.position.y - hollowedRect.size.y / 2,
+            var inner = new Vector4(hollowedRect.position.x - hollowedRect.size.x / 2, hollowedRect.position.y - hollowedRect.size.y / 2,
                 hollowedRect.position.x + hollowedRect.size.x * 0.5f, hollowedRect.position.y + hollowedRect.size.y * 0.5f);
 
             vh.Clear();
             // Vertices 0 to 3 are the outer corners and 4 to 7 the inner ones, both starting at
             // top left and going anticlockwise.
-            vh.AddVert(new Vector2(rs.x, rs.w), color, Vector2.zero);
-            vh.AddVert(new Vector2(rs.x, rs.y), color, Vector2.zero);
-            vh.AddVert(new Vector2(rs.z, rs.y), color, Vector2.zero);
-            vh.AddVert(new Vector2(rs.z, rs.w), color, Vector2.zero);
+            vh.AddVert(new Vector2(outer.x, outer.w), color, Vector2.zero);
+            vh.AddVert(new Vector2(outer.x, outer.y), color, Vector2.zero);
+            vh.AddVert(new Vector2(outer.z, outer.y), color, Vector2.zero);
+            vh.AddVert(new Vector2(outer.z, outer.w), color, Vector2.zero);
 
-            vh.AddVert(new Vector2(rs1.x, rs1.w), color, Vector2.zero);
-            vh.AddVert(new Vector2(rs1.x, rs1.y), color, Vector2.zero);
-            vh.AddVert(new Vector2(rs1.z, rs1.y), color, Vector2.zero);
-            vh.AddVert(new Vector2(rs1.z, rs1.w), color, Vector2.zero);
+            vh.AddVert(new Vector2(inner.x, inner.w), color, Vector2.zero);
+            vh.AddVert(new Vector2(inner.x, inner.y), color, Vector2.zero);
+            vh.AddVert(new Vector2(inner.z, inner.y), color, Vector2.zero);
+            vh.AddVert(new Vector2(inner.z, inner.w), color, Vector2.zero);
 
             // Eight triangles fill the frame between the two rectangles, leaving the hole with no
             // geometry.
