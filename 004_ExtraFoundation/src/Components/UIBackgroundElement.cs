@@ -19,7 +19,7 @@ namespace ExtraFoundation.Components
         private bool enableMask = false;
         private Mesh mesh;
         private MaskableGraphic graphic;
-        private static Vector3[] temp = new Vector3[4];
+        private static Vector3[] corners = new Vector3[4];
         private Material material;
         private MaterialPropertyBlock properties;
         private bool validRect;
@@ -72,9 +72,9 @@ namespace ExtraFoundation.Components
                 if (root.hasChanged||transform.hasChanged)
                 {
                     var matrix = transform.worldToLocalMatrix * root.localToWorldMatrix;
-                    Vector2 tempVec1 = matrix.MultiplyPoint(clipRect.min);
-                    Vector2 tempVec2 = matrix.MultiplyPoint(clipRect.max);
-                    lastClipRect = new Vector4(tempVec1.x, tempVec1.y, tempVec2.x, tempVec2.y);
+                    Vector2 clipMin = matrix.MultiplyPoint(clipRect.min);
+                    Vector2 clipMax = matrix.MultiplyPoint(clipRect.max);
+                    lastClipRect = new Vector4(clipMin.x, clipMin.y, clipMax.x, clipMax.y);
                 }
                 Properties.SetVector("_ClipRect", lastClipRect);
             }
@@ -86,8 +86,8 @@ namespace ExtraFoundation.Components
             if (transform.hasChanged)
             {
                 transform.hasChanged = false;
-                rectTransform.GetWorldCorners(temp);
-                worldSize = temp[2] - temp[0];
+                rectTransform.GetWorldCorners(corners);
+                worldSize = corners[2] - corners[0];
             }
             if (worldSize.x > 1f && worldSize.y > 1f)
             {
@@ -109,8 +109,6 @@ namespace ExtraFoundation.Components
         public Material GetModifiedMaterial(Material baseMaterial)
         {
             material = baseMaterial;
-            //cliprect
-            Vector4 clipRect = new Vector4(float.MinValue, float.MinValue, float.MaxValue, float.MaxValue);
             var text = graphic as Text;
             if (text == null)
             {
@@ -175,16 +173,16 @@ namespace ExtraFoundation.Components
             {
                 if (graphic)
                 {
-                    int textMeshLayer = graphic.canvas.sortingOrder;
+                    int sortingOrder = graphic.canvas.sortingOrder;
                     var meshIndex = graphic.canvasRenderer.absoluteDepth;
-                    if (textMeshLayer > 0 && meshIndex > 0)
+                    if (sortingOrder > 0 && meshIndex > 0)
                     {
-                        int i = (short)textMeshLayer;
+                        int i = (short)sortingOrder;
                         return i << 16 | meshIndex;
                     }
                     else
                     {
-                        return meshIndex > 0 ? meshIndex : textMeshLayer;
+                        return meshIndex > 0 ? meshIndex : sortingOrder;
                     }
                 }
                 else
