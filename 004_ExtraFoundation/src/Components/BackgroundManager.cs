@@ -99,11 +99,11 @@ namespace ExtraFoundation.Components
 
         #region private
 
-        private void UpdateRender(RenderTexture tmp)
+        private void UpdateRender(RenderTexture target)
         {
             CommandBuffer cmd = BaseCmd;
             cmd.Clear();
-            cmd.SetRenderTarget(tmp);
+            cmd.SetRenderTarget(target);
             // Cleared to transparent black so areas with no elements stay see-through.
             cmd.ClearRenderTarget(true, true, new Color(0, 0, 0, 0));
 
@@ -113,14 +113,14 @@ namespace ExtraFoundation.Components
             }
         }
 
-        private void UpdataRenderTexture(RenderTexture tmp, Camera camera, Vector4 clipRegionPoint)
+        private void UpdataRenderTexture(RenderTexture target, Camera camera, Vector4 clipRegionPoint)
         {
             GL.PushMatrix();
             // The clip matrix maps only the panel's part of the camera view onto the whole
             // texture.
             GL.LoadProjectionMatrix(TSMatrix(clipRegionPoint) * camera.projectionMatrix);
             GL.modelview = camera.worldToCameraMatrix;
-            GL.Viewport(new Rect(0, 0, tmp.width, tmp.height));
+            GL.Viewport(new Rect(0, 0, target.width, target.height));
             Graphics.ExecuteCommandBuffer(BaseCmd);
             GL.PopMatrix();
         }
@@ -178,7 +178,6 @@ namespace ExtraFoundation.Components
         /// </summary>
         private Matrix4x4 TSMatrix(Vector4 clipRegionPoint)
         {
-            Vector4 t = clipRegionPoint;
             //-- Scale = (2 / (r - l), 2 / (t - b), 1)
             //-- Offset = (-1 - 2x, -1 - 2y, 0)
             clipRegionPoint = clipRegionPoint * 2 - Vector4.one;
@@ -197,9 +196,8 @@ namespace ExtraFoundation.Components
             float posX = -(1 + left * sclX);
             float posy = -(1 + bottom * scly);
 
-            Matrix4x4 mat = Matrix4x4.TRS(new Vector3(posX, posy, 0), Quaternion.identity,
+            return Matrix4x4.TRS(new Vector3(posX, posy, 0), Quaternion.identity,
                 new Vector3(sclX, scly, 1));
-            return mat;
         }
 
         #endregion
