@@ -91,10 +91,10 @@ namespace ExtraFoundation.Components {
                 // axis, e.g. angle2.z = 30 after 2 s gives 60 degrees about the camera forward.
                 tempAngle += deltaTime;
 
-                Vector3 test = angle2 * tempAngle;
-                Quaternion x = Quaternion.AngleAxis(test.x, cameraTrans.right);
-                Quaternion y = Quaternion.AngleAxis(test.y, up);
-                Quaternion z = Quaternion.AngleAxis(test.z, forward);
+                Vector3 angles = angle2 * tempAngle;
+                Quaternion x = Quaternion.AngleAxis(angles.x, cameraTrans.right);
+                Quaternion y = Quaternion.AngleAxis(angles.y, up);
+                Quaternion z = Quaternion.AngleAxis(angles.z, forward);
 
                 // Rightmost applies first: z spin, then x, then y.
                 transform.rotation = y * x * z * transform.rotation;
@@ -139,8 +139,8 @@ namespace ExtraFoundation.Components {
             if (Mathf.Approximately(r, 0)) return;
 
             tempAngle += r * deltaTime;
-            Quaternion _qval = Quaternion.AngleAxis(tempAngle, forwardCamVec);
-            transform.rotation = _qval * transform.rotation;
+            Quaternion spin = Quaternion.AngleAxis(tempAngle, forwardCamVec);
+            transform.rotation = spin * transform.rotation;
         }
 
         private void HorizontalBillboardRotation() {
@@ -152,9 +152,9 @@ namespace ExtraFoundation.Components {
             if (Mathf.Approximately(r, 0)) return;
 
             tempAngle += r * deltaTime;
-            Quaternion _qval = Quaternion.AngleAxis(tempAngle, Vector3.up);
+            Quaternion spin = Quaternion.AngleAxis(tempAngle, Vector3.up);
             // Left multiplication spins about world Y, not the local axis.
-            transform.rotation = _qval * transform.rotation;
+            transform.rotation = spin * transform.rotation;
         }
 
         private void OnWillRenderObject() {
