@@ -61,13 +61,13 @@ namespace ExtraFoundation.Components
                         t.isOn = false;
                     }
                     t.onValueChanged.AddListener(OnTabSelect);
-                    var tex = t as ToggleEx;
-                    if (null != tex)
+                    var toggleEx = t as ToggleEx;
+                    if (null != toggleEx)
                     {
                         // Same remove-then-add pattern, so repeated refreshes never stack veto
                         // handlers.
-                        tex.OnPreCheck -= PreCheckTabItem;
-                        tex.OnPreCheck += PreCheckTabItem;
+                        toggleEx.OnPreCheck -= PreCheckTabItem;
+                        toggleEx.OnPreCheck += PreCheckTabItem;
                     }
                 }
             }
