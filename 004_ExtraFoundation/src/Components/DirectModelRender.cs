@@ -44,9 +44,9 @@ namespace ExtraFoundation.Components
         /// <summary>
         /// Shared scratch lists; they are filled in place on each call.
         /// </summary>
-        private static List<Renderer> temp = new List<Renderer>();
+        private static List<Renderer> childRenderers = new List<Renderer>();
 
-        private static List<MeshFilter> temp2 = new List<MeshFilter>();
+        private static List<MeshFilter> childFilters = new List<MeshFilter>();
 
         public Bounds Bounds
         {
@@ -157,25 +157,25 @@ namespace ExtraFoundation.Components
                 }
             }
 
-            obj.GetComponentsInChildren(temp);
-            for (int i = 0; i < temp.Count; i++)
+            obj.GetComponentsInChildren(childRenderers);
+            for (int i = 0; i < childRenderers.Count; i++)
             {
-                if (temp[i].CompareTag("Important"))
+                if (childRenderers[i].CompareTag("Important"))
                 {
-                    bounds = temp[i].bounds;
+                    bounds = childRenderers[i].bounds;
                     return true;
                 }
             }
 
-            for (int i = 0; i < temp.Count; i++)
+            for (int i = 0; i < childRenderers.Count; i++)
             {
                 if (i == 0)
                 {
-                    bounds = temp[0].bounds;
+                    bounds = childRenderers[0].bounds;
                 }
                 else
                 {
-                    bounds.Encapsulate(temp[i].bounds);
+                    bounds.Encapsulate(childRenderers[i].bounds);
                 }
             }
 
@@ -186,7 +186,7 @@ namespace ExtraFoundation.Components
         private bool CalculateBounds2()
         {
             bounds = new Bounds();
-            bool b = false;
+            bool found = false;
             GameObject flagObj = obj;
             if (root != null)
             {
@@ -198,47 +198,47 @@ namespace ExtraFoundation.Components
 
                 bounds = filter.sharedMesh.bounds;
                 flagObj = root;
-                b = true;
+                found = true;
             }
 
             // Only active children are included.
-            obj.GetComponentsInChildren(false, temp2);
+            obj.GetComponentsInChildren(false, childFilters);
             // A filter whose mesh is not assigned yet has no size to add.
-            temp2.RemoveAll(filter => filter.sharedMesh == null);
+            childFilters.RemoveAll(filter => filter.sharedMesh == null);
 
-            if (!b)
+            if (!found)
             {
-                for (int i = 0; i < temp2.Count; i++)
+                for (int i = 0; i < childFilters.Count; i++)
                 {
                     // A child tagged "Important" alone decides the size, so attachments do not
                     // shrink the fit.
-                    if (temp2[i].CompareTag("Important"))
+                    if (childFilters[i].CompareTag("Important"))
                     {
-                        bounds = temp2[i].sharedMesh.bounds;
-                        flagObj = temp2[i].gameObject;
-                        b = true;
+                        bounds = childFilters[i].sharedMesh.bounds;
+                        flagObj = childFilters[i].gameObject;
+                        found = true;
                         break;
                     }
                 }
             }
 
-            if (!b)
+            if (!found)
             {
-                for (int i = 0; i < temp2.Count; i++)
+                for (int i = 0; i < childFilters.Count; i++)
                 {
                     if (i == 0)
                     {
-                        bounds = temp2[0].sharedMesh.bounds;
-                        b = true;
+                        bounds = childFilters[0].sharedMesh.bounds;
+                        found = true;
                     }
                     else
                     {
-                        bounds.Encapsulate(temp2[i].sharedMesh.bounds);
+                        bounds.Encapsulate(childFilters[i].sharedMesh.bounds);
                     }
                 }
             }
 
-            if (b)
+            if (found)
             {
                 //这里用了特殊方法去判断scale是否发生变化，如果是脚本赋值发生的变化要允许修改scale，否则滚回去
                 if (originalSacle * scale == obj.transform.localScale)
@@ -254,7 +254,7 @@ namespace ExtraFoundation.Components
                 bounds.size = new Vector3(bs.x * bss.x, bs.y * bss.y, bs.z * bss.z);
             }
 
-            return b;
+            return found;
         }
 
         private static Vector3[] tempPoint = new Vector3[6];
