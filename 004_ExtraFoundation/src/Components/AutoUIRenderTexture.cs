@@ -32,7 +32,7 @@ namespace ExtraFoundation.Components
 
         private RenderTexture tempTex;
 
-        private RenderTexture tempTex2;
+        private RenderTexture glayTex;
 
         private Vector2 pixelSize;
 
@@ -212,7 +212,7 @@ namespace ExtraFoundation.Components
             // Runs every frame while gray is on; it overwrites the main texture, background
             // included.
             if (enableGlay)
-                Graphics.Blit((Texture)GetGlayTexture(), tex, GetGlayMat());
+                Graphics.Blit(GetGlayTexture(), tex, GetGlayMat());
         }
 
         protected Vector2 PixelSize
@@ -288,28 +288,28 @@ namespace ExtraFoundation.Components
             int width = (int)bsize.x;
             int height = (int)bsize.y;
 
-            if (tempTex2 == null)
+            if (glayTex == null)
             {
-                tempTex2 = RenderTexture.GetTemporary(width, height, 24);
+                glayTex = RenderTexture.GetTemporary(width, height, 24);
             }
             else
             {
-                if (tempTex2.width != width || tempTex2.height != height)
+                if (glayTex.width != width || glayTex.height != height)
                 {
                     ReleaseGlayTexture();
-                    tempTex2 = RenderTexture.GetTemporary(width, height, 24);
+                    glayTex = RenderTexture.GetTemporary(width, height, 24);
                 }
             }
 
-            return tempTex2;
+            return glayTex;
         }
 
         private void ReleaseGlayTexture()
         {
-            if (tempTex2)
+            if (glayTex)
             {
-                RenderTexture.ReleaseTemporary(tempTex2);
-                tempTex2 = null;
+                RenderTexture.ReleaseTemporary(glayTex);
+                glayTex = null;
             }
         }
 
