@@ -20,7 +20,7 @@ namespace ExtraFoundation.Components
         [UnityEngine.SerializeField]
         private int tileY = 1;
         private int layerMask = 0;
-        private UnityEngine.RenderTexture tempTex3;
+        private UnityEngine.RenderTexture gridTex;
         private UnityEngine.Vector2 gridSize;
         private Dictionary<int, UnityEngine.GameObject> objs = new Dictionary<int, UnityEngine.GameObject>();
 
@@ -139,7 +139,7 @@ namespace ExtraFoundation.Components
             }
             // Tiles form a near-square grid: 5 models give tileX = ceil(sqrt 5) = 3 and tileY =
             // ceil(5/3) = 2. Overwrites the serialized tileX/tileY on every update.
-            tileX = (int)UnityEngine.Mathf.CeilToInt(UnityEngine.Mathf.Sqrt(objs.Count));
+            tileX = UnityEngine.Mathf.CeilToInt(UnityEngine.Mathf.Sqrt(objs.Count));
             tileY = UnityEngine.Mathf.CeilToInt((float)objs.Count / tileX);
 
             var root = canvas.rootCanvas.transform as UnityEngine.RectTransform;
@@ -322,14 +322,14 @@ namespace ExtraFoundation.Components
                 uvCahce = new UnityEngine.Vector2[total];
             }
 
-            int cnt2 = 0;
+            int drawnCount = 0;
             foreach (var pair in objs)
             {
                 var image = displays[pair.Key];
                 if (image == null || pair.Value == null || !pair.Value.activeSelf) continue;
 
-                int x = cnt2 % tileX;
-                int y = cnt2 / tileX;
+                int x = drawnCount % tileX;
+                int y = drawnCount / tileX;
 
                 var newRect = new UnityEngine.Rect(x * width, y * height, width, height);
                 var oldRect = GetRect(this.rectTransform, image.rectTransform);
@@ -338,10 +338,10 @@ namespace ExtraFoundation.Components
 
                 // Argument order matters: the display rect goes to the uv parameter and the tile
                 // rect to pos.
-                FillMesh(oldPos, newPos, cnt2 * 4);
-                cnt2++;
+                FillMesh(oldPos, newPos, drawnCount * 4);
+                drawnCount++;
             }
-            for (int i = cnt2*4; i < posCahce.Length; i++)
+            for (int i = drawnCount*4; i < posCahce.Length; i++)
             {
                 posCahce[i] = UnityEngine.Vector3.zero;
                 colorCahce[i] = UnityEngine.Color.white;
@@ -420,24 +420,24 @@ namespace ExtraFoundation.Components
             // getting a new one.
             int width = (int)gridSize.x;
             int height = (int)gridSize.y;
-            if (tempTex3 == null)
+            if (gridTex == null)
             {
-                tempTex3 = UnityEngine.RenderTexture.GetTemporary(width, height, 24);
+                gridTex = UnityEngine.RenderTexture.GetTemporary(width, height, 24);
             }
-            else if (tempTex3.width != width || tempTex3.height != height)
+            else if (gridTex.width != width || gridTex.height != height)
             {
                 ReleaseTempTexture();
-                tempTex3 = UnityEngine.RenderTexture.GetTemporary(width, height, 24);
+                gridTex = UnityEngine.RenderTexture.GetTemporary(width, height, 24);
             }
-            return tempTex3;
+            return gridTex;
         }
 
         private void ReleaseTempTexture()
         {
-            if (tempTex3)
+            if (gridTex)
             {
-                UnityEngine.RenderTexture.ReleaseTemporary(tempTex3);
-                tempTex3 = null;
+                UnityEngine.RenderTexture.ReleaseTemporary(gridTex);
+                gridTex = null;
             }
         }
         #endregion
