@@ -26,9 +26,8 @@ namespace ExtraFoundation.Components
         /// <returns></returns>
         public UnityEngine.Object GetObject(string key)
         {
-            // Returns the Value of the keyed lookup; the cast selects the UDataSet lookup methods
-            // for the serialized set.
-            return ((UDataSet)dataSet).GetObject(key).Value;
+            // Returns the Value of the keyed lookup in the serialized set.
+            return dataSet.GetObject(key).Value;
         }
         /// <summary>
         /// 获取所有组件
@@ -70,7 +69,7 @@ namespace ExtraFoundation.Components
         /// <returns></returns>
         public Vector3 GetVector3(string key)
         {
-            return ((UDataSet)dataSet).GetVector3(key).Value;
+            return dataSet.GetVector3(key).Value;
         }
         /// <summary>
         /// 获取true或false的值
@@ -79,7 +78,7 @@ namespace ExtraFoundation.Components
         /// <returns></returns>
         public bool GetBool(string key)
         {
-            return ((UDataSet)dataSet).GetBool(key).Value;
+            return dataSet.GetBool(key).Value;
         }
         /// <summary>
         /// 获取int值
@@ -88,7 +87,7 @@ namespace ExtraFoundation.Components
         /// <returns></returns>
         public int GetInt(string key)
         {
-            return ((UDataSet)dataSet).GetInt(key).Value;
+            return dataSet.GetInt(key).Value;
         }
         /// <summary>
         /// 获取float
@@ -97,7 +96,7 @@ namespace ExtraFoundation.Components
         /// <returns></returns>
         public float GetFloat(string key)
         {
-            return ((UDataSet)dataSet).GetFloat(key).Value;
+            return dataSet.GetFloat(key).Value;
         }
         /// <summary>
         /// 获取字符串
@@ -106,7 +105,7 @@ namespace ExtraFoundation.Components
         /// <returns></returns>
         public string GetString(string key)
         {
-            return ((UDataSet)dataSet).GetString(key).Value;
+            return dataSet.GetString(key).Value;
         }
 
         /// <summary>
@@ -118,12 +117,12 @@ namespace ExtraFoundation.Components
         private List<T> GetItemList<T>(string key) where T : UnityEngine.Object
         {
             // Typed lookup: a false Result means the key did not give a list of T.
-            var TResult = dataSet.GetObjects<T>(key);
-            if (!TResult.Result)
+            var result = dataSet.GetObjects<T>(key);
+            if (!result.Result)
             {
                 return null;
             }
-            return TResult.Value;
+            return result.Value;
         }
         /// <summary>
         /// 获取数据
