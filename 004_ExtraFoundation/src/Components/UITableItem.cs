@@ -55,7 +55,7 @@ namespace ExtraFoundation.Components
         public UnityEngine.Object GetObject(string key)
         {
             // Throws when dataSet isn't assigned.
-            return ((UDataSet)dataSet).GetObject(key).Value;
+            return dataSet.GetObject(key).Value;
         }
         protected override void Awake()
         {
