@@ -73,13 +73,11 @@ namespace ExtraFoundation.Components
 		/// </summary>
 		private int Repeat(int min, int max, int v)
 		{
-			int result = v;
 			int len = max - min + 1;
 			if(len == 0){
 				return min;
 			}
-			result = min + (v % len);
-			return result;
+			return min + (v % len);
 		}
 
 		private void Update()
