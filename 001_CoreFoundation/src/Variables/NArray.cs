@@ -561,13 +561,13 @@ namespace CoreFoundation.Variables
                     break;
 
                 case NamedVariableType.Vector2:
-                    Vector2 thisValue = value != null ? (Vector2) value : Vector2.zero;
-                    vector4Values[index] = thisValue;
+                    Vector2 vector2 = value != null ? (Vector2) value : Vector2.zero;
+                    vector4Values[index] = vector2;
                     break;
 
                 case NamedVariableType.Vector3:
-                    Vector3 thisValue2 = value != null ? (Vector3) value : Vector3.zero;
-                    vector4Values[index] = thisValue2;
+                    Vector3 vector3 = value != null ? (Vector3) value : Vector3.zero;
+                    vector4Values[index] = vector3;
                     break;
 
                 case NamedVariableType.Vector4:
@@ -575,19 +575,19 @@ namespace CoreFoundation.Variables
                     break;
 
                 case NamedVariableType.Color:
-                    Color thisValue3 = value != null ? (Color) value : Color.white;
-                    vector4Values[index] = thisValue3;
+                    Color color = value != null ? (Color) value : Color.white;
+                    vector4Values[index] = color;
                     break;
 
                 case NamedVariableType.Rect:
                     // Stored as x, y, width, height. Load rebuilds the Rect from the same order.
-                    Rect thisValue4 = value != null ? (Rect) value : new Rect(0,0,0,0);
-                    vector4Values[index] = new Vector4(thisValue4.x, thisValue4.y, thisValue4.width, thisValue4.height);
+                    Rect rect = value != null ? (Rect) value : new Rect(0,0,0,0);
+                    vector4Values[index] = new Vector4(rect.x, rect.y, rect.width, rect.height);
                     break;
 
                 case NamedVariableType.Quaternion:
-                    Quaternion thisValue5 = value != null ? (Quaternion) value : Quaternion.identity;
-                    vector4Values[index] = new Vector4(thisValue5.x, thisValue5.y, thisValue5.z, thisValue5.w);
+                    Quaternion quaternion = value != null ? (Quaternion) value : Quaternion.identity;
+                    vector4Values[index] = new Vector4(quaternion.x, quaternion.y, quaternion.z, quaternion.w);
                     break;
 
                 case NamedVariableType.Object:
