@@ -85,9 +85,9 @@ namespace CoreFoundation.Managers
             UnityEngine.Events.UnityAction<UScene, UnityEngine.SceneManagement.LoadSceneMode> handler = null;
             // The load is treated as finished when Unity reports this scene loaded; the handler
             // then unregisters itself so it runs only once.
-            handler = (s2, mode) =>
+            handler = (loadedScene, mode) =>
             {
-                if (s2 != uScene) return;
+                if (loadedScene != uScene) return;
                 USceneManager.sceneLoaded -= handler;
 
                 if (scene.OnLoaded(uScene, true))
