@@ -169,16 +169,16 @@ namespace CoreFoundation.Atomic
 					this.firstSegmentLength = distance;
 					// Solves v^2 = v0^2 + 2*a*d for the speed at the end of the distance,
 					// shortening the first ramp to fit it.
-					var temp = Mathf.Sqrt(2.0f * acc * distance + this.BeginSpeed * this.BeginSpeed);
-					this.firstSegmentTime = (temp - this.BeginSpeed) / acc;
+					var reachedSpeed = Mathf.Sqrt(2.0f * acc * distance + this.BeginSpeed * this.BeginSpeed);
+					this.firstSegmentTime = (reachedSpeed - this.BeginSpeed) / acc;
 					this.firstSegmentTime = Mathf.Abs(this.firstSegmentTime);
 					this.thirdSegmentTime = 0f;
 				}
 				else
 				{
 					// The third ramp covers what the first leaves of the distance.
-					var temp = Mathf.Sqrt(2.0f * dacc * (distance - firstsegmentLen) + this.Speed * this.Speed);
-					this.thirdSegmentTime = (temp - this.Speed) / dacc;
+					var reachedSpeed = Mathf.Sqrt(2.0f * dacc * (distance - firstsegmentLen) + this.Speed * this.Speed);
+					this.thirdSegmentTime = (reachedSpeed - this.Speed) / dacc;
 					this.thirdSegmentTime = Mathf.Abs(this.thirdSegmentTime);
 				}
 			}
