@@ -111,21 +111,21 @@ namespace CoreFoundation.Utilities
 			{
 				return false;
 			}
-			var s = 0;
+			var skipped = 0;
 			// Whitespace is turned into '\0' by ConvertContent, so those chars are skipped and
-			// counted in s, making the masked span include inner spaces.
-			var c = '\0';
+			// counted in skipped, making the masked span include inner spaces.
+			var blank = '\0';
 			for (int i = 1; i < dst.Length; i++)
 			{
-				var index = begin + i + s;
+				var index = begin + i + skipped;
 				if (index >= srcLen)
 				{
 					return false;
 				}
 				var chr = src[index];
-				if (chr == c)
+				if (chr == blank)
 				{
-					++s;
+					++skipped;
 					--i;
 				}
 				else
@@ -138,7 +138,7 @@ namespace CoreFoundation.Utilities
 			}
 			// Span length includes skipped whitespace, e.g. a 3-letter word with one space inside
 			// gives 4.
-			offset = dst.Length + s;
+			offset = dst.Length + skipped;
 			return true;
 		}
 
@@ -161,17 +161,17 @@ namespace CoreFoundation.Utilities
 			}
 			for (int i = 0; i < str.Length; i++)
 			{
-				var t = str[i];
-				output[i] = t;
-				if ((t >= 'a' && t <= 'z') || (t >= 'A' && t <= 'Z'))
+				var ch = str[i];
+				output[i] = ch;
+				if ((ch >= 'a' && ch <= 'z') || (ch >= 'A' && ch <= 'Z'))
 				{
-					convert[i] = Char.ToLower(t);
+					convert[i] = Char.ToLower(ch);
 				}
 				else
 				{
-					convert[i] = t;
+					convert[i] = ch;
 				}
-				if (Char.IsWhiteSpace(t))
+				if (Char.IsWhiteSpace(ch))
 				{
 					convert[i] = '\0';
 				}
