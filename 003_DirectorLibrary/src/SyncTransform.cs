@@ -96,25 +96,21 @@ namespace DirectorLibrary
 				if(positionSpace == Space.World){
 					// The fixed value is written first. A set target then overwrites it, so the
 					// value only counts when no target is given.
-					var tmp = (Vector3)positionValue;
-					agent.position = tmp;
+					agent.position = (Vector3)positionValue;
 					if(positionTarget.Value != null)
 					{
 						Transform t = CoreFoundation.Helpers.UObjectHelper.GetTransform(positionTarget.Value);
-						var tmp2 = t.position;
-						agent.position = tmp2;
+						agent.position = t.position;
 					}
 				}
 				else{
-					var tmp = (Vector3)positionValue;
-					agent.localPosition = tmp;
+					agent.localPosition = (Vector3)positionValue;
 					if(positionTarget.Value != null)
 					{
 						Transform t = CoreFoundation.Helpers.UObjectHelper.GetTransform(positionTarget.Value);
 						// In Local space the target's local position is copied as is. It is
 						// relative to the target's own parent, not to the Target's parent.
-						var tmp2 = t.localPosition;
-						agent.localPosition = tmp2;
+						agent.localPosition = t.localPosition;
 					}
 				}
 			}
@@ -124,24 +120,20 @@ namespace DirectorLibrary
 				if(rotationSpace == Space.World)
 				{
 					// rotationValue holds Euler angles in degrees, converted to a quaternion here.
-					var tmp = Quaternion.Euler((Vector3)rotationValue);
-					agent.rotation = tmp;
+					agent.rotation = Quaternion.Euler((Vector3)rotationValue);
 					if(rotationTarget.Value != null)
 					{
 						Transform t = CoreFoundation.Helpers.UObjectHelper.GetTransform(rotationTarget.Value);
-						var tmp2 = t.rotation;
-						agent.rotation = tmp2;
+						agent.rotation = t.rotation;
 					}
 				}
 				else
 				{
-					var tmp = Quaternion.Euler((Vector3)rotationValue);
-					agent.localRotation = tmp;
+					agent.localRotation = Quaternion.Euler((Vector3)rotationValue);
 					if(rotationTarget.Value != null)
 					{
 						Transform t = CoreFoundation.Helpers.UObjectHelper.GetTransform(rotationTarget.Value);
-						var tmp2 = t.localRotation;
-						agent.localRotation = tmp2;
+						agent.localRotation = t.localRotation;
 					}
 				}
 			}
@@ -149,8 +141,7 @@ namespace DirectorLibrary
 			if(syncScale)
 			{
 				if(scaleSpace == Space.World){
-					var tmp = agent.parent == null ? (Vector3)scaleValue : LocalScale(agent.parent, (Vector3)scaleValue);
-					agent.localScale = tmp;
+					agent.localScale = agent.parent == null ? (Vector3)scaleValue : LocalScale(agent.parent, (Vector3)scaleValue);
 					if(scaleTarget.Value != null)
 					{
 						Transform t = CoreFoundation.Helpers.UObjectHelper.GetTransform(scaleTarget.Value);
@@ -158,13 +149,11 @@ namespace DirectorLibrary
 						// lossyScale can be copied directly.
 						if(agent.parent == null)
 						{
-							var tmp2 = t.lossyScale;
-							agent.localScale = tmp2;
+							agent.localScale = t.lossyScale;
 						}
 						else
 						{
-							var tmp2 = LocalScale(agent.parent, t.lossyScale);
-							agent.localScale = tmp2;
+							agent.localScale = LocalScale(agent.parent, t.lossyScale);
 						}
 					}
 				}
@@ -173,8 +162,7 @@ namespace DirectorLibrary
 					if(scaleTarget.Value != null)
 					{
 						Transform t = CoreFoundation.Helpers.UObjectHelper.GetTransform(scaleTarget.Value);
-						var tmp2 = t.localScale;
-						agent.localScale = tmp2;
+						agent.localScale = t.localScale;
 					}
 				}
 			}
