@@ -112,9 +112,7 @@ namespace DirectorLibrary
         private Vector3 ConvertVecForward(float pitch, float yaw)
         {
             Quaternion quaternion = Quaternion.Euler(pitch, yaw, 0);
-            Vector3 forward = quaternion * Vector3.forward;
-
-            return forward;
+            return quaternion * Vector3.forward;
         }
     }
 }
