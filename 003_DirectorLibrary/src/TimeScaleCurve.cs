@@ -38,8 +38,7 @@ namespace DirectorLibrary
 
             // Curve input is normalised progress. Its output becomes the time scale directly, so 0
             // freezes game time.
-            float position = curve.Evaluate(selfTime / Duration);
-            Time.timeScale = position;
+            Time.timeScale = curve.Evaluate(selfTime / Duration);
         }
     }
 }
