@@ -71,7 +71,7 @@ namespace DirectorLibrary
                 
             float duration = Duration;
             float factor = duration == 0 ? 0 : (selfTime / duration);
-            float position = curve.Evaluate(factor);
+            float value = curve.Evaluate(factor);
 
             // The direction is recomputed every frame, so the blend tracks a moving target.
             Vector3 dir = target.position - self.position;
@@ -82,7 +82,7 @@ namespace DirectorLibrary
 
             // Curve 0 keeps the cached rotation and 1 faces the target. Quaternion.Lerp clamps
             // values outside 0..1.
-            self.rotation = Quaternion.Lerp(rotationCache, to, position);
+            self.rotation = Quaternion.Lerp(rotationCache, to, value);
         }
 
         #endregion
