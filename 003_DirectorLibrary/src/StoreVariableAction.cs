@@ -14,14 +14,14 @@ namespace DirectorLibrary
         protected override void OnPlay()
         {
             base.OnPlay();
-            IValue<T2> i_value = variable as IValue<T2>;
-            originCache = i_value.Value;
+            IValue<T2> i_variable = variable as IValue<T2>;
+            originCache = i_variable.Value;
         }
 
         protected override void OnStop()
         {
-            IValue<T2> i_value = variable as IValue<T2>;
-            i_value.Value = originCache;
+            IValue<T2> i_variable = variable as IValue<T2>;
+            i_variable.Value = originCache;
             base.OnStop();
         }
 
@@ -32,17 +32,17 @@ namespace DirectorLibrary
         protected override void OnCaching()
         {
             base.OnCaching();
-            IValue<T2> i_value1 = variable as IValue<T2>;
-            reverseCache = i_value1.Value;
-            IValue<T2> i_value2 = variable as IValue<T2>;
-            IValue<T2> i_value3 = value as IValue<T2>;
-            i_value2.Value = i_value3.Value;
+            IValue<T2> i_previous = variable as IValue<T2>;
+            reverseCache = i_previous.Value;
+            IValue<T2> i_variable = variable as IValue<T2>;
+            IValue<T2> i_value = value as IValue<T2>;
+            i_variable.Value = i_value.Value;
         }
 
         protected override void OnRestoring()
         {
-            IValue<T2> i_value = variable as IValue<T2>;
-            i_value.Value = reverseCache;
+            IValue<T2> i_variable = variable as IValue<T2>;
+            i_variable.Value = reverseCache;
             base.OnRestoring();
         }
 
@@ -53,9 +53,9 @@ namespace DirectorLibrary
         protected override void OnStay(float selfTime)
         {
             base.OnStay(selfTime);
-            IValue<T2> i_value1 = variable as IValue<T2>;
-            IValue<T2> i_value2 = value as IValue<T2>;
-            i_value1.Value = i_value2.Value;
+            IValue<T2> i_variable = variable as IValue<T2>;
+            IValue<T2> i_value = value as IValue<T2>;
+            i_variable.Value = i_value.Value;
         }
 
         [SerializeField]

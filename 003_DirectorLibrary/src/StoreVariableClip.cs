@@ -14,14 +14,14 @@ namespace DirectorLibrary
         protected override void OnPlay()
         {
             base.OnPlay();
-            IValue<T2> i_value = variable as IValue<T2>;
-            originCache = i_value.Value;
+            IValue<T2> i_variable = variable as IValue<T2>;
+            originCache = i_variable.Value;
         }
 
         protected override void OnStop()
         {
-            IValue<T2> i_value = variable as IValue<T2>;
-            i_value.Value = originCache;
+            IValue<T2> i_variable = variable as IValue<T2>;
+            i_variable.Value = originCache;
             base.OnStop();
         }
 
@@ -32,14 +32,14 @@ namespace DirectorLibrary
         protected override void OnCaching()
         {
             base.OnCaching();
-            IValue<T2> i_value = variable as IValue<T2>;
-            reverseCache = i_value.Value;
+            IValue<T2> i_variable = variable as IValue<T2>;
+            reverseCache = i_variable.Value;
         }
 
         protected override void OnRestoring()
         {
-            IValue<T2> i_value = variable as IValue<T2>;
-            i_value.Value = reverseCache;
+            IValue<T2> i_variable = variable as IValue<T2>;
+            i_variable.Value = reverseCache;
             base.OnRestoring();
         }
 
@@ -49,9 +49,9 @@ namespace DirectorLibrary
             // Progress from 0 to 1 over the clip, e.g. selfTime 0.5 with Duration 2 gives 0.25. A
             // zero Duration gives infinity or NaN.
             float i_percent = selfTime / this.Duration;
-            IValue<T2> i_value1 = variable as IValue<T2>;
-            IScalableValue<T2> i_value2 = value as IScalableValue<T2>;
-            i_value1.Value = i_value2.GetValue(i_percent);
+            IValue<T2> i_variable = variable as IValue<T2>;
+            IScalableValue<T2> i_value = value as IScalableValue<T2>;
+            i_variable.Value = i_value.GetValue(i_percent);
         }
 
         [SerializeField]
