@@ -89,12 +89,12 @@ namespace DirectorLibrary
             {
                 case MaterialModifier.PropertyType.Color:
                     {
-                        Vector4 val4 = src.GetVector(data.name);
+                        Vector4 color = src.GetVector(data.name);
 
                         // 全部为零则视为空值
-                        if (val4.x != 0 || val4.y != 0 || val4.z != 0 || val4.w != 0)
+                        if (color.x != 0 || color.y != 0 || color.z != 0 || color.w != 0)
                         {
-                            dest.SetColor(data.name, val4);
+                            dest.SetColor(data.name, color);
                         }
                     }
                     break;
