@@ -121,9 +121,9 @@ namespace DirectorLibrary
                 return this.audioSourceCache;
             }
 
-            var temp = audioSource.To<AudioSource>();
-            if (temp != null)
-                return temp;
+            var source = audioSource.To<AudioSource>();
+            if (source != null)
+                return source;
             return gameObject.GetComponent<AudioSource>();
         }
 
