@@ -78,11 +78,11 @@ namespace DirectorLibrary
             
             for (int i = 0, imax = curveDatas.Count; i < imax; ++i)
             {
-                var temp = curveDatas[i];
-                var type = ReflectHelper.GetType(temp.Type);
+                var data = curveDatas[i];
+                var type = ReflectHelper.GetType(data.Type);
                 if (type == null)
                     continue;
-                clip.SetCurve(temp.RelativePath, type, temp.PropertyName, temp.Curve);
+                clip.SetCurve(data.RelativePath, type, data.PropertyName, data.Curve);
             }
             
             clip.wrapMode = wrapMode;
