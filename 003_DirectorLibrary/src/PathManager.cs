@@ -33,10 +33,10 @@ namespace DirectorLibrary
 			// The stop callback is found by reflection on first use. If the type is missing, this
 			// throws.
 			var type = ReflectHelper.GetType("GameWorld.Luas.Proxies.PathProxy");
-			var p = type.GetProperty("Instance");
-			var obj = p.GetValue(null, null);
+			var instanceProperty = type.GetProperty("Instance");
+			var proxy = instanceProperty.GetValue(null, null);
 			var method = type.GetMethod("StopPath", BindingFlags.Instance | BindingFlags.Public);
-			StopFunc = Delegate.CreateDelegate(typeof(ExcuteFunc), obj, method) as ExcuteFunc;
+			StopFunc = Delegate.CreateDelegate(typeof(ExcuteFunc), proxy, method) as ExcuteFunc;
 		}
 		
 		public bool Play(GameObject path, int targetGid, int lookAtGid, int executeId)
