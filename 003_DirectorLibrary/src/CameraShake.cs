@@ -128,13 +128,13 @@ namespace DirectorLibrary
 
             var phaseQ = Quaternion.Euler(phaseE);
             var shakeMatrix = Matrix4x4.TRS(phaseP, phaseQ, new Vector3(1, 1, -1));
-            var oldPoint = cam.transform.worldToLocalMatrix;
-            var camMotion = cam.worldToCameraMatrix;
+            var worldToLocal = cam.transform.worldToLocalMatrix;
+            var worldToCamera = cam.worldToCameraMatrix;
 
-            var mixMatrix = camMotion * localToWorldMatrix;
+            var mixMatrix = worldToCamera * localToWorldMatrix;
 
             // Removes last frame's offset, then applies the new one on top of the current view.
-            cam.worldToCameraMatrix = shakeMatrix * lastOffset.inverse * mixMatrix * oldPoint;
+            cam.worldToCameraMatrix = shakeMatrix * lastOffset.inverse * mixMatrix * worldToLocal;
 
             localToWorldMatrix = cam.transform.localToWorldMatrix;
             lastOffset = shakeMatrix;
