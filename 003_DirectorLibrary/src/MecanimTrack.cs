@@ -76,14 +76,14 @@ namespace DirectorLibrary
             base.OnBake();
 
             var parent = this.Parent as DirectorGroup;
-            var animators = new List<MecanimTrack>();
+            var mecanimTracks = new List<MecanimTrack>();
             var children = parent.Children;
             
             for (int i = 0; i < children.Length; i++)
             {
                 if (children[i].GetType() == typeof(MecanimTrack))
                 {
-                    animators.Add(children[i] as MecanimTrack);
+                    mecanimTracks.Add(children[i] as MecanimTrack);
                 }
             }
             
@@ -100,11 +100,11 @@ namespace DirectorLibrary
             for (int i = 0; i < total; i++)
             {
                 var time = i * delta;
-                for (int j = 0; j < animators.Count; j++)
+                for (int j = 0; j < mecanimTracks.Count; j++)
                 {
                     // Every Mecanim track in the group is ticked at each step so its parameter
                     // actions fire into the recording.
-                    animators[j].Tick(time);
+                    mecanimTracks[j].Tick(time);
                 }
                 this.Player.DispatchEvents(true);
                 animator.Update(delta);
