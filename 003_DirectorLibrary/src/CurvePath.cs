@@ -488,11 +488,11 @@ namespace DirectorLibrary
             }
             else if (loopType == DirectorLoopType.PingPong)
 			{
-				float doublePldth = 2 * pLength;
+				float cycleLength = 2 * pLength;
 				// One ping-pong cycle is a forward pass and a backward pass, so it lasts two pass
 				// lengths.
-				int startId = Mathf.Max(0, (int)(lastTime / doublePldth));
-				int endId = (int)(currentTime / doublePldth);
+				int startId = Mathf.Max(0, (int)(lastTime / cycleLength));
+				int endId = (int)(currentTime / cycleLength);
 				for (int pl = startId; pl <= endId; pl++)
 				{
 					if (pl != startId && pl != endId)
@@ -510,7 +510,7 @@ namespace DirectorLibrary
 					}
 					else
 					{
-						float tempTime = pl * doublePldth;
+						float tempTime = pl * cycleLength;
 						for (int i = 0; i < count; i++)
 						{
 							float pTime = points[i].StartTimeSub * pLength + tempTime;
@@ -523,7 +523,7 @@ namespace DirectorLibrary
 								OnEnterPoint(i);
 							}
 						}
-						tempTime += doublePldth;
+						tempTime += cycleLength;
 						// The backward pass is only checked while currentTime is in the second
 						// pass length.
 						if ((int)(currentTime / pLength) == 1)
@@ -602,9 +602,9 @@ namespace DirectorLibrary
 			}
 			else if (loopType == DirectorLoopType.PingPong)
 			{
-				float doublePldth = 2 * pLength;
-				int startId = (int)(lastTime / doublePldth);
-				int endId = (int)(currentTime / doublePldth);
+				float cycleLength = 2 * pLength;
+				int startId = (int)(lastTime / cycleLength);
+				int endId = (int)(currentTime / cycleLength);
 				for (int pl = startId; pl >= endId; pl--)
 				{
 					if (pl != startId && pl != endId)
@@ -620,11 +620,11 @@ namespace DirectorLibrary
 					}
 					else
 					{
-						float tempTime = pl * doublePldth;
-						float templestTime = tempTime + doublePldth;
+						float tempTime = pl * cycleLength;
+						float cycleEndTime = tempTime + cycleLength;
 						for (int i = 1; i < count - 1; i++)
 						{
-							float pTime = templestTime - points[i].StartTimeSub * pLength;
+							float pTime = cycleEndTime - points[i].StartTimeSub * pLength;
 							if (pTime < lastTime)
 							{
 								if (pTime < currentTime)
