@@ -295,36 +295,36 @@ public class MemonyProfiler : MonoBehaviour
         builder.Clear();
         // Label left-aligned in 7 columns, value right-aligned in 8. When comparing, the last
         // recorded value and the difference follow, e.g. "Lua :     50 M      48       2".
-        builder.AppendFormat("{0,-7}{1,8} M", "Lua :", Math.Round((float)(curLuaSize / 1024), 2));
+        builder.AppendFormat("{0,-7}{1,8} M", "Lua :", Math.Round(curLuaSize / 1024, 2));
         int equal = this.luaRecord.Count;
         if (compare && equal > 0)
         {
             float old = this.luaRecord[equal - 1];
-            builder.AppendFormat("{0,8}", Math.Round((float)(old / 1024), 2));
-            builder.AppendFormat("{0,8}", Math.Round((float)((curLuaSize - old) / 1024), 2));
+            builder.AppendFormat("{0,8}", Math.Round(old / 1024, 2));
+            builder.AppendFormat("{0,8}", Math.Round((curLuaSize - old) / 1024, 2));
 
         }
 
         luaSize = builder.ToString();
 
         builder.Clear();
-        builder.AppendFormat("{0,-7}{1,8} M", "Mono :", Math.Round((float)(this.curMonoSize / (1024 * 1024)), 2));
+        builder.AppendFormat("{0,-7}{1,8} M", "Mono :", Math.Round(this.curMonoSize / (1024 * 1024), 2));
         if (compare && equal > 0)
         {
             float old = this.monoRecord[equal - 1];
-            builder.AppendFormat("{0,8}", Math.Round((float)(old / (1024 * 1024)), 2));
-            builder.AppendFormat("{0,8}", Math.Round((float)((this.curMonoSize - old) / (1024 * 1024)), 2));
+            builder.AppendFormat("{0,8}", Math.Round(old / (1024 * 1024), 2));
+            builder.AppendFormat("{0,8}", Math.Round((this.curMonoSize - old) / (1024 * 1024), 2));
         }
 
         monoSize = builder.ToString();
 
         builder.Clear();
-        builder.AppendFormat("{0,-7}{1,8} M", "Unity :", Math.Round((float)(this.curUnitySize / (1024 * 1024)), 2));
+        builder.AppendFormat("{0,-7}{1,8} M", "Unity :", Math.Round(this.curUnitySize / (1024 * 1024), 2));
         if (compare && equal > 0)
         {
             float old = this.unityRecord[equal - 1];
-            builder.AppendFormat("{0,8}", Math.Round((float)(old / (1024 * 1024)), 2));
-            builder.AppendFormat("{0,8}", Math.Round((float)((this.curUnitySize - old) / (1024 * 1024)), 2));
+            builder.AppendFormat("{0,8}", Math.Round(old / (1024 * 1024), 2));
+            builder.AppendFormat("{0,8}", Math.Round((this.curUnitySize - old) / (1024 * 1024), 2));
         }
 
         // Without a translator, unitySize keeps its previous text.
