@@ -296,10 +296,10 @@ public class MemonyProfiler : MonoBehaviour
         // Label left-aligned in 7 columns, value right-aligned in 8. When comparing, the last
         // recorded value and the difference follow, e.g. "Lua :     50 M      48       2".
         builder.AppendFormat("{0,-7}{1,8} M", "Lua :", Math.Round(curLuaSize / 1024, 2));
-        int equal = this.luaRecord.Count;
-        if (compare && equal > 0)
+        int recordCount = this.luaRecord.Count;
+        if (compare && recordCount > 0)
         {
-            float old = this.luaRecord[equal - 1];
+            float old = this.luaRecord[recordCount - 1];
             builder.AppendFormat("{0,8}", Math.Round(old / 1024, 2));
             builder.AppendFormat("{0,8}", Math.Round((curLuaSize - old) / 1024, 2));
 
@@ -309,9 +309,9 @@ public class MemonyProfiler : MonoBehaviour
 
         builder.Clear();
         builder.AppendFormat("{0,-7}{1,8} M", "Mono :", Math.Round(this.curMonoSize / (1024 * 1024), 2));
-        if (compare && equal > 0)
+        if (compare && recordCount > 0)
         {
-            float old = this.monoRecord[equal - 1];
+            float old = this.monoRecord[recordCount - 1];
             builder.AppendFormat("{0,8}", Math.Round(old / (1024 * 1024), 2));
             builder.AppendFormat("{0,8}", Math.Round((this.curMonoSize - old) / (1024 * 1024), 2));
         }
@@ -320,9 +320,9 @@ public class MemonyProfiler : MonoBehaviour
 
         builder.Clear();
         builder.AppendFormat("{0,-7}{1,8} M", "Unity :", Math.Round(this.curUnitySize / (1024 * 1024), 2));
-        if (compare && equal > 0)
+        if (compare && recordCount > 0)
         {
-            float old = this.unityRecord[equal - 1];
+            float old = this.unityRecord[recordCount - 1];
             builder.AppendFormat("{0,8}", Math.Round(old / (1024 * 1024), 2));
             builder.AppendFormat("{0,8}", Math.Round((this.curUnitySize - old) / (1024 * 1024), 2));
         }
@@ -334,7 +334,7 @@ public class MemonyProfiler : MonoBehaviour
             return;
 
         var count = translator.objectsBackMap.Count;
-        if (compare && equal > 0)
+        if (compare && recordCount > 0)
             builder.AppendFormat("\nLua Node : {0}", count);
         else
             builder.AppendFormat("\nLua Node : {0}", count);
