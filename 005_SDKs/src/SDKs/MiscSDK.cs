@@ -26,13 +26,13 @@ namespace SDKs
         {
             // This object is the target the Java helper messages, so it must exist before InitSDK
             // passes its name.
-            var obj = new GameObject("MiscMsgObj");
-            var p = GameObject.Find("Launcher");
+            var msgObj = new GameObject("MiscMsgObj");
+            var launcher = GameObject.Find("Launcher");
             // Needs a GameObject named "Launcher" in the scene, or this line throws.
-            obj.transform.parent = p.transform;
+            msgObj.transform.parent = launcher.transform;
             // Hidden and not saved with the scene, so it does not show up in the hierarchy.
-            obj.hideFlags = HideFlags.HideAndDontSave;
-            receiver = obj.AddComponent<MiscMsgReceiver>();
+            msgObj.hideFlags = HideFlags.HideAndDontSave;
+            receiver = msgObj.AddComponent<MiscMsgReceiver>();
             receiver.Sdk = this;
             // Commands are bound only when InitSDK succeeds, but Initialize reports success either
             // way.
