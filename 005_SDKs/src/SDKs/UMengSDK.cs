@@ -9,7 +9,7 @@ namespace SDKs
     /// </summary>
     public class UMengSDK : SDKAdapter
     {
-        AndroidJavaObject javaMisc;
+        AndroidJavaObject javaUMeng;
         private UMengMsgReceiver receiver;
         #region override
         public UMengSDK()
@@ -46,10 +46,10 @@ namespace SDKs
 
         bool InitSDK()
         {
-            javaMisc = new AndroidJavaClass("com.melvalio.umeng.umengActivity");
-            if (null != javaMisc)
+            javaUMeng = new AndroidJavaClass("com.melvalio.umeng.umengActivity");
+            if (null != javaUMeng)
             {
-                javaMisc.CallStatic("init", receiver.name);
+                javaUMeng.CallStatic("init", receiver.name);
             }
             return true;
         }
@@ -57,7 +57,7 @@ namespace SDKs
         bool GetRegistrationId(string name, object[] parameters)
         {
             // The token is read synchronously and returned straight away as the command result.
-            var deviceToken = javaMisc.CallStatic<string>("getRegistrationId");
+            var deviceToken = javaUMeng.CallStatic<string>("getRegistrationId");
 
             OnCommanded(name, deviceToken);
             return true;
@@ -66,7 +66,7 @@ namespace SDKs
         bool AddAlias(string name, object[] parameters)
         {
             // Needs at least two parameters; fewer throws IndexOutOfRangeException.
-            javaMisc.CallStatic("addAlias", parameters[0], parameters[1]);
+            javaUMeng.CallStatic("addAlias", parameters[0], parameters[1]);
             // Success is reported without waiting for the native side. OnAddAlias may later report
             // under the same command name.
             OnCommanded(name, true);
@@ -76,7 +76,7 @@ namespace SDKs
 
         bool AddTags(string name, object[] parameters)
         {
-            javaMisc.CallStatic("addTags", parameters[0]);
+            javaUMeng.CallStatic("addTags", parameters[0]);
             OnCommanded(name, true);
 
             return true;
@@ -84,7 +84,7 @@ namespace SDKs
 
         bool DeleteTags(string name, object[] parameters)
         {
-            javaMisc.CallStatic("deleteTags", parameters[0]);
+            javaUMeng.CallStatic("deleteTags", parameters[0]);
             OnCommanded(name, true);
 
             return true;
@@ -93,14 +93,14 @@ namespace SDKs
         bool GetTags(string name, object[] parameters)
         {
             // No result is sent here. The reply comes later through OnGetTags.
-            javaMisc.CallStatic("getTags");
+            javaUMeng.CallStatic("getTags");
             return true;
         }
 
         bool NotificationUnicast(string name, object[] parameters)
         {
             // Needs at least four parameters.
-            javaMisc.CallStatic("notificationUnicast",parameters[0], parameters[1], parameters[2], parameters[3]);
+            javaUMeng.CallStatic("notificationUnicast",parameters[0], parameters[1], parameters[2], parameters[3]);
             OnCommanded(name, true);
 
             return true;
@@ -109,7 +109,7 @@ namespace SDKs
         bool NotificationCustomizedcast(string name, object[] parameters)
         {
             // Needs at least five parameters.
-            javaMisc.CallStatic("notificationCustomizedcast", parameters[0], parameters[1], parameters[2], parameters[3],parameters[4]);
+            javaUMeng.CallStatic("notificationCustomizedcast", parameters[0], parameters[1], parameters[2], parameters[3],parameters[4]);
             OnCommanded(name, true);
 
             return true;
@@ -117,7 +117,7 @@ namespace SDKs
 
         bool SendNotification(string name, object[] parameters)
         {
-            javaMisc.CallStatic("sendNotification", parameters[0], parameters[1]);
+            javaUMeng.CallStatic("sendNotification", parameters[0], parameters[1]);
             OnCommanded(name, true);
 
             return true;
