@@ -39,11 +39,11 @@ namespace SDKs
         {
             // The message is "type_level", e.g. "2_0.85" gives type 2 and level 0.85. An
             // unparseable field stays 0.
-            string[] ss = msg.Split('_');
+            string[] parts = msg.Split('_');
             int battType = 0;
             float battLevel = 0.0f;
-            int.TryParse(ss[0], out battType);
-            float.TryParse(ss[1], out battLevel);
+            int.TryParse(parts[0], out battType);
+            float.TryParse(parts[1], out battLevel);
             Sdk.OnBatter(battType, battLevel);
         }
 
@@ -52,11 +52,11 @@ namespace SDKs
         /// </summary>
         public void OnSingal(string msg)
         {
-            string[] ss = msg.Split('_');
+            string[] parts = msg.Split('_');
             int singalType = 0;
             float rssiVal = 0.0f;
-            int.TryParse(ss[0], out singalType);
-            float.TryParse(ss[1], out rssiVal);
+            int.TryParse(parts[0], out singalType);
+            float.TryParse(parts[1], out rssiVal);
             Sdk.OnSingal(singalType, rssiVal);
         }
     }

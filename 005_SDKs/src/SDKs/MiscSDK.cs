@@ -72,9 +72,9 @@ namespace SDKs
             float battLevel = 0.0f;
             var content = javaMisc.CallStatic<string>("GetBatteryInfo");
             // The result is "type_level", parsed the same way as the pushed OnBattery message.
-            var ss = content.Split('_');
-            int.TryParse(ss[0], out battType);
-            float.TryParse(ss[1], out battLevel);
+            var parts = content.Split('_');
+            int.TryParse(parts[0], out battType);
+            float.TryParse(parts[1], out battLevel);
             OnCommanded(name, new object[] { battType, battLevel });
             return true;
         }
@@ -84,9 +84,9 @@ namespace SDKs
             int singalType = 0;
             float rssiVal = 0.0f;
             var content = javaMisc.CallStatic<string>("GetNetInfo");
-            var ss = content.Split('_');
-            int.TryParse(ss[0], out singalType);
-            float.TryParse(ss[1], out rssiVal);
+            var parts = content.Split('_');
+            int.TryParse(parts[0], out singalType);
+            float.TryParse(parts[1], out rssiVal);
             OnCommanded(name, new object[] { singalType, rssiVal });
             return true;
         }
