@@ -85,8 +85,8 @@ namespace SDKs
                 AndroidJavaObject currentActivity = contextClz.GetStatic<AndroidJavaObject> ("currentActivity");
                 AndroidJavaObject context = currentActivity.Call<AndroidJavaObject>("getApplicationContext");
 
-                AndroidJavaClass ymq = new AndroidJavaClass("com.yunva.im.sdk.lib.YvLoginInit");
-                ymq.CallStatic("initApplicationOnCreate", context, AppIdText);
+                AndroidJavaClass yvLoginInit = new AndroidJavaClass("com.yunva.im.sdk.lib.YvLoginInit");
+                yvLoginInit.CallStatic("initApplicationOnCreate", context, AppIdText);
             }
             catch (Exception e)
             {
