@@ -26,13 +26,13 @@ namespace SDKs
         {
             // This object is the target the Java helper messages, so it must exist before InitSDK
             // passes its name.
-            var obj = new GameObject("MiscMsgObj");
-            var p = GameObject.Find("Launcher");
+            var msgObj = new GameObject("MiscMsgObj");
+            var launcher = GameObject.Find("Launcher");
             // Needs a GameObject named "Launcher" in the scene, or this line throws.
-            obj.transform.parent = p.transform;
+            msgObj.transform.parent = launcher.transform;
             // Hidden and not saved with the scene, so it does not show up in the hierarchy.
-            obj.hideFlags = HideFlags.HideAndDontSave;
-            receiver = obj.AddComponent<MiscMsgReceiver>();
+            msgObj.hideFlags = HideFlags.HideAndDontSave;
+            receiver = msgObj.AddComponent<MiscMsgReceiver>();
             receiver.Sdk = this;
             // Commands are bound only when InitSDK succeeds, but Initialize reports success either
             // way.
@@ -72,9 +72,9 @@ namespace SDKs
             float battLevel = 0.0f;
             var content = javaMisc.CallStatic<string>("GetBatteryInfo");
             // The result is "type_level", parsed the same way as the pushed OnBattery message.
-            var ss = content.Split('_');
-            int.TryParse(ss[0], out battType);
-            float.TryParse(ss[1], out battLevel);
+            var parts = content.Split('_');
+            int.TryParse(parts[0], out battType);
+            float.TryParse(parts[1], out battLevel);
             OnCommanded(name, new object[] { battType, battLevel });
             return true;
         }
@@ -84,9 +84,9 @@ namespace SDKs
             int singalType = 0;
             float rssiVal = 0.0f;
             var content = javaMisc.CallStatic<string>("GetNetInfo");
-            var ss = content.Split('_');
-            int.TryParse(ss[0], out singalType);
-            float.TryParse(ss[1], out rssiVal);
+            var parts = content.Split('_');
+            int.TryParse(parts[0], out singalType);
+            float.TryParse(parts[1], out rssiVal);
             OnCommanded(name, new object[] { singalType, rssiVal });
             return true;
         }
