@@ -896,10 +896,10 @@ namespace CoreFoundation.Assets.Bundle
                 return;
             }
 
-            float num = 0;
+            float downloadedSize = 0;
             for (int i = 0; i < downloadedList.Count; i++)
             {
-                num += downloadedList[i].info.Size;
+                downloadedSize += downloadedList[i].info.Size;
             }
 
             for (int i = 0; i < downloadingList.Count; i++)
@@ -907,13 +907,13 @@ namespace CoreFoundation.Assets.Bundle
                 BundleDownloadInfo downloadInfo = downloadingList[i];
                 if (downloadInfo.www != null)
                 {
-                    num += downloadInfo.www.progress * downloadInfo.info.Size;
+                    downloadedSize += downloadInfo.www.progress * downloadInfo.info.Size;
                 }
             }
 
-            Progressing(1, num / missingSize);
+            Progressing(1, downloadedSize / missingSize);
 
-            UpdateInfoProgressing?.Invoke(missingSize, num);
+            UpdateInfoProgressing?.Invoke(missingSize, downloadedSize);
         }
 
         internal void TouchFailed(BundleUpdateError error, string message)
