@@ -925,8 +925,7 @@ namespace CoreFoundation.Assets.Bundle
         private string RemoteUrl(string assetPath)
         {
             assetPath = IOHelper.AdjustUrl(assetPath);
-            string assetUrl = IOHelper.Combine(realRemoteUrl, assetPath);
-            return assetUrl;
+            return IOHelper.Combine(realRemoteUrl, assetPath);
         }
 
         private static string TempPath(string assetPath)
