@@ -506,7 +506,7 @@ namespace CoreFoundation.Assets.Bundle
                             File.Delete(destPath);
                         }
                         failCount += 10;
-                        _failCount += 3;
+                        _failCount += maxFail;
                         downloadInfo.errCode = BundleDownLoadError.saveBundle;
                     }
                 }
