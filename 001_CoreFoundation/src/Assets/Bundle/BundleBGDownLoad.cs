@@ -188,7 +188,7 @@ namespace CoreFoundation.Assets.Bundle
 
         public void StarUpdate()
         {
-            Coroutine coroutine = App.StartCoroutine(DownLoadBundleFiles);
+            App.StartCoroutine(DownLoadBundleFiles);
         }
 
         public static string RemoteUrl(string assetPath)
@@ -356,7 +356,7 @@ namespace CoreFoundation.Assets.Bundle
                 {
                     request.SetRequestHeader("Range", "bytes=" + fileLength + "-");
                 }
-                var asyncOperation = request.Send();
+                request.Send();
                 while (!request.isDone)
                 {
                     if (Abort)
