@@ -200,10 +200,10 @@ namespace CoreFoundation.Assets.Bundle
 
         public static bool isLoad(int nameHash)
         {
-            var temp = false;
-            if (loadedList.TryGetValue(nameHash, out temp))
+            var loaded = false;
+            if (loadedList.TryGetValue(nameHash, out loaded))
             {
-                return temp;
+                return loaded;
             }
             return false;
         }
@@ -643,19 +643,19 @@ namespace CoreFoundation.Assets.Bundle
         {
             try
             {
-                var temp = false;
-                if (loadedList.TryGetValue(loaderBundleNameHash,out temp))
+                var loaded = false;
+                if (loadedList.TryGetValue(loaderBundleNameHash,out loaded))
                 {
-                    if (temp)
+                    if (loaded)
                     {
                         return;
                     }
                 }
                 if (!File.Exists(LoadedFilePath))
                 {
-                    var aa = File.Create(LoadedFilePath);
-                    aa.Dispose();
-                    aa.Close();
+                    var created = File.Create(LoadedFilePath);
+                    created.Dispose();
+                    created.Close();
                 }
                 var txt = File.Open(LoadedFilePath, FileMode.Append);
                 using (var sw = new StreamWriter(txt))
