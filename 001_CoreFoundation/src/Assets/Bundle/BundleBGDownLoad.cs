@@ -292,8 +292,8 @@ namespace CoreFoundation.Assets.Bundle
                 }
                 var bundleInfo = prepareLoadList.Dequeue();
                 var bundleFilename = bundleInfo.Name + ".bundle";
-                var tempPath = IOHelper.ExternalPath(bundleFilename);
-                if (File.Exists(tempPath))
+                var externalPath = IOHelper.ExternalPath(bundleFilename);
+                if (File.Exists(externalPath))
                 {
                     WriteLoaderBundleID(IOHelper.PathHashCode(bundleInfo.Name));
                     Completed?.Invoke(prepareLoadList.Count + "/" + downLoadCount);
