@@ -712,12 +712,12 @@ namespace CoreFoundation.Assets.Bundle
 
         void OutputSystemInfo()
         {
-            var log1 = string.Format("日志记录开始时间: {0}, 版本: {1}.", DateTime.Now.ToString(), Application.unityVersion);
-            var log2 = SystemInfo.operatingSystem + " " + SystemInfo.processorType + " " 
+            var startInfo = string.Format("日志记录开始时间: {0}, 版本: {1}.", DateTime.Now.ToString(), Application.unityVersion);
+            var deviceInfo = SystemInfo.operatingSystem + " " + SystemInfo.processorType + " " 
                        + SystemInfo.processorCount + " 存储容量:" + SystemInfo.systemMemorySize + " 图形设备: " 
                        + SystemInfo.graphicsDeviceName + " 供应商: " + SystemInfo.graphicsDeviceVendor + " 存储容量: "
                        + SystemInfo.graphicsMemorySize + " " +  SystemInfo.graphicsDeviceVersion;
-            UnityEngine.Debug.Log(string.Format("{0}\n{1}", log1, log2));
+            UnityEngine.Debug.Log(string.Format("{0}\n{1}", startInfo, deviceInfo));
         }
     }
 }
