@@ -684,11 +684,11 @@ namespace CoreFoundation.Assets.Bundle
                     Log.Error("LoadBundleAsyncImpl ==> bundleInfo.LoadMethod : " + bundleInfo.LoadMethod + " ==> " + bundleInfo.AbsoluteUrl);
                 }
                 string bundleFilename = bundleInfo.Name + ".bundle";
-                string textPath = IOHelper.Combine(Application.dataPath, "../Temp/first/" + bundleFilename);
-                IOHelper.CreateDirectory(textPath);
+                string copyPath = IOHelper.Combine(Application.dataPath, "../Temp/first/" + bundleFilename);
+                IOHelper.CreateDirectory(copyPath);
                 if (System.IO.File.Exists(bundleInfo.AbsolutePath))
                 {
-                    System.IO.File.Copy(bundleInfo.AbsolutePath, textPath, true);
+                    System.IO.File.Copy(bundleInfo.AbsolutePath, copyPath, true);
                 }
                 else
                 {
