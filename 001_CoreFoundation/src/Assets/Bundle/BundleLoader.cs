@@ -714,7 +714,7 @@ namespace CoreFoundation.Assets.Bundle
             int bundleLoadFailCount = 0;
             while (true)
             {
-                if (bundleLoadFailCount >= 3)
+                if (bundleLoadFailCount >= maxFail)
                 {
                     break;
                 }
