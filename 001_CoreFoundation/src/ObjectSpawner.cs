@@ -74,7 +74,7 @@ namespace CoreFoundation {
 
         public ObjectSpawner() {
             builder = null;
-            IncreaseMode = 0;
+            IncreaseMode = (int)SpawnerIncreaseMode.Add;
             Template = default(T);
             UserData = null;
             Recycler = new SpawnerRecycler(RequestRecycle);
@@ -218,11 +218,11 @@ namespace CoreFoundation {
 
             // If Rebuild adds nothing (for example a builder that yields null and logs), the retry
             // recurses again.
-            if(IncreaseMode == 0) {
+            if(IncreaseMode == (int)SpawnerIncreaseMode.Add) {
                 Rebuild(Capacity + originCount);
-            } else if(IncreaseMode == -1) {
+            } else if(IncreaseMode == (int)SpawnerIncreaseMode.Multiple) {
                 Rebuild(Capacity * 2);
-            } else if(IncreaseMode == -2) {
+            } else if(IncreaseMode == (int)SpawnerIncreaseMode.Recovery) {
                 // Recycle returns true for any instance found in the pool, so this takes back the
                 // slot at stopIndex.
                 while(!Recycle(itemPool[stopIndex].itemObject)) {
