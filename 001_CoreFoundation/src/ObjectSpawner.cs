@@ -401,7 +401,7 @@ namespace CoreFoundation {
                 Component com = template as Component;
                 // Components are cloned by instantiating their whole GameObject and fetching the
                 // same component type from the copy.
-                GameObject go = UnityEngine.Object.Instantiate(com.gameObject) as GameObject;
+                GameObject go = UnityEngine.Object.Instantiate(com.gameObject);
                 return go.GetComponent(type) as T;
             }
 
