@@ -45,12 +45,12 @@ namespace CoreFoundation {
                     return;
                 }
 
-                int tmpCount = Math.Max(0, value);
-                int size = tmpCount - itemPool.Count;
+                int newCapacity = Math.Max(0, value);
+                int size = newCapacity - itemPool.Count;
                 if(size <= 0) {
                     return;
                 }
-                Rebuild(tmpCount);
+                Rebuild(newCapacity);
             }
         }
 
