@@ -237,8 +237,8 @@ namespace CoreFoundation
         /// </summary>
         public void Refresh()
         {
-            List<string> tmp = new List<string>();
-            tmp.AddRange(fileList);
+            List<string> previousFiles = new List<string>();
+            previousFiles.AddRange(fileList);
             fileList.Clear();
             // A folder deleted from disk holds no files, so all its files are reported removed.
             if (Directory.Exists(name))
@@ -251,8 +251,8 @@ namespace CoreFoundation
 
             // Diffs are compared without regard to case, so a file whose name changes only in case
             // raises no event.
-            List<string> added = fileList.Except(tmp, IgnoreCaseComparer.Default).ToList();
-            List<string> removed = tmp.Except(fileList, IgnoreCaseComparer.Default).ToList();
+            List<string> added = fileList.Except(previousFiles, IgnoreCaseComparer.Default).ToList();
+            List<string> removed = previousFiles.Except(fileList, IgnoreCaseComparer.Default).ToList();
             for (int i = 0; i < added.Count; i++)
                 TouchFileAdded(added[i]);
             for (int i = 0; i < removed.Count; i++)
