@@ -77,26 +77,19 @@ namespace CoreFoundation
 
         private Color GetRandomColor(Gradient gradient)
         {
-            var r = Color.white;
             var t = UnityEngine.Random.Range(0f, 1f);
-            r = gradient.Evaluate(t);
-
-            return r;
+            return gradient.Evaluate(t);
         }
 
         private Color GetRandomColor(Color color1, Color color2)
         {
-            var r = Color.white;
             var t = UnityEngine.Random.Range(0f, 1f);
-            r = Color.Lerp(color1, color2, t);
-
-            return r;
+            return Color.Lerp(color1, color2, t);
         }
 
         private Color GetGradientColor(Gradient gradient, float t)
         {
-            var r = Color.white;
-            r = gradient.Evaluate(t);
+            var r = gradient.Evaluate(t);
 
             // Only positions above 1 are remapped; the first evaluation is used for everything
             // else.
