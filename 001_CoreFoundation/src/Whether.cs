@@ -49,11 +49,10 @@ namespace CoreFoundation
         public void Failed()
         {
             // And: one failure makes the result false for good. Or: unchanged. Override: false.
-            var flag = false;
             switch (this.mode)
             {
                 case Mode.And:
-                    this.Value &= flag;
+                    this.Value &= false;
                     break;
                 case Mode.Or:
                     this.Value = this.Value;
@@ -71,14 +70,13 @@ namespace CoreFoundation
         {
             // And: a success never raises a false result. Or: one success makes it true. Override:
             // true.
-            var flag = true;
             switch (this.mode)
             {
                 case Mode.And:
                     this.Value = this.Value;
                     break;
                 case Mode.Or:
-                    this.Value |= flag;
+                    this.Value |= true;
                     break;
                 default:
                     this.Value = true;
