@@ -188,7 +188,7 @@ namespace CoreFoundation.Assets.Bundle
 
         public void StarUpdate()
         {
-            Coroutine coroutine = App.StartCoroutine(DownLoadBundleFiles);
+            App.StartCoroutine(DownLoadBundleFiles);
         }
 
         public static string RemoteUrl(string assetPath)
@@ -200,10 +200,10 @@ namespace CoreFoundation.Assets.Bundle
 
         public static bool isLoad(int nameHash)
         {
-            var temp = false;
-            if (loadedList.TryGetValue(nameHash, out temp))
+            var loaded = false;
+            if (loadedList.TryGetValue(nameHash, out loaded))
             {
-                return temp;
+                return loaded;
             }
             return false;
         }
@@ -292,8 +292,8 @@ namespace CoreFoundation.Assets.Bundle
                 }
                 var bundleInfo = prepareLoadList.Dequeue();
                 var bundleFilename = bundleInfo.Name + ".bundle";
-                var tempPath = IOHelper.ExternalPath(bundleFilename);
-                if (File.Exists(tempPath))
+                var externalPath = IOHelper.ExternalPath(bundleFilename);
+                if (File.Exists(externalPath))
                 {
                     WriteLoaderBundleID(IOHelper.PathHashCode(bundleInfo.Name));
                     Completed?.Invoke(prepareLoadList.Count + "/" + downLoadCount);
@@ -356,7 +356,7 @@ namespace CoreFoundation.Assets.Bundle
                 {
                     request.SetRequestHeader("Range", "bytes=" + fileLength + "-");
                 }
-                var asyncOperation = request.Send();
+                request.Send();
                 while (!request.isDone)
                 {
                     if (Abort)
@@ -506,7 +506,7 @@ namespace CoreFoundation.Assets.Bundle
                             File.Delete(destPath);
                         }
                         failCount += 10;
-                        _failCount += 3;
+                        _failCount += maxFail;
                         downloadInfo.errCode = BundleDownLoadError.saveBundle;
                     }
                 }
@@ -643,19 +643,19 @@ namespace CoreFoundation.Assets.Bundle
         {
             try
             {
-                var temp = false;
-                if (loadedList.TryGetValue(loaderBundleNameHash,out temp))
+                var loaded = false;
+                if (loadedList.TryGetValue(loaderBundleNameHash,out loaded))
                 {
-                    if (temp)
+                    if (loaded)
                     {
                         return;
                     }
                 }
                 if (!File.Exists(LoadedFilePath))
                 {
-                    var aa = File.Create(LoadedFilePath);
-                    aa.Dispose();
-                    aa.Close();
+                    var created = File.Create(LoadedFilePath);
+                    created.Dispose();
+                    created.Close();
                 }
                 var txt = File.Open(LoadedFilePath, FileMode.Append);
                 using (var sw = new StreamWriter(txt))
@@ -712,12 +712,12 @@ namespace CoreFoundation.Assets.Bundle
 
         void OutputSystemInfo()
         {
-            var log1 = string.Format("日志记录开始时间: {0}, 版本: {1}.", DateTime.Now.ToString(), Application.unityVersion);
-            var log2 = SystemInfo.operatingSystem + " " + SystemInfo.processorType + " " 
+            var startInfo = string.Format("日志记录开始时间: {0}, 版本: {1}.", DateTime.Now.ToString(), Application.unityVersion);
+            var deviceInfo = SystemInfo.operatingSystem + " " + SystemInfo.processorType + " " 
                        + SystemInfo.processorCount + " 存储容量:" + SystemInfo.systemMemorySize + " 图形设备: " 
                        + SystemInfo.graphicsDeviceName + " 供应商: " + SystemInfo.graphicsDeviceVendor + " 存储容量: "
                        + SystemInfo.graphicsMemorySize + " " +  SystemInfo.graphicsDeviceVersion;
-            UnityEngine.Debug.Log(string.Format("{0}\n{1}", log1, log2));
+            UnityEngine.Debug.Log(string.Format("{0}\n{1}", startInfo, deviceInfo));
         }
     }
 }

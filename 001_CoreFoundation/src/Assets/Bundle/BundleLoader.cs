@@ -684,11 +684,11 @@ namespace CoreFoundation.Assets.Bundle
                     Log.Error("LoadBundleAsyncImpl ==> bundleInfo.LoadMethod : " + bundleInfo.LoadMethod + " ==> " + bundleInfo.AbsoluteUrl);
                 }
                 string bundleFilename = bundleInfo.Name + ".bundle";
-                string textPath = IOHelper.Combine(Application.dataPath, "../Temp/first/" + bundleFilename);
-                IOHelper.CreateDirectory(textPath);
+                string copyPath = IOHelper.Combine(Application.dataPath, "../Temp/first/" + bundleFilename);
+                IOHelper.CreateDirectory(copyPath);
                 if (System.IO.File.Exists(bundleInfo.AbsolutePath))
                 {
-                    System.IO.File.Copy(bundleInfo.AbsolutePath, textPath, true);
+                    System.IO.File.Copy(bundleInfo.AbsolutePath, copyPath, true);
                 }
                 else
                 {
@@ -714,7 +714,7 @@ namespace CoreFoundation.Assets.Bundle
             int bundleLoadFailCount = 0;
             while (true)
             {
-                if (bundleLoadFailCount >= 3)
+                if (bundleLoadFailCount >= maxFail)
                 {
                     break;
                 }
