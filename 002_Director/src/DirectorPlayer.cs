@@ -464,7 +464,7 @@ namespace Director
             }
 
             // Equal times count as forward, so the first frame at 0 dispatches in forward order.
-            var playbackForward = (lastPlaybackTime <= playbackTime) ? true : false; //Checking time direction.
+            var playbackForward = lastPlaybackTime <= playbackTime; //Checking time direction.
             DispatchEvents(playbackForward);
 
             // A callback seeked with Goto, so that target is kept and the end and loop rules are
