@@ -146,10 +146,7 @@ namespace ExtraFoundation.Components
                         DestroyImmediate (trans[j].gameObject);
                     }
                 }
-                GameObject obj = null;
-                {
-                    obj = CreateObject ();
-                }
+                GameObject obj = CreateObject ();
                 obj.transform.parent = child;
                 Vector3 center = obj.GetComponentInChildren<Renderer> ().bounds.center;
                 // Shifts the sphere so its bounds centre, taken before the move, offsets its local
